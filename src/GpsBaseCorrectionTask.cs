@@ -1,0 +1,99 @@
+using Brimeto.TELMELIX.Framework.Workflow;
+using Brimeto.TELMELIX.UI;
+using Brimeto.Notelib;
+using System;
+using Brimeto.TELMELIX.Framework.WorkflowArgs;
+using Brimeto.TELMELIX.Resources;
+using Brimeto.TELMELIX.Driver.GPS;
+
+internal class GpsBaseCorrectionTask : WorkflowPanelTask
+{
+	public override NLSmartString TaskName
+	{
+		get
+		{
+			return SCS900Strings.Task_GPSBaseCorrection;
+		}
+	}
+	private bool rtcmItemAdded;
+	private IGCComboBoxControl correctionFormatComboBox;
+	public bool IsSpecialBaseReceiver()
+	{
+		return ConnectGPSArgs.LastBaseReceiverModel.IntValue == 18 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 11 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 23;
+	}
+	public bool IsAlternateBaseReceiver()
+	{
+		return ConnectGPSArgs.LastBaseReceiverModel.IntValue == 27 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 36 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 35 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 42;
+	}
+	public GpsBaseCorrectionTask(IWorkflowArgs i) : base(i)
+	{
+	}
+	protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
+	{
+		correctionFormatComboBox = UIFactory.CreateComboBoxControl();
+		correctionFormatComboBox.LabelText = SCS900Strings.Lbl_GpsBaseUsesCMRx;
+		correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 62403)));
+		rtcmItemAdded = false;
+		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 8)
+		{
+			if (GPSInterface.TheReceivers.IsReceiverConnected())
+			{
+				bool flag = false;
+				if (!((ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 0 || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3 && ConnectGPSArgs.TransmitByRadio.BoolValue)) && GPSInterface.TheReceivers.Is900MhzRadio(ref flag) && GPSInterface.TheReceivers.IsCurrentFirmwareNewerThan(new Version(StringDecryptor.Decrypt("", 62405)))))
+				{
+					correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 59909)));
+					rtcmItemAdded = true;
+				}
+			}
+			else if (ConnectGPSArgs.LastBaseHasRTCMOption.BoolValue)
+			{
+				correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 59909)));
+				rtcmItemAdded = true;
+			}
+		}
+		bool flag2 = false;
+		if (!IsAlternateBaseReceiver() || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 8 && ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 11))
+		{
+			if (!IsSpecialBaseReceiver() || ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 0 || !GPSInterface.TheReceivers.Is24GHzRadio())
+			{
+				correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 58677)));
+				flag2 = true;
+			}
+		}
+		if (ConnectGPSArgs.UseCMRx.BoolValue)
+		{
+			correctionFormatComboBox.SelectedItem = NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 62403));
+		}
+		else if (ConnectGPSArgs.UseRTCM.BoolValue && rtcmItemAdded)
+		{
+			correctionFormatComboBox.SelectedItem = NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 59909));
+		}
+		else if (flag2)
+		{
+			correctionFormatComboBox.SelectedItem = NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 58677));
+		}
+		else
+		{
+			correctionFormatComboBox.SelectedIndex = 0;
+		}
+		correctionFormatComboBox.AutoPopupInTask = true;
+		panel.AddControl(correctionFormatComboBox);
+		return true;
+	}
+	protected override bool OnValidateData(out NLSmartString errorMsg)
+	{
+		errorMsg = null;
+		SetParamBoolValue(ConnectGPSArgs.UseCMRx, correctionFormatComboBox.SelectedIndex == 0);
+		SetParamBoolValue(ConnectGPSArgs.UseRTCM, rtcmItemAdded && correctionFormatComboBox.SelectedIndex == 1);
+		SetParamBoolValue(ConnectGPSArgs.LastBaseHasRTCMOption, rtcmItemAdded);
+		return true;
+	}
+	protected override bool OnAction()
+	{
+		return true;
+	}
+	public bool IsRtcmEnabled()
+	{
+		return ConnectGPSArgs.UseRTCM.BoolValue;
+	}
+}

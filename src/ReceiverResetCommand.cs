@@ -1,0 +1,72 @@
+using Brimeto.TELMELIX.Framework.Workflow;
+using Brimeto.Guis;
+using System.Threading;
+using static Brimeto.TELMELIX.Driver.GPS.GPSInterface;
+using Brimeto.Notelib;
+using Brimeto.TELMELIX.Resources;
+
+class ReceiverResetCommand : AsynchronousCommand
+{
+    ResetTiltPanelTask _task;
+    public ReceiverResetCommand(ResetTiltPanelTask i) : base(i)
+    {
+        _task = i;
+    }
+
+    protected override bool OnStart()
+    {
+        NLSmartString s = "";
+        s = SCS900Strings.Wait_ResettingTheReceiver;
+
+        
+        while (TheReceivers.GPSCommsOpen == false)
+            Thread.Sleep(1000);
+        UpdateWaitMessageBox(s);
+        return true;
+    }
+
+    protected override bool OnExecute()
+    {
+        int timeout = 0;
+        uint timeNow = 0;
+        TheReceivers.ResetReceiver();
+       
+        timeout = 40000; // Default time out;
+
+        if (TheReceivers.IsFakeGPS)
+            timeout = 4000;
+
+        timeNow = NLHelpers.SafeGetTickCount();
+        while (NLHelpers.SafeGetTickCount() - timeNow < timeout)
+        {
+            Thread.Sleep(1000);
+        }
+        return true;
+    }
+
+    protected override bool OnFinish()
+    {
+        return true;
+    }
+
+    protected override bool OnCancel()
+    {
+        return true;
+    }
+
+    public override bool IsCancelEnabled
+    {
+        get
+        {
+            return false;
+        }
+    }
+
+    public override bool HideCancelButton
+    {
+        get
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+internal enum StatusFlags
+{
+	Ready = 32768,
+	Warning = 512,
+	Error = 8
+}
