@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Brimeto.TELMELIX.Driver.Instrument;
-using Brimeto.TELMELIX.Driver.Instrument.ControlBuilders;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework.Converter;
-using Brimeto.TELMELIX.Framework.FeatureManager;
-using Brimeto.TELMELIX.Framework.Instrument;
-using Brimeto.TELMELIX.Framework.Log;
-using Brimeto.TELMELIX.Framework.Measurement;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
-using Brimeto.TELMELIX.Siteworks.UI.EquipmentControlPanels;
 using Brimeto.TELMELIX.UI;
 using Brimeto.Notelib;
 
@@ -50,7 +44,7 @@ internal class ConnectGpsAntennaPanelTask : WorkflowPanelTask
     {
         get
         {
-            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSInterface.GPS_SETUP_MODE.ROVER)
+            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
             {
                 NLSmartString antennaName = GPSInterface.TheReceivers.GetAntennaName((SUPPORTEDANTENNAS)ConnectGPSArgs.LastAntennaType.IntValue);
 
@@ -89,7 +83,7 @@ internal class ConnectGpsAntennaPanelTask : WorkflowPanelTask
         }
 
         // default the selection
-        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSInterface.GPS_SETUP_MODE.ROVER)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
         {
             if (ConnectGPSArgs.LastAntennaType.IsValid)
             {
@@ -166,7 +160,7 @@ internal class ConnectGpsAntennaPanelTask : WorkflowPanelTask
 
 
         //store the selection...
-        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSInterface.GPS_SETUP_MODE.ROVER)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
         {
             SetIntParamValue(ConnectGPSArgs.LastAntennaType, (int)antennaInfo.Value);
         }
@@ -183,7 +177,7 @@ internal class ConnectGpsAntennaPanelTask : WorkflowPanelTask
     /// <returns>True, if action succeed</returns>
     protected override bool OnAction()
     {
-        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSInterface.GPS_SETUP_MODE.ROVER)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
         {
             GPSInterface.TheReceivers.SetRoverAntennaType((SUPPORTEDANTENNAS)ConnectGPSArgs.LastAntennaType.IntValue);
         }

@@ -7,6 +7,7 @@ using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Driver;
 using Brimeto.TELMELIX.Driver.GPS;
+using WFA = Brimeto.TELMELIX.Framework.Workflow.WorkflowActionParameters;
 
 internal class AntennaBitmapTask : WorkflowPanelTask
 {

@@ -1,6 +1,6 @@
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS;
-using Brimeto.TELMELIX.Driver.GPS.GPSInterface;
+using static Brimeto.TELMELIX.Driver.GPS.GPSInterface;
 using Brimeto.TELMELIX.Framework.Position;
 
 internal class AntennaNameFormatter : NLEnumFormatWrapper<SUPPORTEDANTENNAS>

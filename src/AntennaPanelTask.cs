@@ -1,7 +1,6 @@
 using System.Drawing;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework;
-using Brimeto.TELMELIX.Framework.Core;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;

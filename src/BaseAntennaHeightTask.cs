@@ -207,12 +207,12 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
                 antennaBitmap.SetBitmap(Brimeto.TELMELIX.Resources.SCS900Bitmaps.Quick_release_mount, true, Graphics2D.BackgroundColor);
              else if ((measureMethodCombo.SelectedItem == SCS900Strings.Lbl_AntMeas_BottomPoleMount))
                 antennaBitmap.SetBitmap(Brimeto.TELMELIX.Resources.SCS900Bitmaps.SPS585_Standing_Antenna, true, Graphics2D.BackgroundColor);
-             else if (ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GPSModelID.SPS551 
-             || ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GPSModelID.SPS851 
-             || ConnectGPSArgs.LastBaseReceiverModel.IntValue ==(int)GPSModelID.SPS852
-             || ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GPSModelID.SPS585)
+             else if (ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS551 
+             || ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS851 
+             || ConnectGPSArgs.LastBaseReceiverModel.IntValue ==(int)GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS852
+             || ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS585)
                  antennaBitmap.SetBitmap(Brimeto.TELMELIX.Resources.SCS900Bitmaps.NoQuickRelease_Pole_mount, true, Graphics2D.BackgroundColor);
-             else if (ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GPSModelID.ZXG15d)
+             else if (ConnectGPSArgs.LastBaseReceiverModel.IntValue == (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoZXG15d)
                  antennaBitmap.SetBitmap(Brimeto.TELMELIX.Resources.SCS900Bitmaps.SPS585_magnetic_mount, true, Graphics2D.BackgroundColor);
              else
                 antennaBitmap.SetBitmap(Brimeto.TELMELIX.Resources.SCS900Bitmaps.baseantenna_height_vertical, true, Graphics2D.BackgroundColor);

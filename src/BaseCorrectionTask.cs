@@ -7,6 +7,7 @@ using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 internal class BaseCorrectionTask : WorkflowPanelTask
 {
@@ -42,7 +43,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 		protected override bool OnExecute()
 		{
 			SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseIsExternalAntenna, GPSInterface.TheReceivers.ReceiverNeedsExternalAntenna());
-			GPSInterface.TheReceivers.TurnOffUnusedDevices((GPSCorrectionTypes)WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue, removeBlueTooth: false);
+			GPSInterface.TheReceivers.TurnOffUnusedDevices((GPSCorrectionTypes)WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue, bRover: false);
 			if (GPSInterface.TheReceivers.IsCurrentReceiverTennisball() && (task.IsInternalRadioSelected() || task.IsWiredRadioSelected() || task.IsBluetoothRadioSelected() || task.IsOtherRadioSelected() || task.IsIbssRadioSelected()))
 			{
 				task.ShowErrorMessage(SCS900Strings.Err_Device_DoesNotSupportThisOption);
@@ -68,7 +69,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 					task.ShowErrorMessage(SCS900Strings.Err_BaseRadioCannotTransmit);
 					return false;
 				}
-				GPSInterface.TheReceivers.SetRadioMode(PowerSaving: false, -1);
+				GPSInterface.TheReceivers.SetRadioMode(bRoverRadio: false, -1);
 				task.radioConnected = true;
 			}
 			else if (task.IsWiredRadioSelected())
@@ -88,7 +89,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 					task.ShowErrorMessage(SCS900Strings.Err_BaseRadioCannotTransmit);
 					return false;
 				}
-				GPSInterface.TheReceivers.SetRadioMode(PowerSaving: false, -1);
+				GPSInterface.TheReceivers.SetRadioMode(bRoverRadio: false, -1);
 				task.radioConnected = true;
 			}
 			else if (task.IsWlanSelected())
@@ -112,7 +113,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 					return false;
 				}
 				bool flag = false;
-				if (!GPSInterface.TheReceivers.ConnectToWiFi(ShowWarnings: false, ref flag))
+				if (!GPSInterface.TheReceivers.ConnectToWiFi(bRover: false, ref flag))
 				{
 					if (IsCancelled)
 					{
@@ -203,7 +204,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 					SetIntParamValue(WorkflowArgs.ConnectGPSArgs.TempBtRadioPort, btRadioPort);
 					SetStringParamValue(WorkflowArgs.ConnectGPSArgs.TempBtRadioId, btRadioId);
 					SetStringParamValue(WorkflowArgs.ConnectGPSArgs.TempBtRadioDeviceName, btRadioDeviceName);
-					GPSInterface.TheReceivers.SetRadioMode(PowerSaving: false, 0);
+					GPSInterface.TheReceivers.SetRadioMode(bRoverRadio: false, 0);
 				}
 				else
 				{

@@ -2,10 +2,11 @@ using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework.Converter;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class BaseNameTask : WorkflowPanelTask
 {

@@ -1,17 +1,14 @@
 using System;
 
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.Base;
 using Brimeto.TELMELIX.Framework.Converter;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
-using Brimeto.TELMELIX.Framework.WorkflowArgs.OpenWO;
-using Brimeto.TELMELIX.Instrument;
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 using Brimeto.TELMELIX.Driver.GPS;
-using Brimeto.TELMELIX.Object;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class BasePointInfoTask : WorkflowPanelTask
 {

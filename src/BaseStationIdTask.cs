@@ -5,8 +5,6 @@ using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework.Converter;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Driver.Instrument;
-using Brimeto.TELMELIX.Framework.Common;
-using Brimeto.TELMELIX.Framework.Exceptions;
 
 internal class BaseStationIdTask : WorkflowPanelTask
 {

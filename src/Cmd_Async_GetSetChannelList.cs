@@ -1,6 +1,7 @@
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Driver.GPS;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class PacCrestGetChannelCommand : AsynchronousCommand
 {

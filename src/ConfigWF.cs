@@ -6,7 +6,6 @@ using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
-using Brimeto.TELMELIX.Base.Tasks;
 
 /// <summary>
 /// 3rd Party Setting Tasks below

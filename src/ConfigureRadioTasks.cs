@@ -9,7 +9,7 @@ using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Driver.GPS;
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 
 //////////////////////////////////////////////////////////////
 // Command to configure radio

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework.Application;
-using Brimeto.TELMELIX.UI.ParamUI;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
@@ -184,7 +183,7 @@ class ConnectGpsTask : WorkflowPanelTask
 		{
 
 			List<BtDevice> receiversFound = new List<BtDevice>();
-			GPSInterface.TheReceivers.LoadBtDeviceList(true, out receiversFound);
+			GPSInterface.TheReceivers.LoadBtDeviceList(true, ref receiversFound);
 			if ((receiversFound.Count != 0) || (ConnectGPSArgs.LastBtDeviceName.IsValid))
 			{
 				return true;
@@ -222,7 +221,7 @@ class ConnectGpsTask : WorkflowPanelTask
 		}
 
 		newActiveReceiver = GPSInterface.TheReceivers.ConnectToInternetReceiver(assetName, Convert.ToUInt16(myAssetIndex),
-																		receiverConnectionEvent, out rtkError);
+																		receiverConnectionEvent, ref rtkError);
 		if (newActiveReceiver != System.IntPtr.Zero)
 		{
 			GPSInterface.TheReceivers.SetActiveReceiver(newActiveReceiver);
@@ -233,7 +232,7 @@ class ConnectGpsTask : WorkflowPanelTask
 		}
 
 		GpsAPIWrapper.RTK_RECEIVERINFO receiverInfo = new GpsAPIWrapper.RTK_RECEIVERINFO();
-		GPSInterface.TheReceivers.GetReceiverInfo(out receiverInfo);
+		GPSInterface.TheReceivers.GetReceiverInfo(ref receiverInfo);
 
 		// save parameters so it can be displayed by Connected Equipment
 

@@ -3,12 +3,12 @@ using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Converter;
-using Brimeto.TELMELIX.Framework.Instruments;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 using System.Windows.Forms;
 using DRIVER_GPS = Brimeto.TELMELIX.Driver.GPS.GPSInterface;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class EBubbleSettingsPanel : WorkflowPanelTask
 {

@@ -2,31 +2,19 @@ using System;
 
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.UI;
-using Brimeto.TELMELIX.Utilities;
 
 using Brimeto.TELMELIX.Framework;
-using Brimeto.TELMELIX.Framework.Geometry;
-using Brimeto.TELMELIX.Framework.Controller;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.Converter;
-using Brimeto.TELMELIX.Framework.Format;
-using Brimeto.TELMELIX.Framework.MeasPartition;
 using Brimeto.TELMELIX.Framework.Position;
 
 using Brimeto.TELMELIX.Resources;
 
 using Brimeto.TELMELIX.Driver.GPS;
-using Brimeto.TELMELIX.Driver.GPS.Communications;
 using Brimeto.TELMELIX.Driver.Instrument;
-using Brimeto.TELMELIX.Driver.Instrument.Communications;
-using Brimeto.TELMELIX.Driver.GPS.Converters;
-using Brimeto.TELMELIX.Driver.GPS.InstrumentContext;
-using Brimeto.TELMELIX.Driver.GPS.Controller;
-using Brimeto.TELMELIX.Driver.GPS.Promon;
-using Brimeto.TELMELIX.Driver.GPS.Promon.Context.Rotating;
-using Brimeto.TELMELIX.Driver.GPS.Controller.Rotating;
 
 using Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 internal class TiltCompensationPanelTask : WorkflowPanelTask
 {

@@ -3,12 +3,11 @@ using System.Linq;
 using System.Collections.Generic;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework;
-using Brimeto.TELMELIX.Framework.Helpers;
-using Brimeto.TELMELIX.Framework.Instrument;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Driver.GPS;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class ComPortSelectPanelTask : WorkflowPanelTask
 {
@@ -155,6 +154,11 @@ class ComPortSelectPanelTask : WorkflowPanelTask
 /// </summary>
 class InternalGpsConnectTask : WorkflowPanelTask
 {
+    /// <summary>
+    /// Name of the internal GPS receiver in messages.
+    /// </summary>
+    private const string g_internalGps = "Internal GPS";
+
     private NLManualResetEvent m_waitEvent;
 
     public override NLSmartString TaskName

@@ -3,17 +3,11 @@ using System.Collections.Generic;
 using System.Threading;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.UI;
-using Brimeto.TELMELIX.Framework.ConnectionManagement;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.UI.UIWidgets;
-using Brimeto.TELMELIX.Framework.Values;
 using Brimeto.TELMELIX.Framework.Position;
-using Brimeto.TELMELIX.UIManagement;
-using Brimeto.TELMELIX.Framework.ConstraintProvider;
-using Brimeto.TELMELIX.Framework.Session;
 
 #pragma warning disable 1591
 
@@ -118,19 +112,19 @@ class GpsConnectTask : WorkflowPanelTask
     /// </summary>
     public bool UsesNoCorrection()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover
             && ConnectGPSArgs.LastCorrectionType.IntValue == (int)GPSCorrectionTypes.GPS_None;
     }
 
     public bool UsesWifiCorrection()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover
             && ConnectGPSArgs.LastCorrectionType.IntValue == (int)GPSCorrectionTypes.GPS_WiFi;
     }
 
     public bool HasExternalAntenna()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover
             && ConnectGPSArgs.LastIsExternalAntenna.BoolValue;
     }
 
@@ -139,7 +133,7 @@ class GpsConnectTask : WorkflowPanelTask
     /// </summary>
     public bool IsExternalAntennaSetup()
     {
-        if ( ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER )
+        if ( ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover )
         {
             if ( !ConnectGPSArgs.LastIsExternalAntenna.BoolValue )
             {
@@ -155,7 +149,7 @@ class GpsConnectTask : WorkflowPanelTask
     /// </summary>
     public bool NeedsRadioReset()
     {
-        if ( ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER )
+        if ( ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover )
         {
             if ( !ConnectGPSArgs.LastIsExternalAntenna.BoolValue )
             {
@@ -168,7 +162,7 @@ class GpsConnectTask : WorkflowPanelTask
 
     public bool IsExternalSps585Setup()
     {
-        if ( ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER )
+        if ( ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover )
         {
             if ( !ConnectGPSArgs.LastIsExternalAntenna.BoolValue )
             {
@@ -184,7 +178,7 @@ class GpsConnectTask : WorkflowPanelTask
     /// </summary>
     public bool CanUseRadio900()
     {
-        if ( ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER
+        if ( ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover
             && ((Param)ConnectGPSArgs.LastCorrectionType).IsValid && UsesNoCorrection() )
         {
             if ( ConnectGPSArgs.LastRadio900Mhz.BoolValue )
@@ -201,7 +195,7 @@ class GpsConnectTask : WorkflowPanelTask
     /// </summary>
     public bool CanUsePacCrest()
     {
-        if ( ConnectGPSArgs.LastSetupMode.IntValue == SetupModes.SET_ROVER
+        if ( ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover
             && ((Param)ConnectGPSArgs.LastCorrectionType).IsValid && UsesNoCorrection() )
         {
             if ( !ConnectGPSArgs.LastRadio900Mhz.BoolValue )

@@ -6,6 +6,7 @@ using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.Notelib;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 
 class GpsHoldStillTask : WorkflowPanelTask
@@ -154,7 +155,7 @@ class GpsHoldStillTask : WorkflowPanelTask
       {
         switch (WorkflowArgs.ConnectGPSArgs.LastOmnistarInitOption.IntValue)
         {
-          case (int)OmnistarInitType.USE_LAST_KNOWN_POSITION:
+          case (int)OmnistarInitType.UseKnownPoint:
             
             NLLocation seeding = GPSInterface.TheReceivers.GetLocOfCtrlPt(WorkflowArgs.ConnectGPSArgs.LastKnownPoint.StringValue);
 
@@ -162,7 +163,7 @@ class GpsHoldStillTask : WorkflowPanelTask
 
             break;
 
-          case (int)OmnistarInitType.USE_POWERDOWM_POSITION:
+          case (int)OmnistarInitType.UseLastLocation:
             GeodeticLocation location = new GeodeticLocation();
             CVariance variance = new CVariance();
 

@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS;
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 internal class CorrectionStreamTask : WorkflowPanelTask
 {

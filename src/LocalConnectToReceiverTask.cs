@@ -51,27 +51,27 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
 
     public bool CanConnectBaseReceiver()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_BASE_MOUNT && ConnectGPSArgs.LastBaseReceiverName.IsValid;
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && ConnectGPSArgs.LastBaseReceiverName.IsValid;
     }
 
     public bool CanConnectRoverReceiver()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_POST_MISSION && ConnectGPSArgs.LastReceiverName.IsValid;
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover && ConnectGPSArgs.LastReceiverName.IsValid;
     }
 
     public bool CanUseRoverSps985()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_POST_MISSION && ConnectGPSArgs.LastReceiverIsSPS985() && ConnectGPSArgs.LastReceiverName.IsValid;
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover && ConnectGPSArgs.LastReceiverIsSPS985() && ConnectGPSArgs.LastReceiverName.IsValid;
     }
 
     public bool CanUseRoverNonSps()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_POST_MISSION && !ConnectGPSArgs.LastReceiverIsSPS985() && !ConnectGPSArgs.LastReceiverIsSPS585() && ConnectGPSArgs.LastReceiverName.IsValid;
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover && !ConnectGPSArgs.LastReceiverIsSPS985() && !ConnectGPSArgs.LastReceiverIsSPS585() && ConnectGPSArgs.LastReceiverName.IsValid;
     }
 
     public bool CanUseRoverSps585()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_POST_MISSION && ConnectGPSArgs.LastReceiverIsSPS585() && ConnectGPSArgs.LastReceiverName.IsValid;
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover && ConnectGPSArgs.LastReceiverIsSPS585() && ConnectGPSArgs.LastReceiverName.IsValid;
     }
 
     private class ConnectReceiverCommand : AsynchronousCommand
@@ -115,7 +115,7 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
         {
             GPSInterface.TheReceivers.SetActiveReceiver(m_prevRcvId);
 
-            if ((ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_BASE_MOUNT))
+            if ((ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base))
             {
                 int autoBaseFlag = 0;
                 GPSInterface.TheReceivers.GetAutoBaseFlag(ref autoBaseFlag);
@@ -192,7 +192,7 @@ internal class CheckReceiverOptionsCommand : AsynchronousCommand
             if (skipOptionsCheck)
                 return true;
 
-            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_BASE_MOUNT)
+            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
             {
                 if (!GPSInterface.TheReceivers.ReceiverHasBaseRoverOptions(false))
                 {
@@ -227,7 +227,7 @@ internal class CheckReceiverOptionsCommand : AsynchronousCommand
             NLSmartString strSerialNum = NLSmartString.FromFixedText(rInfo.strSerialNumber);
             NLSmartString strReceiver = SCS900Strings.Value_ReceiverNameFormat(strModelName, strSerialNum);
 
-            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_BASE_MOUNT)
+            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
             {
                 if (ConnectGPSArgs.LastBaseReceiverName.Value != strReceiver)
                     SetParamValue(ConnectGPSArgs.LastBaseReceiverName, strReceiver);
@@ -303,7 +303,7 @@ internal class SetupModeFormatter : NLEnumFormatWrapper<GpsSetupMode>
 
     public static NLSmartString GetSetupModeName(GpsSetupMode value)
     {
-        if (value == GpsSetupMode.GPS_SETUP_BASE_MOUNT)
+        if (value == GpsSetupMode.Base)
         {
             return SCS900Strings.Value_Base;
         }
@@ -351,7 +351,7 @@ internal class SetupModeTask : WorkflowPanelTask
 
         foreach (SetupModeFormatter gpsSetupMode in GpsSetupModes)
         {
-            if (gpsSetupMode.Value == GpsSetupMode.GPS_SETUP_BASE_MOUNT)
+            if (gpsSetupMode.Value == GpsSetupMode.Base)
                 if (!(bool)GetData("AllowBase"))
                     continue;
 
@@ -379,11 +379,11 @@ internal class SetupModeTask : WorkflowPanelTask
 
     public bool IsBaseSetupMode()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_BASE_MOUNT;
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base;
     }
 
     public bool IsRoverSetupMode()
     {
-        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.GPS_SETUP_POST_MISSION;
+        return ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover;
     }
 }

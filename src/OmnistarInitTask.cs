@@ -1,25 +1,14 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.Base;
-using Brimeto.TELMELIX.Base.Configuration;
 using Brimeto.TELMELIX.Driver;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Data;
-using Brimeto.TELMELIX.Framework.IO;
-using Brimeto.TELMELIX.Framework.IO.FormatReader;
-using Brimeto.TELMELIX.Framework.Singularity;
-using Brimeto.TELMELIX.Framework.Task;
-using Brimeto.TELMELIX.Framework.Utils;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
-using Brimeto.TELMELIX.GPS;
-using Brimeto.TELMELIX.GPS.GNSS.Processing;
-using Brimeto.TELMELIX.GPS.Rover;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
-using Brimeto.TELMELIX.Utils;
 
 // Token: 0x020000E7 RID: 231
 internal class OmnistarInitTask : WorkflowPanelTask

@@ -7,6 +7,7 @@ using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.Notelib;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class OmnistarInitTask2 : WorkflowPanelTask
 {
@@ -58,7 +59,7 @@ class OmnistarInitTask2 : WorkflowPanelTask
 
     switch(selectedInitOption.Value)
     {
-      case OmnistarInitType.USE_LAST_KNOWN_POSITION:
+      case OmnistarInitType.UseKnownPoint:
         if (!GPSInterface.TheReceivers.GetProjectionEngine().IsCalibrated())
         {
           errorMsg = SCS900Strings.Err_OptionNeedsCalibratedSite;
@@ -71,8 +72,8 @@ class OmnistarInitTask2 : WorkflowPanelTask
         }
         break;
 
-      case OmnistarInitType.USE_POWERDOWM_POSITION:
-        if (selectedInitOption.Value != OmnistarInitType.USE_LAST_KNOWN_POSITION)
+      case OmnistarInitType.UseLastLocation:
+        if (selectedInitOption.Value != OmnistarInitType.UseKnownPoint)
         {
           if (WorkflowArgs.ConnectGPSArgs.LastSeedingLatitude.IsValid && WorkflowArgs.ConnectGPSArgs.LastSeedingLongitude.IsValid && WorkflowArgs.ConnectGPSArgs.LastSeedingHeight.IsValid)
           {
@@ -124,7 +125,7 @@ class OmnistarInitTask2 : WorkflowPanelTask
 
   public bool IsOmnistarInitRequested()
   {
-    if (WorkflowArgs.ConnectGPSArgs.LastOmnistarInitOption.IsValid && WorkflowArgs.ConnectGPSArgs.LastOmnistarInitOption.IntValue == (int)OmnistarInitType.USE_LAST_KNOWN_POSITION)
+    if (WorkflowArgs.ConnectGPSArgs.LastOmnistarInitOption.IsValid && WorkflowArgs.ConnectGPSArgs.LastOmnistarInitOption.IntValue == (int)OmnistarInitType.UseKnownPoint)
     {
       return true;
     }

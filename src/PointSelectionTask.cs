@@ -7,6 +7,7 @@ using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.Notelib;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class PointSelectionTask : WorkflowPanelTask
 {

@@ -1,20 +1,13 @@
 using System.Runtime.CompilerServices;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.Base;
-using Brimeto.TELMELIX.Base.Configuration;
 using Brimeto.TELMELIX.Driver;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
-using Brimeto.TELMELIX.GPS;
-using Brimeto.TELMELIX.GPS.GNSS.Data;
-using Brimeto.TELMELIX.GPS.GNSS.Data.Status;
-using Brimeto.TELMELIX.GPS.Rover;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
-using Brimeto.TELMELIX.Utils;
 
 // Token: 0x020000E5 RID: 229
 internal class RadioBaudRateTask2 : WorkflowPanelTask

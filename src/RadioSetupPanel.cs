@@ -21,7 +21,7 @@ class RadioSetupPanel : WorkflowPanelTask
         {
             int setupMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
-            if (setupMode == (int)GPSSetupMode.Base)
+            if (setupMode == (int)GpsSetupMode.Base)
             {
                 return GetDefaultSelectionTaskName(SCS900Strings.Lbl_BluetoothRadio,
                     ConnectGPSArgs.LastBaseBtRadioName);
@@ -88,13 +88,13 @@ class RadioSetupPanel : WorkflowPanelTask
         else
         {
             var setupMode = ConnectGPSArgs.LastSetupMode.IntValue;
-            if (setupMode == (int)GPSSetupMode.Base &&
+            if (setupMode == (int)GpsSetupMode.Base &&
                 ConnectGPSArgs.LastBaseBtRadioName.IsValid)
             {
                 m_btRadioPorts.AddItem(ConnectGPSArgs.LastBaseBtRadioName.Value);
                 m_btRadioPorts.SelectedItem = ConnectGPSArgs.LastBaseBtRadioName.Value;
             }
-            else if (setupMode == (int)GPSSetupMode.Rover &&
+            else if (setupMode == (int)GpsSetupMode.Rover &&
                     ConnectGPSArgs.LastBtRadioName.IsValid)
             {
                 m_btRadioPorts.AddItem(ConnectGPSArgs.LastBtRadioName.Value);
@@ -119,7 +119,7 @@ class RadioSetupPanel : WorkflowPanelTask
 
         if (m_btRadioPorts.SelectedItem == null)
         {
-            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base)
+            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
             {
                 if (ConnectGPSArgs.LastBaseBtRadioName.IsValid &&
                     ConnectGPSArgs.LastBaseBtRadioAddress.IsValid)
@@ -138,7 +138,7 @@ class RadioSetupPanel : WorkflowPanelTask
         }
 
         String selectedRadioName;
-        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
         {
             base.SetParamValue(ConnectGPSArgs.LastBaseBtRadioName, m_btRadioPorts.SelectedItem.ToSmartString());
             selectedRadioName = ConnectGPSArgs.LastBaseBtRadioName.StringValue;
@@ -173,7 +173,7 @@ class RadioSetupPanel : WorkflowPanelTask
                 StringBuilder deviceAddressString = new StringBuilder(25);
                 GpsAPIWrapper.rtkBTDeviceToString(ref deviceAddress2, deviceAddressString);
 
-                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base)
+                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
                 {
                     SetParamValue(ConnectGPSArgs.LastBaseBtRadioAddress, 
                         (NLSmartString)NLSmartString.FromFixedText(deviceAddressString.ToString()));
@@ -345,7 +345,7 @@ class RadioSetupPanel : WorkflowPanelTask
                 ulong deviceAddress = 0;
                 string deviceAddressString;
 
-                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base)
+                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
                 {
                     deviceAddressString = ConnectGPSArgs.LastBaseBtRadioAddress.StringValue;
                     areUhf900Selected = !ConnectGPSArgs.LastBaseBtRadioName.StringValue.Contains("928");
@@ -371,7 +371,7 @@ class RadioSetupPanel : WorkflowPanelTask
                 {
                     radio900IP = true;
                 }
-                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Rover)
+                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
                 {
                     SetBoolParamValue(ConnectGPSArgs.LastRadio900IP, radio900IP);
                 }
@@ -382,9 +382,9 @@ class RadioSetupPanel : WorkflowPanelTask
             }
             else
             {
-                if ((ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Rover &&
+                if ((ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover &&
                      ConnectGPSArgs.LastRadio900IP.BoolValue) ||
-                    (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base &&
+                    (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base &&
                      ConnectGPSArgs.LastBaseRadio900IP.BoolValue))
                 {
                     radio900IP = true;
@@ -394,7 +394,7 @@ class RadioSetupPanel : WorkflowPanelTask
             }
 
             if (radioId.IndexOf("019") >= 0 &&
-                ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base)
+                ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
             {
                 m_isConnected = false;
                 m_msg = SCS900Strings.Err_BaseRadioCannotTransmit;
@@ -406,7 +406,7 @@ class RadioSetupPanel : WorkflowPanelTask
                 areUhf900Selected = true;
             }
 
-            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base)
+            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
             {
                 if (areUhf900Selected)
                 {
@@ -438,7 +438,7 @@ class RadioSetupPanel : WorkflowPanelTask
                 uint radioNetwork = 0;
                 GPSInterface.TheReceivers.GetCurrentRadioNetwork(ref radioNetwork);
 
-                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Rover)
+                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
                 {
                     SetIntParamValue(ConnectGPSArgs.LastRadioNetwork, (int)radioNetwork);
                 }
@@ -449,7 +449,7 @@ class RadioSetupPanel : WorkflowPanelTask
             }
 
             int setupMode = ConnectGPSArgs.LastSetupMode.IntValue;
-            if (setupMode == (int)GPSSetupMode.Rover)
+            if (setupMode == (int)GpsSetupMode.Rover)
             {
                 GPSInterface.TheReceivers.SetRadioMode(true, 0);
             }
@@ -493,7 +493,7 @@ class RadioSetupPanel : WorkflowPanelTask
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
-        if (selectedScreenMode == (int)GPSSetupMode.Base &&
+        if (selectedScreenMode == (int)GpsSetupMode.Base &&
             ConnectGPSArgs.LastBaseRadio900IP.BoolValue)
         {
             return true;
@@ -506,7 +506,7 @@ class RadioSetupPanel : WorkflowPanelTask
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
-        if (selectedScreenMode == (int)GPSSetupMode.Base &&
+        if (selectedScreenMode == (int)GpsSetupMode.Base &&
             !ConnectGPSArgs.LastBaseRadio900IP.BoolValue)
         {
             return true;
@@ -519,7 +519,7 @@ class RadioSetupPanel : WorkflowPanelTask
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
-        if (selectedScreenMode == (int)GPSSetupMode.Rover &&
+        if (selectedScreenMode == (int)GpsSetupMode.Rover &&
             ConnectGPSArgs.LastRadio900IP.BoolValue)
         {
             return true;
@@ -532,7 +532,7 @@ class RadioSetupPanel : WorkflowPanelTask
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
-        if (selectedScreenMode == (int)GPSSetupMode.Rover &&
+        if (selectedScreenMode == (int)GpsSetupMode.Rover &&
             ConnectGPSArgs.LastRadioPacCrest.BoolValue)
         {
             return true;
@@ -545,7 +545,7 @@ class RadioSetupPanel : WorkflowPanelTask
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
-        if (selectedScreenMode == (int)GPSSetupMode.Rover &&
+        if (selectedScreenMode == (int)GpsSetupMode.Rover &&
             !ConnectGPSArgs.LastRadio900IP.BoolValue &&
             !ConnectGPSArgs.LastRadioPacCrest.BoolValue)
         {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 using Brimeto.TELMELIX.Resources;
 
 using Brimeto.Notelib;

@@ -1,5 +1,4 @@
 using Brimeto.TELMELIX.Framework.Workflow;
-using Brimeto.Guis;
 using System.Threading;
 using static Brimeto.TELMELIX.Driver.GPS.GPSInterface;
 using Brimeto.Notelib;

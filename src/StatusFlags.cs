@@ -2,5 +2,6 @@ internal enum StatusFlags
 {
 	Ready = 32768,
 	Warning = 512,
-	Error = 8
+	Error = 8,
+	tfres_GetReceiverConfig = 1
 }

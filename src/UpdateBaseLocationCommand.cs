@@ -7,6 +7,7 @@ using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Driver.Instrument;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Driver.GPS;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 internal class UpdateBaseLocationCommand : AsynchronousCommand
 {

@@ -1,13 +1,10 @@
 using System.Windows.Forms;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.Base;
-using Brimeto.TELMELIX.globalization;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Workflow;
-using Brimeto.TELMELIX.Instrument;
-using Brimeto.TELMELIX.GPS;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Resources;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 /// <summary>
 /// Workflow step that edits the correction-server settings; the entered values are written back to

@@ -7,7 +7,7 @@ using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS;
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 
 class WlanBaseSelectionTask : WorkflowPanelTask
 {

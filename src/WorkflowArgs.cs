@@ -2,7 +2,7 @@ using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Driver.GPS;
-using Brimeto.TELMELIX.Driver.GPS.GPSInterface;
+using static Brimeto.TELMELIX.Driver.GPS.GPSInterface;
 using Brimeto.TELMELIX.Framework;
 using Framework = Brimeto.TELMELIX.Framework;
 using GPSInterface = Brimeto.TELMELIX.Driver.GPS.GPSInterface;
@@ -289,7 +289,7 @@ class ClearRadioCheckCommand : AsynchronousCommand
     protected bool MatchesLastRadioSetup()
     {
         int lastSetupMode = Framework.WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue;
-        if (lastSetupMode == (int)GPSSetupMode.Base)
+        if (lastSetupMode == (int)GpsSetupMode.Base)
         {
             if ((Framework.WorkflowArgs.ConnectGPSArgs.LastBaseRadio900Mhz.BoolValue == true) ||
                 (Framework.WorkflowArgs.ConnectGPSArgs.LastBaseRadioPacCrest.BoolValue == true) ||
@@ -317,7 +317,7 @@ class ClearRadioCheckCommand : AsynchronousCommand
 
     protected override bool OnCancel()
     {
-        if (Framework.WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GPSSetupMode.Base)
+        if (Framework.WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
         {
             UpdateWaitMessageBox(SCS900Strings.Wait_Skipping);
             cancelEvent.Set();
@@ -378,7 +378,7 @@ class SetupBaseRadioCommand : AsynchronousCommand
     protected bool MatchesPreviousRadioSetup()
     {
         int lastSetupMode = Framework.WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue;
-        if (lastSetupMode == (int)GPSSetupMode.Base)
+        if (lastSetupMode == (int)GpsSetupMode.Base)
         {
             if ((Framework.WorkflowArgs.ConnectGPSArgs.LastBaseRadio900Mhz.BoolValue == true) ||
                 (Framework.WorkflowArgs.ConnectGPSArgs.LastBaseRadioPacCrest.BoolValue == true) ||

@@ -1,13 +1,10 @@
 using System;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.UI;
-using Brimeto.TELMELIX.Framework.ConnectionManagement;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.UI.UIWidgets;
-using Brimeto.TELMELIX.Framework.Values;
 using System.Windows.Forms;
 
 #pragma warning disable 1591

@@ -209,7 +209,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 CAntennaList pAntennaList = ms_AntennaList[i];
                 if (pAntennaList.m_strName == antennaName)
                 {
-                    antenna.iIniTypeIndex = pAntennaList.m_iIniTypeIndex;
+                    antenna.iType = pAntennaList.m_iIniTypeIndex;
                     GetAntennaParameters(ref antenna);
                     return true;
                 }

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.Framework.UI;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
-using Brimeto.TELMELIX.Base;
 using Brimeto.TELMELIX.Framework;
 using GPSInterface = Brimeto.TELMELIX.Driver.GPS.GPSInterface;
 
@@ -93,7 +91,9 @@ class ApnSelectionPanelTask : WorkflowPanelTask
         // Re-open XML database each time in used.
         countryList.Clear();
         string configFileName = NLHelpers.GetExecutableFolder() + StringDecryptor.Decrypt("", 57394);
-        GPSInterface.TheReceivers.LoadServiceProvidersXmlFile(configFileName, ref countryList);
+        // The file name is a hidden string: without it the path is the program folder, and there is no list.
+        if (System.IO.File.Exists(configFileName))
+            GPSInterface.TheReceivers.LoadServiceProvidersXmlFile(configFileName, ref countryList);
 
         // If list contains entires, display following widgets.
         if (countryList.Count > 0)
@@ -134,6 +134,8 @@ class ApnSelectionPanelTask : WorkflowPanelTask
     protected override bool OnValidateData(out NLSmartString errorMsg)
     {
         errorMsg = null;
+        if (countryList.Count == 0)
+            return true;
 
         // read current selections
         selectedCountryIndex = cbCountry.SelectedIndex;

@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Text;
 
 using Brimeto.TELMELIX.Framework.Utilities;
-using Brimeto.TELMELIX.Framework.Controls;
-using Brimeto.TELMELIX.Framework.Information;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Driver.Instrument;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.Driver.Instrument.Style;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {
@@ -353,7 +350,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             switch (error)
             {
-                case GpsAPIWrapper.rtkConnectionError.rtkConnErrBadPassword:
+                case GpsAPIWrapper.rtkConnectionError.rtkConnErrBadUserNameOrPassword:
                     return SCS900Strings.Err_VrsBadPassword;
 
                 case GpsAPIWrapper.rtkConnectionError.rtkConnErrReceiverDoesNotSupportVRS:
@@ -371,7 +368,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public bool ConnectVRS(ref GpsAPIWrapper.RTK_NTRIPSETTINGS settings, ref GpsAPIWrapper.rtkConnectionError error) 
         {
             IntPtr rtk = ReceiverManager.GetActiveReceiver();
-            error = GpsAPIWrapper.rtkConnectionError.rtkConnErrNoError;
+            error = GpsAPIWrapper.rtkConnectionError.rtkNoConnErr;
 
             if (rtk != IntPtr.Zero || ReceiverManager.IsUsingLogFile)
             {
@@ -392,7 +389,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                             GpsAPIWrapper.rtkUnUseObject(ntrip);
             			    return false;
                         }
-        			    if (streamInfo.eStreamType ==  GpsAPIWrapper.rtkStreamTypes.rtkStreamTypeUnknown)
+        			    if (streamInfo.eStreamType ==  GpsAPIWrapper.rtkStreamTypes.rtkUnknownStreamType)
                         {
             				error = GpsAPIWrapper.rtkConnectionError.rtkConnErrUnknownVrsStream;
                             GpsAPIWrapper.rtkUnUseObject(ntrip);
@@ -401,7 +398,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     }
                 }
 
-                if (error == GpsAPIWrapper.rtkConnectionError.rtkConnErrNoError && !GpsAPIWrapper.rtkOpenConnection(connection))
+                if (error == GpsAPIWrapper.rtkConnectionError.rtkNoConnErr && !GpsAPIWrapper.rtkOpenConnection(connection))
                 {
         		    error = GpsAPIWrapper.rtkGetLastConnectionError(connection);
                     GpsAPIWrapper.rtkUnUseObject(ntrip);
@@ -479,7 +476,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 					GpsAPIWrapper.rtkGetNtripStreamName(ntrip, i, sb);
                     GpsAPIWrapper.rtkGetNtripStreamInfo(ntrip, sb.ToString(), ref streamInfo);
 
-                    if (streamInfo.eStreamType != GpsAPIWrapper.rtkStreamTypes.rtkStreamTypeUnknown)
+                    if (streamInfo.eStreamType != GpsAPIWrapper.rtkStreamTypes.rtkUnknownStreamType)
                     {
                         steamInfoList.Add(streamInfo);
                     }

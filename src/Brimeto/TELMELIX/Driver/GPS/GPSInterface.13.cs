@@ -1,14 +1,9 @@
 using System;
 using Brimeto.TELMELIX.Framework.Data;
-using Brimeto.TELMELIX.Framework.LongOperation;
-using Brimeto.TELMELIX.Framework.Messaging;
 using Brimeto.TELMELIX.Framework.Position;
-using Brimeto.TELMELIX.Framework.Status;
-using Brimeto.TELMELIX.Framework.UI;
 using Brimeto.TELMELIX.Framework.Utilities;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
-using Brimeto.TELMELIX.Resources.Strings;
 using Brimeto.TELMELIX.Framework;
 
 namespace Brimeto.TELMELIX.Driver.GPS
@@ -203,7 +198,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     strModel = "Internal";
                 }
 
-                if (RadioInfo.eRadioSpeed == GpsAPIWrapper.rtkRadioSpeed.rtkInternet)
+                if (RadioInfo.eRadioSpeed == GpsAPIWrapper.rtkRadioSpeed.rtk450MHz)
                 {
                     UInt32 dwSerialNumber = 0;
                     UInt32 dwSpeed = 0;

@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Driver.Instrument;
-using Brimeto.TELMELIX.Framework.SharedServices;
-using Brimeto.TELMELIX.Framework.Debug;
-using Brimeto.TELMELIX.Framework.LinearReferencing;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Utilities;
-using Brimeto.TELMELIX.Framework.Messaging;
-using Brimeto.TELMELIX.Framework.PadApp;
-using Brimeto.TELMELIX.Resources.Strings;
 
 
 

@@ -15,19 +15,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
     public partial class GPSInterface : IComponentObject, IPositionInterface
     {
-        #region Nested Types
-        /// <summary>
-        /// State of inertial tilt compensation. INSinvalid is reported only when there is no active
-        /// receiver.
-        /// </summary>
-        public enum INSstate
-        {
-            INSenabled,
-            INSdisabled,
-            INSinvalid
-        }
-
-        #endregion
         #region Methodes
         /// <summary>
         /// Will save the last connected device to the saved list for the Base or Rover devices
@@ -361,6 +348,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// Resets the receiver.
         /// </summary>
         /// <returns>indication of success</returns>
+        /// <summary>
+        /// True while the communication with a receiver (or the emulator) is open.
+        /// </summary>
+        public bool GPSCommsOpen
+        {
+            get { return IsReceiverConnected(); }
+        }
+
         public bool ResetReceiver()
         {
             IntPtr activeReceiver = GPSInterface.ReceiverManager.GetActiveReceiver();

@@ -3,16 +3,9 @@ using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
-using Brimeto.TELMELIX.Framework.GPS; 
-using Brimeto.TELMELIX.Driver.DigitalLevel;
-using Brimeto.TELMELIX.Framework.Measurement;
 using Brimeto.TELMELIX.Framework.Position;
-using Brimeto.TELMELIX.Framework.SensorData;
-using Brimeto.TELMELIX.Framework.Surveying;
 using Brimeto.TELMELIX.Framework.Utilities;
-using Brimeto.TELMELIX.Framework.UI;
 using Brimeto.TELMELIX.Framework.Workflow;
-using Brimeto.TELMELIX.Framework.ObjectFactory;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using System.Windows.Forms;
 
@@ -21,7 +14,6 @@ using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Framework.Converter;
 using Brimeto.TELMELIX.Framework.Settings;
 using Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt;
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIResultConverter;
 using Brimeto.TELMELIX.Driver.Instrument;
 
 namespace Brimeto.TELMELIX.Driver.GPS
@@ -92,6 +84,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
         }
 
+        /// <summary>
+        /// State of inertial tilt compensation. INSinvalid is reported only when there is no active
+        /// receiver.
+        /// </summary>
         public enum INSstate
         {
             INSinvalid = -1,
@@ -295,5 +291,18 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public delegate void NewPositionDataDelegate(object sender, PositionUpdateEventArg e);
         public delegate void NewSatInfoDelegate(object sender, SatInfoUpdateEventArg e);
         public delegate void NewRadioDetectionDataDelegate(object sender, RadioDetectionEventArg e);
+    }
+
+    /// <summary>
+    /// A reading received from the connected utility locator.
+    /// </summary>
+    public class RadioDetectionEventArg : EventArgs
+    {
+        public RadioDetectionEventArg(string radioData)
+        {
+            RadioData = radioData;
+        }
+
+        public string RadioData { get; private set; }
     }
 }

@@ -4,21 +4,11 @@ using System.Windows.Forms;
 using Brimeto.Notelib;
 
 using Brimeto.TELMELIX.Framework;
-using Brimeto.TELMELIX.Framework.Configuration;
-using Brimeto.TELMELIX.Framework.GNSS;
-using Brimeto.TELMELIX.Framework.InstrumentBase;
-using Brimeto.TELMELIX.Framework.Logging;
-using Brimeto.TELMELIX.Framework.Maps;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Utilities;
-using Brimeto.TELMELIX.Framework.Utilities.Tracing;
-using Brimeto.TELMELIX.Driver.GPS.Workflows.Survey;
-using Brimeto.TELMELIX.Base;
 using Brimeto.TELMELIX.Driver.Instrument;
 
 using Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt;
-using Brimeto.TELMELIX.Driver.GPS.Frugal;
-using Brimeto.TELMELIX.Driver.GPS.Workflows.Logging;
 using Brimeto.TELMELIX.Resources;
 
 namespace Brimeto.TELMELIX.Driver.GPS
@@ -254,7 +244,24 @@ namespace Brimeto.TELMELIX.Driver.GPS
     public void ScanForBtDevices(NLManualResetEvent cancelEvent)
     {
       rtkEnableBTOnController(true);
+      btScanCancelEvent = cancelEvent;
       connectionManager.ScanForBtDevices(cancelEvent);
+      btScanCancelEvent = null;
+    }
+
+    private NLManualResetEvent btScanCancelEvent;
+
+    /// <summary>
+    /// Signals the running Bluetooth scan to stop.
+    /// </summary>
+    /// <returns>true if a scan was running and has been asked to stop</returns>
+    public bool CancelCommand()
+    {
+      NLManualResetEvent cancelEvent = btScanCancelEvent;
+      if (cancelEvent == null)
+        return false;
+      cancelEvent.Set();
+      return true;
     }
 
     public void ScanForUtilityLocator(NLManualResetEvent cancelEvent)

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using Brimeto.Notelib;
-using Brimeto.TELMELIX.Base;
 using Brimeto.TELMELIX.Driver.Instrument;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Utilities;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
-using Brimeto.TELMELIX.Resources.Strings;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {

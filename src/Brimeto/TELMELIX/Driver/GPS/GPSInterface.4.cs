@@ -6,7 +6,6 @@ using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Framework.Workflow;
 using System.Resources;
 using Brimeto.TELMELIX.Framework.Utilities;
-using Brimeto.TELMELIX.Framework.Localization;
 
 
 namespace Brimeto.TELMELIX.Driver.GPS
@@ -296,9 +295,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 if (IsFakeRocky)
                     return (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoR8;
                 if (IsFakeTennisball)
-                    return (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoR9;
+                    return (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS585;
 
-                return (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoAutoDetect;
+                return (int)GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS851;
             }
 
            return GpsAPIWrapper.rtkGetReceiverModel(pReceiver);

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Utilities;
-using Brimeto.Survey;
-using Brimeto.TELMELIX.Framework.Instrument;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Resources;
-using Brimeto.TELMELIX.Resources.Strings;
 
 
 namespace Brimeto.TELMELIX.Driver.GPS
@@ -69,7 +66,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         private bool TryGetFirmwareVersion(IntPtr pointer, GpsAPIWrapper.BrimetoModel model, out System.Version version)
         {
-            if (model == GpsAPIWrapper.BrimetoModel.rtkNone)
+            if (model == GpsAPIWrapper.BrimetoModel.rtkBrimetoUnknownModel)
             {
                 version = null;
                 return false;

@@ -3,14 +3,11 @@
 
 using System;
 using System.Collections.Generic;
-using Brimeto.TELMELIX.Framework.Main.Security;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Utilities;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
-using Brimeto.TELMELIX.Resources.Strings;
-using static GpsAPIWrapper;
-using static Brimeto.TELMELIX.Framework.Utilities.ReceiverUtils;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 
 #endregion
 
@@ -28,10 +25,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             BrimetoModel brimetoModel =
                 (BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(GPSInterface.ReceiverManager.GetActiveReceiver());
-            if (GPSInterface.IsReceiverApolloVariant(brimetoModel) 
-                || GPSInterface.IsReceiver5800Variant(brimetoModel) 
-                || GPSInterface.IsReceiverRockyVariant(brimetoModel) 
-                || GPSInterface.IsReceiverTennisballVariant(brimetoModel))
+            if (IsReceiverApolloVariant(brimetoModel) 
+                || IsReceiver5800Variant(brimetoModel) 
+                || IsReceiverRockyVariant(brimetoModel) 
+                || IsReceiverTennisballVariant(brimetoModel))
             {
                 return false;
             }
@@ -55,7 +52,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
             BrimetoModel brimetoModel =
                 (BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(GPSInterface.ReceiverManager.GetActiveReceiver());
-            return GPSInterface.IsReceiverRockyVariant(brimetoModel);
+            return IsReceiverRockyVariant(brimetoModel);
         }
 
         public bool IsCurrentReceiverChinstrap()
@@ -87,7 +84,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
             BrimetoModel brimetoModel =
                 (BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(GPSInterface.ReceiverManager.GetActiveReceiver());
-            return GPSInterface.IsReceiverTennisballVariant(brimetoModel);
+            return IsReceiverTennisballVariant(brimetoModel);
         }
 
         public bool IsHighPrecisionRtkReceiver()
@@ -201,12 +198,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 antennaInfo.iType = 527;
                 antennaInfo.strName = GPS.rtkGPSR8sAntennaName;
             }
-            else if (GPSInterface.IsReceiver5800Variant(brimetoModel))
+            else if (IsReceiver5800Variant(brimetoModel))
             {
                 antennaInfo.iType = 97;
                 antennaInfo.strName = GPS.rtkGPS5800AntennaName;
             }
-            else if (GPSInterface.IsReceiverApolloVariant(brimetoModel))
+            else if (IsReceiverApolloVariant(brimetoModel))
             {
                 antennaInfo.iType = 186;
                 antennaInfo.strName = GPS.rtkGPSR8GNSSAntennaName;

@@ -9,6 +9,7 @@ using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Utilities;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {

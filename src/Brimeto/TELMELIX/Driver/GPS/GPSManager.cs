@@ -6,12 +6,14 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt;
+using Brimeto.TELMELIX.Framework.Application;
 using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Utilities;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
+using rtkSvType = Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper.SV_SYSTEM;
 
 namespace Brimeto.TELMELIX.Driver.GPS;
 
@@ -122,6 +124,12 @@ public class GPSManager
 	private int m_elevationMask;
 
 	private GnssSensorTiltState m_tiltState;
+
+	public GPSManager(IApplication application)
+	{
+		m_logger = application.GetApplicationLogger("");
+		TiltState = new GnssSensorTiltState();
+	}
 
 	public bool NonGpsSVsEnabled()
 	{
@@ -489,7 +497,7 @@ public class GPSManager
 		m_theShapeObjectDB.GetProjectionEngine().GeodeticToPlaneCoordinate(rTK_POSITIONOUTPUTDATA_V.dLat, rTK_POSITIONOUTPUTDATA_V.dLng, rTK_POSITIONOUTPUTDATA_V.dHt, out num3, out num2, out num);
 		num6 = rTK_POSITIONOUTPUTDATA_V.dHRms;
 		num8 = rTK_POSITIONOUTPUTDATA_V.dVRms;
-		val = rTK_POSITIONOUTPUTDATA_V.eSolutionType;
+		val = (rtkSolutionType)rTK_POSITIONOUTPUTDATA_V.eSolutionType;
 		if (GPSInterface.TheReceivers.Application.IsOptionInstalled("OMNISTAR_USED_OPTION_NAME") || val == (rtkSolutionType)20)
 		{
 			if (GetShapeObjectDB().GetProjectionEngine() != null && GetShapeObjectDB().GetProjectionEngine().RtxDatumShiftIsValid)
@@ -676,7 +684,7 @@ public class GPSManager
 				rTK_STATUSOUTPUTDATA_V.dHRms = -9.99E+27;
 				rTK_STATUSOUTPUTDATA_V.dVRms = -9.99E+27;
 			}
-			rtkSolutionType eSolutionType = rTK_STATUSOUTPUTDATA_V.eSolutionType;
+			rtkSolutionType eSolutionType = (rtkSolutionType)rTK_STATUSOUTPUTDATA_V.eSolutionType;
 			val.SetSolutionType(eSolutionType);
 			val.SetPrecisions(rTK_STATUSOUTPUTDATA_V.dHRms, rTK_STATUSOUTPUTDATA_V.dVRms);
 			val.SetSigmaValues(rTK_STATUSOUTPUTDATA_V.fSigmaN, rTK_STATUSOUTPUTDATA_V.fSigmaE, rTK_STATUSOUTPUTDATA_V.fSigmaU);
@@ -1273,4 +1281,9 @@ public class GPSManager
 	{
 		ProcessTimerTick(sender, e);
 	}
+}
+
+/// <summary>The GPS service in use; no service is named yet.</summary>
+public enum GPS_SERVICE
+{
 }

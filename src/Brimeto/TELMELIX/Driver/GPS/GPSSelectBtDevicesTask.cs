@@ -6,6 +6,7 @@ using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.Notelib;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {
@@ -337,7 +338,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 {
                     // Too few satellites at the base gets its own message; every other error falls
                     // through to the generic connect failure.
-                    if (RcvrError == GpsAPIWrapper.rtkReceiverError.reError_BaseRcvrNotEnoughSats)
+                    if (RcvrError == GpsAPIWrapper.rtkReceiverError.rtkErrorNotEnoughSV)
                     {
                         base.ShowErrorMessage(SCS900Strings.Err_Base_NotEnoughSats);
                         return false;

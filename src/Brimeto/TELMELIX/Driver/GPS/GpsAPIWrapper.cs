@@ -422,6 +422,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			rtkBrimetoNetR9Geo,
 
 			rtkBrimetoNetR9TiM,
+
+			rtkBrimetoSPS361,
+
+			rtkBrimetoZXG15d,
 		}
 
 		public enum rtkStreamTypes
@@ -446,6 +450,17 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			rtkCMRx,
 
 			rtkCMRx4201,
+		}
+
+		/// <summary>
+		/// Source-table entry kinds found in the stream type of RTK_STREAMINFO.
+		/// </summary>
+		public static class RTK_STREAMTYPE
+		{
+			/// <summary>
+			/// A network information entry: it names no correction format.
+			/// </summary>
+			public const rtkStreamTypes RTK_NETWORK_INFO = rtkStreamTypes.rtkUnknownStreamType;
 		}
 
 		public enum rtkWAASMode

@@ -88,7 +88,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             protected override bool OnExecute()
             {
-			    GPSInterface.ReceiverManager.KillConnection(false);		
+			    GPSInterface.TheReceivers.DisconnectGps();		
                 return true;
             }
 

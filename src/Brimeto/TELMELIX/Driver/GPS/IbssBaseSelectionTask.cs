@@ -1,9 +1,10 @@
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 namespace Brimeto.TELMELIX.Driver.GPS
 {
     using System;
     using System.Collections.Generic;
     using Brimeto.Notelib;
-    using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+    using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
     using Brimeto.TELMELIX.Framework;
     using Brimeto.TELMELIX.Framework.Converter;
     using Brimeto.TELMELIX.Framework.Position;

@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.UI;
-using GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Driver.Instrument;
-using Brimeto.TELMELIX.Base;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {

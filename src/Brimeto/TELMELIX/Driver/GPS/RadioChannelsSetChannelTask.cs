@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Framework;
-using GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Driver.Instrument;
-using Brimeto.TELMELIX.Base;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 
 namespace Brimeto.TELMELIX.Driver.GPS

@@ -10,10 +10,8 @@ using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 using Brimeto.TELMELIX.Framework.Settings;
 using Brimeto.TELMELIX.Framework.Data;
-using Brimeto.TELMELIX.Framework.Equip;
 using System.Linq;
 using Brimeto.TELMELIX.Driver.Instrument;
-using Brimeto.TELMELIX.Base;
 
 namespace Brimeto.TELMELIX.Driver.GPS {
 	/// @addtogroup GPS_Driver_Workflow_Tasks

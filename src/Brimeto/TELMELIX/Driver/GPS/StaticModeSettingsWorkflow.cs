@@ -1,6 +1,7 @@
 using Brimeto.TELMELIX.Resources;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework.Workflow;
+using WFA = Brimeto.TELMELIX.Framework.Workflow.WorkflowActionParameters;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {

@@ -6,6 +6,7 @@ using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Driver.Instrument;
 using Brimeto.TELMELIX.Driver.GPS;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {

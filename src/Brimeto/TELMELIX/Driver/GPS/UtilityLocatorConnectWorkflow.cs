@@ -6,6 +6,7 @@ using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
+using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {

@@ -2,7 +2,7 @@ using System;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Resources;
 
-using Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
+using static Brimeto.TELMELIX.Driver.GPS.GpsAPIWrapper;
 using Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt;
 
 namespace Brimeto.TELMELIX.Driver.GPS
@@ -107,6 +107,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 	public enum OmnistarInitType
 	{
 		/// <summary>
+		/// No initialisation option chosen.
+		/// </summary>
+		NOT_SET = -1,
+		/// <summary>
 		/// Use last logged location.
 		/// </summary>
 		UseLastLocation = 0,
@@ -163,7 +167,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		/// <summary>
 		/// Normal fence.
 		/// </summary>
-		RTXFence_Normal
+		RTXFence_Normal,
+		/// <summary>
+		/// Wet fence.
+		/// </summary>
+		RTXFence_Wet
 	}
 
 	/// <summary>

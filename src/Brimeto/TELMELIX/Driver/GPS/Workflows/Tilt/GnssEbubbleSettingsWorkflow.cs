@@ -2,7 +2,6 @@ using System;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.Resources;
-using Brimeto.TELMELIX.Framework.Tasks;
 using Brimeto.TELMELIX.UI;
 namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 {

@@ -1,10 +1,6 @@
-using Brimeto.TELMELIX.Framework.Instrument;
 using Brimeto.Notelib;
-using Brimeto.Guis;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.UI;
-using Brimeto.TELMELIX.Framework.Services;
-using Brimeto.TELMELIX.Framework.Navigation;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.TELMELIX.Resources;

@@ -28,7 +28,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
             this.ShowOkButton(true);
 
             //Choose task
-            TiltCompensationTask enableTiltTask = new TiltCompensationTask(args);
+            TiltCompensationPanelTask enableTiltTask = new TiltCompensationPanelTask(args);
 
             this.AddInitialTask(enableTiltTask);
 

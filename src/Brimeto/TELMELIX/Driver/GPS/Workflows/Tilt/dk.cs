@@ -11,7 +11,10 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
     	DataValid = 1,
     	NotCalibrated = 2,
     	TimeNotKnown = 4,
-    	FilterNotConverged = 8
+    	FilterNotConverged = 8,
+    	/// <summary>Time base field (mask); TimeGPS is its GPS-time value.</summary>
+    	Timebase = 0x30,
+    	TimeGPS = 0
     }
 }
 
@@ -20,5 +23,6 @@ internal enum RadioModeFlags
 	Primary = 1,
 	Secondary = 2,
 	Tertiary = 4,
-	Quaternary = 8
+	Quaternary = 8,
+	tfVersionParameterClass3 = 16
 }

@@ -1,0 +1,121 @@
+// The host example: does the host application's part of starting the driver and running its
+// workflows, and no more. The tests start the driver through the same class.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Brimeto.Notelib;
+using Brimeto.TELMELIX.Driver.GPS;
+using Brimeto.TELMELIX.Driver.Instrument;
+using Brimeto.TELMELIX.Framework.Application;
+using Brimeto.TELMELIX.Framework.Data;
+using Brimeto.TELMELIX.Framework.Position;
+using Brimeto.TELMELIX.Framework.Workflow;
+using Brimeto.TELMELIX.UI;
+
+namespace HostApp
+{
+    /// <summary>Starts the driver as the host application does and keeps what its events report.</summary>
+    public static class HostStartup
+    {
+        /// <summary>The UTM zone of the site (the simulated receivers stand near 44°33'N 123.27°W).</summary>
+        public const int SiteUtmZone = 10;
+
+        private static readonly object s_lock = new object();
+
+        public static DesktopApplication Application { get; private set; }
+        public static ShapeObjectDB ShapeDB { get; private set; }
+
+        public static PositionUpdateEventArg LastPosition { get; private set; }
+        public static StatusUpdateEventArg LastStatus { get; private set; }
+        public static SatInfoUpdateEventArg LastSatInfo { get; private set; }
+
+        /// <summary>Raised (on the driver's thread) for each position, status and satellite event.</summary>
+        public static event EventHandler DriverDataChanged;
+
+        /// <summary>
+        /// Creates the application stand-in, initialises the driver, gives it the site's shape database
+        /// (with the control points of the file the user names, if any), subscribes to its events and
+        /// registers the driver's workflows. Runs once; later calls only load more control points.
+        /// </summary>
+        public static void Initialize(string controlPointsFile = null)
+        {
+            lock (s_lock)
+            {
+                if (Application == null)
+                {
+                    Application = new DesktopApplication { UIFactory = new GCUIFactory() };
+                    InstrumentsInterface.TheInstruments.Application = Application;
+                    ShapeDB = new ShapeObjectDB(new ProjectionEngine(SiteUtmZone, true));
+
+                    GPSInterface receivers = GPSInterface.TheReceivers;
+                    receivers.Initialize(Application);
+                    GPSInterface.SetShapeObjectDB(ShapeDB, false);
+                    receivers.NewPositionData += (s, e) => { LastPosition = e; DriverDataChanged?.Invoke(null, EventArgs.Empty); };
+                    receivers.NewStatusData += (s, e) => { LastStatus = e; DriverDataChanged?.Invoke(null, EventArgs.Empty); };
+                    receivers.NewSatInfo += (s, e) => { LastSatInfo = e; DriverDataChanged?.Invoke(null, EventArgs.Empty); };
+
+                    RegisterWorkflows();
+                }
+                if (controlPointsFile != null)
+                    ShapeDB.LoadControlPoints(controlPointsFile);
+            }
+        }
+
+        /// <summary>The workflows the driver launches by id.</summary>
+        private static void RegisterWorkflows()
+        {
+            WorkflowManager manager = WorkflowManager.Instance;
+            manager.Register(WORKFLOW_TYPE.GpsRadioChannels, args => new GpsRadioSetChannelWorkflow(args));
+            manager.Register(WORKFLOW_TYPE.ApnDataBaseSelection, args => new ApnDatabaseWorkflow(args));
+            manager.Register(WORKFLOW_TYPE.CALIBRATE_TILT_SENSORS,
+                args => new Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt.GnssEbubbleCalibrationWorkflow(args));
+        }
+
+        /// <summary>The driver's workflow classes, by class name.</summary>
+        public static IReadOnlyList<Type> WorkflowTypes { get; } = typeof(GPSInterface).Assembly.GetTypes()
+            .Where(t => typeof(PanelBasedWorkflow).IsAssignableFrom(t) && !t.IsAbstract && t.IsPublic &&
+                        t.GetConstructor(new[] { typeof(IWorkflowArgs) }) != null)
+            .OrderBy(t => t.Name).ToList();
+
+        /// <summary>Creates one of the driver's workflows by its class name.</summary>
+        public static PanelBasedWorkflow CreateWorkflow(string className, IWorkflowArgs args = null)
+        {
+            Type type = WorkflowTypes.FirstOrDefault(t => t.Name == className)
+                ?? throw new ArgumentException("The driver has no workflow " + className);
+            return (PanelBasedWorkflow)Activator.CreateInstance(type, args ?? new BasicWorkflowArgs());
+        }
+
+        /// <summary>Prints what the user sees of a session: each panel, message, wait message and workflow end.</summary>
+        public static void PrintSession(WorkflowSession session)
+        {
+            session.WorkflowStarted += (s, e) => Console.WriteLine("WORKFLOW START {0}", Title(e.Workflow));
+            session.WorkflowEnded += (s, e) => Console.WriteLine("WORKFLOW END {0}: {1}", Title(e.Workflow), e.Result);
+            session.PanelShown += (s, e) =>
+            {
+                Console.WriteLine("PANEL {0} / {1}", Title(e.Workflow), e.Task.TaskName);
+                foreach (GCControl control in e.Panel.Controls)
+                    Console.WriteLine("  " + control);
+            };
+            session.MessageShown += (s, e) => Console.WriteLine("MESSAGE {0}: {1}", e.Message.Type, e.Message);
+            session.WaitMessageChanged += (s, e) => Console.WriteLine("WAIT {0}", e.Wait);
+            session.ErrorOccurred += (s, e) => Console.WriteLine("ERROR {0}", e.GetException().Message);
+        }
+
+        public static string Title(IWorkflow workflow) =>
+            workflow is PanelBasedWorkflow flow ? flow.WorkflowName + " (" + flow.GetType().Name + ")" : workflow.ToString();
+
+        /// <summary>The latest position and status, as one line.</summary>
+        public static string DescribeDriverData()
+        {
+            string position = "no position";
+            if (LastPosition?.NewLoc != null && LastPosition.NewLoc.IsValid())
+                position = "N " + LastPosition.NewLoc.x.ToString("F3") + "  E " + LastPosition.NewLoc.y.ToString("F3") +
+                           "  Z " + LastPosition.NewLoc.z.ToString("F3");
+            gpsRtkStatusData status = LastStatus?.Data;
+            string state = status == null || !status.m_bValidData ? "no status" :
+                status.SolutionType + ", " + status.m_iNumSatLock + " SVs, H " + status.m_dHRms.ToString("F3") +
+                " V " + status.m_dVRms.ToString("F3");
+            return position + "  |  " + state + (GPSInterface.TheReceivers.IsReceiverConnected() ? "  |  connected" : "");
+        }
+    }
+}

@@ -1,0 +1,127 @@
+// The host example's entry point.
+//   mono HostApp.exe [--points file.csv]                          the window with the driver's workflows
+//   mono HostApp.exe [--points file.csv] <WorkflowClass> [actions] that workflow at once; with an actions file
+//                                                                 its lines are applied as a user would and
+//                                                                 the program exits when the workflow ends.
+// Actions, one a line ('#' starts a comment):
+//   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
+//   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
+//   next | back | accept | cancel | wait <ms>
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Brimeto.TELMELIX.Framework.Workflow;
+using Brimeto.TELMELIX.UI;
+
+namespace HostApp
+{
+    public static class Program
+    {
+        private const int IdleTimeoutMilliseconds = 120000;
+
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            string points = null;
+            if (args.Length >= 2 && args[0] == "--points")
+            {
+                points = args[1];
+                args = args.Skip(2).ToArray();
+            }
+            HostStartup.Initialize(points);
+            Application.EnableVisualStyles();
+            var form = new MainForm();
+            int exitCode = 0;
+            if (args.Length > 0)
+            {
+                string workflow = args[0];
+                string actionsFile = args.Length > 1 ? args[1] : null;
+                form.ShowDialogs = actionsFile == null;
+                form.Shown += (s, e) =>
+                {
+                    form.StartWorkflow(workflow);
+                    if (actionsFile != null)
+                        new Thread(() => exitCode = RunActions(form, File.ReadAllLines(actionsFile))) { IsBackground = true }.Start();
+                };
+            }
+            Application.Run(form);
+            return exitCode;
+        }
+
+        /// <summary>Applies the actions to the form's session; closes the form when the workflow ends.</summary>
+        private static int RunActions(MainForm form, string[] lines)
+        {
+            WorkflowSession session = form.Session;
+            int exitCode = 0;
+            try
+            {
+                foreach (string raw in lines)
+                {
+                    string line = raw.Split('#')[0].Trim();
+                    if (line.Length == 0)
+                        continue;
+                    if (session.HasEnded)
+                        break;
+                    WaitIdle(session);
+                    Console.WriteLine("ACTION " + line);
+                    Apply(session, line);
+                }
+                WaitIdle(session);
+                while (!session.HasEnded)
+                    Thread.Sleep(100);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("ACTIONS FAILED: " + e.Message);
+                foreach (Exception inner in (e as AggregateException)?.InnerExceptions ?? Enumerable.Empty<Exception>())
+                    Console.WriteLine("  " + inner.Message);
+                exitCode = 1;
+            }
+            form.BeginInvoke((Action)form.Close);
+            return exitCode;
+        }
+
+        private static void WaitIdle(WorkflowSession session)
+        {
+            if (!session.WaitIdle(IdleTimeoutMilliseconds))
+                throw new TimeoutException("the workflow did not wait for the user within " + IdleTimeoutMilliseconds + " ms");
+        }
+
+        private static void Apply(WorkflowSession session, string line)
+        {
+            string verb = line.Split(' ')[0].ToLowerInvariant();
+            string rest = line.Substring(verb.Length).Trim();
+            switch (verb)
+            {
+                case "next": session.Next(); break;
+                case "back": session.Back(); break;
+                case "accept": session.Accept(); break;
+                case "cancel": session.Cancel(); break;
+                case "wait": Thread.Sleep(int.Parse(rest)); break;
+                case "press":
+                    if (session.Message != null)
+                        session.AnswerMessage(session.Message.Choices.Count == 0 ? null : rest);
+                    else
+                        session.Press(rest);
+                    break;
+                case "set":
+                    int equals = rest.IndexOf('=');
+                    if (equals < 0)
+                        throw new FormatException("set needs '<label> = <value>': " + line);
+                    string label = rest.Substring(0, equals).Trim();
+                    string value = rest.Substring(equals + 1).Trim();
+                    bool isCheckBox = session.CurrentPanel?.AllControls().OfType<GCCheckBoxGroupControl>()
+                        .Any(c => c.CheckBoxTexts.Contains(label, StringComparer.OrdinalIgnoreCase)) == true;
+                    if (isCheckBox)
+                        session.SetChecked(label, bool.Parse(value));
+                    else
+                        session.SetValue(label, value);
+                    break;
+                default:
+                    throw new FormatException("unknown action: " + line);
+            }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Brimeto.TELMELIX.Driver.GPS;
+using Brimeto.TELMELIX.Framework.Workflow;
+using HostApp;
+using Xunit;
+
+// The driver and the host's Params are process-wide singletons: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DriverTests
+{
+    /// <summary>
+    /// Starts the driver as the host example does, with the host's Params at their initial state, and
+    /// leaves no receiver, emulator or workflow session behind.
+    /// </summary>
+    public abstract class DriverTest : IDisposable
+    {
+        protected const int Timeout = 30000;
+
+        protected WorkflowSession Session { get; private set; }
+
+        protected GPSInterface Gps => GPSInterface.TheReceivers;
+
+        protected DriverTest()
+        {
+            HostStartup.Initialize();
+            Param.ResetAll();
+        }
+
+        public virtual void Dispose()
+        {
+            Session?.Dispose();
+            if (Gps.IsFakeGPS)
+                Gps.DisconnectGps();
+            else if (Gps.IsReceiverConnected())
+                Gps.DisconnectGps(false);
+        }
+
+        /// <summary>Starts a workflow in a session (printed as the host example prints it) and waits for the user's turn.</summary>
+        protected WorkflowSession Start(PanelBasedWorkflow workflow)
+        {
+            Session = new WorkflowSession(workflow);
+            HostStartup.PrintSession(Session);
+            Idle();
+            return Session;
+        }
+
+        /// <summary>Waits until the session waits for the user; rethrows the errors it reported.</summary>
+        protected void Idle() => Assert.True(Session.WaitIdle(Timeout), "the workflow did not wait for the user");
+
+        protected static void WaitFor(Func<bool> condition, string what, int timeout = Timeout)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < timeout, "timed out waiting for " + what);
+                Thread.Sleep(50);
+            }
+        }
+    }
+}
