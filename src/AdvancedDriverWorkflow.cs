@@ -37,6 +37,16 @@ internal class ConnectGpsAntennaPanelTask : WorkflowPanelTask
 
     #endregion
 
+    public ConnectGpsAntennaPanelTask(IWorkflowArgs args)
+        : base(args)
+    {
+        // The antennas the driver names, in the order of their values: the combo index is the antenna type.
+        for (SUPPORTEDANTENNAS antenna = SUPPORTEDANTENNAS.ANT_2700LGG; antenna <= SUPPORTEDANTENNAS.ANT_SPSX85_INTEGRATED; antenna++)
+        {
+            m_antennaList.Add(new AntennaNameFormatter(antenna));
+        }
+    }
+
     /// <summary>
     /// Task name override
     /// </summary>

@@ -310,6 +310,13 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 
 	private bool radioConnected;
 
+	public BaseCorrectionTask(IWorkflowArgs args)
+		: base(args)
+	{
+		SetPreCommand(new PassiveAsyncCommand(this), null);
+		SetPostCommand(new RadioConnectCommand(this));
+	}
+
 	public override NLSmartString TaskName
 	{
 		get

@@ -239,7 +239,7 @@ class InternalGpsConnectTask : WorkflowPanelTask
                 return false;
             }
 
-            SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod, (int)CorrectionMethods.InternalGps);
+            SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod, (int)Brimeto.TELMELIX.Framework.Position.GPSCorrectionTypes.Internal);
             return true;
         }
 

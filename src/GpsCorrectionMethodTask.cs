@@ -495,6 +495,13 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
         }
     }
 
+    public GpsCorrectionMethodTask(IWorkflowArgs args)
+        : base(args)
+    {
+        SetPreCommand(new NoOpCommand(this), null);
+        SetPostCommand(new ConnectRadioCommand(this));
+    }
+
     /// <summary>
     /// Task Name
     /// </summary>

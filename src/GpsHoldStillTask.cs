@@ -18,6 +18,12 @@ class GpsHoldStillTask : WorkflowPanelTask
   NLManualResetEvent m_cancelEvent;
   #endregion    
 
+  public GpsHoldStillTask(IWorkflowArgs args)
+    : base(args)
+  {
+    SetPostCommand(new ReceiverStartupCommand(this));
+  }
+
 
   #region Overrides
 
@@ -74,7 +80,7 @@ class GpsHoldStillTask : WorkflowPanelTask
     /// </summary>
     protected override bool OnStart()
     {
-      if (WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)CorrectionMethod.Rtx)
+      if (WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)GPSCorrectionTypes.RTX)
       {
         UpdateWaitMessageBox(SCS900Strings.Wait_InitializingRtx);
 
@@ -93,7 +99,7 @@ class GpsHoldStillTask : WorkflowPanelTask
     protected override bool OnExecute()
     {
       m_cancelEvent.Reset();
-      if (WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)CorrectionMethod.Rtx)
+      if (WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)GPSCorrectionTypes.RTX)
       {
         for (int retry = 0; retry <= 100; retry++)
         {

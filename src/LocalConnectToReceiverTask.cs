@@ -319,6 +319,16 @@ internal class SetupModeTask : WorkflowPanelTask
     private List<SetupModeFormatter> GpsSetupModes;
     private NLManualResetEvent DisableUserControl;
 
+    public SetupModeTask(IWorkflowArgs args)
+        : base(args)
+    {
+        GpsSetupModes = new List<SetupModeFormatter>
+        {
+            new SetupModeFormatter(GpsSetupMode.Rover),
+            new SetupModeFormatter(GpsSetupMode.Base)
+        };
+    }
+
 
     public override NLSmartString TaskName
     {

@@ -19,13 +19,24 @@ internal class OmnistarInitTask : WorkflowPanelTask
 
 	private NLManualResetEvent doneEvent;
 
+	public OmnistarInitTask(IWorkflowArgs args)
+		: base(args)
+	{
+		// RTX starts either while moving or from a known point.
+		this.initOptions = new List<OmnistarInitOption>
+		{
+			new OmnistarInitOption(OmnistarInitType.InitWhileMoving),
+			new OmnistarInitOption(OmnistarInitType.UseKnownPoint)
+		};
+	}
+
 	public override NLSmartString TaskName
 	{
 		get
 		{
-			if (ConnectGPSArgs.LastOmnistarInitOption.IsValid)
+			if (ConnectGPSArgs.LastRtxInitOption.IsValid)
 			{
-				return SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_OmniSTAR_InitOption, OmnistarInitOption.GetNameFromValue((OmnistarInitType)ConnectGPSArgs.LastOmnistarInitOption.IntValue));
+				return SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_OmniSTAR_InitOption, OmnistarInitOption.GetNameFromValue((OmnistarInitType)ConnectGPSArgs.LastRtxInitOption.IntValue));
 			}
 			return SCS900Strings.Task_SelectXFormat(SCS900Strings.Lbl_OmniSTAR_InitOption);
 		}
@@ -42,7 +53,7 @@ internal class OmnistarInitTask : WorkflowPanelTask
 		{
 			this.initOptionCombo.AddItem(option);
 		}
-		this.initOptionCombo.SelectedItem = new OmnistarInitOption((OmnistarInitType)ConnectGPSArgs.LastOmnistarInitOption.IntValue);
+		this.initOptionCombo.SelectedItem = new OmnistarInitOption((OmnistarInitType)ConnectGPSArgs.LastRtxInitOption.IntValue);
 		return true;
 	}
 

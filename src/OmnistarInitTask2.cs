@@ -14,6 +14,19 @@ class OmnistarInitTask2 : WorkflowPanelTask
   IGCComboBoxControl m_omnistarInitOptionCB;
   List<OmnistarInitOption> m_initOptions;
   NLManualResetEvent m_cancelEvent;
+
+  public OmnistarInitTask2(IWorkflowArgs args)
+    : base(args)
+  {
+    m_initOptions = new List<OmnistarInitOption>
+    {
+      new OmnistarInitOption(OmnistarInitType.UseLastLocation),
+      new OmnistarInitOption(OmnistarInitType.UseKnownPoint),
+      new OmnistarInitOption(OmnistarInitType.UseUnknownPoint),
+      new OmnistarInitOption(OmnistarInitType.InitWhileMoving)
+    };
+  }
+
   #region Param
   #region Overrides  
 

@@ -15,6 +15,12 @@ class RadioSetupPanel : WorkflowPanelTask
     private NLManualResetEvent m_BTRadioScanEvent; 
     #endregion
 
+    public RadioSetupPanel(IWorkflowArgs args)
+        : base(args)
+    {
+        SetPostCommand(new BtConnectCommand(this));
+    }
+
     public override NLSmartString TaskName
     {
         get

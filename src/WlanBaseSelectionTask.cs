@@ -18,6 +18,14 @@ class WlanBaseSelectionTask : WorkflowPanelTask
     private bool scanRequested;
     private bool baseNameReceived;
 	NLManualResetEvent waitEvent;
+
+	public WlanBaseSelectionTask(IWorkflowArgs args)
+		: base(args)
+	{
+		SetPreCommand(new ScanWlanNetworksCommand(this), PopulateAPList);
+		SetPostCommand(new ConnectWlanBaseCommand(this));
+	}
+
 	public override NLSmartString TaskName
 	{
 		get 

@@ -116,11 +116,10 @@ API int32_t rtkGetBluetoothDeviceInfo(int32_t index, uint64_t *addr, u16 *name)
 API void *rtkCreateBtConnection(uint64_t *addr, int32_t nmea)
 {
     struct conn *c = NULL;
+    (void)nmea;
     lock();
-    if (addr && (c = conn_new(C_BT))) {
+    if (addr && (c = conn_new(C_BT)))
         c->bt_addr = *addr;
-        c->nmea = nmea != 0;
-    }
     unlock();
     return c;
 }

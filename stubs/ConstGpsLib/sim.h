@@ -5,54 +5,60 @@
  *
  * The simulated world (for test writers)
  * --------------------------------------
- * Receivers (model numbers as in GpsAPIWrapper.BrimetoModel, firmware "005.42"):
- *   COM1  Brimeto SPS985  serial 5432A10001  model 27  internal UHF 450 MHz radio, WiFi, modem
- *   COM2  Brimeto SPS585  serial 5432A10002  model 42  ("Tennisball") WiFi, no radio, no ports
- *   COM3  Brimeto SPS986  serial 5432A10003  model 46  ("Chinstrap") internal UHF radio, WiFi,
- *                         modem, options 20 (e-bubble) and 21 (dynamic tilt, INS)
+ * Receivers (model numbers as in GpsAPIWrapper.BrimetoModel; names start "Brimeto "):
+ *   COM1  Brimeto SPS985  serial 5432A10001  fw 005.42  model 27  internal UHF radio, WiFi, modem
+ *   COM2  Brimeto SPS585  serial 5432A10002  fw 005.42  model 42  ("Tennisball") WiFi; no radio,
+ *         no radio ports, no modem
+ *   COM3  Brimeto SPS986  serial 5432A10003  fw 005.45  model 46  ("Chinstrap") internal UHF
+ *         radio, WiFi, modem, options 20 (e-bubble) and 21 (dynamic tilt, INS)
  *   COM4  nothing: rtkConnectToReceiver fails with rtkFailedToConnect (46)
- *   any COM port opened with bNMEA=1: the internal NMEA GPS (serial INTGPS01, firmware
- *         "000.00", empty model name, rtkGetReceiverModel = the model passed to
- *         rtkConnectToReceiver)
- *   Bluetooth "R8-BT1 5432A10004": Brimeto R10, model 36, internal 900 MHz radio, option 20
- *   Bluetooth "GM-SPS986 5432A10003": the same SPS986 as on COM3
- *   rtkCreateTcpIpConnection(address, port): well-formed IPv4 or host name and port > 0
- *         gives the internet receiver, Brimeto SPS985 serial 5432A10005
- * Other Bluetooth devices: locators "SPPM-A 6001" and "SPPM-B 6002", a phone "Field Phone"
- *   (seen by the controller scan); radios "Trm-UHF 7001" (UHF, PacCrest-type, 16 channels)
- *   and "Trm-928 7002" (900 MHz) plus the phone (seen by the receiver scan).
- * Receiver radio ports (not SPS585, not NMEA): ports of rtkExternalBrimetoRadio and
- *   rtkExternalRadio are 2, 3; of rtkExternalThirdPartyRadio 44, 2, 3. Port 2 has a cabled
- *   UHF radio, port 44 a third-party radio, port 3 nothing (only a third-party link opens).
- * UHF radios: 20 channels, index i = 464.5000 MHz + i * 12.5 kHz, 16..19 receive only;
- *   modes {0, 1, 2, 5}, spacing 12500, country 1. 900 MHz radios: networks 1..40.
- * The simulated base "FIELD BASE", station id 3, CMR+, at 44.5510 N 123.2710 W 48.2 m
- *   (about 130 m from the default position), antenna 1.80 m, transmits on UHF channel
- *   index 4 in radio mode 0 (PacCrest radios: protocol 6, link speed 2) and on 900 MHz
- *   network 12. The third-party radio (port 44) and the controller radio always hear it;
- *   radios set for a base (rtkSetRadioMode rover = false) hear nothing. A radio hears it after ~150 ms on the
- *   right channel; a rover whose incoming correction stream carries it goes autonomous (2)
- *   -> float (4) after 3 s -> fixed (5) after 7 s. A receiver put in base mode with an
- *   outgoing stream on a radio becomes a second base heard on that radio's channel/network
- *   (two bases on one channel give rtkGetMultipleBases n = 2).
- * Caster (any well-formed address, port > 0): streams FIELD_CMRP (CMR+, the field base),
- *   VRS_RTCM3 (VRS, RTCM 3, needs rtkInitializeNonRadioConnection), PREMIUM_CMRX (fee based,
- *   CMRx), NET_INFO (type 0, not a data stream), plus the mount point of any receiver running
- *   an NTRIP server. Empty user name or password: rtkConnErrBadUserNameOrPassword (3);
- *   unknown stream: rtkConnErrUnknownVrsStream (2). Receiver NTRIP client/server need the
- *   modem's PPP link up (rtkStartPPP; up ~1.5 s later); the first status read after a start
- *   reports NTRIP_CONNECTION_IN_PROGRESS (32).
- * WiFi scan (client or AP+client mode): "BRIMETO_BASE_FIELD" (WEP64, the field base over
- *   TCP/IP), "SITE_OFFICE" (WPA2), plus the AP SSID of every other receiver in AP mode.
- *   Encrypted networks need a non-empty key.
- * Subscriptions: no RTX/xFill/OmniSTAR/VBS subscription (options 17-19 false, dates with
- *   wYear 0, OmniSTAR/VBS dates expired 2019-01-01..2020-01-01), no warranty date.
+ *   Bluetooth "R8-BT1 5432A10004": Brimeto R10, model 36, fw 005.42, internal 900 MHz radio,
+ *         option 20; Bluetooth "GM-SPS986 5432A10003" is the same SPS986 as on COM3
+ *   TCP/IP: rtkCreateTcpIpConnection(address, port) with a dotted IPv4 address or host name
+ *         and port > 0 reaches the internet receiver, Brimeto SPS985 serial 5432A10005
+ *   NMEA: any COM port opened with bNMEA = 1 is the internal GPS (serial INTGPS01, firmware
+ *         "000.00", empty model name, model = the number passed to rtkConnectToReceiver).
+ *         The driver finds its port by probing serial devices named like COM<n> for
+ *         "\x1b$GP" (e.g. a socat pty linked as /dev/ttyUSBCOM5).
+ *   Options 17-19 (subscriptions) are always false. Receivers start as rovers, elevation mask
+ *   10, GLONASS on, WAAS/OmniSTAR/RTX off, WiFi off, no calibration (time -1, expiry 720 h).
+ * Bluetooth, controller scan: the two receivers above, locators "SPPM-A 6001" and
+ *   "SPPM-B 6002", "Field Phone". Receiver scan (option 0): "Trm-UHF 7001" (UHF PacCrest-type
+ *   radio, 16 channels), "Trm-928 7002" (900 MHz radio), "Field Phone". Addresses print as
+ *   "00:17:E9:A0:10:04". Locators send a text line every 0.5 s until disconnected.
+ * Receiver ports (not SPS585, not NMEA): rtkExternalBrimetoRadio and rtkExternalRadio give
+ *   ports 2, 3; rtkExternalThirdPartyRadio gives 44, 2, 3. Port 2: cabled UHF radio; port 44:
+ *   third-party radio; port 3: empty (only a third-party link opens, and hears nothing).
+ * Radios start on channel index 0, network 1, mode 0, rover. UHF: 20 channels, index i =
+ *   464.5000 MHz + i * 12.5 kHz (16..19 receive only), modes {0, 1, 2, 5}, spacing 12500,
+ *   country 1. 900 MHz: networks 1..40, no channel list.
+ * The simulated base "FIELD BASE", station id 3, CMR+, 44.5510 N 123.2710 W 48.2 m (about
+ *   130 m from the default position 44.55 N 123.27 W 50 m), antenna 1.80 m, transmits on UHF
+ *   channel index 4 in mode 0 (PacCrest radios: protocol 6, link speed 2) and on 900 MHz
+ *   network 12; the port-44 radio and the controller radio always hear it; a radio set for a
+ *   base (rtkSetRadioMode rover = false) hears nothing. rtkIsStreamingCorrections turns true
+ *   150 ms after tuning (each call takes 60 ms). A rover whose incoming correction stream
+ *   carries a base goes autonomous (2) -> float (4) after 3 s -> fixed (5) after 7 s. A
+ *   receiver put in base mode with an outgoing stream on a radio is a second base on that
+ *   radio's channel/network (both on index 4: rtkGetMultipleBases gives 2).
+ * Caster (any well-formed address, port > 0): FIELD_CMRP (CMR+, the field base), VRS_RTCM3
+ *   (VRS, RTCM 3, streams after rtkInitializeNonRadioConnection), PREMIUM_CMRX (fee based,
+ *   CMRx), NET_INFO (type 0, no data), plus the mount point of each receiver serving one.
+ *   Opening with an empty user name or password: rtkConnErrBadUserNameOrPassword (3); an
+ *   unknown or type-0 stream: rtkConnErrUnknownVrsStream (2). The receiver's NTRIP client and
+ *   server need its modem's PPP link (rtkStartPPP; up 1.5 s later); the first status read
+ *   after a start says NTRIP_CONNECTION_IN_PROGRESS (32), then the result.
+ * WiFi scan (client or AP+client mode): "BRIMETO_BASE_FIELD" (WEP64; the field base over
+ *   TCP/IP once rtkSetTcpIpRover is set), "SITE_OFFICE" (WPA2), and the SSID of each other
+ *   receiver in AP mode. Encrypted networks need a non-empty key.
+ * Subscriptions: none. RTX/RTX-RAM/xFill dates and the warranty date have wYear 0; OmniSTAR
+ *   and VBS report a subscription that expired (2019-01-01 to 2020-01-01).
  * WAAS on: PRNs 131 and 135 tracked; without RTK corrections the solution is SBAS (14).
- * Position, status and satellites need rtkStartAsyncUpdate; rtkPowerCycleReceiver makes
- * them invalid for 2 s. Solution accuracy (h/v): fixed 0.01/0.02, float 0.3/0.5, SBAS
- * 0.6/1.0, autonomous 2.5/5.0. UTC offset 18, battery 85 %.
+ * Position, status and satellites need rtkStartAsyncUpdate; rtkPowerCycleReceiver makes them
+ * invalid for 2 s. Accuracy h/v: fixed 0.01/0.02, float 0.3/0.5, SBAS 0.6/1.0, autonomous
+ * 2.5/5.0. UTC offset 18, battery 85 %, about 12 satellites.
  * Environment: CONSTGPS_BT_NONE=1 (read at scan/connect time) puts every Bluetooth device
- *   out of range: scans return false with 0 devices, Bluetooth connects fail.
+ * out of range: scans return false with 0 devices and Bluetooth connects fail.
  */
 #ifndef SIM_H
 #define SIM_H

@@ -82,9 +82,9 @@ int tilt_collect(struct event *ev, int max, unsigned tick)
             continue;
         const struct base *b;
         int sol = rx_solution(d, &b);
-        double gx, gy, gz, ax, ay, az;
+        double gx, gy, gz, ax, ay, az, pole = d->antenna.dMeasured;
         llh_to_ecef(HOME_LAT, HOME_LNG, HOME_HT, &gx, &gy, &gz);
-        llh_to_ecef(HOME_LAT, HOME_LNG, HOME_HT + d->antenna.dMeasured, &ax, &ay, &az);
+        llh_to_ecef(HOME_LAT, HOME_LNG, HOME_HT + (pole > 0 && pole < 100 ? pole : 0), &ax, &ay, &az);
         if (d->cb_comp && n < max) {
             uint8_t flags = (d->ins ? 0 : 0x01) | (sol == SOL_FIXED ? 0 : 0x20);
             ev[n].type = EV_COMP;

@@ -118,8 +118,8 @@ namespace Brimeto.TELMELIX.Framework.Workflow
     /// driver starts there tick when a display is present.</para>
     /// <para>How a workflow runs: it starts at its initial task. A task runs its pre-command, builds its panel
     /// (OnCreatePanel) and then runs the pre-command's callback. Next: OnValidateData (a message stops it
-    /// and is shown), OnAction (false = stay), the post-commands in order (a failed one stays); a
-    /// PostCommandOnly task has no panel and runs its commands as soon as it is reached. Then the first
+    /// and is shown), the post-commands in order (a failed one stays), OnAction (false = stay; it reads
+    /// what the commands did); a PostCommandOnly task has no panel and runs its commands as soon as it is reached. Then the first
     /// link from the task whose condition holds leads on; failing that, a final task whose condition
     /// holds ends the workflow: the final command runs, then OnWorkflowAccept. A hidden task is passed by.
     /// Back returns to the previous task with a panel; Cancel calls OnWorkflowCancel. OnDestroyPanel
@@ -547,16 +547,11 @@ namespace Brimeto.TELMELIX.Framework.Workflow
         public void Next()
         {
             WorkflowPanelTask task = Task;
-            if (!task.PostCommandOnly)
+            if (!task.PostCommandOnly && !task.OnValidateData(out NLSmartString error))
             {
-                if (!task.OnValidateData(out NLSmartString error))
-                {
-                    if (!NLSmartString.IsNullOrEmpty(error))
-                        task.ShowErrorMessage(error);
-                    return;
-                }
-                if (!task.OnAction())
-                    return;
+                if (!NLSmartString.IsNullOrEmpty(error))
+                    task.ShowErrorMessage(error);
+                return;
             }
             Complete(task);
         }
@@ -638,6 +633,13 @@ namespace Brimeto.TELMELIX.Framework.Workflow
                     StayOn(task);
                     return;
                 }
+            }
+            // OnAction comes after the commands: the driver's tasks read their commands' results there
+            // (a connect command sets the flag OnAction returns).
+            if (!task.PostCommandOnly && !task.OnAction())
+            {
+                StayOn(task);
+                return;
             }
             if (!TryAdvance(task))
                 StayOn(task);

@@ -82,7 +82,14 @@ namespace HostApp
         {
             Type type = WorkflowTypes.FirstOrDefault(t => t.Name == className)
                 ?? throw new ArgumentException("The driver has no workflow " + className);
-            return (PanelBasedWorkflow)Activator.CreateInstance(type, args ?? new BasicWorkflowArgs());
+            args = args ?? new BasicWorkflowArgs();
+            if (type == typeof(ReceiverSetupWorkflow))
+            {
+                // What the host's receiver setup hands on: base setup is allowed, not started at power on.
+                args.SetData("AllowBase", true);
+                args.SetData(ParamNameConstants.POWER_ON_BEGIN, false);
+            }
+            return (PanelBasedWorkflow)Activator.CreateInstance(type, args);
         }
 
         /// <summary>Prints what the user sees of a session: each panel, message, wait message and workflow end.</summary>

@@ -44,6 +44,16 @@ namespace Brimeto.TELMELIX.Driver.GPS
         private List<BaseLocationOptionNameFormatter> baseLocationOptions;
         private NLManualResetEvent readyEvent;
 
+        public BaseLocationPanelTask(IWorkflowArgs args)
+            : base(args)
+        {
+            baseLocationOptions = new List<BaseLocationOptionNameFormatter>();
+            foreach (BaseLocationTypes option in Enum.GetValues(typeof(BaseLocationTypes)))
+            {
+                baseLocationOptions.Add(new BaseLocationOptionNameFormatter(option));
+            }
+        }
+
         public override NLSmartString TaskName
         {
             get

@@ -799,6 +799,25 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			public int iIBSSMode;
 		};
 
+		/// <summary>
+		/// CMR input of an NTRIP server (RTK_NTRIPSERVER_SETTINGS.iCMRType).
+		/// </summary>
+		public enum ntripCmrTypeEnum
+		{
+			NTRIP_CMR_INPUT_DISABLED,
+			NTRIP_CMR_INPUT_CMRPLUS,
+			NTRIP_CMR_INPUT_CMRX,
+		}
+
+		/// <summary>
+		/// RTCM input of an NTRIP server (RTK_NTRIPSERVER_SETTINGS.iRTCMType).
+		/// </summary>
+		public enum ntripRtcmTypeEnum
+		{
+			NTRIP_RTCM_INPUT_DISABLED,
+			NTRIP_RTCM_INPUT_RTCM_V2_1_OR_V3_1,
+		}
+
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		public struct RTK_NTRIPSERVER_SETTINGS
 		{

@@ -196,6 +196,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsOmnistarWithSps985Antenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), quickReleaseTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsOmnistarWithSps585Antenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), antennaHeightTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsOmnistarWithSpsNon585Antenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), antennaHeightTask);
+			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsRtxMethod), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), rtxInitTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsRtxWithExternalAntenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), antennaPanelTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsRtxWithSps985Antenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), quickReleaseTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsRtxWithSps585Antenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), antennaHeightTask);
@@ -262,13 +263,18 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			}
 			SetBoolParamValue(ConnectGPSArgs.MultipleBasesFound, false);
 
+			// The setup mode and the move-base flag are read under hidden keys; without a setup mode from
+			// the host, the user chooses it on the first page, and the base is not moved.
 			object setupModeData = Args.GetData(StringDecryptor.Decrypt("", 63685));
-			SetIntParamValue(ConnectGPSArgs.LastSetupMode, (int)setupModeData);
-			GpsSetupMode setupMode = (GpsSetupMode)setupModeData;
-			if (setupMode == GpsSetupMode.Rover && !ConnectGPSArgs.HasLastRoverSetup.BoolValue)
+			if (setupModeData is int)
 			{
-				ResetParamValue(ConnectGPSArgs.LastSetupMode);
-				ResetParamValue(ConnectGPSArgs.LastConnectionType);
+				SetIntParamValue(ConnectGPSArgs.LastSetupMode, (int)setupModeData);
+				GpsSetupMode setupMode = (GpsSetupMode)setupModeData;
+				if (setupMode == GpsSetupMode.Rover && !ConnectGPSArgs.HasLastRoverSetup.BoolValue)
+				{
+					ResetParamValue(ConnectGPSArgs.LastSetupMode);
+					ResetParamValue(ConnectGPSArgs.LastConnectionType);
+				}
 			}
 
 			if (!ConnectGPSArgs.HasLastBaseSetup.BoolValue)
@@ -276,7 +282,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				ResetParamValue(ConnectGPSArgs.LastBaseConnectionType);
 			}
 
-			bool moveBasePoint = (bool)Args.GetData(StringDecryptor.Decrypt("", 63397));
+			bool moveBasePoint = Args.GetData(StringDecryptor.Decrypt("", 63397)) as bool? == true;
 			SetTaskHidden(baseLocationTask_, moveBasePoint);
 
 			return base.OnInit();
@@ -406,7 +412,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				{
 					//////////////////////////////////////////////////////////////////////////
 					// SetAutoBaseFlagWhenMovingModeSelected
-					bool moveBasePoint = (bool)base.Args.GetData(StringDecryptor.Decrypt("", 63397));
+					bool moveBasePoint = base.Args.GetData(StringDecryptor.Decrypt("", 63397)) as bool? == true;
 					if (moveBasePoint == true)
 					{
 						SetDoubleParamValue(ConnectGPSArgs.LastBaseLatitude, ConnectGPSArgs.LastMoveBaseLatitude.DoubleValue);

@@ -87,6 +87,98 @@ namespace Brimeto.TELMELIX.Driver.GPS
 	}
 
 	/// <summary>
+	/// How the base position is obtained; stored in the same place as BaseLocationTypes
+	/// (ConnectGPSArgs.LastBaseLocationOption), so each method has that option's value.
+	/// </summary>
+	public enum RefPositionCalcMethodEnum
+	{
+		/// <summary>
+		/// The base sends its own (unknown) position.
+		/// </summary>
+		DIRECT_RTCM = BaseLocationTypes.UseUnknownPoint,
+		/// <summary>
+		/// Base position entered as N-E-Z coordinates.
+		/// </summary>
+		SCLIB_BASE = BaseLocationTypes.EnterNEZ,
+		/// <summary>
+		/// Base position entered as Latitude-Longitude-Height coordinates.
+		/// </summary>
+		RADIO_CALCULATED = BaseLocationTypes.EnterLLH,
+		/// <summary>
+		/// Base position read from the receiver (base anywhere).
+		/// </summary>
+		READ_FROM_RECEIVER = BaseLocationTypes.BaseAnywhere
+	}
+
+	/// <summary>
+	/// Base differential methods; stored in ConnectGPSArgs.LastBaseCorrectionMethod.
+	/// </summary>
+	public enum GPSDifferentialMethod
+	{
+		/// <summary>
+		/// Variable range: corrections sent over the internet (IBSS).
+		/// </summary>
+		VariableRange = ReceiverSetupParameters.BaseCorrectionOptions.InternetRadio
+	}
+
+	/// <summary>
+	/// Auto base flag values of the receiver.
+	/// </summary>
+	public enum AutoSetBaseFlag
+	{
+		/// <summary>
+		/// The receiver does not start as a base by itself.
+		/// </summary>
+		Unused = 0,
+		/// <summary>
+		/// The receiver starts as a base at its autonomous position.
+		/// </summary>
+		EGNOS = 1
+	}
+
+	/// <summary>
+	/// Options of the receiver setup. The correction options are stored in the same places as the
+	/// GPSCorrectionTypes (ConnectGPSArgs.LastCorrectionMethod, LastBaseCorrectionMethod), so each has
+	/// the value of its correction type.
+	/// </summary>
+	public static class ReceiverSetupParameters
+	{
+		/// <summary>
+		/// The connection type (ConnectGPSArgs.LastConnectionType) of a receiver that is used as it is:
+		/// the controller's internal GPS.
+		/// </summary>
+		public const int ConnectLastUsedReceiver = (int)GPSConnectionTypes.Internal;
+
+		public enum BaseCorrectionOptions
+		{
+			InternalRadio = Framework.Position.GPSCorrectionTypes.Internal,
+			SerialCable = Framework.Position.GPSCorrectionTypes.Wire,
+			BluetoothRadio = Framework.Position.GPSCorrectionTypes.BlueTooth,
+			InternetRadio = Framework.Position.GPSCorrectionTypes.IBSSHead,
+			ThirdPartyRadio = Framework.Position.GPSCorrectionTypes.IP,
+			WLANRadio = Framework.Position.GPSCorrectionTypes.WiFi,
+			GeoRadio = Framework.Position.GPSCorrectionTypes.GeoRadio
+		}
+
+		public enum ReceiverCorrectionOptions
+		{
+			InternalRadio = Framework.Position.GPSCorrectionTypes.Internal,
+			SerialCable = Framework.Position.GPSCorrectionTypes.Wired,
+			BluetoothRadio = Framework.Position.GPSCorrectionTypes.Bluetooth,
+			IBSS = Framework.Position.GPSCorrectionTypes.IBSS,
+			TCC = Framework.Position.GPSCorrectionTypes.Tccmobile,
+			VRS = Framework.Position.GPSCorrectionTypes.Vrs,
+			ThirdPartyRadio = Framework.Position.GPSCorrectionTypes.SpecialRadio,
+			WLANRadio = Framework.Position.GPSCorrectionTypes.NetworkRTKiWLAN,
+			RTX = Framework.Position.GPSCorrectionTypes.RTXandxFill,
+			ControllersRadio = Framework.Position.GPSCorrectionTypes.ControllerRadio,
+			EGNOS = Framework.Position.GPSCorrectionTypes.Sbas,
+			BaseAnywhere = Framework.Position.GPSCorrectionTypes.Basemark,
+			Static = Framework.Position.GPSCorrectionTypes.RTKCorrectionStatic
+		}
+	}
+
+	/// <summary>
 	/// GPS/GUS900 Setup mode used in GPS setup
 	/// </summary>
 	public enum GpsSetupMode
