@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework.Workflow;
 using HostApp;
@@ -45,6 +46,19 @@ namespace DriverTests
             HostStartup.PrintSession(Session);
             Idle();
             return Session;
+        }
+
+        /// <summary>
+        /// Connects the simulated receiver on a COM port through the driver's own calls (as the cable
+        /// connection task does) and makes it the active receiver.
+        /// </summary>
+        protected IntPtr ConnectOnCom(int port)
+        {
+            var error = GpsAPIWrapper.rtkReceiverError.rtkError;
+            IntPtr receiver = Gps.ConnectViaCable(port, new NLManualResetEvent(false), ref error);
+            Assert.NotEqual(IntPtr.Zero, receiver);
+            Gps.SetActiveReceiver(receiver);
+            return receiver;
         }
 
         /// <summary>Waits until the session waits for the user; rethrows the errors it reported.</summary>

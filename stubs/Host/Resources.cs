@@ -15,6 +15,9 @@ namespace Brimeto.TELMELIX.Resources
         /// <summary>The cached instance of a resource string: callers compare them by reference.</summary>
         public static NLSmartString String(string name) => s_strings.GetOrAdd(name, n => new NLSmartString(n));
 
+        /// <summary>A resource string whose text the driver depends on.</summary>
+        public static NLSmartString Text(string name, string text) => s_strings.GetOrAdd(name, n => new NLSmartString(text));
+
         public static NLSmartBitmap Bitmap(string name) => s_bitmaps.GetOrAdd(name, n => new NLSmartBitmap(n));
 
         public static NLCompoundSmartString Format(string name, NLSmartString[] args) =>
@@ -41,7 +44,8 @@ namespace Brimeto.TELMELIX.Resources
         public static NLSmartString Btn_Start => ResourceCache.String(nameof(Btn_Start));
         public static NLSmartString Btn_Yes => ResourceCache.String(nameof(Btn_Yes));
         public static NLSmartString Cmb_ScanningCOMPorts => ResourceCache.String(nameof(Cmb_ScanningCOMPorts));
-        public static NLSmartString Common_COMx => ResourceCache.String(nameof(Common_COMx));
+        /// <summary>A format string whose text the driver reads back: it takes the port number after "COM".</summary>
+        public static NLSmartString Common_COMx => ResourceCache.Text(nameof(Common_COMx), "COM{0}");
         public static NLSmartString Err_BaseNoPermission => ResourceCache.String(nameof(Err_BaseNoPermission));
         public static NLSmartString Err_BaseNotAvailable => ResourceCache.String(nameof(Err_BaseNotAvailable));
         public static NLSmartString Err_BaseRadioCannotTransmit => ResourceCache.String(nameof(Err_BaseRadioCannotTransmit));
