@@ -375,8 +375,13 @@ internal static class BrimetoModelInfo
 			default:								return StringDecryptor.Decrypt("5.63.50", 59947);
 		}
 	}
+	/// <summary>
+	/// The version a model's firmware should have, or null when its (hidden) text is no version.
+	/// </summary>
 	internal static Version GetModelVersion(BrimetoModel model)
 	{
+		Version ToVersion(string text) => Version.TryParse(text, out Version version) ? version : null;
+
 		switch (model)
 		{
 			case BrimetoModel.rtkBrimeto5700:
@@ -386,7 +391,7 @@ internal static class BrimetoModelInfo
 			case BrimetoModel.rtkBrimetoSPS770:
 			case BrimetoModel.rtkBrimetoSPS780:
 				{
-					return new Version(StringDecryptor.Decrypt("5.64.15", 62331));
+					return ToVersion(StringDecryptor.Decrypt("5.64.15", 62331));
 				}
 			case BrimetoModel.rtkBrimetoR8Model2:
 			case BrimetoModel.rtkBrimetoR7GNSS:
@@ -396,7 +401,7 @@ internal static class BrimetoModelInfo
 			case BrimetoModel.rtkBrimetoR6:
 			case BrimetoModel.rtkBrimetoR6_2:
 				{
-					return new Version(StringDecryptor.Decrypt("5.56.88", 57360));
+					return ToVersion(StringDecryptor.Decrypt("5.56.88", 57360));
 				}
 			case BrimetoModel.rtkBrimetoR6_3:
 			case BrimetoModel.rtkBrimetoR10:
@@ -405,13 +410,13 @@ internal static class BrimetoModelInfo
 			case BrimetoModel.rtkBrimetoR4_3:
 			case BrimetoModel.rtkBrimetoR8s:
 				{
-					return new Version(StringDecryptor.Decrypt("5.58.57", 60382));
+					return ToVersion(StringDecryptor.Decrypt("5.58.57", 60382));
 				}
 			case BrimetoModel.rtkBrimetoSPS880:
 			case BrimetoModel.rtkBrimetoSPS781:
 			case BrimetoModel.rtkBrimetoSPS881:
 				{
-					return new Version(StringDecryptor.Decrypt("5.59.61", 60568));
+					return ToVersion(StringDecryptor.Decrypt("5.59.61", 60568));
 				}
 
 			case BrimetoModel.rtkBrimetoSPS750:
@@ -419,7 +424,7 @@ internal static class BrimetoModelInfo
 			case BrimetoModel.rtkBrimetoSPS751:
 			case BrimetoModel.rtkBrimetoSPS851:
 				{
-					return new Version(StringDecryptor.Decrypt("5.57.02", 57750));
+					return ToVersion(StringDecryptor.Decrypt("5.57.02", 57750));
 				}
 
 			case BrimetoModel.rtkBrimetoSPS550:
@@ -429,14 +434,14 @@ internal static class BrimetoModelInfo
 			case BrimetoModel.rtkBrimetoSPS456:
 			case BrimetoModel.rtkBrimetoSPS351:
 				{
-					return new Version(StringDecryptor.Decrypt("5.54.38", 60706));
+					return ToVersion(StringDecryptor.Decrypt("5.54.38", 60706));
 				}
 
 			case BrimetoModel.rtkBrimetoR9s: 
 			case BrimetoModel.rtkBrimetoNetR9:
 			case BrimetoModel.rtkBrimetoNetR9Geo:
 			case BrimetoModel.rtkBrimetoNetR9TiM:
-				return new Version(StringDecryptor.Decrypt("5.61.85", 63413));
+				return ToVersion(StringDecryptor.Decrypt("5.61.85", 63413));
 
 			case BrimetoModel.rtkBrimetoSPS882:
 			case BrimetoModel.rtkBrimetoSPS852:
@@ -445,12 +450,12 @@ internal static class BrimetoModelInfo
 			case BrimetoModel.rtkBrimetoSPS985L:
 			case BrimetoModel.rtkBrimetoSPS585:
 			{
-				return new Version(StringDecryptor.Decrypt("5.63.40", 59759));
+				return ToVersion(StringDecryptor.Decrypt("5.63.40", 59759));
 			}
 
 			case BrimetoModel.rtkBrimetoSPS986:
 			{
-				return new Version(StringDecryptor.Decrypt("5.56.57", 58167));
+				return ToVersion(StringDecryptor.Decrypt("5.56.57", 58167));
 			}
 
 			case BrimetoModel.rtkBrimetoUnknownModel:	// fall through to unknown
