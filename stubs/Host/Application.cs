@@ -38,8 +38,11 @@ namespace Brimeto.TELMELIX.Framework.Application
     /// </summary>
     public sealed class DesktopApplication : IApplication
     {
-        /// <summary>Matches none of the controller platforms the driver checks for.</summary>
-        public string PlatformInternalName => "DesktopPC";
+        /// <summary>
+        /// The controller platform the desktop emulates: by default none of those the driver checks for; the
+        /// host example's --platform names another (e.g. FREE, where the driver offers the internal GPS).
+        /// </summary>
+        public string PlatformInternalName { get; set; } = "DesktopPC";
         public bool Emulated => true;
         public bool HasCableSupport => true;
         public bool Is71GTablet => false;

@@ -101,7 +101,11 @@ namespace HostApp
             {
                 Console.WriteLine("PANEL {0} / {1}", Title(e.Workflow), e.Task.TaskName);
                 foreach (GCControl control in e.Panel.Controls)
+                {
                     Console.WriteLine("  " + control);
+                    if (control is GCComboBoxControl combo)
+                        Console.WriteLine("    items: " + string.Join(" | ", combo.Items.Select(i => i.ToSmartString()?.ToString())));
+                }
             };
             session.MessageShown += (s, e) => Console.WriteLine("MESSAGE {0}: {1}", e.Message.Type, e.Message);
             session.WaitMessageChanged += (s, e) => Console.WriteLine("WAIT {0}", e.Wait);
@@ -116,12 +120,14 @@ namespace HostApp
         {
             string position = "no position";
             if (LastPosition?.NewLoc != null && LastPosition.NewLoc.IsValid())
-                position = "N " + LastPosition.NewLoc.x.ToString("F3") + "  E " + LastPosition.NewLoc.y.ToString("F3") +
+                position = "E " + LastPosition.NewLoc.x.ToString("F3") + "  N " + LastPosition.NewLoc.y.ToString("F3") +
                            "  Z " + LastPosition.NewLoc.z.ToString("F3");
             gpsRtkStatusData status = LastStatus?.Data;
             string state = status == null || !status.m_bValidData ? "no status" :
                 status.SolutionType + ", " + status.m_iNumSatLock + " SVs, H " + status.m_dHRms.ToString("F3") +
                 " V " + status.m_dVRms.ToString("F3");
+            gpsSvOutputData sats = LastSatInfo?.Data;
+            state += sats == null || !sats.m_bValidData ? "  |  no satellites" : "  |  " + sats.m_svList.Count + " satellites listed";
             return position + "  |  " + state + (GPSInterface.TheReceivers.IsReceiverConnected() ? "  |  connected" : "");
         }
     }

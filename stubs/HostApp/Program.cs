@@ -1,12 +1,15 @@
 // The host example's entry point.
-//   mono HostApp.exe [--points file.csv]                          the window with the driver's workflows
-//   mono HostApp.exe [--points file.csv] <WorkflowClass> [actions] that workflow at once; with an actions file
+//   mono HostApp.exe [options]                                    the window with the driver's workflows
+//   mono HostApp.exe [options] <WorkflowClass> [actions]           that workflow at once; with an actions file
 //                                                                 its lines are applied as a user would and
 //                                                                 the program exits when the workflow ends.
+// Options: --points file.csv (the site's control points), --platform NAME (the controller platform the
+// desktop emulates, e.g. FREE).
 // Actions, one a line ('#' starts a comment):
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
 //   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
-//   next | back | accept | cancel | wait <ms>
+//   next | back | accept | cancel | wait <ms> (then prints the driver's latest position, status and satellites)
+//   start <WorkflowClass>   after the workflow ended, starts this one (as a double click in the list does)
 using System;
 using System.IO;
 using System.Linq;
@@ -24,13 +27,18 @@ namespace HostApp
         [STAThread]
         public static int Main(string[] args)
         {
-            string points = null;
-            if (args.Length >= 2 && args[0] == "--points")
+            string points = null, platform = null;
+            while (args.Length >= 2 && (args[0] == "--points" || args[0] == "--platform"))
             {
-                points = args[1];
+                if (args[0] == "--points")
+                    points = args[1];
+                else
+                    platform = args[1];
                 args = args.Skip(2).ToArray();
             }
             HostStartup.Initialize(points);
+            if (platform != null)
+                HostStartup.Application.PlatformInternalName = platform;
             Application.EnableVisualStyles();
             var form = new MainForm();
             int exitCode = 0;
@@ -62,6 +70,16 @@ namespace HostApp
                     string line = raw.Split('#')[0].Trim();
                     if (line.Length == 0)
                         continue;
+                    if (line.StartsWith("start ", StringComparison.OrdinalIgnoreCase))
+                    {
+                        WaitIdle(session);
+                        Console.WriteLine("ACTION " + line);
+                        if (!session.HasEnded)
+                            throw new InvalidOperationException("cannot " + line + ": the workflow has not ended");
+                        form.Invoke((Action)(() => form.StartWorkflow(line.Substring(6).Trim())));
+                        session = form.Session;
+                        continue;
+                    }
                     if (session.HasEnded)
                         break;
                     WaitIdle(session);
@@ -99,7 +117,10 @@ namespace HostApp
                 case "back": session.Back(); break;
                 case "accept": session.Accept(); break;
                 case "cancel": session.Cancel(); break;
-                case "wait": Thread.Sleep(int.Parse(rest)); break;
+                case "wait":
+                    Thread.Sleep(int.Parse(rest));
+                    Console.WriteLine("DRIVER " + HostStartup.DescribeDriverData());
+                    break;
                 case "press":
                     if (session.Message != null)
                         session.AnswerMessage(session.Message.Choices.Count == 0 ? null : rest);
