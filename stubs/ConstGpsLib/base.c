@@ -301,12 +301,16 @@ API int32_t rtkUpdateBaseLocation(void *handle, double lat, double lng, double h
 {
     lock();
     struct rxdev *d = rx_get(handle);
-    if (d && d->mode == MODE_BASE) {
+    int base = d && d->mode == MODE_BASE;
+    if (base) {
         d->base.lat = lat;
         d->base.lng = lng;
         d->base.ht = ht;
     }
     unlock();
+    if (d)
+        sim_log(LOG_INFO, "%s %s: base location %.8f %.8f %.3f m %s", d->name, d->serial, lat / DEG, lng / DEG, ht,
+                base ? "stored" : "ignored: not a base");
     return d != NULL;
 }
 

@@ -288,6 +288,8 @@ API int32_t rtkPowerOffReceiver(void *handle)
         d->cal_running = 0;
     }
     unlock();
+    if (d)
+        sim_log(LOG_INFO, "%s %s powered off", d->name, d->serial);
     return d != NULL;
 }
 

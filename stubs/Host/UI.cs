@@ -360,11 +360,12 @@ namespace Brimeto.TELMELIX.UI
     /// A drop-down list. It hands back the very item objects that were added; setting SelectedItem
     /// to another object selects the item that is the same object or shows the same text. The first
     /// item added is selected; setting an item the list does not hold changes nothing. A change of
-    /// selection raises OnSelectedItemChanged.
+    /// selection raises OnSelectedItemChanged, and so does the user picking a command item again.
     /// </summary>
     public sealed class GCComboBoxControl : GCControl, IGCComboBoxControl
     {
         private readonly List<INLFormattableSmartString> m_items = new List<INLFormattableSmartString>();
+        private readonly HashSet<INLFormattableSmartString> m_commands = new HashSet<INLFormattableSmartString>();
         private NLSmartString m_label = NLSmartString.Empty;
         private int m_selected = -1;
 
@@ -398,6 +399,9 @@ namespace Brimeto.TELMELIX.UI
         public override string DisplayLabel => Text(LabelText);
         public override string DisplayValue => Text(SelectedItem);
 
+        /// <summary>The label, the selected item and the list's items, as printed by the host example.</summary>
+        public override string ToString() => base.ToString() + "  [" + string.Join(" | ", m_items.Select(Text)) + "]";
+
         public int AddItem(INLFormattableSmartString item)
         {
             m_items.Add(item);
@@ -409,12 +413,18 @@ namespace Brimeto.TELMELIX.UI
 
         public int AddItem(int number) => AddItem(NLSmartString.From(number));
 
-        /// <summary>The flags are display hints (a command item, a favourite) the stand-in does not show.</summary>
-        public int AddItem(INLFormattableSmartString item, bool isCommand, bool isFavorite) => AddItem(item);
+        /// <summary>A command item (such as "scan") acts each time it is picked; a favourite is a display hint.</summary>
+        public int AddItem(INLFormattableSmartString item, bool isCommand, bool isFavorite)
+        {
+            if (isCommand)
+                m_commands.Add(item);
+            return AddItem(item);
+        }
 
         public void RemoveAll()
         {
             m_items.Clear();
+            m_commands.Clear();
             m_selected = -1;
             OnChanged();
         }
@@ -428,7 +438,9 @@ namespace Brimeto.TELMELIX.UI
         public bool UserSelect(string itemText)
         {
             int index = m_items.FindIndex(item => string.Equals(Text(item), itemText, StringComparison.OrdinalIgnoreCase));
-            if (index >= 0)
+            if (index >= 0 && index == m_selected && m_commands.Contains(m_items[index]))
+                OnSelectedItemChanged?.Invoke(this, EventArgs.Empty);
+            else if (index >= 0)
                 Select(index);
             return index >= 0;
         }

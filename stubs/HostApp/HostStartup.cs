@@ -92,11 +92,12 @@ namespace HostApp
             return (PanelBasedWorkflow)Activator.CreateInstance(type, args);
         }
 
-        /// <summary>Prints what the user sees of a session: each panel, message, wait message and workflow end.</summary>
+        /// <summary>Prints what the user sees of a session: each panel, message, wait message and workflow end
+        /// (with the driver's latest position and status).</summary>
         public static void PrintSession(WorkflowSession session)
         {
             session.WorkflowStarted += (s, e) => Console.WriteLine("WORKFLOW START {0}", Title(e.Workflow));
-            session.WorkflowEnded += (s, e) => Console.WriteLine("WORKFLOW END {0}: {1}", Title(e.Workflow), e.Result);
+            session.WorkflowEnded += (s, e) => Console.WriteLine("WORKFLOW END {0}: {1}\nDRIVER {2}", Title(e.Workflow), e.Result, DescribeDriverData());
             session.PanelShown += (s, e) =>
             {
                 Console.WriteLine("PANEL {0} / {1}", Title(e.Workflow), e.Task.TaskName);

@@ -7,11 +7,15 @@
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
 //   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
 //   next | back | accept | cancel | wait <ms>
+//   run <WorkflowClass>     starts another workflow in the window (after the one before ended), as a double click in the list does
+//   param <Group>.<Name> [= <value>]  prints a host Param; with a value sets it first, as the host's own
+//                           workflows do (BenchMyRoverArgs.DeltaNorthing = 0.25: what benching the rover measured)
 using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Brimeto.Notelib;
 using Brimeto.TELMELIX.Framework.Workflow;
 using Brimeto.TELMELIX.UI;
 
@@ -62,11 +66,18 @@ namespace HostApp
                     string line = raw.Split('#')[0].Trim();
                     if (line.Length == 0)
                         continue;
-                    if (session.HasEnded)
+                    bool run = line.StartsWith("run ", StringComparison.OrdinalIgnoreCase);
+                    if (session.HasEnded && !run && !line.StartsWith("param ", StringComparison.OrdinalIgnoreCase))
                         break;
                     WaitIdle(session);
                     Console.WriteLine("ACTION " + line);
-                    Apply(session, line);
+                    if (run)
+                    {
+                        form.Invoke((Action)(() => form.StartWorkflow(line.Substring(4).Trim())));
+                        session = form.Session;
+                    }
+                    else
+                        Apply(session, line);
                 }
                 WaitIdle(session);
                 while (!session.HasEnded)
@@ -100,6 +111,15 @@ namespace HostApp
                 case "accept": session.Accept(); break;
                 case "cancel": session.Cancel(); break;
                 case "wait": Thread.Sleep(int.Parse(rest)); break;
+                case "param":
+                    string[] assignment = rest.Split(new[] { '=' }, 2);
+                    string[] name = assignment[0].Trim().Split('.');
+                    Type group = typeof(Param).Assembly.GetType("Brimeto.TELMELIX.Framework.WorkflowArgs." + name[0]);
+                    var param = (Param)group?.GetField(name[1])?.GetValue(null) ?? throw new FormatException("no host Param " + assignment[0]);
+                    if (assignment.Length > 1)
+                        WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(group).SetValue(param, NLSmartString.FromFixedText(assignment[1].Trim()));
+                    Console.WriteLine("PARAM {0}.{1} = {2}", name[0], name[1], param.IsValid ? param.Value.ToString() : "(not set)");
+                    break;
                 case "press":
                     if (session.Message != null)
                         session.AnswerMessage(session.Message.Choices.Count == 0 ? null : rest);
