@@ -40,7 +40,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
       this.modeComboBox.AutoPopupInTask = true;
       panel.AddControl(this.modeComboBox);
       // The panel may be built after the pre-command has already run, so the list is filled here
-      // as well as by the pre-command callback.
+      // as well as by the pre-command callback; each fill starts from an empty list.
       this.FillModeList();
       return true;
     }
@@ -48,6 +48,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
     protected void FillModeList()
     {
       // Combo items are added in modeList order, so SelectedIndex maps straight back to modeList.
+      this.modeComboBox.RemoveAll();
       for (int i = 0; i < this.modeList.Count; i++)
       {
         this.modeComboBox.AddItem(GPSInterface.TheReceivers.GetBaseModeNames(this.modeList[i]));
