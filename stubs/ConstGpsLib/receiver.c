@@ -34,7 +34,7 @@ static const struct {
                   RTK_FLAGS | F_OMNISTAR | F_MODEM | F_INTRADIO, 255, "Brimeto SPS986", "5432A10003", "005.45" },
     [RX_R10] = { 36, RTK_OPTS | OPT(OPT_RTX) | OPT(OPT_EBUBBLE), RTK_FLAGS | F_INTRADIO, 255,
                  "Brimeto R10", "5432A10004", "005.42" },
-    [RX_NET] = { 27, RTK_OPTS | OPT(OPT_RTX), RTK_FLAGS | F_OMNISTAR | F_MODEM, 255,
+    [RX_NET] = { 27, (RTK_OPTS & ~OPT(OPT_MEMORY)) | OPT(OPT_RTX), RTK_FLAGS | F_OMNISTAR | F_MODEM, 255,
                  "Brimeto SPS985", "5432A10005", "005.42" },
     [RX_NMEA] = { 4, 0, F_NMEA, 0, "", "INTGPS01", "000.00" },
 };
@@ -76,6 +76,11 @@ void world_init(void)
         else
             radio_init(&d->intradio, "INTERNAL UHF 450", R_INTERNAL, 450, 20);
         radio_init(&d->cabled, "EXTERNAL UHF 450", R_CABLED, 450, 20);
+        if (i == RX_COM3) {     /* a cabled PacCrest radio */
+            radio_init(&d->cabled, "CABLED PC UHF 450", R_CABLED, 450, 16);
+            d->cabled.pac = 1;
+            d->cabled.supported = 0;
+        }
         radio_init(&d->geo, "", R_THIRDPARTY, 450, 0);
         radio_init(&d->empty, "", R_THIRDPARTY, 450, 0);
         d->empty.present = 0;

@@ -15,7 +15,8 @@
  *   Bluetooth "R8-BT1 5432A10004": Brimeto R10, model 36, fw 005.42, internal 900 MHz radio,
  *         option 20; Bluetooth "GM-SPS986 5432A10003" is the same SPS986 as on COM3
  *   TCP/IP: rtkCreateTcpIpConnection(address, port) with a dotted IPv4 address or host name
- *         and port > 0 reaches the internet receiver, Brimeto SPS985 serial 5432A10005
+ *         and port > 0 reaches the internet receiver, Brimeto SPS985 serial 5432A10005 (data
+ *         logging option, but no memory installed: option 9 false)
  *   NMEA: any COM port opened with bNMEA = 1 is the internal GPS (serial INTGPS01, firmware
  *         "000.00", empty model name, model = the number passed to rtkConnectToReceiver).
  *         The driver finds its port by probing serial devices named like COM<n> for
@@ -27,8 +28,9 @@
  *   radio, 16 channels), "Trm-928 7002" (900 MHz radio), "Field Phone". Addresses print as
  *   "00:17:E9:A0:10:04". Locators send a text line every 0.5 s until disconnected.
  * Receiver ports (not SPS585, not NMEA): rtkExternalBrimetoRadio and rtkExternalRadio give
- *   ports 2, 3; rtkExternalThirdPartyRadio gives 44, 2, 3. Port 2: cabled UHF radio; port 44:
- *   third-party radio; port 3: empty (only a third-party link opens, and hears nothing).
+ *   ports 2, 3; rtkExternalThirdPartyRadio gives 44, 2, 3. Port 2: cabled UHF radio (on COM3 a
+ *   PacCrest-type UHF radio, 16 channels); port 44: third-party radio; port 3: empty (only a
+ *   third-party link opens, and hears nothing).
  * Radios start on channel index 0, network 1, mode 0, rover. UHF: 20 channels, index i =
  *   464.5000 MHz + i * 12.5 kHz (16..19 receive only), modes {0, 1, 2, 5}, spacing 12500,
  *   country 1. 900 MHz: networks 1..40, no channel list.

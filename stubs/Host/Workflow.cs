@@ -122,8 +122,9 @@ namespace Brimeto.TELMELIX.Framework.Workflow
         }
 
         /// <summary>Sets the value (int, double, bool, string or NLSmartString), converted to the kind;
-        /// null, or text that does not convert, leaves the parameter not valid.</summary>
-        internal void Set(object value)
+        /// null, or text that does not convert, leaves the parameter not valid. The host sets its own
+        /// Params too (the host example, when it stands in for a finished receiver setup).</summary>
+        public void Set(object value)
         {
             object converted = value == null ? null : Convert(value);
             lock (this) m_value = converted;

@@ -102,10 +102,33 @@ namespace HostApp
                 Console.WriteLine("PANEL {0} / {1}", Title(e.Workflow), e.Task.TaskName);
                 foreach (GCControl control in e.Panel.Controls)
                     Console.WriteLine("  " + control);
+                foreach (GCSoftPanelControl softPanel in e.Panel.AllControls().OfType<GCSoftPanelControl>())
+                    PrintSoftPanel(softPanel);
             };
             session.MessageShown += (s, e) => Console.WriteLine("MESSAGE {0}: {1}", e.Message.Type, e.Message);
             session.WaitMessageChanged += (s, e) => Console.WriteLine("WAIT {0}", e.Wait);
             session.ErrorOccurred += (s, e) => Console.WriteLine("ERROR {0}", e.GetException().Message);
+        }
+
+        private static readonly HashSet<GCSoftPanelControl> s_printedSoftPanels = new HashSet<GCSoftPanelControl>();
+
+        /// <summary>Prints the receiver's panel text each time it changes (the driver sets it without a redraw).</summary>
+        private static void PrintSoftPanel(GCSoftPanelControl softPanel)
+        {
+            lock (s_printedSoftPanels)
+                if (!s_printedSoftPanels.Add(softPanel))
+                    return;
+            string printed = null;
+            softPanel.Changed += (s, e) =>
+            {
+                string image = softPanel.Image;
+                if (image == printed)
+                    return;
+                printed = image;
+                Console.WriteLine("SOFT PANEL (cursor {0})", softPanel.CursorPosition);
+                for (int row = 0; row * 40 < image.Length; row++)
+                    Console.WriteLine("  |" + image.Substring(row * 40, Math.Min(40, image.Length - row * 40)) + "|");
+            };
         }
 
         public static string Title(IWorkflow workflow) =>
