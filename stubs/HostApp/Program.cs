@@ -4,7 +4,8 @@
 //                                                                 its lines are applied as a user would and
 //                                                                 the program exits when the workflow ends.
 // Options: --points file.csv (the site's control points), --platform NAME (the controller platform the
-// desktop emulates, e.g. FREE).
+// desktop emulates, e.g. FREE), --rover COM<n>[:<link>] (first connects the simulated receiver on that
+// port as a rover with a correction link, as a finished receiver setup leaves it: RoverSetup.Run).
 // Actions, one a line ('#' starts a comment):
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
 //   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
@@ -30,18 +31,22 @@ namespace HostApp
         [STAThread]
         public static int Main(string[] args)
         {
-            string points = null, platform = null;
-            while (args.Length >= 2 && (args[0] == "--points" || args[0] == "--platform"))
+            string points = null, platform = null, rover = null;
+            while (args.Length >= 2 && (args[0] == "--points" || args[0] == "--platform" || args[0] == "--rover"))
             {
                 if (args[0] == "--points")
                     points = args[1];
-                else
+                else if (args[0] == "--platform")
                     platform = args[1];
+                else
+                    rover = args[1];
                 args = args.Skip(2).ToArray();
             }
             HostStartup.Initialize(points);
             if (platform != null)
                 HostStartup.Application.PlatformInternalName = platform;
+            if (rover != null)
+                RoverSetup.Run(rover);
             Application.EnableVisualStyles();
             var form = new MainForm();
             int exitCode = 0;
