@@ -210,7 +210,9 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 				{
 					SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.TempConnectedToBtRadio, false);
 				}
-				if (btRadioDeviceName.IndexOf(StringDecryptor.Decrypt("", 57640)) >= 0)
+				// The name of the radio that cannot transmit is hidden (empty), and every name contains the empty text.
+				string receiveOnlyRadioName = StringDecryptor.Decrypt("", 57640);
+				if (receiveOnlyRadioName.Length > 0 && btRadioDeviceName.IndexOf(receiveOnlyRadioName) >= 0)
 				{
 					task.ShowErrorMessage(SCS900Strings.Err_BaseRadioCannotTransmit);
 					return false;

@@ -39,7 +39,9 @@ internal class GpsBaseCorrectionTask : WorkflowPanelTask
 			if (GPSInterface.TheReceivers.IsReceiverConnected())
 			{
 				bool flag = false;
-				if (!((ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 0 || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3 && ConnectGPSArgs.TransmitByRadio.BoolValue)) && GPSInterface.TheReceivers.Is900MhzRadio(ref flag) && GPSInterface.TheReceivers.IsCurrentFirmwareNewerThan(new Version(StringDecryptor.Decrypt("", 62405)))))
+				// The firmware version compared with is hidden text, no version: it counts as 0.0.
+				Version.TryParse(StringDecryptor.Decrypt("", 62405), out Version firmware);
+				if (!((ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 0 || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3 && ConnectGPSArgs.TransmitByRadio.BoolValue)) && GPSInterface.TheReceivers.Is900MhzRadio(ref flag) && GPSInterface.TheReceivers.IsCurrentFirmwareNewerThan(firmware ?? new Version())))
 				{
 					correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 59909)));
 					rtcmItemAdded = true;

@@ -75,7 +75,13 @@ void world_init(void)
             radio_init(&d->intradio, "INTERNAL 900", R_INTERNAL, 900, 0);
         else
             radio_init(&d->intradio, "INTERNAL UHF 450", R_INTERNAL, 450, 20);
-        radio_init(&d->cabled, "EXTERNAL UHF 450", R_CABLED, 450, 20);
+        if (d->model == 36) {
+            radio_init(&d->cabled, "EXTERNAL PACCREST 450", R_CABLED, 450, 16);
+            d->cabled.pac = 1;
+            d->cabled.supported = 0;
+        } else {
+            radio_init(&d->cabled, "EXTERNAL UHF 450", R_CABLED, 450, 20);
+        }
         radio_init(&d->geo, "", R_THIRDPARTY, 450, 0);
         radio_init(&d->empty, "", R_THIRDPARTY, 450, 0);
         d->empty.present = 0;

@@ -27,8 +27,9 @@
  *   radio, 16 channels), "Trm-928 7002" (900 MHz radio), "Field Phone". Addresses print as
  *   "00:17:E9:A0:10:04". Locators send a text line every 0.5 s until disconnected.
  * Receiver ports (not SPS585, not NMEA): rtkExternalBrimetoRadio and rtkExternalRadio give
- *   ports 2, 3; rtkExternalThirdPartyRadio gives 44, 2, 3. Port 2: cabled UHF radio; port 44:
- *   third-party radio; port 3: empty (only a third-party link opens, and hears nothing).
+ *   ports 2, 3; rtkExternalThirdPartyRadio gives 44, 2, 3. Port 2: cabled UHF radio (on the R10 a
+ *   PacCrest-type UHF radio, 16 channels); port 44: third-party radio; port 3: empty (only a
+ *   third-party link opens, and hears nothing).
  * Radios start on channel index 0, network 1, mode 0, rover. UHF: 20 channels, index i =
  *   464.5000 MHz + i * 12.5 kHz (16..19 receive only), modes {0, 1, 2, 5}, spacing 12500,
  *   country 1. 900 MHz: networks 1..40, no channel list.

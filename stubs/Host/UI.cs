@@ -360,11 +360,13 @@ namespace Brimeto.TELMELIX.UI
     /// A drop-down list. It hands back the very item objects that were added; setting SelectedItem
     /// to another object selects the item that is the same object or shows the same text. The first
     /// item added is selected; setting an item the list does not hold changes nothing. A change of
-    /// selection raises OnSelectedItemChanged.
+    /// selection raises OnSelectedItemChanged; so does the user picking a command item (one that runs
+    /// an action, such as a scan) that is selected already.
     /// </summary>
     public sealed class GCComboBoxControl : GCControl, IGCComboBoxControl
     {
         private readonly List<INLFormattableSmartString> m_items = new List<INLFormattableSmartString>();
+        private readonly List<INLFormattableSmartString> m_commands = new List<INLFormattableSmartString>();
         private NLSmartString m_label = NLSmartString.Empty;
         private int m_selected = -1;
 
@@ -409,12 +411,18 @@ namespace Brimeto.TELMELIX.UI
 
         public int AddItem(int number) => AddItem(NLSmartString.From(number));
 
-        /// <summary>The flags are display hints (a command item, a favourite) the stand-in does not show.</summary>
-        public int AddItem(INLFormattableSmartString item, bool isCommand, bool isFavorite) => AddItem(item);
+        /// <summary>A command item runs its action each time the user picks it; the favourite flag is a display hint.</summary>
+        public int AddItem(INLFormattableSmartString item, bool isCommand, bool isFavorite)
+        {
+            if (isCommand)
+                m_commands.Add(item);
+            return AddItem(item);
+        }
 
         public void RemoveAll()
         {
             m_items.Clear();
+            m_commands.Clear();
             m_selected = -1;
             OnChanged();
         }
@@ -428,7 +436,9 @@ namespace Brimeto.TELMELIX.UI
         public bool UserSelect(string itemText)
         {
             int index = m_items.FindIndex(item => string.Equals(Text(item), itemText, StringComparison.OrdinalIgnoreCase));
-            if (index >= 0)
+            if (index >= 0 && index == m_selected && m_commands.Any(c => ReferenceEquals(c, m_items[index])))
+                OnSelectedItemChanged?.Invoke(this, EventArgs.Empty);
+            else if (index >= 0)
                 Select(index);
             return index >= 0;
         }

@@ -216,6 +216,14 @@ namespace Brimeto.TELMELIX.Framework.Workflow
 
         public void Back() => ActOnPanel("go back", run => run.Back());
 
+        /// <summary>
+        /// Leaves the current task by the first of its links whose condition holds (or ends the workflow
+        /// at a final task whose condition holds), as Next does, but without the task's checks and action:
+        /// for a test that starts behind a page whose choices sit behind a licence or option check. The
+        /// test sets the Params the links check, as the page would have.
+        /// </summary>
+        public void FollowLink() => ActOnPanel("follow a link", run => run.FollowLink());
+
         /// <summary>Cancels the running command if there is one, else the current (sub-)workflow.</summary>
         public void Cancel() => Post(() =>
         {
@@ -563,6 +571,12 @@ namespace Brimeto.TELMELIX.Framework.Workflow
             while (m_history.Pop() != previous) { }
             Leave();
             Enter(previous);
+        }
+
+        public void FollowLink()
+        {
+            if (!TryAdvance(Task))
+                throw new InvalidOperationException("no link from " + Task.TaskName + " holds");
         }
 
         public void Cancel()

@@ -21,7 +21,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// </summary>
         public bool IsCurrentFirmwareGoodForWiFi(out System.Version currentVerison, out System.Version requiredVersion)
         {
-            requiredVersion = new System.Version("");
+            // The required version's text is empty (no version can be made of it): 0.0, which any firmware meets.
+            requiredVersion = new System.Version();
             GpsAPIWrapper.BrimetoModel model = (GpsAPIWrapper.BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(ReceiverManager.GetActiveReceiver());
             if (IsFakeGPS)
             {
