@@ -75,11 +75,12 @@ void world_init(void)
             radio_init(&d->intradio, "INTERNAL 900", R_INTERNAL, 900, 0);
         else
             radio_init(&d->intradio, "INTERNAL UHF 450", R_INTERNAL, 450, 20);
-        radio_init(&d->cabled, "EXTERNAL UHF 450", R_CABLED, 450, 20);
-        if (i == RX_COM3) {     /* a cabled PacCrest radio */
+        if (i == RX_COM3 || d->model == 36) {     /* a cabled PacCrest radio */
             radio_init(&d->cabled, "CABLED PC UHF 450", R_CABLED, 450, 16);
             d->cabled.pac = 1;
             d->cabled.supported = 0;
+        } else {
+            radio_init(&d->cabled, "EXTERNAL UHF 450", R_CABLED, 450, 20);
         }
         radio_init(&d->geo, "", R_THIRDPARTY, 450, 0);
         radio_init(&d->empty, "", R_THIRDPARTY, 450, 0);
