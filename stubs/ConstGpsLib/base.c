@@ -100,9 +100,9 @@ int rx_solution(struct rxdev *d, const struct base **b)
         d->corr_base = src;
         d->corr_since = now;
     }
-    if (src && src != d->last_base) {
+    if (src != d->last_base) {
         d->last_base = src;
-        d->new_base = 1;
+        d->new_base = src != NULL;
     }
     *b = src;
     if (src && now - d->corr_since >= FIXED_MS)

@@ -8,6 +8,7 @@
 
 #include <math.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 
 #define RTK_OPTS (OPT(OPT_BT) | OPT(OPT_VRS) | OPT(OPT_CMR_IN) | OPT(OPT_CMR_OUT) | OPT(OPT_RTCM30) | \
@@ -302,6 +303,8 @@ API int32_t rtkPowerCycleReceiver(void *handle)
         d->cal_running = 0;
     }
     unlock();
+    if (d)
+        sim_log(LOG_DEBUG, "%s restarts: no data for %d ms", d->name, REBOOT_MS);
     return d != NULL;
 }
 
@@ -432,9 +435,24 @@ API int32_t rtkAreGlonassSvsEnabled(void *handle)
 
 /* ---- satellites ---- */
 
+/* CONSTGPS_OBSTRUCTION=<degrees>: trees or buildings hide the sky below that elevation. */
+static double obstruction(void)
+{
+    const char *v = getenv("CONSTGPS_OBSTRUCTION");
+    return v ? atof(v) : 0.0;
+}
+
+/* CONSTGPS_BATTERY=<percent>: the receivers' battery level (85 % without it). */
+static int battery(void)
+{
+    const char *v = getenv("CONSTGPS_BATTERY");
+    return v ? atoi(v) : 85;
+}
+
 static int sat_list(struct rxdev *d, RTK_SVINFO *out, int max, int *used, int *fix)
 {
     int n = 0;
+    double hidden = obstruction();
     double drift = (double)(now_ms() / 1000 % 86400) / 240.0;   /* degrees of azimuth */
     *used = *fix = 0;
     for (size_t i = 0; i < sizeof g_sky / sizeof g_sky[0] && n < max; i++) {
@@ -444,6 +462,8 @@ static int sat_list(struct rxdev *d, RTK_SVINFO *out, int max, int *used, int *f
         if (!on)
             continue;
         double el = g_sky[i].el;
+        if (el < hidden)
+            continue;
         int in_pos = sys != 1 && el >= d->elev_mask;
         int in_fix = in_pos && el > d->elev_mask + 5;
         out[n] = (RTK_SVINFO){ g_sky[i].prn, fmod(g_sky[i].az + drift, 360.0) * DEG, el * DEG,
@@ -581,7 +601,7 @@ API int32_t rtkReturnReceiverStatusV3(void *handle, RTK_STATUSOUTPUTDATA_V3 *s)
         const struct base *b = current_fix(d, &p);
         *s = d->last_status = (RTK_STATUSOUTPUTDATA_V3){ 1, p.dLat, p.dLng, p.dHt, p.dHdop, p.dVdop, p.dPdop, p.dHRms, p.dVRms,
                                         p.fSigmaN, p.fSigmaE, p.fSigmaU, p.iNumSatLock, p.iNumSatAvail, p.lGpsTime,
-                                        p.iGpsWeek, p.iUTCOffset, p.eQuality, p.eSolutionType, d->mode, 85, 120.5,
+                                        p.iGpsWeek, p.iUTCOffset, p.eQuality, p.eSolutionType, d->mode, battery(), 120.5,
                                         b ? 100 : 0, latency(d, b), 1 };
     }
     unlock();
@@ -667,7 +687,7 @@ API int32_t rtkBrimetoGetSoftPanelImage(void *handle, uint8_t *image, uint8_t *c
         snprintf(rows[0], 41, "%-26s%14s", d->name[0] ? d->name : "Internal GPS", d->serial);
         snprintf(rows[1], 41, "%-12s SVs:%-3d %s", solution_name(sol), n, d->mode == MODE_BASE ? "BASE" : "ROVER");
         snprintf(rows[2], 41, "Key: %s", d->last_key);
-        snprintf(rows[3], 41, "Elev mask %d%c  Batt 85%%", d->elev_mask, 2);
+        snprintf(rows[3], 41, "Elev mask %d%c  Batt %d%%", d->elev_mask, 2, battery());
         memset(image, ' ', 160);
         for (int r = 0; r < 4; r++)
             memcpy(image + 40 * r, rows[r], strlen(rows[r]));

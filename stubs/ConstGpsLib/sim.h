@@ -41,6 +41,8 @@
  *   carries a base goes autonomous (2) -> float (4) after 3 s -> fixed (5) after 7 s. A
  *   receiver put in base mode with an outgoing stream on a radio is a second base on that
  *   radio's channel/network (both on index 4: rtkGetMultipleBases gives 2).
+ *   rtkReceiverHasNewBaseInfo turns true (until read) when a rover starts hearing a base after
+ *   hearing none or another one.
  * Caster (any well-formed address, port > 0): FIELD_CMRP (CMR+, the field base), VRS_RTCM3
  *   (VRS, RTCM 3, streams after rtkInitializeNonRadioConnection), PREMIUM_CMRX (fee based,
  *   CMRx), NET_INFO (type 0, no data), plus the mount point of each receiver serving one.
@@ -59,6 +61,14 @@
  * 2.5/5.0. UTC offset 18, battery 85 %, about 12 satellites.
  * Environment: CONSTGPS_BT_NONE=1 (read at scan/connect time) puts every Bluetooth device
  * out of range: scans return false with 0 devices and Bluetooth connects fail.
+ * CONSTGPS_OBSTRUCTION=<degrees> (read at each poll) hides the sky below that elevation: such
+ * satellites are not tracked (60 leaves 3 in use: fewer than the four a calibration or a base
+ * needs). CONSTGPS_BATTERY=<percent> (read at each status poll) is the receivers' battery level.
+ * Tilt (option 20): filtered tilt every tick, within 0.5 degrees of plumb; the e-bubble
+ * calibration runs over four progress polls (25..100, then 255) and stores the GPS time it
+ * ended, which rtkGetSecondsSinceLastEbubbleCal gives (seconds since the GPS epoch, -1 before
+ * any); a calibration lasts rtkGetEbubbleCalibExpiry hours (720 unless set). INS, dynamic
+ * model and the INS antenna height (option 21) are kept as set and logged.
  */
 #ifndef SIM_H
 #define SIM_H

@@ -216,6 +216,8 @@ API int32_t rtkEnableINS(void *handle, int32_t enable)
     if (d)
         d->ins = enable != 0;
     unlock();
+    if (d)
+        sim_log(LOG_DEBUG, "%s: INS %s", d->name, enable ? "enabled" : "disabled");
     return d != NULL;
 }
 
@@ -226,6 +228,8 @@ API int32_t rtkSetINSantennaHeight(void *handle, RTK_ANTENNAINFO *antenna)
     if (d && antenna)
         d->antenna = *antenna;
     unlock();
+    if (d && antenna)
+        sim_log(LOG_DEBUG, "%s: INS antenna height %.3f m", d->name, antenna->dMeasured);
     return d && antenna;
 }
 
@@ -245,6 +249,8 @@ API int32_t rtkSetDynamicModel(void *handle, int32_t model)
     if (d)
         d->dyn_model = model;
     unlock();
+    if (d)
+        sim_log(LOG_DEBUG, "%s: dynamic model %d", d->name, model);
     return d != NULL;
 }
 

@@ -71,6 +71,26 @@ namespace HostApp
                 args => new Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt.GnssEbubbleCalibrationWorkflow(args));
         }
 
+        /// <summary>
+        /// Connects the simulated receiver on a COM port through the driver's calls that the receiver
+        /// setup's cable connection makes (connect, active receiver, rover mode, elevation mask) and
+        /// waits for its first position.
+        /// </summary>
+        public static void ConnectRover(int port)
+        {
+            GPSInterface gps = GPSInterface.TheReceivers;
+            var error = GpsAPIWrapper.rtkReceiverError.rtkError;
+            IntPtr receiver = gps.ConnectViaCable(port, new NLManualResetEvent(false), ref error);
+            if (receiver == IntPtr.Zero)
+                throw new InvalidOperationException("no receiver on COM" + port + ": " + error);
+            gps.SetActiveReceiver(receiver);
+            gps.ReceiverSetRoverMode(false, -1);
+            gps.SetElevationMask(true, false);
+            for (int i = 0; i < 100 && !(LastPosition?.NewLoc?.IsValid() ?? false); i++)
+                System.Threading.Thread.Sleep(100);
+            Console.WriteLine("ROVER COM{0}: {1}", port, DescribeDriverData());
+        }
+
         /// <summary>The driver's workflow classes, by class name.</summary>
         public static IReadOnlyList<Type> WorkflowTypes { get; } = typeof(GPSInterface).Assembly.GetTypes()
             .Where(t => typeof(PanelBasedWorkflow).IsAssignableFrom(t) && !t.IsAbstract && t.IsPublic &&
@@ -88,6 +108,13 @@ namespace HostApp
                 // What the host's receiver setup hands on: base setup is allowed, not started at power on.
                 args.SetData("AllowBase", true);
                 args.SetData(ParamNameConstants.POWER_ON_BEGIN, false);
+            }
+            else if (type == typeof(Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt.ResetVehicleDynamicTiltWorkflow))
+            {
+                // What the host hands on when the user switches the measure mode to automatic dynamic
+                // (tilt compensated on a vehicle): the new mode and the one before.
+                args.SetData("ENABLE_TILT", MEASUREMODE.AutomaticDynamic);
+                args.SetData("PREVIUOS_MEASURE_MODE", MEASUREMODE.MEASURED_ARP);
             }
             return (PanelBasedWorkflow)Activator.CreateInstance(type, args);
         }

@@ -3,6 +3,8 @@
 //   mono HostApp.exe [--points file.csv] <WorkflowClass> [actions] that workflow at once; with an actions file
 //                                                                 its lines are applied as a user would and
 //                                                                 the program exits when the workflow ends.
+//   --rover COM<n>   first connects the simulated receiver on that port as a rover, as the receiver setup's
+//                    cable connection leaves it (HostStartup.ConnectRover).
 // Actions, one a line ('#' starts a comment):
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
 //   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
@@ -24,13 +26,18 @@ namespace HostApp
         [STAThread]
         public static int Main(string[] args)
         {
-            string points = null;
-            if (args.Length >= 2 && args[0] == "--points")
+            string points = null, rover = null;
+            while (args.Length >= 2 && (args[0] == "--points" || args[0] == "--rover"))
             {
-                points = args[1];
+                if (args[0] == "--points")
+                    points = args[1];
+                else
+                    rover = args[1];
                 args = args.Skip(2).ToArray();
             }
             HostStartup.Initialize(points);
+            if (rover != null)
+                HostStartup.ConnectRover(int.Parse(rover.ToUpperInvariant().Replace("COM", string.Empty)));
             Application.EnableVisualStyles();
             var form = new MainForm();
             int exitCode = 0;

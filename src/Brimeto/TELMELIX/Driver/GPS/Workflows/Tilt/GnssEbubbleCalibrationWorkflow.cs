@@ -173,7 +173,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 
         public override bool IsCancelEnabled
         {
-            get { return false; }
+            get { return true; }
         }
 
         public override bool HideCancelButton
