@@ -35,13 +35,7 @@ namespace DriverTests
         }
 
         /// <summary>Connects the SPS985 on COM1 and waits for its position, status and satellites.</summary>
-        private IntPtr ConnectRover()
-        {
-            IntPtr receiver = ConnectOnCom(1);
-            WaitFor(() => Gps.GetLastStatusData()?.m_bValidData == true && Gps.HasEnoughSattiltes() &&
-                          Gps.GetLastRawPosition(out IDeviceData raw) && ((GpsDeviceData)raw).GPSData.m_bValidData, "the receiver's data");
-            return receiver;
-        }
+        private IntPtr ConnectRover() => ConnectAndWaitForData(1);
 
         /// <summary>The emulator (started behind Option.Gps, which is not installed) at a clicked place.</summary>
         private void StartEmulator()

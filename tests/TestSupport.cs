@@ -61,6 +61,33 @@ namespace DriverTests
             return receiver;
         }
 
+        /// <summary>
+        /// ConnectOnCom, then waits for the receiver's own first position, status and satellites (the driver
+        /// keeps the last ones of an earlier receiver or emulator until then).
+        /// </summary>
+        protected IntPtr ConnectAndWaitForData(int port)
+        {
+            bool position = false, status = false, satellites = false;
+            GPSInterface.NewPositionDataDelegate onPosition = (s, e) => position |= e.NewLoc.IsValid();
+            GPSInterface.NewStatusDataDelegate onStatus = (s, e) => status |= e.Data.m_bValidData;
+            GPSInterface.NewSatInfoDelegate onSatellites = (s, e) => satellites |= e.Data.m_bValidData;
+            Gps.NewPositionData += onPosition;
+            Gps.NewStatusData += onStatus;
+            Gps.NewSatInfo += onSatellites;
+            try
+            {
+                IntPtr receiver = ConnectOnCom(port);
+                WaitFor(() => position && status && satellites, "the receiver's position, status and satellites");
+                return receiver;
+            }
+            finally
+            {
+                Gps.NewPositionData -= onPosition;
+                Gps.NewStatusData -= onStatus;
+                Gps.NewSatInfo -= onSatellites;
+            }
+        }
+
         /// <summary>Waits until the session waits for the user; rethrows the errors it reported.</summary>
         protected void Idle() => Assert.True(Session.WaitIdle(Timeout), "the workflow did not wait for the user");
 

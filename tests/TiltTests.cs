@@ -38,15 +38,9 @@ namespace DriverTests
         /// </summary>
         private IntPtr ConnectTiltReceiver(bool[] restarted = null)
         {
-            IntPtr receiver = ConnectOnCom(3);
-            bool positioned = false;
-            Gps.NewPositionData += (s, e) =>
-            {
-                positioned |= e.NewLoc.IsValid();
-                if (restarted != null)
-                    restarted[0] |= positioned && !e.NewLoc.IsValid();
-            };
-            WaitFor(() => positioned && Gps.HasEnoughSattiltes(), "a position and satellites");
+            IntPtr receiver = ConnectAndWaitForData(3);
+            if (restarted != null)
+                Gps.NewPositionData += (s, e) => restarted[0] |= !e.NewLoc.IsValid();
             return receiver;
         }
 
