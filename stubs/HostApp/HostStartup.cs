@@ -89,6 +89,13 @@ namespace HostApp
                 args.SetData("AllowBase", true);
                 args.SetData(ParamNameConstants.POWER_ON_BEGIN, false);
             }
+            else if (type == typeof(Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt.ResetVehicleDynamicTiltWorkflow))
+            {
+                // What the host hands on when the user switches the measure mode to automatic dynamic
+                // (tilt compensated on a vehicle): the new mode and the one before.
+                args.SetData("ENABLE_TILT", MEASUREMODE.AutomaticDynamic);
+                args.SetData("PREVIUOS_MEASURE_MODE", MEASUREMODE.MEASURED_ARP);
+            }
             return (PanelBasedWorkflow)Activator.CreateInstance(type, args);
         }
 
