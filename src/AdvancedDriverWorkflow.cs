@@ -40,8 +40,9 @@ internal class ConnectGpsAntennaPanelTask : WorkflowPanelTask
     public ConnectGpsAntennaPanelTask(IWorkflowArgs args)
         : base(args)
     {
-        // The antennas the driver names, in the order of their values: the combo index is the antenna type.
-        for (SUPPORTEDANTENNAS antenna = SUPPORTEDANTENNAS.ANT_2700LGG; antenna <= SUPPORTEDANTENNAS.ANT_SPSX85_INTEGRATED; antenna++)
+        // The antennas the driver names, then those whose firmware OnValidateData checks, in the order of
+        // their values: the combo index is the antenna type.
+        for (SUPPORTEDANTENNAS antenna = SUPPORTEDANTENNAS.ANT_2700LGG; antenna <= SUPPORTEDANTENNAS.AT_ZEPHYR_XL2; antenna++)
         {
             m_antennaList.Add(new AntennaNameFormatter(antenna));
         }

@@ -85,9 +85,9 @@ class WlanBaseSelectionTask : WorkflowPanelTask
 
         for (int i = 0; i < ssidList.Count; ++i)
         {
-            if (ssidList[i].ssid.IndexOf("BleRtkBaseInfo_") == 0)
+            if (ssidList[i].ssid.IndexOf("BRIMETO_BASE_") == 0)
             {
-                string temp = ssidList[i].ssid.Substring("BleRtkBaseInfo_".Length);
+                string temp = ssidList[i].ssid.Substring("BRIMETO_BASE_".Length);
                 combobox.AddItem(NLSmartString.FromFixedText(temp));
             }
         }
@@ -111,7 +111,7 @@ class WlanBaseSelectionTask : WorkflowPanelTask
             GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out ssidList, out scanMode);
             
                 if (scanMode != 0)
-                    ssidToConnect = "BleRtkBaseInfo_" + ssidToConnect;        
+                    ssidToConnect = "BRIMETO_BASE_" + ssidToConnect;        
             
 
             // Search for the base station based on the given name

@@ -34,6 +34,7 @@ static const struct {
                   RTK_FLAGS | F_OMNISTAR | F_MODEM | F_INTRADIO, 255, "Brimeto SPS986", "5432A10003", "005.45" },
     [RX_R10] = { 36, RTK_OPTS | OPT(OPT_RTX) | OPT(OPT_EBUBBLE), RTK_FLAGS | F_INTRADIO, 255,
                  "Brimeto R10", "5432A10004", "005.42" },
+    [RX_SPS851] = { 15, RTK_OPTS, RTK_FLAGS, 255, "Brimeto SPS851", "5432A10006", "001.68" },
     [RX_NET] = { 27, RTK_OPTS | OPT(OPT_RTX), RTK_FLAGS | F_OMNISTAR | F_MODEM, 255,
                  "Brimeto SPS985", "5432A10005", "005.42" },
     [RX_NMEA] = { 4, 0, F_NMEA, 0, "", "INTGPS01", "000.00" },
@@ -76,6 +77,16 @@ void world_init(void)
         else
             radio_init(&d->intradio, "INTERNAL UHF 450", R_INTERNAL, 450, 20);
         radio_init(&d->cabled, "EXTERNAL UHF 450", R_CABLED, 450, 20);
+        if (i == RX_COM3) {
+            d->cabled.id = "EXTERNAL PACCREST 450";
+            d->cabled.pac = 1;
+            d->cabled.nchan = 16;
+        } else if (i == RX_R10) {
+            /* An IP radio is set up on its own: it stays on the field base's network. Its id
+             * holds the identifier the driver looks for (the host's text of strIPRadioID). */
+            radio_init(&d->cabled, "EXTERNAL 900 strIPRadioID", R_CABLED, 900, 0);
+            d->cabled.network = SIM_NETWORK;
+        }
         radio_init(&d->geo, "", R_THIRDPARTY, 450, 0);
         radio_init(&d->empty, "", R_THIRDPARTY, 450, 0);
         d->empty.present = 0;
@@ -350,8 +361,14 @@ API int32_t rtkSetRoverAntenna(void *handle, RTK_ANTENNAINFO *antenna)
 {
     lock();
     struct rxdev *d = rx_get(handle);
-    if (d && antenna)
+    if (d && antenna) {
+        char name[100], to[120];
         d->antenna = *antenna;
+        w_get(name, sizeof name, antenna->strName, 50);
+        w_get(to, sizeof to, antenna->strMeasureTo, 120);
+        sim_log(LOG_DEBUG, "rover antenna \"%s\" (type %d), %.3f m to \"%s\"", name, antenna->iType,
+                antenna->dMeasured, to);
+    }
     unlock();
     return d && antenna;
 }

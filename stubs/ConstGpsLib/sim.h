@@ -14,6 +14,8 @@
  *   COM4  nothing: rtkConnectToReceiver fails with rtkFailedToConnect (46)
  *   Bluetooth "R8-BT1 5432A10004": Brimeto R10, model 36, fw 005.42, internal 900 MHz radio,
  *         option 20; Bluetooth "GM-SPS986 5432A10003" is the same SPS986 as on COM3
+ *   Bluetooth "R8-BT2 5432A10006": Brimeto SPS851, model 15, fw 001.68 (older than some
+ *         antennas need), no internal radio and no internal antenna: it uses an external one
  *   TCP/IP: rtkCreateTcpIpConnection(address, port) with a dotted IPv4 address or host name
  *         and port > 0 reaches the internet receiver, Brimeto SPS985 serial 5432A10005
  *   NMEA: any COM port opened with bNMEA = 1 is the internal GPS (serial INTGPS01, firmware
@@ -29,6 +31,8 @@
  * Receiver ports (not SPS585, not NMEA): rtkExternalBrimetoRadio and rtkExternalRadio give
  *   ports 2, 3; rtkExternalThirdPartyRadio gives 44, 2, 3. Port 2: cabled UHF radio; port 44:
  *   third-party radio; port 3: empty (only a third-party link opens, and hears nothing).
+ *   The port-2 radio of the SPS986 is a PacCrest UHF radio (16 channels), that of the R10 a
+ *   900 MHz IP radio (id "EXTERNAL 900 strIPRadioID") set up on network 12.
  * Radios start on channel index 0, network 1, mode 0, rover. UHF: 20 channels, index i =
  *   464.5000 MHz + i * 12.5 kHz (16..19 receive only), modes {0, 1, 2, 5}, spacing 12500,
  *   country 1. 900 MHz: networks 1..40, no channel list.
@@ -355,7 +359,7 @@ struct rxdev {
 };
 
 enum rx_flags { F_L5 = 1, F_DGPS_OUT = 2, F_DGPS_IN = 4, F_OMNISTAR = 8, F_PORTS = 16, F_MODEM = 32, F_NMEA = 64, F_INTRADIO = 128 };
-enum { RX_COM1, RX_COM2, RX_COM3, RX_R10, RX_NET, RX_NMEA, RX_COUNT };
+enum { RX_COM1, RX_COM2, RX_COM3, RX_R10, RX_SPS851, RX_NET, RX_NMEA, RX_COUNT };
 
 enum { EV_TILT, EV_COMP, EV_INS, EV_LOCATOR };
 struct event {

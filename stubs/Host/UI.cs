@@ -424,13 +424,25 @@ namespace Brimeto.TELMELIX.UI
 
         public void AddBitmapButton(IGCBitmapButtonControl button) => BitmapButton = (GCBitmapButtonControl)button;
 
-        /// <summary>The user picked the item showing this text; false when there is none.</summary>
+        /// <summary>
+        /// The user picked the item showing this text; false when there is none. A pick is reported even
+        /// when the item was already selected: the driver starts scans from a preselected "scan" item.
+        /// </summary>
         public bool UserSelect(string itemText)
         {
             int index = m_items.FindIndex(item => string.Equals(Text(item), itemText, StringComparison.OrdinalIgnoreCase));
             if (index >= 0)
-                Select(index);
+                Select(index, true);
             return index >= 0;
+        }
+
+        /// <summary>The user picked the item in this row (0-based), as one does among items showing the same text.</summary>
+        public bool UserSelectIndex(int row)
+        {
+            if (row < 0 || row >= m_items.Count)
+                return false;
+            Select(row, true);
+            return true;
         }
 
         private int IndexOf(INLFormattableSmartString item)
@@ -441,9 +453,9 @@ namespace Brimeto.TELMELIX.UI
             return index >= 0 ? index : m_items.FindIndex(i => Text(i) == Text(item));
         }
 
-        private void Select(int index)
+        private void Select(int index, bool userPick = false)
         {
-            if (index == m_selected)
+            if (index == m_selected && !userPick)
                 return;
             m_selected = index;
             OnChanged();

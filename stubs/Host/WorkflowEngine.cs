@@ -244,6 +244,13 @@ namespace Brimeto.TELMELIX.Framework.Workflow
             }
         });
 
+        /// <summary>Picks the item in this row (1-based) of the list with this label (items may show the same text).</summary>
+        public void Pick(string label, int row) => ActOnPanel("pick " + label, run =>
+        {
+            if (!(run.FindControl(label) is GCComboBoxControl combo) || !combo.UserSelectIndex(row - 1))
+                throw new InvalidOperationException("'" + label + "' is no list with a row " + row);
+        });
+
         /// <summary>Clicks the check box showing this text until it shows the state.</summary>
         public void SetChecked(string text, bool isChecked) => ActOnPanel("check " + text, run =>
         {

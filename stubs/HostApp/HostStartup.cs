@@ -10,6 +10,7 @@ using Brimeto.TELMELIX.Framework.Application;
 using Brimeto.TELMELIX.Framework.Data;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Framework.Workflow;
+using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.UI;
 
 namespace HostApp
@@ -88,6 +89,10 @@ namespace HostApp
                 // What the host's receiver setup hands on: base setup is allowed, not started at power on.
                 args.SetData("AllowBase", true);
                 args.SetData(ParamNameConstants.POWER_ON_BEGIN, false);
+                // The WLAN key is a host setting (no driver page asks for it); WEP64 bases need one.
+                if (!ConnectGPSArgs.WlanEncryptionKey.IsValid)
+                    WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(ConnectGPSArgs))
+                        .SetValue(ConnectGPSArgs.WlanEncryptionKey, NLSmartString.FromFixedText("0123456789"));
             }
             return (PanelBasedWorkflow)Activator.CreateInstance(type, args);
         }

@@ -113,10 +113,10 @@ namespace HostApp
                         list.Items.Clear();
                         foreach (INLFormattableSmartString item in combo.Items)
                             list.Items.Add(item.ToSmartString()?.ToString() ?? string.Empty);
-                        list.SelectedItem = combo.DisplayValue;
+                        list.SelectedIndex = combo.SelectedIndex;
                     }
                     Fill();
-                    list.SelectionChangeCommitted += (s, e) => m_session.SetValue(label, (string)list.SelectedItem);
+                    list.SelectionChangeCommitted += (s, e) => m_session.Pick(label, list.SelectedIndex + 1);
                     row.Controls.Add(list);
                     control.Changed += (s, e) => Post(Fill);
                     break;

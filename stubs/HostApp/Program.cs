@@ -5,8 +5,10 @@
 //                                                                 the program exits when the workflow ends.
 // Actions, one a line ('#' starts a comment):
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
+//   pick <label> = <row>    pick the list item in that row (1-based), where several items show the same text
 //   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
 //   next | back | accept | cancel | wait <ms>
+//   status                  print the latest position and status the driver reported
 using System;
 using System.IO;
 using System.Linq;
@@ -100,11 +102,18 @@ namespace HostApp
                 case "accept": session.Accept(); break;
                 case "cancel": session.Cancel(); break;
                 case "wait": Thread.Sleep(int.Parse(rest)); break;
+                case "status": Console.WriteLine("STATUS " + HostStartup.DescribeDriverData()); break;
                 case "press":
                     if (session.Message != null)
                         session.AnswerMessage(session.Message.Choices.Count == 0 ? null : rest);
                     else
                         session.Press(rest);
+                    break;
+                case "pick":
+                    string[] parts = rest.Split('=');
+                    if (parts.Length != 2)
+                        throw new FormatException("pick needs '<label> = <row>': " + line);
+                    session.Pick(parts[0].Trim(), int.Parse(parts[1].Trim()));
                     break;
                 case "set":
                     int equals = rest.IndexOf('=');

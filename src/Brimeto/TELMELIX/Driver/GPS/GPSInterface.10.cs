@@ -57,8 +57,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		{
 			bool result = false;
 			gpsSvOutputData lastSatInfoData = ReceiverManager.LastSatInfoData;
-			// Stale or invalid satellite data is treated as not tracked.
-			if (!lastSatInfoData.m_bValidData)
+			// Missing, stale or invalid satellite data is treated as not tracked.
+			if (lastSatInfoData == null || !lastSatInfoData.m_bValidData)
 			{
 				return result;
 			}

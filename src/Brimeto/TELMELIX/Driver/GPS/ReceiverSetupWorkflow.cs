@@ -231,7 +231,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), quickReleaseTask);
 			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), antennaHeightTask);
 			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), antennaHeightTask);
-			AddTaskLink(radioBaudRateTask, CreateConditionChecker(new ConditionChecker(setupModeTask.IsRoverSetupMode), new Param[] { ConnectGPSArgs.LastRadioBaudRate }), baseSelectionPanelTask);
+			AddTaskLink(radioBaudRateTask, CreateConditionChecker(new ConditionChecker(setupModeTask.IsRoverSetupMode), new Param[] { ConnectGPSArgs.LastRadioBaudRate }), waitForCorrectionsTask);
 
 			// Antenna
 			AddTaskLink(antennaPanelTask, CreateConditionChecker(new ConditionChecker(setupModeTask.IsRoverSetupMode), new Param[] { ConnectGPSArgs.LastAntennaType }), antennaHeightTask);
