@@ -245,8 +245,8 @@ namespace DriverTests
             Assert.Equal("GpsBaseCorrectionTask", Page);
             Assert.Equal(2, Session.CurrentPanel.AllControls().OfType<GCComboBoxControl>().Single().Items.Count());
 
-            // The PacCrest radio on the R10's port: channel.
-            ConnectOverBluetooth("R8-BT1 5432A10004");
+            // The PacCrest radio on the SPS986's port: channel.
+            ConnectOnCable(3);
             ChooseMethod(SCS900Strings.Item_Gps_Cable);
             Assert.Equal("BaseRadioChannelComboTask", Page);
             Set(SCS900Strings.Lbl_RadioChannel, "2");

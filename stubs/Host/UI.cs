@@ -438,11 +438,22 @@ namespace Brimeto.TELMELIX.UI
         public bool UserSelect(string itemText)
         {
             int index = m_items.FindIndex(item => string.Equals(Text(item), itemText, StringComparison.OrdinalIgnoreCase));
-            if (index >= 0 && index == m_selected && m_commands.Contains(m_items[index]))
+            return index >= 0 && UserSelectIndex(index);
+        }
+
+        /// <summary>
+        /// The user picked the item in this row (0-based), as one does among items showing the same text.
+        /// Picking a command item that is selected already (the driver's preselected "scan") acts again.
+        /// </summary>
+        public bool UserSelectIndex(int row)
+        {
+            if (row < 0 || row >= m_items.Count)
+                return false;
+            if (row == m_selected && m_commands.Contains(m_items[row]))
                 OnSelectedItemChanged?.Invoke(this, EventArgs.Empty);
-            else if (index >= 0)
-                Select(index);
-            return index >= 0;
+            else
+                Select(row);
+            return true;
         }
 
         private int IndexOf(INLFormattableSmartString item)

@@ -8,8 +8,10 @@
 // port as a rover with a correction link, as a finished receiver setup leaves it: RoverSetup.Run).
 // Actions, one a line ('#' starts a comment):
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
+//   pick <label> = <row>    pick the list item in that row (1-based), where several items show the same text
 //   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
 //   next | back | accept | cancel | wait <ms> (then prints the driver's latest position, status and satellites)
+//   status                  prints the driver's latest position, status and satellites
 //   run <WorkflowClass>     starts another workflow in the window (after the one before ended), as a double click in the list does
 //   param <Group>.<Name> [= <value>]  prints a host Param; with a value sets it first, as the host's own
 //                           workflows do (BenchMyRoverArgs.DeltaNorthing = 0.25: what benching the rover measured)
@@ -135,11 +137,18 @@ namespace HostApp
                         WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(group).SetValue(param, NLSmartString.FromFixedText(assignment[1].Trim()));
                     Console.WriteLine("PARAM {0}.{1} = {2}", name[0], name[1], param.IsValid ? param.Value.ToString() : "(not set)");
                     break;
+                case "status": Console.WriteLine("DRIVER " + HostStartup.DescribeDriverData()); break;
                 case "press":
                     if (session.Message != null)
                         session.AnswerMessage(session.Message.Choices.Count == 0 ? null : rest);
                     else
                         session.Press(rest);
+                    break;
+                case "pick":
+                    string[] parts = rest.Split('=');
+                    if (parts.Length != 2)
+                        throw new FormatException("pick needs '<label> = <row>': " + line);
+                    session.Pick(parts[0].Trim(), int.Parse(parts[1].Trim()));
                     break;
                 case "set":
                     int equals = rest.IndexOf('=');
