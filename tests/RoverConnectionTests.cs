@@ -88,7 +88,7 @@ namespace DriverTests
         {
             StartRover(SCS900Strings.Item_Bluetooth);
             AssertPage("GPSSelectBtDevicesTask");
-            Assert.Equal(new[] { SCS900Strings.Item_ScanForDevice.ToString(), "R8-BT1 5432A10004", "GM-SPS986 5432A10003" },
+            Assert.Equal(new[] { SCS900Strings.Item_ScanForDevice.ToString(), "R8-BT1 5432A10004", "GM-SPS986 5432A10003", "R8-BT2 5432A10006" },
                          Items(SCS900Strings.Lbl_BluetoothDevice));
             Set(SCS900Strings.Lbl_BluetoothDevice, "R8-BT1 5432A10004");
             Next();
