@@ -152,7 +152,9 @@ namespace DriverTests
             Gps.SetXFillDeactivatedAction(() => call("xFill off"));
             Gps.SetRtxWetAction(() => call("RTX wet"));
             Gps.SetRtxDryAction(() => call("RTX dry"));
-            // The receiver's radio is kept as an earlier session left it: on a channel no base uses, it hears none.
+            // The receiver keeps what an earlier session set: SBAS off (as the correction-method page turns
+            // off what the internal radio does not use), the radio on a channel no base uses.
+            Assert.True(Gps.TurnOffUnusedDevices(GPSCorrectionTypes.Internal, true));
             TuneInternalRadio(0);
             WaitFor(() => Gps.GetLastStatusData().SolutionType == rtkSolutionType.rtkFLOAT, "an autonomous solution");
             Gps.SetFinishedRoverSetup();

@@ -108,12 +108,15 @@ int rx_has(const struct rxdev *d, int option)
     return d && option >= 0 && option < OPT_COUNT && (d->opts & OPT(option)) != 0;
 }
 
-/* The last handle gone: the controller no longer listens to this receiver. */
+/* The last handle gone: the controller no longer listens to this receiver, nor feeds it the
+ * correction stream it took from the controller's side. */
 void rx_release(struct obj *o)
 {
     struct rxdev *d = ((struct receiver *)o)->dev;
     if (--d->handles <= 0) {
         d->handles = 0;
+        obj_unref(d->incoming);
+        d->incoming = NULL;
         d->async = 0;
         d->cb_tilt = NULL;
         d->cb_comp = NULL;
