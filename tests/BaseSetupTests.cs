@@ -28,8 +28,6 @@ namespace DriverTests
     {
         private const int ClearChannelTimeout = 60000;
 
-        private string Page => Session.CurrentTask?.GetType().Name;
-
         public override void Dispose()
         {
             base.Dispose();
@@ -84,13 +82,7 @@ namespace DriverTests
         }
 
         /// <summary>Picks the list item showing this text, or types the text into the field.</summary>
-        private void Set(NLSmartString label, string value)
-        {
-            Session.SetValue(label.ToString(), value);
-            Idle();
-        }
-
-        private void Set(NLSmartString label, NLSmartString item) => Set(label, item.ToString());
+        private void Set(NLSmartString label, NLSmartString item) => base.Set(label, item.ToString());
 
         /// <summary>Picks a list item by its place (the output formats are hidden strings, all empty).</summary>
         private void ChooseIndex(NLSmartString label, int index)
@@ -104,12 +96,6 @@ namespace DriverTests
         {
             Session.Press(button.ToString());
             Idle();
-        }
-
-        private void Next(int timeout = Timeout)
-        {
-            Session.Next();
-            Assert.True(Session.WaitIdle(timeout), "the workflow did not wait for the user");
         }
 
         private void Answer(string expected)

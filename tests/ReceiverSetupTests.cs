@@ -19,9 +19,6 @@ namespace DriverTests
             Idle();
         }
 
-        private GCComboBoxControl Combo(NLSmartString label) =>
-            Session.CurrentPanel.AllControls().OfType<GCComboBoxControl>().Single(c => c.DisplayLabel == label.ToString());
-
         [Fact]
         public void RoverConnectionPageOffersWhatTheDesktopAllows()
         {

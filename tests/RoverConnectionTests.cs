@@ -44,22 +44,7 @@ namespace DriverTests
         private void OnStatus(object sender, StatusUpdateEventArg e) => m_statusCount++;
         private void OnSatInfo(object sender, SatInfoUpdateEventArg e) => m_satCount++;
 
-        private GCComboBoxControl Combo(NLSmartString label) =>
-            Session.CurrentPanel.AllControls().OfType<GCComboBoxControl>().Single(c => c.DisplayLabel == label.ToString());
-
         private string[] Items(NLSmartString label) => Combo(label).Items.Select(i => i.ToSmartString().ToString()).ToArray();
-
-        private void Set(NLSmartString label, string value)
-        {
-            Session.SetValue(label.ToString(), value);
-            Idle();
-        }
-
-        private void Next()
-        {
-            Session.Next();
-            Idle();
-        }
 
         /// <summary>Starts the receiver setup, chooses a rover and the connection type, and goes on.</summary>
         private void StartRover(NLSmartString connectionType)

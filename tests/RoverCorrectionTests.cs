@@ -20,11 +20,6 @@ namespace DriverTests
     /// </summary>
     public class RoverCorrectionTests : DriverTest
     {
-        private string Page => Session.CurrentTask.GetType().Name;
-
-        private void Set(NLSmartString label, string value) { Session.SetValue(label.ToString(), value); Idle(); }
-        private void Next() { Session.Next(); Idle(); }
-
         private void Pick(NLSmartString label, int row) { Session.Pick(label.ToString(), row); Idle(); }
 
         /// <summary>Answers the message shown and returns its text.</summary>

@@ -14,8 +14,6 @@ namespace DriverTests
     /// <summary>The receiver settings workflows change the rover's receiver, which reads the new values back.</summary>
     public class SettingsWorkflowTests : RoverWorkflowTest
     {
-        private void Set(NLSmartString label, string value) => Session.SetValue(Text(label), value);
-
         /// <summary>The receiver's precision thresholds, as its engine status reports them.</summary>
         private static GpsAPIWrapper.RTK_OMNISTARSTATUSINFO ReceiverEngineStatus(IntPtr receiver)
         {

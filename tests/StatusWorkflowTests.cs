@@ -25,15 +25,6 @@ namespace DriverTests
 
         protected static string Text(NLSmartString text) => text.ToString();
 
-        protected T Control<T>() where T : GCControl => Session.CurrentPanel.AllControls().OfType<T>().Single();
-
-        /// <summary>Next, then waits for the user's turn again.</summary>
-        protected void Next()
-        {
-            Session.Next();
-            Idle();
-        }
-
         public override void Dispose()
         {
             if (Session != null && !Session.HasEnded && Session.WaitIdle(Timeout))

@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework.Workflow;
+using Brimeto.TELMELIX.UI;
 using HostApp;
 using Xunit;
 
@@ -89,7 +91,29 @@ namespace DriverTests
         }
 
         /// <summary>Waits until the session waits for the user; rethrows the errors it reported.</summary>
-        protected void Idle() => Assert.True(Session.WaitIdle(Timeout), "the workflow did not wait for the user");
+        protected void Idle(int timeout = Timeout) => Assert.True(Session.WaitIdle(timeout), "the workflow did not wait for the user");
+
+        /// <summary>The class of the current task (page), or null.</summary>
+        protected string Page => Session.CurrentTask?.GetType().Name;
+
+        /// <summary>Types into the text field, or picks the list item, with this label; then the user's turn.</summary>
+        protected void Set(NLSmartString label, string value)
+        {
+            Session.SetValue(label.ToString(), value);
+            Idle();
+        }
+
+        /// <summary>Next, then the user's turn (a command on the way may take up to the timeout).</summary>
+        protected void Next(int timeout = Timeout)
+        {
+            Session.Next();
+            Idle(timeout);
+        }
+
+        protected GCComboBoxControl Combo(NLSmartString label) =>
+            Session.CurrentPanel.AllControls().OfType<GCComboBoxControl>().Single(c => c.DisplayLabel == label.ToString());
+
+        protected T Control<T>() => Session.CurrentPanel.AllControls().OfType<T>().Single();
 
         protected static void WaitFor(Func<bool> condition, string what, int timeout = Timeout)
         {

@@ -30,8 +30,6 @@ namespace DriverTests
             base.Dispose();
         }
 
-        private T Control<T>() => Session.CurrentPanel.AllControls().OfType<T>().Single();
-
         /// <summary>
         /// Connects the SPS986 on COM3 and waits for a position and its satellites; restarted[0] (if given)
         /// turns true when the receiver then sends no position (it restarts).

@@ -11,7 +11,6 @@
 //   pick <label> = <row>    pick the list item in that row (1-based), where several items show the same text
 //   press <button text>     a button of the panel or of a running command; with a message waiting, answers it
 //   next | back | accept | cancel | wait <ms> (then prints the driver's latest position, status and satellites)
-//   status                  prints the driver's latest position, status and satellites
 //   run <WorkflowClass>     starts another workflow in the window (after the one before ended), as a double click in the list does
 //   param <Group>.<Name> [= <value>]  prints a host Param; with a value sets it first, as the host's own
 //                           workflows do (BenchMyRoverArgs.DeltaNorthing = 0.25: what benching the rover measured)
@@ -137,7 +136,6 @@ namespace HostApp
                         WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(group).SetValue(param, NLSmartString.FromFixedText(assignment[1].Trim()));
                     Console.WriteLine("PARAM {0}.{1} = {2}", name[0], name[1], param.IsValid ? param.Value.ToString() : "(not set)");
                     break;
-                case "status": Console.WriteLine("DRIVER " + HostStartup.DescribeDriverData()); break;
                 case "press":
                     if (session.Message != null)
                         session.AnswerMessage(session.Message.Choices.Count == 0 ? null : rest);
