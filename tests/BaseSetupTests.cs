@@ -16,13 +16,9 @@ namespace DriverTests
 {
     /// <summary>
     /// Receiver setup with setup mode Base: connection, correction link, location, antenna and output
-    /// format, and the final command that puts the receiver in base mode.
-    /// <para>On the desktop the base connection page (GpsConnectionTask) offers no connection type: Bluetooth
-    /// and cable need the option "fake", the emulators "emulation", and no option is installed. The tests
-    /// start behind that check: they set the connection type the page would have saved
-    /// (ConnectGPSArgs.LastBaseConnectionType, the Param its links check) and let the engine leave the page
-    /// by the workflow's own link (WorkflowSession.FollowLink) to the Bluetooth or COM port page, whose
-    /// commands then connect the simulated receiver through the driver's connection calls.</para>
+    /// format, and the final command that puts the receiver in base mode. The application stands for a
+    /// field controller (as HostApp.exe --controller), where the base connection page offers Bluetooth and
+    /// cable; on the desktop it offers none.
     /// </summary>
     public class BaseSetupTests : DriverTest
     {
@@ -31,8 +27,9 @@ namespace DriverTests
         public override void Dispose()
         {
             base.Dispose();
+            HostStartup.Application.Emulated = true;
             // The simulated receivers outlive the test: those made bases become rovers again.
-            foreach (int port in new[] { 1, 2 })
+            foreach (int port in new[] { 1, 2, 3 })
             {
                 ConnectOnCom(port);
                 Gps.ReceiverSetRoverMode(false, -1);
@@ -47,25 +44,18 @@ namespace DriverTests
         {
             Session?.Dispose();
             Param.ResetAll();
+            HostStartup.Application.Emulated = false;
             Start(HostStartup.CreateWorkflow("ReceiverSetupWorkflow"));
             Set(SCS900Strings.Lbl_GpsSetupMode, SCS900Strings.Value_Base);
             Next();
             Assert.Equal("GpsConnectionTask", Page);
         }
 
-        /// <summary>Leaves the gated connection page as if the user had chosen this connection type.</summary>
-        private void PassConnectionPage(GPSConnectionTypes type)
-        {
-            WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(ConnectGPSArgs))
-                .SetValue(ConnectGPSArgs.LastBaseConnectionType, NLSmartString.From((int)type));
-            Session.FollowLink();
-            Idle();
-        }
-
         private void ConnectOnCable(int port)
         {
             NewSession();
-            PassConnectionPage(GPSConnectionTypes.Cable);
+            Set(SCS900Strings.Lbl_ConnectionType, SCS900Strings.Item_Cable);
+            Next();
             Assert.Equal("ComPortSelectPanelTask", Page);
             Set(SCS900Strings.Lbl_COMPort, "COM" + port);
             Next();
@@ -74,7 +64,8 @@ namespace DriverTests
         private void ConnectOverBluetooth(string device)
         {
             NewSession();
-            PassConnectionPage(GPSConnectionTypes.Bluetooth);
+            Set(SCS900Strings.Lbl_ConnectionType, SCS900Strings.Item_Bluetooth);
+            Next();
             Assert.Equal("GPSBaseSelectBtDevicesTask", Page);
             Set(SCS900Strings.Lbl_BluetoothDevice, SCS900Strings.Item_ScanForDevice);
             Set(SCS900Strings.Lbl_BluetoothDevice, device);
@@ -502,6 +493,21 @@ namespace DriverTests
             var cp8 = BaseOnCom(1);
             Assert.Equal(("CP8", 44.5507, -123.2698, 52.0, 2.0), (cp8.Name, Math.Round(cp8.Lat, 7), Math.Round(cp8.Lng, 7), Math.Round(cp8.Ht, 3), cp8.Antenna));
             Assert.Equal("CP8", BaseHeardOnChannel(3));
+
+            // The PacCrest radio on the SPS986's port, its channel checked for other bases: still on CP8.
+            ConnectOnCable(3);
+            ChooseMethod(SCS900Strings.Item_Gps_Cable);
+            Set(SCS900Strings.Lbl_RadioChannel, "2");
+            Next(ClearChannelTimeout);
+            ChooseLocation(SCS900Strings.Item_PickControlPoint);
+            Set(SCS900Strings.Lbl_PointName, "CP8");
+            Next();
+            ChooseLocation(SCS900Strings.Item_PickControlPoint);
+            Next();
+            Set(SCS900Strings.Lbl_AntennaSlopeHeight, "2.000");
+            Next();
+            Accept("Info_BaseSetupDoneFormat CP8 44°33'02.520");
+            Assert.Equal(44.5507, Math.Round(BaseOnCom(3).Lat, 7));
 
             // A GeoRadio on the SPS985 and the base anywhere: CMRx on the GeoRadio, the autonomous position,
             // and the receiver set to start as a base by itself.

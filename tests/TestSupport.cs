@@ -46,6 +46,7 @@ namespace DriverTests
         {
             Session = new WorkflowSession(workflow);
             HostStartup.PrintSession(Session);
+            Session.Start();
             Idle();
             return Session;
         }

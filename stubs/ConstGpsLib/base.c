@@ -198,6 +198,10 @@ API int32_t rtkSetBaseOutgoingCorrectionStream(void *handle, void *connection, i
             c->corr_type = type;
     }
     unlock();
+    if (d && d->base_radio)
+        sim_log(LOG_INFO, "%s %s: base \"%s\" transmits corrections (type %d) by %s on %s %u", d->name, d->serial, d->base.name,
+                type, d->base_radio->id, d->base_radio->mhz == 900 ? "network" : "channel",
+                d->base_radio->mhz == 900 ? d->base_radio->network : d->base_radio->channel);
     return d != NULL;
 }
 
@@ -250,6 +254,9 @@ API int32_t rtkReceiverSetBaseModeNew(void *handle, RTK_BASEINPUTDATA_NEW *in)
         d->antenna = in->Antenna;
     }
     unlock();
+    if (ok)
+        sim_log(LOG_INFO, "%s %s: base mode, \"%s\" at %.8f %.8f %.3f m, antenna %.3f m", d->name, d->serial,
+                d->base.name, d->base.lat / DEG, d->base.lng / DEG, d->base.ht, d->base.ant_ht);
     return ok;
 }
 

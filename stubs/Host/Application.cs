@@ -35,6 +35,7 @@ namespace Brimeto.TELMELIX.Framework.Application
     /// <summary>
     /// The application on a desktop PC. The receivers are simulated (on COM1-COM3; COM4 has none), the
     /// internet is simulated in-process, and every licence, option and module check answers "not installed".
+    /// It may stand for a field controller (Emulated false), as the host example's --controller asks.
     /// </summary>
     public sealed class DesktopApplication : IApplication
     {
@@ -43,7 +44,7 @@ namespace Brimeto.TELMELIX.Framework.Application
         /// host example's --platform names another (e.g. FREE, where the driver offers the internal GPS).
         /// </summary>
         public string PlatformInternalName { get; set; } = "DesktopPC";
-        public bool Emulated => true;
+        public bool Emulated { get; set; } = true;
         public bool HasCableSupport => true;
         public bool Is71GTablet => false;
         public bool IsWVGAUIMode => false;

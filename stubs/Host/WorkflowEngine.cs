@@ -139,7 +139,7 @@ namespace Brimeto.TELMELIX.Framework.Workflow
         private readonly List<Exception> m_errors = new List<Exception>();
         private WorkflowResult m_result = WorkflowResult.Running;
 
-        /// <summary>Starts running the workflow on a new engine thread.</summary>
+        /// <summary>Prepares a session for the workflow; <see cref="Start"/> runs it, after the caller has subscribed to the events.</summary>
         public WorkflowSession(IWorkflow workflow)
         {
             lock (s_lock)
@@ -150,7 +150,12 @@ namespace Brimeto.TELMELIX.Framework.Workflow
             }
             Workflow = workflow;
             m_dispatcher = new EngineDispatcher(ReportError);
-            m_dispatcher.Post(() => StartRun(workflow));
+        }
+
+        /// <summary>Starts running the workflow on a new engine thread.</summary>
+        public void Start()
+        {
+            m_dispatcher.Post(() => StartRun(Workflow));
             m_dispatcher.Start();
         }
 
@@ -215,14 +220,6 @@ namespace Brimeto.TELMELIX.Framework.Workflow
         public void Accept() => ActOnPanel("accept", run => run.Next());
 
         public void Back() => ActOnPanel("go back", run => run.Back());
-
-        /// <summary>
-        /// Leaves the current task by the first of its links whose condition holds (or ends the workflow
-        /// at a final task whose condition holds), as Next does, but without the task's checks and action:
-        /// for a test that starts behind a page whose choices sit behind a licence or option check. The
-        /// test sets the Params the links check, as the page would have.
-        /// </summary>
-        public void FollowLink() => ActOnPanel("follow a link", run => run.FollowLink());
 
         /// <summary>Cancels the running command if there is one, else the current (sub-)workflow.</summary>
         public void Cancel() => Post(() =>
@@ -578,12 +575,6 @@ namespace Brimeto.TELMELIX.Framework.Workflow
             while (m_history.Pop() != previous) { }
             Leave();
             Enter(previous);
-        }
-
-        public void FollowLink()
-        {
-            if (!TryAdvance(Task))
-                throw new InvalidOperationException("no link from " + Task.TaskName + " holds");
         }
 
         public void Cancel()

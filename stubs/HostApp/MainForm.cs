@@ -60,6 +60,7 @@ namespace HostApp
             m_session.WaitMessageChanged += (s, e) => Post(() => m_wait.Text = e.Wait?.ToString() ?? string.Empty);
             m_session.MessageShown += (s, e) => Post(() => ShowMessage(e.Message));
             m_session.ErrorOccurred += (s, e) => Post(() => m_wait.Text = "Error: " + e.GetException().Message);
+            m_session.Start();
             SessionStarted?.Invoke(this, EventArgs.Empty);
         }
 

@@ -4,7 +4,7 @@
 //                                                                 its lines are applied as a user would and
 //                                                                 the program exits when the workflow ends.
 // Options: --points file.csv (the site's control points), --platform NAME (the controller platform the
-// desktop emulates, e.g. FREE), --rover COM<n>[:<link>] (first connects the simulated receiver on that
+// desktop emulates, e.g. FREE), --controller (the desktop stands for a field controller: not emulated), --rover COM<n>[:<link>] (first connects the simulated receiver on that
 // port as a rover with a correction link, as a finished receiver setup leaves it: RoverSetup.Run).
 // Actions, one a line ('#' starts a comment):
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
@@ -33,8 +33,15 @@ namespace HostApp
         public static int Main(string[] args)
         {
             string points = null, platform = null, rover = null;
-            while (args.Length >= 2 && (args[0] == "--points" || args[0] == "--platform" || args[0] == "--rover"))
+            bool controller = false;
+            while (args.Length >= 2 && (args[0] == "--points" || args[0] == "--platform" || args[0] == "--rover") || args.FirstOrDefault() == "--controller")
             {
+                if (args[0] == "--controller")
+                {
+                    controller = true;
+                    args = args.Skip(1).ToArray();
+                    continue;
+                }
                 if (args[0] == "--points")
                     points = args[1];
                 else if (args[0] == "--platform")
@@ -46,6 +53,7 @@ namespace HostApp
             HostStartup.Initialize(points);
             if (platform != null)
                 HostStartup.Application.PlatformInternalName = platform;
+            HostStartup.Application.Emulated = !controller;
             if (rover != null)
                 RoverSetup.Run(rover);
             Application.EnableVisualStyles();

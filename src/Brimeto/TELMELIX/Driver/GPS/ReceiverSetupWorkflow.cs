@@ -15,6 +15,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 	public class ReceiverSetupWorkflow : GPSBasePanelWorkflow
 	{
 		BaseLocationPanelTask baseLocationTask_;
+		bool moveBasePoint_;
 
 		public override NLSmartString WorkflowName
 		{
@@ -23,7 +24,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 		protected override WorkflowCommand OnCreateFinalCommand(WorkflowPanelTask task)
 		{
-			return new SetupCommand(task);
+			return new SetupCommand(task, moveBasePoint_);
 		}
 
 		public ReceiverSetupWorkflow(IWorkflowArgs args)
@@ -264,7 +265,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			SetBoolParamValue(ConnectGPSArgs.MultipleBasesFound, false);
 
 			// The setup mode and the move-base flag are read under hidden keys; without a setup mode from
-			// the host, the user chooses it on the first page, and the base is not moved.
+			// the host, the user chooses it on the first page, and the base is not moved. The keys are one
+			// empty key, under which the clear-channel check also stores its result: the flag counts only
+			// when the host handed it in.
 			object setupModeData = Args.GetData(StringDecryptor.Decrypt("", 63685));
 			if (setupModeData is int)
 			{
@@ -282,8 +285,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				ResetParamValue(ConnectGPSArgs.LastBaseConnectionType);
 			}
 
-			bool moveBasePoint = Args.GetData(StringDecryptor.Decrypt("", 63397)) as bool? == true;
-			SetTaskHidden(baseLocationTask_, moveBasePoint);
+			moveBasePoint_ = Args.GetData(StringDecryptor.Decrypt("", 63397)) as bool? == true;
+			SetTaskHidden(baseLocationTask_, moveBasePoint_);
 
 			return base.OnInit();
 		}
@@ -313,6 +316,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 			NLSmartString error_;
 			bool succeed_;
+			readonly bool moveBasePointAtStart_;
 
 			public override bool IsCancelEnabled
 			{
@@ -327,9 +331,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				get { return true; }
 			}
 
-			public SetupCommand(WorkflowPanelTask task)
+			public SetupCommand(WorkflowPanelTask task, bool moveBasePointAtStart)
 				: base(task)
 			{
+				moveBasePointAtStart_ = moveBasePointAtStart;
 			}
 
 			protected int GetTimeDelay(int numOfBases, int baseIndex)
@@ -412,7 +417,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				{
 					//////////////////////////////////////////////////////////////////////////
 					// SetAutoBaseFlagWhenMovingModeSelected
-					bool moveBasePoint = base.Args.GetData(StringDecryptor.Decrypt("", 63397)) as bool? == true;
+					bool moveBasePoint = moveBasePointAtStart_ && base.Args.GetData(StringDecryptor.Decrypt("", 63397)) as bool? == true;
 					if (moveBasePoint == true)
 					{
 						SetDoubleParamValue(ConnectGPSArgs.LastBaseLatitude, ConnectGPSArgs.LastMoveBaseLatitude.DoubleValue);
