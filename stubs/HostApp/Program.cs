@@ -4,8 +4,9 @@
 //                                                                 its lines are applied as a user would and
 //                                                                 the program exits when the workflow ends.
 // Options: --points file.csv (the site's control points), --platform NAME (the controller platform the
-// desktop emulates, e.g. FREE), --controller (the desktop stands for a field controller: not emulated), --rover COM<n>[:<link>] (first connects the simulated receiver on that
-// port as a rover with a correction link, as a finished receiver setup leaves it: RoverSetup.Run).
+// desktop emulates, e.g. FREE), --controller (the desktop stands for a field controller: not emulated),
+// --rover COM<n>[:<link>] (first connects the simulated receiver on that port as a rover with a
+// correction link, as a finished receiver setup leaves it: RoverSetup.Run).
 // Actions, one a line ('#' starts a comment):
 //   set <label> = <value>   type into a text field, pick a list item by its text, or tick (true/false) a check box
 //   pick <label> = <row>    pick the list item in that row (1-based), where several items show the same text
