@@ -319,7 +319,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 portnum = 1;
 
             // If no connection matches iPort, the loop leaves receiverConnection as IntPtr.Zero
-            // and portnum as the last port returned. The next calls still use them.
+            // and the method returns false.
             while ((receiverConnection != IntPtr.Zero) && (portnum != iPort))
             {
                 // Release the reference count associated with receiverconnection
@@ -329,6 +329,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 // Try the next receiver connection
                 receiverConnection = GpsAPIWrapper.rtkGetNextReceiverConnection(receiver, ref portnum);
             }
+
+            if (receiverConnection == IntPtr.Zero)
+                return false;
 
             // Output is turned off on the matched port before the baud rate is set and the radio
             // is opened, so the port carries no receiver output while the link is set up.
