@@ -38,9 +38,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				channel = ConnectGPSArgs.LastBaseRadioChannel.IntValue;
 			}
 
-			// The result of writing the channel is ignored here, so the command goes on even if
-			// the receiver rejects it.
-			GPSInterface.TheReceivers.SetCurrentRadioChannel((uint)channel);
+			// A failed write ends the command with IsSuccess false, and OnFinish then shows the
+			// error.
+			if (GPSInterface.TheReceivers.SetCurrentRadioChannel((uint)channel) == false) { return false; }
 
 			// A rover needs only the channel; the base mode steps below apply to the base radio
 			// alone.
@@ -72,7 +72,16 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			return true;
 		}
 
-		protected override bool OnFinish() { return true; }
+		protected override bool OnFinish()
+		{
+			if (IsSuccess == false)
+			{
+				// show error message
+				ShowErrorMessage(SCS900Strings.Err_FailedToSetRadioChannel);
+				return false;
+			}
+			return true;
+		}
 
 		protected override bool OnCancel()
 		{
