@@ -32,9 +32,13 @@ class GetRadioModesCommand : AsynchronousCommand
 
   protected override bool OnExecute()
   {
-    // Results of both receiver calls are ignored; OnExecute always reports success.
+    // OnExecute reports failure if either receiver call fails.
     bool radioBaseModeResult = GPSInterface.TheReceivers.GetRadioBaseMode(ref this.task.currentMode);
     bool result = GPSInterface.TheReceivers.GetAndGenerateBaseModeList(this.task.isRoverSetup, out this.task.modeList);
+    if (!radioBaseModeResult || !result)
+    {
+      return false;
+    }
     if (this.task.isRoverSetup)
     {
       // The receiver's current mode overwrites the stored value, so the task's change check

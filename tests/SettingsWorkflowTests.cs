@@ -252,6 +252,13 @@ namespace DriverTests
         public void RadioWirelessModeListsTheRadiosModesAndSetsTheChosenOne()
         {
             RoverSetup.Connect(1);
+            // Before the radio is opened the receiver reports no mode: the error shows and no mode is stored.
+            Start("ShowRadioWirelessModeWorkflow");
+            AssertMessage(SCS900Strings.Err_FailedGettingChannelList);
+            Assert.False(WirelessModeArgs.LastRadioWirelessMode.IsValid);
+            Session.Cancel();
+            Idle();
+            Session.Dispose();
             RoverSetup.UseInternalRadio();
 
             Start("ShowRadioWirelessModeWorkflow");
