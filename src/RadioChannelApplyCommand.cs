@@ -50,18 +50,22 @@ internal class RadioChannelApplyCommand : AsynchronousCommand
     protected override bool OnExecute()
     {
         // The stored int is cast to UInt32, so a negative value would wrap to a large number. The
-        // receiver call's result is not checked, so this always reports success.
-        GPSInterface.TheReceivers.SetCurrentRadioChannel((UInt32)ConnectGPSArgs.LastRadioChannel.IntValue);
-        return true;
+        // receiver call's result is returned as the command's result.
+        return GPSInterface.TheReceivers.SetCurrentRadioChannel((UInt32)ConnectGPSArgs.LastRadioChannel.IntValue);
     }
 
     /// <summary>
-    /// Final method to call.  This must exist, but doesn't have to do anything.
+    /// Final method to call; shows the error if the channel was not set.
     /// </summary>
     /// <returns>Returns true if successful.</returns>
     protected override bool OnFinish()
     {
-        // No error message is shown here, because OnExecute never fails.
+        if (IsSuccess == false)
+        {
+            // show error message
+            ShowErrorMessage(SCS900Strings.Err_FailedToSetRadioChannel);
+            return false;
+        }
         return true;
     }
 
