@@ -79,6 +79,11 @@ class NetworkSelectTask : WorkflowPanelTask
     protected override bool OnValidateData(out NLSmartString errorMsg)
     {
         errorMsg = null;
+        if ( m_networkIDComboBox.SelectedItem == null )
+        {
+            errorMsg = SCS900Strings.Err_SelectAnItem;
+            return false;
+        }
         if ( autoSelect )
         {
             int c1 = ConnectGPSArgs.LastRadioNetwork.IntValue;
