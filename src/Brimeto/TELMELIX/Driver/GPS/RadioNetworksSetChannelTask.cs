@@ -80,6 +80,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
         protected override bool OnValidateData(out NLSmartString errorMsg)
         {
             errorMsg = null;
+            if (m_comboBoxControl.SelectedItem == null)
+            {
+                errorMsg = SCS900Strings.Err_SelectAnItem;
+                return false;
+            }
             // A changed network flags the RTK engine for reinitialisation; an unchanged one leaves
             // the flag as it was. For example, stored 3 and selected 7 sets the flag.
             if (ConnectGPSArgs.LastRadioNetwork.IntValue != Convert.ToInt32(m_comboBoxControl.SelectedItem.ToString()))
