@@ -10,7 +10,7 @@ namespace Brimeto.TELMELIX.Framework.Position
     /// Solution types. The driver casts the receiver library's solution type (GpsAPIWrapper.rtkSolutionType,
     /// ordinals 0-19) straight into this enum and uses the ordinals 20 (RTX), 21 (xFill) and 22 (RTX in a
     /// land-use-only area) of its own; so where a name means one of those, it has that ordinal. The names
-    /// of GPSInterface.4 take the ordinal whose meaning matches the precision GetPrecisionType gives them.
+    /// of GPSInterface.RoverAntenna take the ordinal whose meaning matches the precision GetPrecisionType gives them.
     /// Names without a counterpart get ordinals from 23 on.
     /// </summary>
     public enum rtkSolutionType
@@ -54,7 +54,7 @@ namespace Brimeto.TELMELIX.Framework.Position
     }
 
     /// <summary>
-    /// Precision types. The jobPrecision* names (one switch in GPSInterface.13) are distinct; the short
+    /// Precision types. The jobPrecision* names (one switch in GPSInterface.CorrectionStream) are distinct; the short
     /// names that GetPrecisionType returns equal the jobPrecision* name of the same precision, so that
     /// GetPrecisionTypeName names them; the SBAS systems of GetWAASModeType stay apart.
     /// </summary>
@@ -117,10 +117,10 @@ namespace Brimeto.TELMELIX.Framework.Position
     //  - GpsConnectTask: GPS_None is the internal radio (0), GPS_WiFi the WLAN (8).
     //  - CorrectionTypeChecks.IsCorrectionTypeN compares gct* with N: gctNone 0 .. gctSBAS 8. Its radio checks
     //    (None, Beacon, RTK = internal, cable, Bluetooth radio) agree with 0, 1, 2.
-    //  - GPSInterface.11 (TurnOffUnusedDevices, called with the rover method): None, L1 and SBAS as their gct*
+    //  - GPSInterface.WiFi (TurnOffUnusedDevices, called with the rover method): None, L1 and SBAS as their gct*
     //    namesakes; RTCM is the beacon's format (9), RTCM_3_CMR the VRS stream (4), RTX 10, WAAS the SBAS
     //    method (13); the other formats name no source and have their own numbers.
-    //  Values are distinct within each switch (GpsCorrectionTypeNameFormatter, BaseCorrectionTask, GPSInterface.11)
+    //  Values are distinct within each switch (GpsCorrectionTypeNameFormatter, BaseCorrectionTask, GPSInterface.WiFi)
     //  and within each combo (rover and base correction methods).
     public enum GPSCorrectionTypes
     {
