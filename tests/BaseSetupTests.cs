@@ -107,7 +107,7 @@ namespace DriverTests
             File.Delete(file);
         }
 
-        // ---- job 1: the base connection ----
+        // ---- the base connection ----
 
         [Fact]
         public void BaseConnectsOverBluetoothAndCable()
@@ -135,7 +135,7 @@ namespace DriverTests
 
         }
 
-        // ---- job 2: the correction link ----
+        // ---- the correction link ----
 
         private void ChooseMethod(NLSmartString method)
         {
@@ -294,7 +294,7 @@ namespace DriverTests
             }
         }
 
-        // ---- job 3: the base location, its name and the internal radio's transmission ----
+        // ---- the base location, its name and the internal radio's transmission ----
 
         private void ThirdPartyRadio()
         {
@@ -404,7 +404,7 @@ namespace DriverTests
             Assert.False(ConnectGPSArgs.LastBaseRadio900Mhz.BoolValue);
         }
 
-        // ---- job 4: the antenna and the output format ----
+        // ---- the antenna and the output format ----
 
         [Fact]
         public void AntennaHeightAndOutputFormatOfTheBase()
@@ -442,7 +442,7 @@ namespace DriverTests
             Assert.Equal("Accept", Session.CurrentButtons.ActionText.ToString());
         }
 
-        // ---- job 5: the final command puts the receiver in base mode ----
+        // ---- the final command puts the receiver in base mode ----
 
         private void Accept(string doneMessage)
         {

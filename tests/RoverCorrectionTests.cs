@@ -90,7 +90,7 @@ namespace DriverTests
         private void WaitForFix() =>
             WaitFor(() => HostStartup.LastStatus?.Data.SolutionType == rtkSolutionType.FixedSolution, "a fixed position");
 
-        // Job 1: internal and cabled radios; the base is found, the radio keeps the user's choice, the fix follows.
+        // Internal and cabled radios; the base is found, the radio keeps the user's choice, the fix follows.
 
         [Fact]
         public void InternalUhfRadioListensOnTheChosenChannel()
@@ -155,7 +155,7 @@ namespace DriverTests
             FinishRover();
         }
 
-        // Job 2: Bluetooth and third-party radios.
+        // Bluetooth and third-party radios.
 
         [Fact]
         public void BluetoothRadioIsScannedConnectedAndTuned()
@@ -190,7 +190,7 @@ namespace DriverTests
             Assert.Equal(GPSCorrectionTypes.SpecialRadio, Gps.CurrentCorrectionType);
         }
 
-        // Job 3: SBAS, beacon, WLAN, the controller's radio, autonomous.
+        // SBAS, beacon, WLAN, the controller's radio, autonomous.
 
         [Fact]
         public void SbasTracksWaasSatellites()
@@ -256,7 +256,7 @@ namespace DriverTests
             Assert.Equal(GPSCorrectionTypes.GPS_None, Gps.CurrentCorrectionType);
         }
 
-        // Job 4: the methods behind a licence or subscription check, run from the first page behind it.
+        // The methods behind a licence or subscription check, run from the first page behind it.
 
         /// <summary>
         /// A rover on COM1 set up as the correction-method command does before the check (unused devices
@@ -354,7 +354,7 @@ namespace DriverTests
             Assert.Equal(GPSCorrectionTypes.RTXandxFill, Gps.CurrentCorrectionType);
         }
 
-        // Job 5: the antenna tail.
+        // The antenna tail.
 
         /// <summary>What the driver and the receiver stand-in log (to the console) while the action runs.</summary>
         private static string Logged(Action action)
@@ -397,7 +397,7 @@ namespace DriverTests
             Assert.Contains("1.800 m to \"" + GPS.rtkGPSQuickReleaseMeasureToText + "\"", log);
         }
 
-        // Job 6: a wrong entry on each page that checks one shows the driver's message and stays.
+        // A wrong entry on each page that checks one shows the driver's message and stays.
 
         private void Refused(string message)
         {
