@@ -169,10 +169,10 @@ public class GPSManager
 		{
 			if (((Param)ConnectGPSArgs.LastAntennaHeight).IsValid)
 			{
-				double num = ConnectGPSArgs.LastAntennaHeight.DoubleValue;
-				if (!NLConstants.IsMissingValue(num))
+				double height = ConnectGPSArgs.LastAntennaHeight.DoubleValue;
+				if (!NLConstants.IsMissingValue(height))
 				{
-					return num;
+					return height;
 				}
 			}
 			return null;
@@ -406,16 +406,16 @@ public class GPSManager
 				CheckNewBaseInfo();
 			}
 		}
-		uint num2 = 333u;
-		uint num3 = 1000u;
-		uint num4 = 1500u;
+		uint positionInterval = 333u;
+		uint statusInterval = 1000u;
+		uint satInfoInterval = 1500u;
 		if (GPSInterface.TheReceivers.IsUsingNmea())
 		{
-			num2 = 1000u;
-			num3 = 1500u;
-			num4 = 2000u;
+			positionInterval = 1000u;
+			statusInterval = 1500u;
+			satInfoInterval = 2000u;
 		}
-		if (tickCount < s_lastPositionTick || tickCount - s_lastPositionTick > num2)
+		if (tickCount < s_lastPositionTick || tickCount - s_lastPositionTick > positionInterval)
 		{
 			if (UpdatePositionInfo())
 			{
@@ -441,7 +441,7 @@ public class GPSManager
 				}
 			}
 		}
-		if (tickCount - s_lastStatusTick > num3)
+		if (tickCount - s_lastStatusTick > statusInterval)
 		{
 			if (m_useOmnistar)
 			{
@@ -452,7 +452,7 @@ public class GPSManager
 				s_lastStatusTick = tickCount;
 			}
 		}
-		if (tickCount - s_lastSatInfoTick > num4 && UpdateSatInfo())
+		if (tickCount - s_lastSatInfoTick > satInfoInterval && UpdateSatInfo())
 		{
 			s_lastSatInfoTick = tickCount;
 		}
@@ -474,72 +474,72 @@ public class GPSManager
 			}
 			return UpdatePositionInfo_MouseAsGps();
 		}
-		double num = -9.99E+27;
-		double num2 = num;
-		double num3 = num;
-		GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3 rTK_POSITIONOUTPUTDATA_V = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
-		rtkSolutionType val = (rtkSolutionType)0;
-		double num4 = -9.99E+27;
-		double num6 = num4;
-		double num8 = num4;
-		if (!GpsAPIWrapper.rtkReturnGpsPositionV3(m_hReceiver, ref rTK_POSITIONOUTPUTDATA_V) || rTK_POSITIONOUTPUTDATA_V.bValidData == 0)
+		double elevation = -9.99E+27;
+		double easting = elevation;
+		double northing = elevation;
+		GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3 positionOutput = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
+		rtkSolutionType solutionType = (rtkSolutionType)0;
+		double missingValue = -9.99E+27;
+		double hRms = missingValue;
+		double vRms = missingValue;
+		if (!GpsAPIWrapper.rtkReturnGpsPositionV3(m_hReceiver, ref positionOutput) || positionOutput.bValidData == 0)
 		{
 			ClearLastPosition();
 			return false;
 		}
-		if (rTK_POSITIONOUTPUTDATA_V.bValidData != 1 && LastPositionData != null && !((GpsDeviceData)LastPositionData.GetDeviceData((DeviceDataType)0)).GPSData.m_bValidData)
+		if (positionOutput.bValidData != 1 && LastPositionData != null && !((GpsDeviceData)LastPositionData.GetDeviceData((DeviceDataType)0)).GPSData.m_bValidData)
 		{
 			return false;
 		}
-		double dLat = rTK_POSITIONOUTPUTDATA_V.dLat;
-		double dLng = rTK_POSITIONOUTPUTDATA_V.dLng;
-		double dHt = rTK_POSITIONOUTPUTDATA_V.dHt;
-		m_theShapeObjectDB.GetProjectionEngine().GeodeticToPlaneCoordinate(rTK_POSITIONOUTPUTDATA_V.dLat, rTK_POSITIONOUTPUTDATA_V.dLng, rTK_POSITIONOUTPUTDATA_V.dHt, out num3, out num2, out num);
-		num6 = rTK_POSITIONOUTPUTDATA_V.dHRms;
-		num8 = rTK_POSITIONOUTPUTDATA_V.dVRms;
-		val = (rtkSolutionType)rTK_POSITIONOUTPUTDATA_V.eSolutionType;
-		if (GPSInterface.TheReceivers.Application.IsOptionInstalled("OMNISTAR_USED_OPTION_NAME") || val == (rtkSolutionType)20)
+		double dLat = positionOutput.dLat;
+		double dLng = positionOutput.dLng;
+		double dHt = positionOutput.dHt;
+		m_theShapeObjectDB.GetProjectionEngine().GeodeticToPlaneCoordinate(positionOutput.dLat, positionOutput.dLng, positionOutput.dHt, out northing, out easting, out elevation);
+		hRms = positionOutput.dHRms;
+		vRms = positionOutput.dVRms;
+		solutionType = (rtkSolutionType)positionOutput.eSolutionType;
+		if (GPSInterface.TheReceivers.Application.IsOptionInstalled("OMNISTAR_USED_OPTION_NAME") || solutionType == (rtkSolutionType)20)
 		{
 			if (GetShapeObjectDB().GetProjectionEngine() != null && GetShapeObjectDB().GetProjectionEngine().RtxDatumShiftIsValid)
 			{
 				GetShapeObjectDB().GetProjectionEngine().GetRtxDatumShift(out var slaveEastShift, out var slaveNorthShift, out var slaveHeightShift, out var _, out var _, out var _);
-				num2 += slaveEastShift;
-				num3 += slaveNorthShift;
-				num += slaveHeightShift;
+				easting += slaveEastShift;
+				northing += slaveNorthShift;
+				elevation += slaveHeightShift;
 			}
 		}
 		else if (GPSInterface.TheReceivers.UsingBaseAnywhere)
 		{
 			if (Brimeto.TELMELIX.Framework.WorkflowArgs.BenchMyRoverArgs.HasValidDeltas())
 			{
-				num2 += Brimeto.TELMELIX.Framework.WorkflowArgs.BenchMyRoverArgs.DeltaEasting.DoubleValue;
-				num3 += Brimeto.TELMELIX.Framework.WorkflowArgs.BenchMyRoverArgs.DeltaNorthing.DoubleValue;
-				num += Brimeto.TELMELIX.Framework.WorkflowArgs.BenchMyRoverArgs.DeltaElevation.DoubleValue;
+				easting += Brimeto.TELMELIX.Framework.WorkflowArgs.BenchMyRoverArgs.DeltaEasting.DoubleValue;
+				northing += Brimeto.TELMELIX.Framework.WorkflowArgs.BenchMyRoverArgs.DeltaNorthing.DoubleValue;
+				elevation += Brimeto.TELMELIX.Framework.WorkflowArgs.BenchMyRoverArgs.DeltaElevation.DoubleValue;
 			}
 			else
 			{
-				num2 = (num3 = (num = -9.99E+27));
+				easting = (northing = (elevation = -9.99E+27));
 			}
 		}
-		NLLocation nLLocation = new NLLocation(num2, num3, num);
-		gpsRawData val2 = new gpsRawData(dLat, dLng, dHt);
+		NLLocation location = new NLLocation(easting, northing, elevation);
+		gpsRawData rawData = new gpsRawData(dLat, dLng, dHt);
 		if (GPSInterface.TheReceivers.IsUsingNmea())
 		{
-			num6 = (num8 = -9.99E+27);
+			hRms = (vRms = -9.99E+27);
 		}
-		val2.SetPrecisions(num6, num8);
-		val2.SetSolutionType(val);
-		val2.eQuality = rTK_POSITIONOUTPUTDATA_V.eQuality;
-		val2.SetSatInfo(rTK_POSITIONOUTPUTDATA_V.iNumSatLock, rTK_POSITIONOUTPUTDATA_V.iNumSatAvail, rTK_POSITIONOUTPUTDATA_V.iNumSatsUsedInPos);
-		val2.iReceiverOperationMode = rTK_POSITIONOUTPUTDATA_V.iReceiverOperationMode;
-		val2.SetBaseAntHt(rTK_POSITIONOUTPUTDATA_V.RoverBaseAntenna_Ht);
-		val2.SetHeadingSpeed(rTK_POSITIONOUTPUTDATA_V.dHeading, rTK_POSITIONOUTPUTDATA_V.dSpeed, rTK_POSITIONOUTPUTDATA_V.iElevCutoff);
-		val2.SetSigmaValues(rTK_POSITIONOUTPUTDATA_V.fSigmaN, rTK_POSITIONOUTPUTDATA_V.fSigmaE, rTK_POSITIONOUTPUTDATA_V.fSigmaU);
-		val2.SetEcefValues(rTK_POSITIONOUTPUTDATA_V.dEcefX, rTK_POSITIONOUTPUTDATA_V.dEcefY, rTK_POSITIONOUTPUTDATA_V.dEcefZ);
-		val2.SetDopValues(rTK_POSITIONOUTPUTDATA_V.dHdop, rTK_POSITIONOUTPUTDATA_V.dVdop, rTK_POSITIONOUTPUTDATA_V.dPdop);
-		val2.iOmnistarOperationMode = rTK_POSITIONOUTPUTDATA_V.iOmnistarOperationMode;
-		val2.SetGpsTime(rTK_POSITIONOUTPUTDATA_V.lGpsTime, rTK_POSITIONOUTPUTDATA_V.iGpsWeek, rTK_POSITIONOUTPUTDATA_V.iUTCOffset, rTK_POSITIONOUTPUTDATA_V.dwTickCount);
-		return ApplyNewPosition(nLLocation, val2);
+		rawData.SetPrecisions(hRms, vRms);
+		rawData.SetSolutionType(solutionType);
+		rawData.eQuality = positionOutput.eQuality;
+		rawData.SetSatInfo(positionOutput.iNumSatLock, positionOutput.iNumSatAvail, positionOutput.iNumSatsUsedInPos);
+		rawData.iReceiverOperationMode = positionOutput.iReceiverOperationMode;
+		rawData.SetBaseAntHt(positionOutput.RoverBaseAntenna_Ht);
+		rawData.SetHeadingSpeed(positionOutput.dHeading, positionOutput.dSpeed, positionOutput.iElevCutoff);
+		rawData.SetSigmaValues(positionOutput.fSigmaN, positionOutput.fSigmaE, positionOutput.fSigmaU);
+		rawData.SetEcefValues(positionOutput.dEcefX, positionOutput.dEcefY, positionOutput.dEcefZ);
+		rawData.SetDopValues(positionOutput.dHdop, positionOutput.dVdop, positionOutput.dPdop);
+		rawData.iOmnistarOperationMode = positionOutput.iOmnistarOperationMode;
+		rawData.SetGpsTime(positionOutput.lGpsTime, positionOutput.iGpsWeek, positionOutput.iUTCOffset, positionOutput.dwTickCount);
+		return ApplyNewPosition(location, rawData);
 	}
 
 	private bool UpdatePositionInfo_Gcs900()
@@ -555,9 +555,9 @@ public class GPSManager
 
 	public bool UpdatePositionInfo_LogFile()
 	{
-		bool num;
+		bool result;
 		bool justOpened = false;
-		string text = string.Empty;
+		string line = string.Empty;
 		try
 		{
 			if (m_logReader == null)
@@ -565,29 +565,29 @@ public class GPSManager
 				m_logReader = new StreamReader(m_logFilePath, System.Text.Encoding.ASCII, detectEncodingFromByteOrderMarks: true);
 				justOpened = true;
 			}
-			text = m_logReader.ReadLine();
-			if (text == null)
+			line = m_logReader.ReadLine();
+			if (line == null)
 			{
 				CloseLogFile();
-				num = !justOpened && UpdatePositionInfo_LogFile();
+				result = !justOpened && UpdatePositionInfo_LogFile();
 			}
 			else
 			{
-				string[] array = text.Split(',');
-				double num2 = ParseField(array, 1);
-				double num3 = ParseField(array, 2);
-				double num4 = ParseField(array, 3);
-				num = AddManualPosition(m_logFileIsXYZ, num2, num3, num4, adjustForAntennaHeight: true);
+				string[] fields = line.Split(',');
+				double xOrLatitude = ParseField(fields, 1);
+				double yOrLongitude = ParseField(fields, 2);
+				double zOrHeight = ParseField(fields, 3);
+				result = AddManualPosition(m_logFileIsXYZ, xOrLatitude, yOrLongitude, zOrHeight, adjustForAntennaHeight: true);
 			}
 		}
 		catch
 		{
 			IsUsingLogFile = false;
-			num = false;
+			result = false;
 			CloseLogFile();
-			MessageBox.Show(SCS900Strings.PositionTextIsInvalid + text);
+			MessageBox.Show(SCS900Strings.PositionTextIsInvalid + line);
 		}
-		return num;
+		return result;
 	}
 
 	private void CloseLogFile()
@@ -604,21 +604,21 @@ public class GPSManager
 		NLLocation nLLocation = m_mouseLocation;
 		if (nLLocation != null && m_mouseLocation.IsValid())
 		{
-			double num = m_mouseLocation.x;
-			double num2 = m_mouseLocation.y;
-			double num3 = m_mouseLocation.z;
-			double num4 = 0.001;
+			double easting = m_mouseLocation.x;
+			double northing = m_mouseLocation.y;
+			double elevation = m_mouseLocation.z;
+			double noiseStep = 0.001;
 			if (!m_disableGpsVariance)
 			{
 				Random random = new Random();
-				num2 += num4 * (double)(random.Next() % 11 - 5);
-				num += num4 * (double)(random.Next() % 11 - 5);
+				northing += noiseStep * (double)(random.Next() % 11 - 5);
+				easting += noiseStep * (double)(random.Next() % 11 - 5);
 			}
 			if (GPSInterface.TheReceivers.DoesReceiverSupportElectronicBubble())
 			{
 				TiltState.PerformEmulatedTilt(!m_disableGpsVariance, CurrentAntennaHeight);
 			}
-			return AddManualPosition(isXYZ: true, num, num2, num3, adjustForAntennaHeight: true);
+			return AddManualPosition(isXYZ: true, easting, northing, elevation, adjustForAntennaHeight: true);
 		}
 		return false;
 	}
@@ -628,50 +628,50 @@ public class GPSManager
 		uint num = m_lastSpeedTick;
 		if (num != 0)
 		{
-			double num2 = (NLHelpers.SafeGetTickCount() - m_lastSpeedTick) / 1000.0;
-			double num3 = location.Inverse(LastMapLocation);
-			rawData.m_dSpeed = num3 / num2;
+			double elapsedSeconds = (NLHelpers.SafeGetTickCount() - m_lastSpeedTick) / 1000.0;
+			double distance = location.Inverse(LastMapLocation);
+			rawData.m_dSpeed = distance / elapsedSeconds;
 		}
 		m_lastSpeedTick = NLHelpers.SafeGetTickCount();
-		PositionData val = LastPositionData;
-		PositionData val2 = new PositionData(new GpsDeviceData(rawData), location);
+		PositionData previousPositionData = LastPositionData;
+		PositionData newPositionData = new PositionData(new GpsDeviceData(rawData), location);
 		if (LastPositionData != null && rawData != null && m_roverSetupFinished)
 		{
-			gpsData gPSData = ((GpsDeviceData)LastPositionData.GetDeviceData((DeviceDataType)0)).GPSData;
-			if (gPSData.SolutionType != (rtkSolutionType)21 && rawData.SolutionType == (rtkSolutionType)21 && m_xFillActivatedAction != null)
+			gpsData lastGpsData = ((GpsDeviceData)LastPositionData.GetDeviceData((DeviceDataType)0)).GPSData;
+			if (lastGpsData.SolutionType != (rtkSolutionType)21 && rawData.SolutionType == (rtkSolutionType)21 && m_xFillActivatedAction != null)
 			{
 				m_xFillActivatedAction();
 			}
-			if (gPSData.SolutionType == (rtkSolutionType)21 && rawData.SolutionType != (rtkSolutionType)21 && m_xFillDeactivatedAction != null)
+			if (lastGpsData.SolutionType == (rtkSolutionType)21 && rawData.SolutionType != (rtkSolutionType)21 && m_xFillDeactivatedAction != null)
 			{
 				m_xFillDeactivatedAction();
 			}
-			if (gPSData.SolutionType != (rtkSolutionType)22 && rawData.SolutionType == (rtkSolutionType)22 && m_rtxWetAction != null)
+			if (lastGpsData.SolutionType != (rtkSolutionType)22 && rawData.SolutionType == (rtkSolutionType)22 && m_rtxWetAction != null)
 			{
 				m_rtxWetAction();
 			}
-			if (gPSData.SolutionType == (rtkSolutionType)22 && rawData.SolutionType != (rtkSolutionType)22 && m_rtxDryAction != null)
+			if (lastGpsData.SolutionType == (rtkSolutionType)22 && rawData.SolutionType != (rtkSolutionType)22 && m_rtxDryAction != null)
 			{
 				m_rtxDryAction();
 			}
 		}
 		LastMapLocation = location;
-		LastPositionData = val2;
+		LastPositionData = newPositionData;
 		m_hasPosition = true;
-		OnNewPositionData(val2, val, location);
+		OnNewPositionData(newPositionData, previousPositionData, location);
 		return true;
 	}
 
 	public bool UpdateStatusInfo()
 	{
-		GpsAPIWrapper.RTK_STATUSOUTPUTDATA_V3 rTK_STATUSOUTPUTDATA_V = default(GpsAPIWrapper.RTK_STATUSOUTPUTDATA_V3);
-		gpsRtkStatusData val = new gpsRtkStatusData();
-		double num;
-		double num2;
+		GpsAPIWrapper.RTK_STATUSOUTPUTDATA_V3 statusOutput = default(GpsAPIWrapper.RTK_STATUSOUTPUTDATA_V3);
+		gpsRtkStatusData statusData = new gpsRtkStatusData();
+		double vRms;
+		double hRms;
 		if (m_hReceiver != IntPtr.Zero)
 		{
-			GpsAPIWrapper.rtkReturnReceiverStatusV3(m_hReceiver, ref rTK_STATUSOUTPUTDATA_V);
-			if (rTK_STATUSOUTPUTDATA_V.bValidData != 1)
+			GpsAPIWrapper.rtkReturnReceiverStatusV3(m_hReceiver, ref statusOutput);
+			if (statusOutput.bValidData != 1)
 			{
 				gpsRtkStatusData lastStatusData = LastStatusData;
 				if (lastStatusData != null && !lastStatusData.m_bValidData)
@@ -681,25 +681,25 @@ public class GPSManager
 			}
 			if (GPSInterface.TheReceivers.IsUsingNmea())
 			{
-				rTK_STATUSOUTPUTDATA_V.dHRms = -9.99E+27;
-				rTK_STATUSOUTPUTDATA_V.dVRms = -9.99E+27;
+				statusOutput.dHRms = -9.99E+27;
+				statusOutput.dVRms = -9.99E+27;
 			}
-			rtkSolutionType eSolutionType = (rtkSolutionType)rTK_STATUSOUTPUTDATA_V.eSolutionType;
-			val.SetSolutionType(eSolutionType);
-			val.SetPrecisions(rTK_STATUSOUTPUTDATA_V.dHRms, rTK_STATUSOUTPUTDATA_V.dVRms);
-			val.SetSigmaValues(rTK_STATUSOUTPUTDATA_V.fSigmaN, rTK_STATUSOUTPUTDATA_V.fSigmaE, rTK_STATUSOUTPUTDATA_V.fSigmaU);
-			val.SetDopValues(rTK_STATUSOUTPUTDATA_V.dHdop, rTK_STATUSOUTPUTDATA_V.dVdop, rTK_STATUSOUTPUTDATA_V.dPdop);
-			val.SetSatInfo(rTK_STATUSOUTPUTDATA_V.iNumSatLock, rTK_STATUSOUTPUTDATA_V.iNumSatAvail);
-			val.m_bValidData = rTK_STATUSOUTPUTDATA_V.bValidData == 1;
-			val.m_iReception = rTK_STATUSOUTPUTDATA_V.iReception;
-			val.m_iBattery = rTK_STATUSOUTPUTDATA_V.iBattery;
-			val.m_receiverMode = rTK_STATUSOUTPUTDATA_V.eMode;
-			val.m_dSignalLatency = rTK_STATUSOUTPUTDATA_V.dSignalLatency;
-			val.m_iUTCOffset = rTK_STATUSOUTPUTDATA_V.iUTCOffset;
-			val.m_iGpsWeek = rTK_STATUSOUTPUTDATA_V.iGpsWeek;
-			val.m_dFreeMemoryInDecHrs = rTK_STATUSOUTPUTDATA_V.dFreeMemoryInDecHrs;
-			val.m_lGpsTime = rTK_STATUSOUTPUTDATA_V.lGpsTime;
-			val.m_iPortStatus = rTK_STATUSOUTPUTDATA_V.iPortStatus == 1;
+			rtkSolutionType eSolutionType = (rtkSolutionType)statusOutput.eSolutionType;
+			statusData.SetSolutionType(eSolutionType);
+			statusData.SetPrecisions(statusOutput.dHRms, statusOutput.dVRms);
+			statusData.SetSigmaValues(statusOutput.fSigmaN, statusOutput.fSigmaE, statusOutput.fSigmaU);
+			statusData.SetDopValues(statusOutput.dHdop, statusOutput.dVdop, statusOutput.dPdop);
+			statusData.SetSatInfo(statusOutput.iNumSatLock, statusOutput.iNumSatAvail);
+			statusData.m_bValidData = statusOutput.bValidData == 1;
+			statusData.m_iReception = statusOutput.iReception;
+			statusData.m_iBattery = statusOutput.iBattery;
+			statusData.m_receiverMode = statusOutput.eMode;
+			statusData.m_dSignalLatency = statusOutput.dSignalLatency;
+			statusData.m_iUTCOffset = statusOutput.iUTCOffset;
+			statusData.m_iGpsWeek = statusOutput.iGpsWeek;
+			statusData.m_dFreeMemoryInDecHrs = statusOutput.dFreeMemoryInDecHrs;
+			statusData.m_lGpsTime = statusOutput.lGpsTime;
+			statusData.m_iPortStatus = statusOutput.iPortStatus == 1;
 		}
 		else
 		{
@@ -707,28 +707,28 @@ public class GPSManager
 			{
 				return false;
 			}
-			num2 = 0.008;
-			num = 0.015;
-			val.SetPrecisions(num2, num);
-			val.SetSatInfo(11, 11);
+			hRms = 0.008;
+			vRms = 0.015;
+			statusData.SetPrecisions(hRms, vRms);
+			statusData.SetSatInfo(11, 11);
 			rtkSolutionType solType = (rtkSolutionType)5;
-			val.SetDopValues(0.6, 1.0, 1.2);
-			val.SetSolutionType(solType);
-			val.m_bValidData = true;
+			statusData.SetDopValues(0.6, 1.0, 1.2);
+			statusData.SetSolutionType(solType);
+			statusData.m_bValidData = true;
 		}
-		gpsRtkStatusData lastStatusData2 = LastStatusData;
-		LastStatusData = val;
-		OnNewStatusData(val, lastStatusData2);
-		if (m_hReceiver != IntPtr.Zero && val.m_iBattery >= 0 && val.m_bValidData && m_powerLowWarningEnabled)
+		gpsRtkStatusData previousStatusData = LastStatusData;
+		LastStatusData = statusData;
+		OnNewStatusData(statusData, previousStatusData);
+		if (m_hReceiver != IntPtr.Zero && statusData.m_iBattery >= 0 && statusData.m_bValidData && m_powerLowWarningEnabled)
 		{
 			if (!m_powerLowWarned)
 			{
-				if (val.m_iBattery < 20 && m_powerLowAction != null)
+				if (statusData.m_iBattery < 20 && m_powerLowAction != null)
 				{
 					m_powerLowAction(ref m_powerLowWarned);
 				}
 			}
-			else if (val.m_iBattery >= 50)
+			else if (statusData.m_iBattery >= 50)
 			{
 				m_powerLowWarned = false;
 			}
@@ -738,65 +738,65 @@ public class GPSManager
 
 	public bool UpdateSatInfo()
 	{
-		gpsSvOutputData val = new gpsSvOutputData();
+		gpsSvOutputData satInfoData = new gpsSvOutputData();
 		if (m_hReceiver == IntPtr.Zero)
 		{
 			if (m_enableAllSvs)
 			{
-				val.SetNumOfSats(11, 11, 11);
+				satInfoData.SetNumOfSats(11, 11, 11);
 			}
 			else
 			{
-				val.SetNumOfSats(7, 7, 7);
+				satInfoData.SetNumOfSats(7, 7, 7);
 			}
-			gpsSvInfo val4 = new gpsSvInfo();
-			val4.SetPrn(1, (rtkSvType)0);
-			val4.SetSvInfo(NLMath.DEG2RAD(10.0), NLMath.DEG2RAD(30.0), 50.0, true, true, true);
-			val.AddSvInfo(val4);
-			val4 = new gpsSvInfo();
-			val4.SetPrn(20, (rtkSvType)0);
-			val4.SetSvInfo(NLMath.DEG2RAD(50.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
-			val.AddSvInfo(val4);
-			val4 = new gpsSvInfo();
-			val4.SetPrn(5, (rtkSvType)0);
-			val4.SetSvInfo(NLMath.DEG2RAD(80.0), NLMath.DEG2RAD(20.0), 50.0, true, true, true);
-			val.AddSvInfo(val4);
-			val4 = new gpsSvInfo();
-			val4.SetPrn(8, (rtkSvType)0);
-			val4.SetSvInfo(NLMath.DEG2RAD(110.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
-			val.AddSvInfo(val4);
-			val4 = new gpsSvInfo();
-			val4.SetPrn(11, (rtkSvType)0);
-			val4.SetSvInfo(NLMath.DEG2RAD(140.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
-			val.AddSvInfo(val4);
-			val4 = new gpsSvInfo();
-			val4.SetPrn(14, (rtkSvType)0);
-			val4.SetSvInfo(NLMath.DEG2RAD(250.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
-			val.AddSvInfo(val4);
-			val4 = new gpsSvInfo();
-			val4.SetPrn(16, (rtkSvType)0);
-			val4.SetSvInfo(NLMath.DEG2RAD(200.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
-			val.AddSvInfo(val4);
+			gpsSvInfo svInfo = new gpsSvInfo();
+			svInfo.SetPrn(1, (rtkSvType)0);
+			svInfo.SetSvInfo(NLMath.DEG2RAD(10.0), NLMath.DEG2RAD(30.0), 50.0, true, true, true);
+			satInfoData.AddSvInfo(svInfo);
+			svInfo = new gpsSvInfo();
+			svInfo.SetPrn(20, (rtkSvType)0);
+			svInfo.SetSvInfo(NLMath.DEG2RAD(50.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
+			satInfoData.AddSvInfo(svInfo);
+			svInfo = new gpsSvInfo();
+			svInfo.SetPrn(5, (rtkSvType)0);
+			svInfo.SetSvInfo(NLMath.DEG2RAD(80.0), NLMath.DEG2RAD(20.0), 50.0, true, true, true);
+			satInfoData.AddSvInfo(svInfo);
+			svInfo = new gpsSvInfo();
+			svInfo.SetPrn(8, (rtkSvType)0);
+			svInfo.SetSvInfo(NLMath.DEG2RAD(110.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
+			satInfoData.AddSvInfo(svInfo);
+			svInfo = new gpsSvInfo();
+			svInfo.SetPrn(11, (rtkSvType)0);
+			svInfo.SetSvInfo(NLMath.DEG2RAD(140.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
+			satInfoData.AddSvInfo(svInfo);
+			svInfo = new gpsSvInfo();
+			svInfo.SetPrn(14, (rtkSvType)0);
+			svInfo.SetSvInfo(NLMath.DEG2RAD(250.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
+			satInfoData.AddSvInfo(svInfo);
+			svInfo = new gpsSvInfo();
+			svInfo.SetPrn(16, (rtkSvType)0);
+			svInfo.SetSvInfo(NLMath.DEG2RAD(200.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
+			satInfoData.AddSvInfo(svInfo);
 			if (m_enableAllSvs)
 			{
-				val4 = new gpsSvInfo();
-				val4.SetPrn(60, (rtkSvType)2);
-				val4.SetSvInfo(NLMath.DEG2RAD(160.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
-				val.AddSvInfo(val4);
-				val4 = new gpsSvInfo();
-				val4.SetPrn(51, (rtkSvType)3);
-				val4.SetSvInfo(NLMath.DEG2RAD(180.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
-				val.AddSvInfo(val4);
-				val4 = new gpsSvInfo();
-				val4.SetPrn(193, (rtkSvType)4);
-				val4.SetSvInfo(NLMath.DEG2RAD(220.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
-				val.AddSvInfo(val4);
-				val4 = new gpsSvInfo();
-				val4.SetPrn(10, (rtkSvType)5);
-				val4.SetSvInfo(NLMath.DEG2RAD(30.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
-				val.AddSvInfo(val4);
+				svInfo = new gpsSvInfo();
+				svInfo.SetPrn(60, (rtkSvType)2);
+				svInfo.SetSvInfo(NLMath.DEG2RAD(160.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
+				satInfoData.AddSvInfo(svInfo);
+				svInfo = new gpsSvInfo();
+				svInfo.SetPrn(51, (rtkSvType)3);
+				svInfo.SetSvInfo(NLMath.DEG2RAD(180.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
+				satInfoData.AddSvInfo(svInfo);
+				svInfo = new gpsSvInfo();
+				svInfo.SetPrn(193, (rtkSvType)4);
+				svInfo.SetSvInfo(NLMath.DEG2RAD(220.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
+				satInfoData.AddSvInfo(svInfo);
+				svInfo = new gpsSvInfo();
+				svInfo.SetPrn(10, (rtkSvType)5);
+				svInfo.SetSvInfo(NLMath.DEG2RAD(30.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
+				satInfoData.AddSvInfo(svInfo);
 			}
-			val.m_bValidData = true;
+			satInfoData.m_bValidData = true;
 		}
 		else
 		{
@@ -805,24 +805,24 @@ public class GPSManager
 			int iNumSatsUsedInPos = 0;
 			if (GpsAPIWrapper.rtkReturnNumOfSats(m_hReceiver, ref iNumSatLock, ref iNumSatAvail, ref iNumSatsUsedInPos))
 			{
-				val.SetNumOfSats(iNumSatLock, iNumSatAvail, iNumSatsUsedInPos);
+				satInfoData.SetNumOfSats(iNumSatLock, iNumSatAvail, iNumSatsUsedInPos);
 				for (int i = 0; i < iNumSatLock; i++)
 				{
 					GpsAPIWrapper.RTK_SVINFO rTK_SVINFO = default(GpsAPIWrapper.RTK_SVINFO);
 					if (GpsAPIWrapper.rtkReturnOneSatInfo(m_hReceiver, i, ref rTK_SVINFO))
 					{
-						gpsSvInfo val3 = new gpsSvInfo();
-						val3.SetPrn(rTK_SVINFO.iPrn, rTK_SVINFO.eSvType);
-						val3.SetSvInfo(rTK_SVINFO.dAzi, rTK_SVINFO.dElev, rTK_SVINFO.dSnr, rTK_SVINFO.bUsedInPos == 1, rTK_SVINFO.bUsedInFix == 1, rTK_SVINFO.bHealthy == 1);
-						val.AddSvInfo(val3);
+						gpsSvInfo svInfo = new gpsSvInfo();
+						svInfo.SetPrn(rTK_SVINFO.iPrn, rTK_SVINFO.eSvType);
+						svInfo.SetSvInfo(rTK_SVINFO.dAzi, rTK_SVINFO.dElev, rTK_SVINFO.dSnr, rTK_SVINFO.bUsedInPos == 1, rTK_SVINFO.bUsedInFix == 1, rTK_SVINFO.bHealthy == 1);
+						satInfoData.AddSvInfo(svInfo);
 					}
 				}
-				val.m_bValidData = true;
+				satInfoData.m_bValidData = true;
 			}
 		}
 		gpsSvOutputData lastSatInfoData = LastSatInfoData;
-		LastSatInfoData = val;
-		OnNewSatInfoData(val, lastSatInfoData);
+		LastSatInfoData = satInfoData;
+		OnNewSatInfoData(satInfoData, lastSatInfoData);
 		return true;
 	}
 
@@ -837,46 +837,46 @@ public class GPSManager
 		{
 			m_logger.Log((LoggingLevels)4, SCS900Strings.KM0);
 			int attempts = 0;
-			bool flag2 = true;
-			GpsAPIWrapper.RTK_BASEINFO val = default(GpsAPIWrapper.RTK_BASEINFO);
-			while (!GpsAPIWrapper.rtkBrimetoGetBaseInfoFromRover(m_hReceiver, ref val) || val.bBaseInfoReceived == 0)
+			bool baseInfoReceived = true;
+			GpsAPIWrapper.RTK_BASEINFO baseInfo = default(GpsAPIWrapper.RTK_BASEINFO);
+			while (!GpsAPIWrapper.rtkBrimetoGetBaseInfoFromRover(m_hReceiver, ref baseInfo) || baseInfo.bBaseInfoReceived == 0)
 			{
 				System.Threading.Thread.Sleep(1000);
 				attempts++;
 				if (attempts > 2)
 				{
-					flag2 = false;
+					baseInfoReceived = false;
 					m_logger.Log((LoggingLevels)4, StringDecryptor.Decrypt("", 61488));
 					break;
 				}
 			}
-			if (flag2)
+			if (baseInfoReceived)
 			{
-				string text = val.strBaseName;
-				m_logger.Log((LoggingLevels)4, SCS900Strings.Key_Received_BaseName_ + text);
+				string baseName = baseInfo.strBaseName;
+				m_logger.Log((LoggingLevels)4, SCS900Strings.Key_Received_BaseName_ + baseName);
 				m_logger.Log((LoggingLevels)4, StringDecryptor.Decrypt("", 57535) + Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.LastBaseName.StringValue);
-				if (text != Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.LastBaseName.StringValue || GPSInterface.TheReceivers.UsingBaseAnywhere)
+				if (baseName != Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.LastBaseName.StringValue || GPSInterface.TheReceivers.UsingBaseAnywhere)
 				{
 					if (m_newBaseAction != null)
 					{
-						m_newBaseAction(text);
+						m_newBaseAction(baseName);
 					}
-					WorkflowArgsQuickModifier val2 = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs));
-					val2.SetValue((Param)Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.LastBaseName, (NLSmartString)NLSmartString.FromFixedText(val.strBaseName));
-					val2.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseLongitude, val.basePosition.dLng);
-					val2.SetValue((Param)Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseName, (NLSmartString)NLSmartString.FromFixedText(val.strBaseName));
-					val2.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseLatitude, val.basePosition.dLat);
-					val2.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseHeight, val.basePosition.dHt);
+					WorkflowArgsQuickModifier argsModifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs));
+					argsModifier.SetValue((Param)Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.LastBaseName, (NLSmartString)NLSmartString.FromFixedText(baseInfo.strBaseName));
+					argsModifier.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseLongitude, baseInfo.basePosition.dLng);
+					argsModifier.SetValue((Param)Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseName, (NLSmartString)NLSmartString.FromFixedText(baseInfo.strBaseName));
+					argsModifier.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseLatitude, baseInfo.basePosition.dLat);
+					argsModifier.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseHeight, baseInfo.basePosition.dHt);
 				}
 				GpsAPIWrapper.rtkReceiverHasNewBaseInfo(m_hReceiver);
 			}
 			else
 			{
-				string text2 = SCS900Strings.Value_N_A.ToString();
-				m_logger.Log((LoggingLevels)4, SCS900Strings.Key_Received_BaseName_ + text2);
+				string baseName = SCS900Strings.Value_N_A.ToString();
+				m_logger.Log((LoggingLevels)4, SCS900Strings.Key_Received_BaseName_ + baseName);
 				if (GPSInterface.TheReceivers.UsingBaseAnywhere && m_newBaseAction != null)
 				{
-					m_newBaseAction(text2);
+					m_newBaseAction(baseName);
 				}
 			}
 		}
@@ -1070,19 +1070,19 @@ public class GPSManager
 		{
 			return false;
 		}
-		int num = 0;
+		int svIndex = 0;
 		if (lastSatInfoData.m_iNumSatsLocked != 0)
 		{
-			while (num < lastSatInfoData.m_iNumSatsLocked)
+			while (svIndex < lastSatInfoData.m_iNumSatsLocked)
 			{
-				if (IsWAASSatellite(lastSatInfoData.m_svList[num].m_iPrn))
+				if (IsWAASSatellite(lastSatInfoData.m_svList[svIndex].m_iPrn))
 				{
-					if (lastSatInfoData.m_svList[num].m_bHealthy && GpsAPIWrapper.rtkGetWAASMode(lastSatInfoData.m_svList[num].m_iPrn, ref emode))
+					if (lastSatInfoData.m_svList[svIndex].m_bHealthy && GpsAPIWrapper.rtkGetWAASMode(lastSatInfoData.m_svList[svIndex].m_iPrn, ref emode))
 					{
 						return true;
 					}
 				}
-				num++;
+				svIndex++;
 			}
 		}
 		return false;
@@ -1115,41 +1115,41 @@ public class GPSManager
 		return false;
 	}
 
-	public bool AddManualPosition(bool isXYZ, double val1, double val2, double val3, bool adjustForAntennaHeight)
+	public bool AddManualPosition(bool isXYZ, double xOrLatitude, double yOrLongitude, double zOrHeight, bool adjustForAntennaHeight)
 	{
-		double num = -9.99E+27;
-		double num2 = num;
-		double num3 = num;
+		double elevation = -9.99E+27;
+		double easting = elevation;
+		double northing = elevation;
 		double lat = -9.99E+27;
 		double lon = lat;
-		double Elev = lat;
+		double height = lat;
 		if (isXYZ)
 		{
-			num2 = val1;
-			num3 = val2;
-			num = val3;
-			if (adjustForAntennaHeight && NLConstants.IsValuePresent(num) && NLConstants.IsValuePresent(m_antennaHeight))
+			easting = xOrLatitude;
+			northing = yOrLongitude;
+			elevation = zOrHeight;
+			if (adjustForAntennaHeight && NLConstants.IsValuePresent(elevation) && NLConstants.IsValuePresent(m_antennaHeight))
 			{
-				num -= m_antennaHeight;
+				elevation -= m_antennaHeight;
 			}
-			m_theShapeObjectDB.GetProjectionEngine().PlaneToGeodeticCoordinate(num3, num2, num, out lat, out lon, out Elev);
+			m_theShapeObjectDB.GetProjectionEngine().PlaneToGeodeticCoordinate(northing, easting, elevation, out lat, out lon, out height);
 		}
 		else
 		{
-			lat = NLFormat.DmsToGeodRad(val1);
-			lon = NLFormat.DmsToGeodRad(val2);
-			Elev = val3;
-			m_theShapeObjectDB.GetProjectionEngine().GeodeticToPlaneCoordinate(lat, lon, Elev, out num3, out num2, out num);
+			lat = NLFormat.DmsToGeodRad(xOrLatitude);
+			lon = NLFormat.DmsToGeodRad(yOrLongitude);
+			height = zOrHeight;
+			m_theShapeObjectDB.GetProjectionEngine().GeodeticToPlaneCoordinate(lat, lon, height, out northing, out easting, out elevation);
 		}
-		NLLocation nLLocation = new NLLocation(num2, num3, num);
-		gpsRawData val4 = new gpsRawData(lat, lon, Elev);
-		val4.SetPrecisions(0.008, 0.015);
-		val4.m_bValidData = true;
-		val4.SetSolutionType((rtkSolutionType)5);
-		val4.SetSatInfo(11, 11, 11);
-		val4.SetGpsTime(0, 0, 0, (uint)Environment.TickCount);
-		val4.SetDopValues(0.6, 1.0, 1.2);
-		return ApplyNewPosition(nLLocation, val4);
+		NLLocation location = new NLLocation(easting, northing, elevation);
+		gpsRawData rawData = new gpsRawData(lat, lon, height);
+		rawData.SetPrecisions(0.008, 0.015);
+		rawData.m_bValidData = true;
+		rawData.SetSolutionType((rtkSolutionType)5);
+		rawData.SetSatInfo(11, 11, 11);
+		rawData.SetGpsTime(0, 0, 0, (uint)Environment.TickCount);
+		rawData.SetDopValues(0.6, 1.0, 1.2);
+		return ApplyNewPosition(location, rawData);
 	}
 
 	private double ParseField(string[] parts, int iIndex)
@@ -1163,12 +1163,12 @@ public class GPSManager
 		{
 			return -9.99E+27;
 		}
-		string text = parts[iIndex - 1].Trim();
-		if (text.Length == 0)
+		string field = parts[iIndex - 1].Trim();
+		if (field.Length == 0)
 		{
 			return -9.99E+27;
 		}
-		return Convert.ToDouble(text, CultureInfo.InvariantCulture);
+		return Convert.ToDouble(field, CultureInfo.InvariantCulture);
 	}
 
 	public void SetGPSLogFile(string sLogFile)
