@@ -167,7 +167,7 @@ public class GPSManager
 	{
 		get
 		{
-			if (((Param)ConnectGPSArgs.LastAntennaHeight).IsValid)
+			if (ConnectGPSArgs.LastAntennaHeight.IsValid)
 			{
 				double height = ConnectGPSArgs.LastAntennaHeight.DoubleValue;
 				if (!NLConstants.IsMissingValue(height))
@@ -273,11 +273,11 @@ public class GPSManager
 		List<IGCPoint> list = new List<IGCPoint>();
 		while (enumerator.MoveNext())
 		{
-			if (((INLPointLocation)enumerator.Current).Location.Is3d())
+			if (enumerator.Current.Location.Is3d())
 			{
 				list.Add(enumerator.Current);
 			}
-			if (!only3dPts && ((INLPointLocation)enumerator.Current).Location.Is1d())
+			if (!only3dPts && enumerator.Current.Location.Is1d())
 			{
 				list.Add(enumerator.Current);
 			}
@@ -601,8 +601,7 @@ public class GPSManager
 
 	public bool UpdatePositionInfo_MouseAsGps()
 	{
-		NLLocation nLLocation = m_mouseLocation;
-		if (nLLocation != null && m_mouseLocation.IsValid())
+		if (m_mouseLocation != null && m_mouseLocation.IsValid())
 		{
 			double easting = m_mouseLocation.x;
 			double northing = m_mouseLocation.y;
@@ -611,8 +610,8 @@ public class GPSManager
 			if (!m_disableGpsVariance)
 			{
 				Random random = new Random();
-				northing += noiseStep * (double)(random.Next() % 11 - 5);
-				easting += noiseStep * (double)(random.Next() % 11 - 5);
+				northing += noiseStep * (random.Next() % 11 - 5);
+				easting += noiseStep * (random.Next() % 11 - 5);
 			}
 			if (GPSInterface.TheReceivers.DoesReceiverSupportElectronicBubble())
 			{
@@ -625,8 +624,7 @@ public class GPSManager
 
 	private bool ApplyNewPosition(NLLocation location, gpsRawData rawData)
 	{
-		uint num = m_lastSpeedTick;
-		if (num != 0)
+		if (m_lastSpeedTick != 0)
 		{
 			double elapsedSeconds = (NLHelpers.SafeGetTickCount() - m_lastSpeedTick) / 1000.0;
 			double distance = location.Inverse(LastMapLocation);
@@ -862,9 +860,9 @@ public class GPSManager
 						m_newBaseAction(baseName);
 					}
 					WorkflowArgsQuickModifier argsModifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs));
-					argsModifier.SetValue((Param)Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.LastBaseName, (NLSmartString)NLSmartString.FromFixedText(baseInfo.strBaseName));
+					argsModifier.SetValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.LastBaseName, NLSmartString.FromFixedText(baseInfo.strBaseName));
 					argsModifier.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseLongitude, baseInfo.basePosition.dLng);
-					argsModifier.SetValue((Param)Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseName, (NLSmartString)NLSmartString.FromFixedText(baseInfo.strBaseName));
+					argsModifier.SetValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseName, NLSmartString.FromFixedText(baseInfo.strBaseName));
 					argsModifier.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseLatitude, baseInfo.basePosition.dLat);
 					argsModifier.SetDoubleValue(Brimeto.TELMELIX.Framework.WorkflowArgs.ConnectGPSArgs.ReceivedBaseHeight, baseInfo.basePosition.dHt);
 				}
@@ -1154,8 +1152,7 @@ public class GPSManager
 
 	private double ParseField(string[] parts, int iIndex)
 	{
-		int num = parts.Length;
-		if (iIndex - 1 >= num)
+		if (iIndex - 1 >= parts.Length)
 		{
 			return -9.99E+27;
 		}
