@@ -354,7 +354,7 @@ public class GPSManager
 				}
 				GpsAPIWrapper.rtkSetOptionFileOutputRate(m_hReceiver, rate);
 			}
-			GpsAPIWrapper.rtkStartAsyncUpdate(m_hReceiver, 7u);
+			GpsAPIWrapper.rtkStartAsyncUpdate(m_hReceiver, GpsAPIWrapper.RTK_ASYNC_POSITION | GpsAPIWrapper.RTK_ASYNC_STATUS | GpsAPIWrapper.RTK_ASYNC_SAT_INFO);
 		}
 		m_timer = TimerManager.CreateTimer((TimerType)4);
 		m_timer.Interval = 100;
@@ -474,12 +474,12 @@ public class GPSManager
 			}
 			return UpdatePositionInfo_MouseAsGps();
 		}
-		double elevation = -9.99E+27;
+		double elevation = GpsAPIWrapper.MISSING_VALUE;
 		double easting = elevation;
 		double northing = elevation;
 		GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3 positionOutput = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
 		rtkSolutionType solutionType = (rtkSolutionType)0;
-		double missingValue = -9.99E+27;
+		double missingValue = GpsAPIWrapper.MISSING_VALUE;
 		double hRms = missingValue;
 		double vRms = missingValue;
 		if (!GpsAPIWrapper.rtkReturnGpsPositionV3(m_hReceiver, ref positionOutput) || positionOutput.bValidData == 0)
@@ -487,7 +487,7 @@ public class GPSManager
 			ClearLastPosition();
 			return false;
 		}
-		if (positionOutput.bValidData != 1 && LastPositionData != null && !((GpsDeviceData)LastPositionData.GetDeviceData((DeviceDataType)0)).GPSData.m_bValidData)
+		if (positionOutput.bValidData != 1 && LastPositionData != null && !((GpsDeviceData)LastPositionData.GetDeviceData(DeviceDataType.GPS)).GPSData.m_bValidData)
 		{
 			return false;
 		}
@@ -498,7 +498,7 @@ public class GPSManager
 		hRms = positionOutput.dHRms;
 		vRms = positionOutput.dVRms;
 		solutionType = (rtkSolutionType)positionOutput.eSolutionType;
-		if (GPSInterface.TheReceivers.Application.IsOptionInstalled("OMNISTAR_USED_OPTION_NAME") || solutionType == (rtkSolutionType)20)
+		if (GPSInterface.TheReceivers.Application.IsOptionInstalled("OMNISTAR_USED_OPTION_NAME") || solutionType == rtkSolutionType.rtkRTXFIXED)
 		{
 			if (GetShapeObjectDB().GetProjectionEngine() != null && GetShapeObjectDB().GetProjectionEngine().RtxDatumShiftIsValid)
 			{
@@ -518,14 +518,14 @@ public class GPSManager
 			}
 			else
 			{
-				easting = (northing = (elevation = -9.99E+27));
+				easting = (northing = (elevation = GpsAPIWrapper.MISSING_VALUE));
 			}
 		}
 		NLLocation location = new NLLocation(easting, northing, elevation);
 		gpsRawData rawData = new gpsRawData(dLat, dLng, dHt);
 		if (GPSInterface.TheReceivers.IsUsingNmea())
 		{
-			hRms = (vRms = -9.99E+27);
+			hRms = (vRms = GpsAPIWrapper.MISSING_VALUE);
 		}
 		rawData.SetPrecisions(hRms, vRms);
 		rawData.SetSolutionType(solutionType);
@@ -635,7 +635,7 @@ public class GPSManager
 		PositionData newPositionData = new PositionData(new GpsDeviceData(rawData), location);
 		if (LastPositionData != null && rawData != null && m_roverSetupFinished)
 		{
-			gpsData lastGpsData = ((GpsDeviceData)LastPositionData.GetDeviceData((DeviceDataType)0)).GPSData;
+			gpsData lastGpsData = ((GpsDeviceData)LastPositionData.GetDeviceData(DeviceDataType.GPS)).GPSData;
 			if (lastGpsData.SolutionType != (rtkSolutionType)21 && rawData.SolutionType == (rtkSolutionType)21 && m_xFillActivatedAction != null)
 			{
 				m_xFillActivatedAction();
@@ -644,11 +644,11 @@ public class GPSManager
 			{
 				m_xFillDeactivatedAction();
 			}
-			if (lastGpsData.SolutionType != (rtkSolutionType)22 && rawData.SolutionType == (rtkSolutionType)22 && m_rtxWetAction != null)
+			if (lastGpsData.SolutionType != rtkSolutionType.RTK_SOLN_RTX && rawData.SolutionType == rtkSolutionType.RTK_SOLN_RTX && m_rtxWetAction != null)
 			{
 				m_rtxWetAction();
 			}
-			if (lastGpsData.SolutionType == (rtkSolutionType)22 && rawData.SolutionType != (rtkSolutionType)22 && m_rtxDryAction != null)
+			if (lastGpsData.SolutionType == rtkSolutionType.RTK_SOLN_RTX && rawData.SolutionType != rtkSolutionType.RTK_SOLN_RTX && m_rtxDryAction != null)
 			{
 				m_rtxDryAction();
 			}
@@ -679,8 +679,8 @@ public class GPSManager
 			}
 			if (GPSInterface.TheReceivers.IsUsingNmea())
 			{
-				statusOutput.dHRms = -9.99E+27;
-				statusOutput.dVRms = -9.99E+27;
+				statusOutput.dHRms = GpsAPIWrapper.MISSING_VALUE;
+				statusOutput.dVRms = GpsAPIWrapper.MISSING_VALUE;
 			}
 			rtkSolutionType eSolutionType = (rtkSolutionType)statusOutput.eSolutionType;
 			statusData.SetSolutionType(eSolutionType);
@@ -709,7 +709,7 @@ public class GPSManager
 			vRms = 0.015;
 			statusData.SetPrecisions(hRms, vRms);
 			statusData.SetSatInfo(11, 11);
-			rtkSolutionType solType = (rtkSolutionType)5;
+			rtkSolutionType solType = rtkSolutionType.FixedSolution;
 			statusData.SetDopValues(0.6, 1.0, 1.2);
 			statusData.SetSolutionType(solType);
 			statusData.m_bValidData = true;
@@ -748,49 +748,49 @@ public class GPSManager
 				satInfoData.SetNumOfSats(7, 7, 7);
 			}
 			gpsSvInfo svInfo = new gpsSvInfo();
-			svInfo.SetPrn(1, (rtkSvType)0);
+			svInfo.SetPrn(1, rtkSvType.svGPS);
 			svInfo.SetSvInfo(NLMath.DEG2RAD(10.0), NLMath.DEG2RAD(30.0), 50.0, true, true, true);
 			satInfoData.AddSvInfo(svInfo);
 			svInfo = new gpsSvInfo();
-			svInfo.SetPrn(20, (rtkSvType)0);
+			svInfo.SetPrn(20, rtkSvType.svGPS);
 			svInfo.SetSvInfo(NLMath.DEG2RAD(50.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
 			satInfoData.AddSvInfo(svInfo);
 			svInfo = new gpsSvInfo();
-			svInfo.SetPrn(5, (rtkSvType)0);
+			svInfo.SetPrn(5, rtkSvType.svGPS);
 			svInfo.SetSvInfo(NLMath.DEG2RAD(80.0), NLMath.DEG2RAD(20.0), 50.0, true, true, true);
 			satInfoData.AddSvInfo(svInfo);
 			svInfo = new gpsSvInfo();
-			svInfo.SetPrn(8, (rtkSvType)0);
+			svInfo.SetPrn(8, rtkSvType.svGPS);
 			svInfo.SetSvInfo(NLMath.DEG2RAD(110.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
 			satInfoData.AddSvInfo(svInfo);
 			svInfo = new gpsSvInfo();
-			svInfo.SetPrn(11, (rtkSvType)0);
+			svInfo.SetPrn(11, rtkSvType.svGPS);
 			svInfo.SetSvInfo(NLMath.DEG2RAD(140.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
 			satInfoData.AddSvInfo(svInfo);
 			svInfo = new gpsSvInfo();
-			svInfo.SetPrn(14, (rtkSvType)0);
+			svInfo.SetPrn(14, rtkSvType.svGPS);
 			svInfo.SetSvInfo(NLMath.DEG2RAD(250.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
 			satInfoData.AddSvInfo(svInfo);
 			svInfo = new gpsSvInfo();
-			svInfo.SetPrn(16, (rtkSvType)0);
+			svInfo.SetPrn(16, rtkSvType.svGPS);
 			svInfo.SetSvInfo(NLMath.DEG2RAD(200.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
 			satInfoData.AddSvInfo(svInfo);
 			if (m_enableAllSvs)
 			{
 				svInfo = new gpsSvInfo();
-				svInfo.SetPrn(60, (rtkSvType)2);
+				svInfo.SetPrn(60, rtkSvType.svGLONASS);
 				svInfo.SetSvInfo(NLMath.DEG2RAD(160.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
 				satInfoData.AddSvInfo(svInfo);
 				svInfo = new gpsSvInfo();
-				svInfo.SetPrn(51, (rtkSvType)3);
+				svInfo.SetPrn(51, rtkSvType.svGALILEO);
 				svInfo.SetSvInfo(NLMath.DEG2RAD(180.0), NLMath.DEG2RAD(65.0), 50.0, true, true, true);
 				satInfoData.AddSvInfo(svInfo);
 				svInfo = new gpsSvInfo();
-				svInfo.SetPrn(193, (rtkSvType)4);
+				svInfo.SetPrn(193, rtkSvType.svQZSS);
 				svInfo.SetSvInfo(NLMath.DEG2RAD(220.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
 				satInfoData.AddSvInfo(svInfo);
 				svInfo = new gpsSvInfo();
-				svInfo.SetPrn(10, (rtkSvType)5);
+				svInfo.SetPrn(10, rtkSvType.svCOMPASS);
 				svInfo.SetSvInfo(NLMath.DEG2RAD(30.0), NLMath.DEG2RAD(50.0), 50.0, true, true, true);
 				satInfoData.AddSvInfo(svInfo);
 			}
@@ -826,7 +826,7 @@ public class GPSManager
 
 	public void CheckNewBaseInfo()
 	{
-		if (m_hReceiver == IntPtr.Zero || s_isCheckingBaseInfo || LastPositionData == null || !((GpsDeviceData)LastPositionData.GetDeviceData((DeviceDataType)0)).GPSData.m_bValidData)
+		if (m_hReceiver == IntPtr.Zero || s_isCheckingBaseInfo || LastPositionData == null || !((GpsDeviceData)LastPositionData.GetDeviceData(DeviceDataType.GPS)).GPSData.m_bValidData)
 		{
 			return;
 		}
@@ -1115,10 +1115,10 @@ public class GPSManager
 
 	public bool AddManualPosition(bool isXYZ, double xOrLatitude, double yOrLongitude, double zOrHeight, bool adjustForAntennaHeight)
 	{
-		double elevation = -9.99E+27;
+		double elevation = GpsAPIWrapper.MISSING_VALUE;
 		double easting = elevation;
 		double northing = elevation;
-		double lat = -9.99E+27;
+		double lat = GpsAPIWrapper.MISSING_VALUE;
 		double lon = lat;
 		double height = lat;
 		if (isXYZ)
@@ -1143,7 +1143,7 @@ public class GPSManager
 		gpsRawData rawData = new gpsRawData(lat, lon, height);
 		rawData.SetPrecisions(0.008, 0.015);
 		rawData.m_bValidData = true;
-		rawData.SetSolutionType((rtkSolutionType)5);
+		rawData.SetSolutionType(rtkSolutionType.FixedSolution);
 		rawData.SetSatInfo(11, 11, 11);
 		rawData.SetGpsTime(0, 0, 0, (uint)Environment.TickCount);
 		rawData.SetDopValues(0.6, 1.0, 1.2);
@@ -1154,16 +1154,16 @@ public class GPSManager
 	{
 		if (iIndex - 1 >= parts.Length)
 		{
-			return -9.99E+27;
+			return GpsAPIWrapper.MISSING_VALUE;
 		}
 		if (parts[iIndex - 1] == null)
 		{
-			return -9.99E+27;
+			return GpsAPIWrapper.MISSING_VALUE;
 		}
 		string field = parts[iIndex - 1].Trim();
 		if (field.Length == 0)
 		{
-			return -9.99E+27;
+			return GpsAPIWrapper.MISSING_VALUE;
 		}
 		return Convert.ToDouble(field, CultureInfo.InvariantCulture);
 	}
