@@ -37,8 +37,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public int rtk_MillimetersOf(double coordinate)
         {
-            double temp = Math.Abs(coordinate / 10);
-            return (int)((temp - Math.Floor(temp)) * 10000);
+            double tensOfMetres = Math.Abs(coordinate / 10);
+            return (int)((tensOfMetres - Math.Floor(tensOfMetres)) * 10000);
         }
 
 
@@ -588,33 +588,33 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public bool HaveReceivedCorrectionsFromControllerRadio(IntPtr hReceiver, IntPtr hRadio, ref GpsAPIWrapper.RTK_ANTENNAINFO roverAntenna, NLManualResetEvent cancelEvent, ref bool bFound)
         {
             IntPtr hRadioConnection;
-            bool p;
-            int dTime;
-            uint t1;
+            bool isStreaming;
+            int timeoutMs;
+            uint startTick;
 
             bFound = false;
 
             hRadioConnection = GpsAPIWrapper.rtkGetDeviceConnection(hRadio);
 
-            p = false;
-            dTime = 20000;
+            isStreaming = false;
+            timeoutMs = 20000;
 
-            t1 = Brimeto.Notelib.NLHelpers.SafeGetTickCount();
-            while ((Brimeto.Notelib.NLHelpers.SafeGetTickCount() - t1) < dTime)
+            startTick = Brimeto.Notelib.NLHelpers.SafeGetTickCount();
+            while ((Brimeto.Notelib.NLHelpers.SafeGetTickCount() - startTick) < timeoutMs)
             {
                 if (cancelEvent.WaitOne(0))
                 {
                     return false;
                 }
 
-                GpsAPIWrapper.rtkIsStreamingCorrections(hRadioConnection, ref p, cancelEvent.Handle);
-                if (p == true)
+                GpsAPIWrapper.rtkIsStreamingCorrections(hRadioConnection, ref isStreaming, cancelEvent.Handle);
+                if (isStreaming == true)
                 {
                     break;
                 }
             }
 
-            if (p == false)
+            if (isStreaming == false)
             {
                 return true; // timeout
             }
@@ -632,9 +632,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             NLManualResetEvent cancelEvent, ref bool bMultipleBases)
         {
             IntPtr hRadioConnection;
-            bool p = false;
-            int dTime;
-            uint t1;
+            bool isStreaming = false;
+            int timeoutMs;
+            uint startTick;
             bool bRTCMRover;
             bool bRTCMDGPSRover;
 
@@ -643,28 +643,28 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             hRadioConnection = GpsAPIWrapper.rtkGetDeviceConnection(hRadio);
 
-            dTime = 10000;
+            timeoutMs = 10000;
             if (bIs900mhzRadio)
             {
-                dTime = 60000;
+                timeoutMs = 60000;
             }
 
-            t1 = Brimeto.Notelib.NLHelpers.SafeGetTickCount();
-            while ((Brimeto.Notelib.NLHelpers.SafeGetTickCount() - t1) < dTime)
+            startTick = Brimeto.Notelib.NLHelpers.SafeGetTickCount();
+            while ((Brimeto.Notelib.NLHelpers.SafeGetTickCount() - startTick) < timeoutMs)
             {
                 if (cancelEvent.WaitOne(0))
                 {
                     return false;
                 }
 
-                GpsAPIWrapper.rtkIsStreamingCorrections(hRadioConnection, ref p, cancelEvent.Handle);
-                if (p == true)
+                GpsAPIWrapper.rtkIsStreamingCorrections(hRadioConnection, ref isStreaming, cancelEvent.Handle);
+                if (isStreaming == true)
                 {
                     break;
                 }
             }
 
-            if (p == false)
+            if (isStreaming == false)
             {
                 return true; // Timed out
             }
@@ -718,31 +718,31 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public bool HaveGotBaseName(IntPtr hReceiver, bool bIs900mhzRadio, NLManualResetEvent cancelEvent, out GpsAPIWrapper.RTK_BASEINFO baseInfo)
         {
             baseInfo = new GpsAPIWrapper.RTK_BASEINFO();
-            int t2 = 180000;
-            int t1, dTime;
+            int timeoutMs = 180000;
+            int startTick, secondsWaited;
 
-            t1 = Environment.TickCount;
+            startTick = Environment.TickCount;
 
             if (!bIs900mhzRadio)
             {
-                t2 = 60000;
+                timeoutMs = 60000;
             }
 
             while (GpsAPIWrapper.rtkBrimetoGetBaseInfoFromRover(hReceiver, ref baseInfo) != true || baseInfo.bBaseInfoReceived == 0)
             {
-                dTime = 0;
+                secondsWaited = 0;
 
-                while (dTime < 10)
+                while (secondsWaited < 10)
                 {
                     System.Threading.Thread.Sleep(1000);
                     if (cancelEvent.WaitOne(0))
                     {
                         return false;
                     }
-                    dTime++;
+                    secondsWaited++;
                 }
 
-                if ((Environment.TickCount - t1) > t2)
+                if ((Environment.TickCount - startTick) > timeoutMs)
                 {
                     break;
                 }
@@ -832,65 +832,65 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return false;
             }
 
-            string cpstr5 = string.Empty;
+            string prefix4 = string.Empty;
             if (strBtDevice.Length > 4)
             {
-                cpstr5 = strBtDevice.Substring(0, 4);
+                prefix4 = strBtDevice.Substring(0, 4);
             }
 
-            string cpstr = string.Empty;
+            string prefix2 = string.Empty;
             if (strBtDevice.Length > 2)
             {
-                cpstr = strBtDevice.Substring(0, 2);
+                prefix2 = strBtDevice.Substring(0, 2);
             }
 
-            string cpstr2 = string.Empty;
+            string prefix5 = string.Empty;
             if (strBtDevice.Length > 5)
             {
-                cpstr2 = strBtDevice.Substring(0, 5);
+                prefix5 = strBtDevice.Substring(0, 5);
             }
 
-            string cpstr3 = string.Empty;
+            string prefix6 = string.Empty;
             if (strBtDevice.Length > 6)
             {
-                cpstr3 = strBtDevice.Substring(0, 6);
+                prefix6 = strBtDevice.Substring(0, 6);
             }
 
-            string cpstr4 = string.Empty;
+            string prefix3 = string.Empty;
             if (strBtDevice.Length > 3)
             {
-                cpstr4 = strBtDevice.Substring(0, 3);
+                prefix3 = strBtDevice.Substring(0, 3);
             }
 
             if (
-                    cpstr5.CompareTo("Cont") == 0 ||
-                    cpstr.CompareTo("GM") == 0 ||
-                    cpstr3.CompareTo("GRN-35") == 0 ||
-                    cpstr3.CompareTo("DL-V3-B") == 0 ||
-                    cpstr3.CompareTo("R8-BT1") == 0 ||
-                    cpstr3.CompareTo("R8-BT2") == 0 ||
-                    cpstr3.CompareTo("R8-BT3") == 0 ||
-                    cpstr3.CompareTo("R8-BT4") == 0 ||
-                    cpstr3.CompareTo("R8-BT6") == 0 ||
-                    cpstr3.CompareTo("R8-BT7") == 0 ||
-                    cpstr3.CompareTo("R8-BT8") == 0 ||
-                    cpstr3.CompareTo("R8-BT9") == 0 ||
-                    cpstr3.CompareTo("R8G-BT") == 0 ||
-                    cpstr3.CompareTo("R8-WH1") == 0 ||
-                    cpstr3.CompareTo("NS-501N") == 0 ||
-                    cpstr3.CompareTo("MC-800N") == 0 ||
-                    cpstr3.CompareTo("MC-501N") == 0 ||
-                    cpstr.CompareTo(StringDecryptor.Decrypt("", 58537)) == 0 ||
-                    cpstr.CompareTo(StringDecryptor.Decrypt("", 62571)) == 0 ||
-                    cpstr3.CompareTo("GS-G6IT") == 0 ||
-                    cpstr3.CompareTo("F3-BT1") == 0 ||
-                    cpstr3.CompareTo("NS-601N") == 0 ||
-                    cpstr3.CompareTo(StringDecryptor.Decrypt("", 60640)) == 0 ||
-                    cpstr4.CompareTo("IDS") == 0 ||
-                    cpstr.CompareTo("NP") == 0 ||
-                    cpstr4.CompareTo(StringDecryptor.Decrypt("", 60700)) == 0 ||
-                    cpstr2.CompareTo("GS-52N") == 0 ||
-                    cpstr3.CompareTo("CZ-500") == 0
+                    prefix4.CompareTo("Cont") == 0 ||
+                    prefix2.CompareTo("GM") == 0 ||
+                    prefix6.CompareTo("GRN-35") == 0 ||
+                    prefix6.CompareTo("DL-V3-B") == 0 ||
+                    prefix6.CompareTo("R8-BT1") == 0 ||
+                    prefix6.CompareTo("R8-BT2") == 0 ||
+                    prefix6.CompareTo("R8-BT3") == 0 ||
+                    prefix6.CompareTo("R8-BT4") == 0 ||
+                    prefix6.CompareTo("R8-BT6") == 0 ||
+                    prefix6.CompareTo("R8-BT7") == 0 ||
+                    prefix6.CompareTo("R8-BT8") == 0 ||
+                    prefix6.CompareTo("R8-BT9") == 0 ||
+                    prefix6.CompareTo("R8G-BT") == 0 ||
+                    prefix6.CompareTo("R8-WH1") == 0 ||
+                    prefix6.CompareTo("NS-501N") == 0 ||
+                    prefix6.CompareTo("MC-800N") == 0 ||
+                    prefix6.CompareTo("MC-501N") == 0 ||
+                    prefix2.CompareTo(StringDecryptor.Decrypt("", 58537)) == 0 ||
+                    prefix2.CompareTo(StringDecryptor.Decrypt("", 62571)) == 0 ||
+                    prefix6.CompareTo("GS-G6IT") == 0 ||
+                    prefix6.CompareTo("F3-BT1") == 0 ||
+                    prefix6.CompareTo("NS-601N") == 0 ||
+                    prefix6.CompareTo(StringDecryptor.Decrypt("", 60640)) == 0 ||
+                    prefix3.CompareTo("IDS") == 0 ||
+                    prefix2.CompareTo("NP") == 0 ||
+                    prefix3.CompareTo(StringDecryptor.Decrypt("", 60700)) == 0 ||
+                    prefix5.CompareTo("GS-52N") == 0 ||
+                    prefix6.CompareTo("CZ-500") == 0
                 )
             {
                 return true;
@@ -909,13 +909,13 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return false;
             }
 
-            string cpstr = string.Empty;
+            string prefix3 = string.Empty;
             if (strBtDevice.Length > 3)
             {
-                cpstr = strBtDevice.Substring(0, 3);
+                prefix3 = strBtDevice.Substring(0, 3);
             }
 
-            if ((cpstr.CompareTo("Trm") == 0) || (cpstr.CompareTo("ATM") == 0))
+            if ((prefix3.CompareTo("Trm") == 0) || (prefix3.CompareTo("ATM") == 0))
             {
                 return true;
             }
