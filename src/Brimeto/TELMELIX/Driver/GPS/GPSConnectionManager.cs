@@ -287,7 +287,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 foundBtDevices.Clear();
             }
 
-            System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(50);
+            System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(GpsAPIWrapper.MAX_RTK_BT_DEVICE_NAME_SIZE);
             for (int attempt = 0; attempt < 2; attempt++)
             {
                 int nDevs = 0;
@@ -328,7 +328,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 foundBtDevices.Clear();
             }
 
-            System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(50);
+            System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(GpsAPIWrapper.MAX_RTK_BT_DEVICE_NAME_SIZE);
             for (int attempt = 0; attempt < 2; attempt++)
             {
                 int nDevs = 0;
@@ -404,7 +404,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 for (int nDev = 0; (nDev < nDevs); nDev++)
                 {
-                    System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(50);
+                    System.Text.StringBuilder strBuilder = new System.Text.StringBuilder(GpsAPIWrapper.MAX_RTK_BT_DEVICE_NAME_SIZE);
                     ulong address = new ulong();
                     var name = "";
 
