@@ -14,7 +14,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             // Now parse the line into amounts
             // Vertical height = 0.129, Slant Heigt = 0.101, Measured to=Bottom of Notch
-            double droundtection = 0.0;
+            double reserved = 0.0;
 
             NLTextParser parseAntenna = new NLTextParser(strFileLine, new char[] { '=', ',' });
             if (!parseAntenna.GetDouble(ref pMeasure.m_dRadius))
@@ -25,7 +25,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 return false;
             }
-            if (!parseAntenna.GetDouble(ref droundtection))
+            if (!parseAntenna.GetDouble(ref reserved))
             {
                 return false;
             }
@@ -71,34 +71,34 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 //read the ini file
                 NLIniFile AntennaDefinitionsFile = new NLIniFile();
 
-                bool inifileloaded = false;
+                bool useEmbeddedIniFile = false;
                 if (File.Exists(strTrueINIPath) == false)
                 {
-                    inifileloaded = true; //this is applicable for TELMELIX machines.
+                    useEmbeddedIniFile = true; //this is applicable for TELMELIX machines.
                 }
-                if (!inifileloaded)
+                if (!useEmbeddedIniFile)
                 {
                     if (AntennaDefinitionsFile.Open(strTrueINIPath) == false)
                     {
-                        inifileloaded = true;
+                        useEmbeddedIniFile = true;
                     }
                 }
 
-                if (inifileloaded)
+                if (useEmbeddedIniFile)
                 {
-                    Assembly a = typeof(Antenna).Assembly;
-                    string[] SCSNames = a.GetManifestResourceNames();
-                    foreach (string scs in SCSNames)
+                    Assembly driverAssembly = typeof(Antenna).Assembly;
+                    string[] resourceNames = driverAssembly.GetManifestResourceNames();
+                    foreach (string resourceName in resourceNames)
                     {
-                        if (scs.EndsWith("AntennaDefinitions.ini"))
+                        if (resourceName.EndsWith("AntennaDefinitions.ini"))
                         {//loads first ini file found
-                            Stream SplashStream = a.GetManifestResourceStream(scs);
-                            if (SplashStream == null)
+                            Stream iniStream = driverAssembly.GetManifestResourceStream(resourceName);
+                            if (iniStream == null)
                             {
-                                throw new Exception("Unable to find resource: " + scs + " - Maybe it is not where it should be?");
+                                throw new Exception("Unable to find resource: " + resourceName + " - Maybe it is not where it should be?");
                             }
 
-                            AntennaDefinitionsFile.Open(SplashStream);
+                            AntennaDefinitionsFile.Open(iniStream);
                             break;
                         }
                     }
@@ -193,8 +193,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public static string AntennaName(int iIndex)
         {
-            CAntennaList p = FindAntenna(iIndex);
-            return p == null ? string.Empty : p.m_strName;
+            CAntennaList antennaEntry = FindAntenna(iIndex);
+            return antennaEntry == null ? string.Empty : antennaEntry.m_strName;
         }
 
         public static System.Collections.Generic.List<CAntennaList> ms_AntennaList = new System.Collections.Generic.List<CAntennaList>();
