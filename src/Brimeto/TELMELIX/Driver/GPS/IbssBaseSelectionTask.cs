@@ -126,11 +126,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         private void ConnectIBSSBase_OnSelectedItemChanged(object sender, EventArgs e)
         {
-            int ibButtonIndex = ConnectIBSSBase.SelectedIndex;
-            NLSmartString distance = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DefaultStandardFormat).ToString(m_IBSSBaseList[ibButtonIndex].dDistance, false, true);
+            int selectedIndex = ConnectIBSSBase.SelectedIndex;
+            NLSmartString distance = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DefaultStandardFormat).ToString(m_IBSSBaseList[selectedIndex].dDistance, false, true);
             BaseDistanceInfo.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_Distance, distance);
 
-            BaseDescriptionInfo.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_Description, NLSmartString.FromFixedText(m_IBSSBaseList[ibButtonIndex].streamInfo.sDescription));
+            BaseDescriptionInfo.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_Description, NLSmartString.FromFixedText(m_IBSSBaseList[selectedIndex].streamInfo.sDescription));
             RefreshPanelDisplay();
         }
 
@@ -138,7 +138,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         private class FetchBaseListCommand : AsynchronousCommand
         {
-            private IbssBaseSelectionTask set;
+            private IbssBaseSelectionTask m_task;
 
             /// <summary>
             /// Determines if the command can be cancelled.
@@ -152,7 +152,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             public FetchBaseListCommand(IbssBaseSelectionTask task): base (task)
             {
-                set = task;
+                m_task = task;
             }
 
             #endregion
@@ -172,7 +172,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             /// <returns>true if success, false otherwise</returns>
             protected override bool OnExecute()
             {
-                set.m_IBSSBaseList.Clear();
+                m_task.m_IBSSBaseList.Clear();
                 RTK_NTRIPSETTINGS NTRIPSettings;
                 List<RTK_STREAMINFO> pStreamInfo;
                 {
@@ -199,7 +199,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                                 gpsdatalocal = (GpsDeviceData)rawDevicePosition;
                                 ibssBaseInfo.dDistance = GPSInterface.TheReceivers.CalculateDistanceBetweenTwoLLHs(gpsdatalocal.GPSData.m_dLat, gpsdatalocal.GPSData.m_dLng, gpsdatalocal.GPSData.m_dHt, pStreamInfo[i].dLat, pStreamInfo[i].dLng, gpsdatalocal.GPSData.m_dHt);
                             }
-                            set.m_IBSSBaseList.Add(ibssBaseInfo);
+                            m_task.m_IBSSBaseList.Add(ibssBaseInfo);
                         }
                     }
                 }
@@ -236,7 +236,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         private class ConnectBaseCommand : AsynchronousCommand
         {
-            IbssBaseSelectionTask set;
+            IbssBaseSelectionTask m_task;
             /// <summary>
             /// Determines if the command can be cancelled.
             /// </summary>
@@ -250,7 +250,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             public ConnectBaseCommand(IbssBaseSelectionTask task)
                 : base(task)
             {
-                set = task;
+                m_task = task;
             }
 
             #endregion
@@ -270,19 +270,19 @@ namespace Brimeto.TELMELIX.Driver.GPS
             /// <returns>true if success, false otherwise</returns>
             protected override bool OnExecute()
             {
-                RTK_NTRIPSETTINGS pIbssBaseInfo;
-                rtkConnectionError sectionError;
+                RTK_NTRIPSETTINGS ntripSettings;
+                rtkConnectionError connectionError;
                 {
-                    pIbssBaseInfo = new RTK_NTRIPSETTINGS();
-                    pIbssBaseInfo.sStream = WorkflowArgs.ConnectGPSArgs.LastIbssBaseName.StringValue;
-                    pIbssBaseInfo.iPort = Convert.ToUInt32(2101);
-                    pIbssBaseInfo.sUserName = WorkflowArgs.ConnectGPSArgs.LastDeviceId.StringValue;
-                    pIbssBaseInfo.sPassword = WorkflowArgs.TccArgs.Password.StringValue;
-                    pIbssBaseInfo.sServerName = WorkflowArgs.TccArgs.Org.Value + StringDecryptor.Decrypt("", 63527);
-                    sectionError = rtkConnectionError.rtkNoConnErr;
+                    ntripSettings = new RTK_NTRIPSETTINGS();
+                    ntripSettings.sStream = WorkflowArgs.ConnectGPSArgs.LastIbssBaseName.StringValue;
+                    ntripSettings.iPort = Convert.ToUInt32(2101);
+                    ntripSettings.sUserName = WorkflowArgs.ConnectGPSArgs.LastDeviceId.StringValue;
+                    ntripSettings.sPassword = WorkflowArgs.TccArgs.Password.StringValue;
+                    ntripSettings.sServerName = WorkflowArgs.TccArgs.Org.Value + StringDecryptor.Decrypt("", 63527);
+                    connectionError = rtkConnectionError.rtkNoConnErr;
                 }
 
-                if (false == GPSInterface.TheReceivers.ConnectVRS(ref pIbssBaseInfo, ref sectionError))
+                if (false == GPSInterface.TheReceivers.ConnectVRS(ref ntripSettings, ref connectionError))
                 {
                     return false;
                 }
