@@ -23,7 +23,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             get
             {
-                return GetDefaultSelectionTaskName(SCS900Strings.Lbl_IBSSBase, (Param)WorkflowArgs.ConnectGPSArgs.LastIbssBaseName);
+                return GetDefaultSelectionTaskName(SCS900Strings.Lbl_IBSSBase, WorkflowArgs.ConnectGPSArgs.LastIbssBaseName);
             }
         }
 
@@ -177,7 +177,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 List<RTK_STREAMINFO> pStreamInfo;
                 {
                     NTRIPSettings = new RTK_NTRIPSETTINGS();
-                    NTRIPSettings.iPort = Convert.ToUInt32(2101);
+                    NTRIPSettings.iPort = 2101u;
                     NTRIPSettings.sUserName = WorkflowArgs.ConnectGPSArgs.LastDeviceId.StringValue;
                     NTRIPSettings.sPassword = WorkflowArgs.TccArgs.Password.StringValue;
                     NTRIPSettings.sServerName = WorkflowArgs.TccArgs.Org.Value + StringDecryptor.Decrypt("", 63527);
@@ -275,7 +275,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 {
                     ntripSettings = new RTK_NTRIPSETTINGS();
                     ntripSettings.sStream = WorkflowArgs.ConnectGPSArgs.LastIbssBaseName.StringValue;
-                    ntripSettings.iPort = Convert.ToUInt32(2101);
+                    ntripSettings.iPort = 2101u;
                     ntripSettings.sUserName = WorkflowArgs.ConnectGPSArgs.LastDeviceId.StringValue;
                     ntripSettings.sPassword = WorkflowArgs.TccArgs.Password.StringValue;
                     ntripSettings.sServerName = WorkflowArgs.TccArgs.Org.Value + StringDecryptor.Decrypt("", 63527);
