@@ -191,7 +191,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                         IBSS_BASE_INFO ibssBaseInfo = new IBSS_BASE_INFO();
                         ibssBaseInfo.streamInfo = pStreamInfo[i];
                         {
-                            ibssBaseInfo.dDistance = -9.99e+27;
+                            ibssBaseInfo.dDistance = GpsAPIWrapper.MISSING_VALUE;
                             IDeviceData rawDevicePosition;
                             GpsDeviceData gpsdatalocal;
                             if (GPSInterface.TheReceivers.GetLastRawPosition(out rawDevicePosition) && null != rawDevicePosition && DeviceDataType.GPS == rawDevicePosition.GetDataType())
