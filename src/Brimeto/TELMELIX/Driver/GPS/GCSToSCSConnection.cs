@@ -172,11 +172,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
         private bool ParseLine(string text)
         {
             this.logger.LogFormatted(LoggingLevels.DEBUG, "GCS Line: {0}", text);
-            int type = 0;
+            int column = 0;
             int start = 0;
             double lat, lon, hgt = lon = lat = 0d;
             DateTime time = DateTime.MinValue;
-            string ret = text.Trim();
+            string trimmedText = text.Trim();
             int lastColumn;
             switch (this.bladeType)
             {
@@ -196,25 +196,25 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     throw new ArgumentOutOfRangeException("bladeType");
             }
 
-            while (start < ret.Length)
+            while (start < trimmedText.Length)
             {
-                if (char.IsWhiteSpace(ret[start]))
+                if (char.IsWhiteSpace(trimmedText[start]))
                 {
                     start++;
                     continue;
                 }
 
                 int end = start;
-                while (end < ret.Length && !char.IsWhiteSpace(ret[end]))
+                while (end < trimmedText.Length && !char.IsWhiteSpace(trimmedText[end]))
                 {
                     end++;
                 }
 
-                string element = ret.Substring(start, end - start);
+                string element = trimmedText.Substring(start, end - start);
 
                 try
                 {
-                    switch (type)
+                    switch (column)
                     {
                         case 0:
                             time = DateTime.ParseExact(element, "yyyy/MM/dd_HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal);
@@ -236,7 +236,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                         case 7:
                         case 11:
                             hgt = double.Parse(element, CultureInfo.InvariantCulture);
-                            if (type == lastColumn)
+                            if (column == lastColumn)
                             {
                                 LineInfo line = new LineInfo();
                                 line.Time = time;
@@ -267,7 +267,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     return false;
                 }
 
-                type++;
+                column++;
                 start = end;
             }
 
@@ -354,9 +354,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public SavePowerDownLocationWorkflow(Brimeto.TELMELIX.Framework.Workflow.IWorkflowArgs args) : base(args)
         {
-            SavePowerDownLocationTask powerOnLocTask = new SavePowerDownLocationTask(this.Args);
-            this.AddInitialTask(powerOnLocTask);
-            this.SetFinalTask(powerOnLocTask);
+            SavePowerDownLocationTask powerDownLocationTask = new SavePowerDownLocationTask(this.Args);
+            this.AddInitialTask(powerDownLocationTask);
+            this.SetFinalTask(powerDownLocationTask);
         }
 
         protected override bool OnWorkflowCancel()
