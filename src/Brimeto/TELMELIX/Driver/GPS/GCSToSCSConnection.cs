@@ -71,8 +71,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public bool Start(IApplication application, string comPort, GCSBladeTypes bladeType)
         {
             this.bladeType = bladeType;
-            IApplicationLogger il = application.GetApplicationLogger("Gcs");
-            this.logger = il;
+            this.logger = application.GetApplicationLogger("Gcs");
             if (string.IsNullOrEmpty(comPort))
             {
                 this.logger.Log(LoggingLevels.ERROR, "COM Port was not valid, GCS connection failed to start");
