@@ -293,9 +293,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns>the value of the specified key or the default</returns>
         public string ReadString(string sSection, string sKey, string sDefault)
         {
-            string text;
-            if(ReadKey(sSection, sKey, out text))
-                return text;
+            string valueText;
+            if(ReadKey(sSection, sKey, out valueText))
+                return valueText;
 
             return sDefault;
         }
@@ -309,9 +309,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns>the value of the specified key or the default</returns>
         public int ReadInt32(string sSection, string sKey, Int32 iDefault)
         {
-            string text;
-            if(ReadKey(sSection, sKey, out text))
-                return Convert.ToInt32(text);
+            string valueText;
+            if(ReadKey(sSection, sKey, out valueText))
+                return Convert.ToInt32(valueText);
 
             return iDefault;
         }
@@ -325,9 +325,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns>the value of the specified key or the default</returns>
         public UInt32 ReadUInt32(string sSection, string sKey, UInt32 iDefault)
         {
-            string text;
-            if(ReadKey(sSection, sKey, out text))
-                return Convert.ToUInt32(text);
+            string valueText;
+            if(ReadKey(sSection, sKey, out valueText))
+                return Convert.ToUInt32(valueText);
 
             return iDefault;
         }
@@ -341,9 +341,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns>the value of the specified key or the default</returns>
         public bool ReadBool(string sSection, string sKey, bool bDefault)
         {
-            string text;
-            if(ReadKey(sSection, sKey, out text))
-                return Convert.ToBoolean(text);
+            string valueText;
+            if(ReadKey(sSection, sKey, out valueText))
+                return Convert.ToBoolean(valueText);
             return bDefault;
         }
 
@@ -356,9 +356,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns>the value of the specified key or the default</returns>
         public double ReadDouble(string sSection, string sKey, double dDefault)
         {
-            string text;
-            if(ReadKey(sSection, sKey, out text))
-                return Convert.ToDouble(text, CultureInfo.InvariantCulture);
+            string valueText;
+            if(ReadKey(sSection, sKey, out valueText))
+                return Convert.ToDouble(valueText, CultureInfo.InvariantCulture);
             return dDefault;
         }
 
