@@ -25,10 +25,10 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
             : base(args)
         {
             SetActionButtonText(SCS900Strings.Btn_Start);
-            EbubbleCalibrationTask GetPositionTask = new EbubbleCalibrationTask(args);
+            EbubbleCalibrationTask calibrationTask = new EbubbleCalibrationTask(args);
 
-            AddInitialTask(GetPositionTask);
-            SetFinalTask(GetPositionTask);
+            AddInitialTask(calibrationTask);
+            SetFinalTask(calibrationTask);
         }
     }
 
@@ -48,8 +48,8 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 
         #region Constructors
 
-        public EbubbleCalibrationTask(IWorkflowArgs i)
-            : base(i)
+        public EbubbleCalibrationTask(IWorkflowArgs args)
+            : base(args)
         {
             base.SetPostCommands(new CalibrationStartCommand(this), new CalibrationMonitorCommand(this));
         }
@@ -120,9 +120,9 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
             return true;
         }
         
-        void WaitFor1000ms(int iMs)
+        void WaitSeconds(int seconds)
         {
-            System.Threading.Thread.Sleep(1000 * iMs);
+            System.Threading.Thread.Sleep(1000 * seconds);
         }
 
         protected override bool OnExecute()
@@ -144,7 +144,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
             GPSInterface.TheReceivers.CalibrateTiltEbubble();
             while (counter < 5)
             {
-                WaitFor1000ms(1);
+                WaitSeconds(1);
                 if (GPSInterface.TheReceivers.IsFakeChinstrap)
                 {
                     counter++; // shorter wait for fake test
@@ -192,9 +192,9 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
             return true;
         }
 
-        void WaitFor1000ms( int iMs)
+        void WaitSeconds( int seconds)
         {
-            System.Threading.Thread.Sleep(1000 * iMs);
+            System.Threading.Thread.Sleep(1000 * seconds);
         }
 
         protected override bool OnExecute()
@@ -210,7 +210,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
                 {
                     UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
                     GPSInterface.TheReceivers.AbortCalibrateEbubble();
-                    WaitFor1000ms(2);
+                    WaitSeconds(2);
                     GPSInterface.TheReceivers.TiltState.IsEbubbleCalibrationExpired();
                     return false;
                 }
@@ -235,7 +235,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
                     if (movementDetected == false)
                     {
                         UpdateWaitMessageBox(SCS900Strings.Info_eBubbleCalibPercentFormat(NLSmartString.From(progress)));
-                        WaitFor1000ms(1);
+                        WaitSeconds(1);
                     }
                 }
                 // Check to see if receiver is still connected
@@ -243,7 +243,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
                 {
                     progress = 300;
                     UpdateWaitMessageBox(SCS900Strings.Err_RoverConnectionRequired);
-                    WaitFor1000ms(2);
+                    WaitSeconds(2);
                     break;
                 }
                 GPSInterface.TheReceivers.GetEbubbleCalibStatus();
@@ -253,14 +253,14 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
                     movementDetected = true;
                     counter = 0;
                     UpdateWaitMessageBox(SCS900Strings.Info_ReceiverMovementFormat(NLSmartString.From(progress)));
-                    WaitFor1000ms(1);
+                    WaitSeconds(1);
                 }
                 else
                 {
                     if (movementDetected && progress <= 20)
                     {
                         UpdateWaitMessageBox(SCS900Strings.Info_ReceiverMovementFormat(NLSmartString.From(progress)));
-                        WaitFor1000ms(1);
+                        WaitSeconds(1);
                     }
                     else
                     {
@@ -282,7 +282,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
                 UpdateWaitMessageBox(SCS900Strings.Info_CalibrationComplete);
             }
             // keep this message up so that the user has a chance to see it.
-            WaitFor1000ms(2);
+            WaitSeconds(2);
             if (!GPSInterface.TheReceivers.IsFakeChinstrap)
             {
                 GPSInterface.TheReceivers.TiltState.SetEmulatedTiltFocal(0, 0);

@@ -575,12 +575,12 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 
     public void WipeTiltHistory()
     {
-      for (int num = 0; num < Convert.ToInt32(pointType.MAX_POINT_TYPES); num++)
+      for (int typeIndex = 0; typeIndex < Convert.ToInt32(pointType.MAX_POINT_TYPES); typeIndex++)
       {
-        bool latest = this.TiltHistory[(pointType)num][0];
+        bool latest = this.TiltHistory[(pointType)typeIndex][0];
         for (int i = 1; i < MAX_COMP_TILT_HISTORY; i++)
         {
-          this.TiltHistory[(pointType)num][i] = latest;
+          this.TiltHistory[(pointType)typeIndex][i] = latest;
         }
       }
 

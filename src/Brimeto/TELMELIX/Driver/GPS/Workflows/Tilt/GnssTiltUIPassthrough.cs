@@ -91,7 +91,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 			mBubbleDrawer.Clicked -= new EventHandler<BubbleClickedEventArgs>(mBubbleDrawer_Clicked);
 			mTiltState.NewTilt -= new Action<GnssSensorTiltState.TiltEventData>(mTiltState_NewTilt);
 		}
-		private void mTiltState_NewTilt(GnssSensorTiltState.TiltEventData obj)
+		private void mTiltState_NewTilt(GnssSensorTiltState.TiltEventData tiltData)
 		{
 			if (GnssSensorTiltState.eBubbleCalibrationExpired)
 			{
@@ -99,9 +99,9 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 			}
 			else
 			{
-				mBubbleDrawer.SetTilt(obj.NewTiltX, obj.NewTiltY);
+				mBubbleDrawer.SetTilt(tiltData.NewTiltX, tiltData.NewTiltY);
 			}
-			mBubbleDrawer.SetAntennaHeight(obj.AntennaHeight);
+			mBubbleDrawer.SetAntennaHeight(tiltData.AntennaHeight);
 		}
 		#endregion
 	}
