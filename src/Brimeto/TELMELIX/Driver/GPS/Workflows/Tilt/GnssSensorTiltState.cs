@@ -772,16 +772,14 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 
       this.UnreliableTilt = TiltInfo.Tilt;
 
-      GnssOrientSensorStates oldAccelStatus = TiltInfo.AccelFlags;
       this.AccelSensorStatus =
-        oldAccelStatus;
-      GnssEBubbleFlags oldEBubbleFlags = TiltInfo.EBubbleFlags;
+        TiltInfo.AccelFlags;
       this.EBubbleFlags =
-        oldEBubbleFlags;
+        TiltInfo.EBubbleFlags;
 
       if (this.TiltCalibrated())
       {
-        this.LastTilt = (double)TiltInfo.Tilt;
+        this.LastTilt = TiltInfo.Tilt;
 
         this.TiltOld = false;
         this.Xacc = TiltInfo.AccelX;
@@ -867,10 +865,8 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
         if (this.NewTilt != null)
         {
           TiltEventData e = new TiltEventData(
-            (Nullable<double>)(
-              this.LastTiltX),
-            (Nullable<double>)(
-              this.LastTiltY),
+            this.LastTiltX,
+            this.LastTiltY,
             antennaHeight);
 
           this.NewTilt(e);
@@ -946,7 +942,7 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 
       if (this.NewTiltComp != null)
       {
-        TiltCompEventData e = new TiltCompEventData((Nullable<double>)(this.LastTiltX), (Nullable<double>)(this.LastTiltY), dAntennaHeight);
+        TiltCompEventData e = new TiltCompEventData(this.LastTiltX, this.LastTiltY, dAntennaHeight);
 
         this.NewTiltComp(e);
       }
