@@ -698,8 +698,8 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
 
     static public Brimeto.Notelib.NLSmartString TiltAngleText = Brimeto.Notelib.NLSmartString.Empty;
     static public Brimeto.Notelib.NLSmartString TiltErrorText = Brimeto.Notelib.NLSmartString.Empty;
-    static public double TiltAngleInRadians = -9.99e27;
-    static public double TiltErrorInMeters = -9.99e27;
+    static public double TiltAngleInRadians = GpsAPIWrapper.MISSING_VALUE;
+    static public double TiltErrorInMeters = GpsAPIWrapper.MISSING_VALUE;
 
     public static NLSmartString CalibrationStatusUnavailable = NLSmartString.FromFixedText("N/A");
 
@@ -714,8 +714,8 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
       // default
       TiltAngleText = Brimeto.Notelib.NLSmartString.Empty;
       TiltErrorText = Brimeto.Notelib.NLSmartString.Empty;
-      TiltAngleInRadians = -9.99e27;
-      TiltErrorInMeters = -9.99e27;
+      TiltAngleInRadians = GpsAPIWrapper.MISSING_VALUE;
+      TiltErrorInMeters = GpsAPIWrapper.MISSING_VALUE;
 
       if (!Tilt.HasValue)
       {
@@ -854,11 +854,11 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
         TiltAngleText =
           NLSmartString.Empty;
         TiltAngleInRadians =
-          -9.99e27;
+          GpsAPIWrapper.MISSING_VALUE;
         TiltErrorText =
           NLSmartString.Empty;
         TiltErrorInMeters =
-          -9.99e27;
+          GpsAPIWrapper.MISSING_VALUE;
       }
 
       {
