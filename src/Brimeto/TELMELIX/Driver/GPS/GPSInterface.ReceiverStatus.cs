@@ -15,8 +15,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             NLSmartString strSerialNumber = NLSmartString.FromFixedText("");
             DateTime expiryDate = new DateTime(2012, 11, 01);
-            bool cmrInDisabled = true, cmrOutDisabled = true, cmrxInDisabled = true, cmrxOutDisabled = true;
-            bool rtcmInDisabled = true, rtcmOutDisabled = true, glonassDisabled = true, l5Disabled = true;
+            bool cmrInSupported = true, cmrOutSupported = true, cmrxInSupported = true, cmrxOutSupported = true;
+            bool rtcmInSupported = true, rtcmOutSupported = true, glonassSupported = true, l5Supported = true;
             bool anyInputSupported = true, anyOutputSupported = true;
             bool bDGPSSupported = true;
             bool bRTXSupported = true;
@@ -37,17 +37,17 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
                 GetWarrantyExpiryDate(out expiryDateExists, out expiryDate);
 
-                cmrInDisabled = DoesReceiverSupportCMRInput();
-                cmrOutDisabled = DoesReceiverSupportCMROutput();
-                cmrxInDisabled = DoesReceiverSupportCMRxInput();
-                cmrxOutDisabled = DoesReceiverSupportCMRxOutput();
-                rtcmInDisabled = DoesReceiverSupportRTCMInput();
-                rtcmOutDisabled = DoesReceiverSupportRTCMOutput();
-                glonassDisabled = DoesReceiverSupportGLONASS();
-                l5Disabled = DoesReceiverSupportL5_Brimeto();
+                cmrInSupported = DoesReceiverSupportCMRInput();
+                cmrOutSupported = DoesReceiverSupportCMROutput();
+                cmrxInSupported = DoesReceiverSupportCMRxInput();
+                cmrxOutSupported = DoesReceiverSupportCMRxOutput();
+                rtcmInSupported = DoesReceiverSupportRTCMInput();
+                rtcmOutSupported = DoesReceiverSupportRTCMOutput();
+                glonassSupported = DoesReceiverSupportGLONASS();
+                l5Supported = DoesReceiverSupportL5_Brimeto();
 
-                anyInputSupported = cmrInDisabled || cmrxInDisabled || rtcmInDisabled;
-                anyOutputSupported = cmrOutDisabled || cmrxOutDisabled || rtcmOutDisabled;
+                anyInputSupported = cmrInSupported || cmrxInSupported || rtcmInSupported;
+                anyOutputSupported = cmrOutSupported || cmrxOutSupported || rtcmOutSupported;
 
                 if (anyOutputSupported)
                 {
@@ -68,20 +68,20 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
 
             bRTXSupported = DoesReceiverSupportRTXAndxFill();
-            bool valid = bRTXSupported && DoesReceiverHaveValidRTXSubscription();
+            bool rtxSubscriptionValid = bRTXSupported && DoesReceiverHaveValidRTXSubscription();
             bool validXFill = bRTXSupported && DoesReceiverHaveValidXFillSubscription();
             NLSmartString mode = GetReceiverAccuracyModeString();
 
             info.AddSubcomponent(SCS900Strings.Lbl_SerialNumber, strSerialNumber);
             info.AddSubcomponent(SCS900Strings.Lbl_ExpiryDate, expiryDateExists ? NLSmartString.From(expiryDate, "d") : SCS900Strings.Value_N_A);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMR Input is "), cmrInDisabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMR Output is "), cmrOutDisabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMRx Input is "), cmrxInDisabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMRx Output is "), cmrxOutDisabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's RTCM Input is "), rtcmInDisabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's RTCM Output is "), rtcmOutDisabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's GLONASS is "), glonassDisabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
-            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's L5 signals are "), l5Disabled ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMR Input is "), cmrInSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMR Output is "), cmrOutSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMRx Input is "), cmrxInSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's CMRx Output is "), cmrxOutSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's RTCM Input is "), rtcmInSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's RTCM Output is "), rtcmOutSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's GLONASS is "), glonassSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
+            info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's L5 signals are "), l5Supported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
             info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's RTX is "), bRTXSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
 
             if (bRTXSupported)
@@ -103,7 +103,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             info.AddSubcomponent(NLSmartString.FromFixedText("Receiver's RTK is "), bRTXSupported ? SCS900Strings.Value_Enabled : SCS900Strings.Value_Disabled);
             if (bRTXSupported)
             {
-                if (!valid)
+                if (!rtxSubscriptionValid)
                     info.AddSubcomponent(NLSmartString.Empty, SCS900Strings.Value_SubscriptionOutOfDate, true);
 
                 DateTime? startDate;

@@ -10,31 +10,31 @@ namespace Brimeto.TELMELIX.Driver.GPS
 	{
 		public bool ConnectWAAS()
 		{
-			bool flag = false;
-			int num = 0;
-			IntPtr intPtr = ReceiverManager.GetActiveReceiver();
-			if (intPtr == IntPtr.Zero)
+			bool waasTracked = false;
+			int attempt = 0;
+			IntPtr receiver = ReceiverManager.GetActiveReceiver();
+			if (receiver == IntPtr.Zero)
 			{
 				return fallbackResult;
 			}
 			// Enabling is skipped when the service is already on, so the call can be repeated.
-			if (!GpsAPIWrapper.rtkIsWAASEnabled(intPtr))
+			if (!GpsAPIWrapper.rtkIsWAASEnabled(receiver))
 			{
-				GpsAPIWrapper.rtkEnableWAAS(intPtr, true);
+				GpsAPIWrapper.rtkEnableWAAS(receiver, true);
 			}
 			// Polls at most 600 times, 100 ms apart, so it gives up after about 60 seconds if no
 			// WAAS satellite is tracked.
-			while (num < 600)
+			while (attempt < 600)
 			{
 				if (IsWAASTracked())
 				{
-					flag = true;
+					waasTracked = true;
 					break;
 				}
 				System.Threading.Thread.Sleep(100);
-				num++;
+				attempt++;
 			}
-			return flag;
+			return waasTracked;
 		}
 
 		public bool IsWAASSatellite(int iPrn)
@@ -62,17 +62,17 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			{
 				return result;
 			}
-			int num = 0;
+			int index = 0;
 			// Only the first m_iNumSatsLocked entries of m_svList are checked, and a satellite
 			// must also be healthy to count.
-			while (num < lastSatInfoData.m_iNumSatsLocked)
+			while (index < lastSatInfoData.m_iNumSatsLocked)
 			{
-				if (this.IsWAASSatellite(lastSatInfoData.m_svList[num].m_iPrn) && lastSatInfoData.m_svList[num].m_bHealthy)
+				if (this.IsWAASSatellite(lastSatInfoData.m_svList[index].m_iPrn) && lastSatInfoData.m_svList[index].m_bHealthy)
 				{
 					result = true;
 					break;
 				}
-				num++;
+				index++;
 			}
 			return result;
 		}
@@ -94,31 +94,31 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 		public bool ConnectOmnistar()
 		{
-			bool flag = false;
-			int num = 0;
-			GpsAPIWrapper.RTK_OMNISTARINFO rtk_OMNISTARINFO = default(GpsAPIWrapper.RTK_OMNISTARINFO);
-			IntPtr intPtr = ReceiverManager.GetActiveReceiver();
-			if (intPtr == IntPtr.Zero)
+			bool omnistarOn = false;
+			int attempt = 0;
+			GpsAPIWrapper.RTK_OMNISTARINFO omnistarInfo = default(GpsAPIWrapper.RTK_OMNISTARINFO);
+			IntPtr receiver = ReceiverManager.GetActiveReceiver();
+			if (receiver == IntPtr.Zero)
 			{
 				return fallbackResult;
 			}
-			if (!GpsAPIWrapper.rtkIsOmnistarEnabled(intPtr))
+			if (!GpsAPIWrapper.rtkIsOmnistarEnabled(receiver))
 			{
-				GpsAPIWrapper.rtkEnableOmnistar(intPtr, true);
+				GpsAPIWrapper.rtkEnableOmnistar(receiver, true);
 			}
 			// Polls at most 300 times, 100 ms apart, about 30 seconds, until the status reads
 			// valid and switched on.
-			while (num < 300)
+			while (attempt < 300)
 			{
-				if (GpsAPIWrapper.rtkGetOmnistarSv(intPtr, ref rtk_OMNISTARINFO) && rtk_OMNISTARINFO.bValidData == 1 && rtk_OMNISTARINFO.bIsOmnistarOn == 1)
+				if (GpsAPIWrapper.rtkGetOmnistarSv(receiver, ref omnistarInfo) && omnistarInfo.bValidData == 1 && omnistarInfo.bIsOmnistarOn == 1)
 				{
-					flag = true;
+					omnistarOn = true;
 					break;
 				}
 				System.Threading.Thread.Sleep(100);
-				num++;
+				attempt++;
 			}
-			return flag;
+			return omnistarOn;
 		}
 
 		public bool GetOmnistarSv(ref GpsAPIWrapper.RTK_OMNISTARINFO omnistarInfo)
@@ -138,26 +138,26 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			{
 				return fallbackResult;
 			}
-			GpsAPIWrapper.RTK_OMNISTARSTATUSINFO rtk_OMNISTARSTATUSINFO = default(GpsAPIWrapper.RTK_OMNISTARSTATUSINFO);
-			if (!GpsAPIWrapper.rtkGetOmnistarEngineStatus(activeReceiver, ref rtk_OMNISTARSTATUSINFO))
+			GpsAPIWrapper.RTK_OMNISTARSTATUSINFO statusInfo = default(GpsAPIWrapper.RTK_OMNISTARSTATUSINFO);
+			if (!GpsAPIWrapper.rtkGetOmnistarEngineStatus(activeReceiver, ref statusInfo))
 			{
 				// When the engine status cannot be read, the subscription is reported as valid.
 				return true;
 			}
-			DateTime t = default(DateTime);
-			SYSTEMTIME d = default(SYSTEMTIME);
+			DateTime now = default(DateTime);
+			SYSTEMTIME startDate = default(SYSTEMTIME);
 			SYSTEMTIME expiration = default(SYSTEMTIME);
-			d.Year = (short)rtk_OMNISTARSTATUSINFO.iStartingYear;
-			d.Month = (short)rtk_OMNISTARSTATUSINFO.iStartingMonth;
-			d.Day = (short)rtk_OMNISTARSTATUSINFO.iStartingDate;
-			expiration.Year = (short)rtk_OMNISTARSTATUSINFO.iExpirationYear;
-			expiration.Month = (short)rtk_OMNISTARSTATUSINFO.iExpirationMonth;
-			expiration.Day = (short)rtk_OMNISTARSTATUSINFO.iExpirationDate;
-			t = DateTime.Now;
-			start = d.DateTime();
+			startDate.Year = (short)statusInfo.iStartingYear;
+			startDate.Month = (short)statusInfo.iStartingMonth;
+			startDate.Day = (short)statusInfo.iStartingDate;
+			expiration.Year = (short)statusInfo.iExpirationYear;
+			expiration.Month = (short)statusInfo.iExpirationMonth;
+			expiration.Day = (short)statusInfo.iExpirationDate;
+			now = DateTime.Now;
+			start = startDate.DateTime();
 			end = expiration.DateTime();
 			// Both ends count, so the start day and the expiration day both pass.
-			if (t.CompareTo(start) >= 0 && t.CompareTo(end) <= 0)
+			if (now.CompareTo(start) >= 0 && now.CompareTo(end) <= 0)
 			{
 				return true;
 			}
@@ -171,25 +171,25 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			{
 				return fallbackResult;
 			}
-			GpsAPIWrapper.RTK_OMNISTARVBSINFO rtk_OMNISTARVBSINFO = default(GpsAPIWrapper.RTK_OMNISTARVBSINFO);
-			if (!GpsAPIWrapper.rtkGetOmnistarVBSInfo(activeReceiver, ref rtk_OMNISTARVBSINFO))
+			GpsAPIWrapper.RTK_OMNISTARVBSINFO vbsInfo = default(GpsAPIWrapper.RTK_OMNISTARVBSINFO);
+			if (!GpsAPIWrapper.rtkGetOmnistarVBSInfo(activeReceiver, ref vbsInfo))
 			{
 				// When the VBS info cannot be read, the subscription is reported as valid.
 				return true;
 			}
-			DateTime t = default(DateTime);
-			SYSTEMTIME d = default(SYSTEMTIME);
+			DateTime now = default(DateTime);
+			SYSTEMTIME startDate = default(SYSTEMTIME);
 			SYSTEMTIME expiration = default(SYSTEMTIME);
-			d.Year = (short)rtk_OMNISTARVBSINFO.iStartingYear;
-			d.Month = (short)rtk_OMNISTARVBSINFO.iStartingMonth;
-			d.Day = (short)rtk_OMNISTARVBSINFO.iStartingDate;
-			expiration.Year = (short)rtk_OMNISTARVBSINFO.iExpirationYear;
-			expiration.Month = (short)rtk_OMNISTARVBSINFO.iExpirationMonth;
-			expiration.Day = (short)rtk_OMNISTARVBSINFO.iExpirationDate;
-			t = DateTime.Now;
-			start = d.DateTime();
+			startDate.Year = (short)vbsInfo.iStartingYear;
+			startDate.Month = (short)vbsInfo.iStartingMonth;
+			startDate.Day = (short)vbsInfo.iStartingDate;
+			expiration.Year = (short)vbsInfo.iExpirationYear;
+			expiration.Month = (short)vbsInfo.iExpirationMonth;
+			expiration.Day = (short)vbsInfo.iExpirationDate;
+			now = DateTime.Now;
+			start = startDate.DateTime();
 			end = expiration.DateTime();
-			if (t.CompareTo(start) >= 0 && t.CompareTo(end) <= 0)
+			if (now.CompareTo(start) >= 0 && now.CompareTo(end) <= 0)
 			{
 				return true;
 			}
@@ -203,39 +203,39 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 		public bool SendOmnistarInitCommands(bool bDynamic)
 		{
-			IntPtr intPtr = ReceiverManager.GetActiveReceiver();
-			if (intPtr == IntPtr.Zero)
+			IntPtr receiver = ReceiverManager.GetActiveReceiver();
+			if (receiver == IntPtr.Zero)
 			{
 				return fallbackResult;
 			}
 			//专有类，表示当前接收机的状态
-			GpsAPIWrapper.RTK_OMNISTARSTATUSINFO rtk_OMNISTARSTATUSINFO = default(GpsAPIWrapper.RTK_OMNISTARSTATUSINFO);
-			GpsAPIWrapper.rtkGetOmnistarEngineStatus(intPtr, ref rtk_OMNISTARSTATUSINFO);
+			GpsAPIWrapper.RTK_OMNISTARSTATUSINFO statusInfo = default(GpsAPIWrapper.RTK_OMNISTARSTATUSINFO);
+			GpsAPIWrapper.rtkGetOmnistarEngineStatus(receiver, ref statusInfo);
 			//判断是否动态设置的种子点，如果是，取消，
-			if (rtk_OMNISTARSTATUSINFO.bDynamicSeeding == 1)
+			if (statusInfo.bDynamicSeeding == 1)
 			{
-				GpsAPIWrapper.rtkSetOmnistarDynamicSeeding(intPtr, false);
+				GpsAPIWrapper.rtkSetOmnistarDynamicSeeding(receiver, false);
 			}
-			if (rtk_OMNISTARSTATUSINFO.bAutoSeeding == 1)
+			if (statusInfo.bAutoSeeding == 1)
 			{
-				GpsAPIWrapper.rtkSetOmnistarAutoSeeding(intPtr, false);
+				GpsAPIWrapper.rtkSetOmnistarAutoSeeding(receiver, false);
 			}
 			if (bDynamic)
 			{
 				// Motion is set to static when the receiver mode is 1 or the engine mode is
 				// anything but 0.
-				if (rtk_OMNISTARSTATUSINFO.iReceiverOperationMode == 1 || rtk_OMNISTARSTATUSINFO.iOmnistarOperationMode != 0)
+				if (statusInfo.iReceiverOperationMode == 1 || statusInfo.iOmnistarOperationMode != 0)
 				{
-					GpsAPIWrapper.rtkSetReceiverMotion(intPtr, false);
+					GpsAPIWrapper.rtkSetReceiverMotion(receiver, false);
 				}
 			}
 			else
 			{
 				// Motion is set to moving when the receiver mode is 0 or the engine mode is
 				// anything but 1.
-				if (rtk_OMNISTARSTATUSINFO.iReceiverOperationMode == 0 || rtk_OMNISTARSTATUSINFO.iOmnistarOperationMode != 1)
+				if (statusInfo.iReceiverOperationMode == 0 || statusInfo.iOmnistarOperationMode != 1)
 				{
-					GpsAPIWrapper.rtkSetReceiverMotion(intPtr, true);
+					GpsAPIWrapper.rtkSetReceiverMotion(receiver, true);
 					// Gives the receiver 500 ms to take the motion change; the static branch does
 					// not wait.
 					System.Threading.Thread.Sleep(500);
@@ -249,21 +249,21 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		/// </summary>
 		public bool SendSeedingPosition(GeodeticLocation loc, CVariance sigmas)
 		{
-			GpsAPIWrapper.RTK_ANTENNAINFO rtk_ANTENNAINFO = default(GpsAPIWrapper.RTK_ANTENNAINFO);
-			IntPtr intPtr = ReceiverManager.GetActiveReceiver();
-			if (intPtr == IntPtr.Zero)
+			GpsAPIWrapper.RTK_ANTENNAINFO roverAntenna = default(GpsAPIWrapper.RTK_ANTENNAINFO);
+			IntPtr receiver = ReceiverManager.GetActiveReceiver();
+			if (receiver == IntPtr.Zero)
 			{
 				return fallbackResult;
 			}
-			// Copying loc into gl keeps the antenna correction local to this call.
-			GeodeticLocation gl = loc;
+			// Copying loc into seedLocation keeps the antenna correction local to this call.
+			GeodeticLocation seedLocation = loc;
 			if (loc.IsValid3D())
 			{
-				instance.GetAntenna(true, out rtk_ANTENNAINFO);//接收天线配置
+				instance.GetAntenna(true, out roverAntenna);//接收天线配置
 				// The seed is raised by the measured antenna height plus its offset, e.g. 100.0 +
 				// 1.8 + 0.05 gives 101.85.
-				gl.m_dHeight += rtk_ANTENNAINFO.dMeasured + rtk_ANTENNAINFO.dOffset;
-				return GpsAPIWrapper.rtkSetOmnistarSeedingPosition(intPtr, gl.m_dLatitude, gl.m_dLongitude, gl.m_dHeight, sigmas.m_dSigmaN, sigmas.m_dSigmaE, sigmas.m_dSigmaU);
+				seedLocation.m_dHeight += roverAntenna.dMeasured + roverAntenna.dOffset;
+				return GpsAPIWrapper.rtkSetOmnistarSeedingPosition(receiver, seedLocation.m_dLatitude, seedLocation.m_dLongitude, seedLocation.m_dHeight, sigmas.m_dSigmaN, sigmas.m_dSigmaE, sigmas.m_dSigmaU);
 			}
 			// A seed without a valid 3D position is never sent.
 			return false;
@@ -271,30 +271,30 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 		public bool CheckSeedQuality()
 		{
-			int num = 0;
-			IntPtr intPtr = ReceiverManager.GetActiveReceiver();
-			if (intPtr == IntPtr.Zero)
+			int readCount = 0;
+			IntPtr receiver = ReceiverManager.GetActiveReceiver();
+			if (receiver == IntPtr.Zero)
 			{
 				return fallbackResult;
 			}
-			GpsAPIWrapper.RTK_OMNISTARSTATUSINFO rtk_OMNISTARSTATUSINFO = default(GpsAPIWrapper.RTK_OMNISTARSTATUSINFO);
-			// The status is read three times (num 0, 1 and 2) with 50 ms pauses, and only the last
+			GpsAPIWrapper.RTK_OMNISTARSTATUSINFO statusInfo = default(GpsAPIWrapper.RTK_OMNISTARSTATUSINFO);
+			// The status is read three times (readCount 0, 1 and 2) with 50 ms pauses, and only the last
 			// read is judged below.
-			while (num <= 2)
+			while (readCount <= 2)
 			{
 				//获取接收机当前状态
-				GpsAPIWrapper.rtkGetOmnistarEngineStatus(intPtr, ref rtk_OMNISTARSTATUSINFO);
+				GpsAPIWrapper.rtkGetOmnistarEngineStatus(receiver, ref statusInfo);
 				System.Threading.Thread.Sleep(50);
 				//计数器++
-				num++;
+				readCount++;
 			}
 			// A seed that is off, has low confidence or has high variance fails the check; every
 			// other quality passes.
-			if (rtk_OMNISTARSTATUSINFO.eSeedQuality == GpsAPIWrapper.SEEDQUALITY.sqPositionOff)
+			if (statusInfo.eSeedQuality == GpsAPIWrapper.SEEDQUALITY.sqPositionOff)
 			{
 				return false;
 			}
-			if (rtk_OMNISTARSTATUSINFO.eSeedQuality == GpsAPIWrapper.SEEDQUALITY.sqLowConfidenceLevel || rtk_OMNISTARSTATUSINFO.eSeedQuality == GpsAPIWrapper.SEEDQUALITY.sqHighVariance)
+			if (statusInfo.eSeedQuality == GpsAPIWrapper.SEEDQUALITY.sqLowConfidenceLevel || statusInfo.eSeedQuality == GpsAPIWrapper.SEEDQUALITY.sqHighVariance)
 			{
 				return false;
 			}
