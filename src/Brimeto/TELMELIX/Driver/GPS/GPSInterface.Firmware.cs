@@ -19,23 +19,23 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// as) the required version.
         /// If the firmware version cannot be determined, then false is returned.
         /// </summary>
-        public bool IsCurrentFirmwareGoodForWiFi(out System.Version currentVerison, out System.Version requiredVersion)
+        public bool IsCurrentFirmwareGoodForWiFi(out System.Version currentVersion, out System.Version requiredVersion)
         {
             // The required version's text is empty (no version can be made of it): 0.0, which any firmware meets.
             requiredVersion = new System.Version();
             GpsAPIWrapper.BrimetoModel model = (GpsAPIWrapper.BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(ReceiverManager.GetActiveReceiver());
             if (IsFakeGPS)
             {
-                currentVerison = requiredVersion;
+                currentVersion = requiredVersion;
                 return true;
             }
-            if (!TryGetFirmwareVersion(ReceiverManager.GetActiveReceiver(), model, out currentVerison))
+            if (!TryGetFirmwareVersion(ReceiverManager.GetActiveReceiver(), model, out currentVersion))
                 return false;
-            if (currentVerison.Major < 1)
+            if (currentVersion.Major < 1)
             {
                 return true;
             }
-            if (currentVerison < requiredVersion)
+            if (currentVersion < requiredVersion)
                 return false;
 
             return true;
@@ -53,14 +53,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 return true;
             }
-            System.Version currentVerison;
-            if (!TryGetFirmwareVersion(ReceiverManager.GetActiveReceiver(), model, out currentVerison))
+            System.Version currentVersion;
+            if (!TryGetFirmwareVersion(ReceiverManager.GetActiveReceiver(), model, out currentVersion))
                 return false;
-            if (currentVerison.Major < 1)
+            if (currentVersion.Major < 1)
             {
                 return true;
             }
-            if (currentVerison < requiredVersion)
+            if (currentVersion < requiredVersion)
                 return false;
             return true;
         }
@@ -73,13 +73,13 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return false;
             }
 
-            GpsAPIWrapper.RTK_RECEIVERINFO value = default(GpsAPIWrapper.RTK_RECEIVERINFO);
-            if (!GpsAPIWrapper.rtkGetReceiverInfo(pointer, ref value))
+            GpsAPIWrapper.RTK_RECEIVERINFO receiverInfo = default(GpsAPIWrapper.RTK_RECEIVERINFO);
+            if (!GpsAPIWrapper.rtkGetReceiverInfo(pointer, ref receiverInfo))
             {
                 version = null;
                 return false;
             }
-            string firmWareString = value.strFirmwareVersion;
+            string firmWareString = receiverInfo.strFirmwareVersion;
             int major = int.Parse(firmWareString.Substring(0, 3));
             int minor = int.Parse(firmWareString.Substring(firmWareString.Length - 2, 2));
             if (major == 0 && minor == 0)
@@ -133,10 +133,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             string modelName = BrimetoModelInfo.GetModelName(model);
             System.Version modelVersion = BrimetoModelInfo.GetModelVersion(model);
-            ComponentItem item3 = VersionedComponentItem.Create(NLSmartString.FromFixedText(modelName), SCS900Strings.Value_ReceiversFirmware, version, modelVersion, true);
+            ComponentItem receiverItem = VersionedComponentItem.Create(NLSmartString.FromFixedText(modelName), SCS900Strings.Value_ReceiversFirmware, version, modelVersion, true);
 
-            this.AddReceiverStatus(item3);
-            items.Add(item3);
+            this.AddReceiverStatus(receiverItem);
+            items.Add(receiverItem);
             this.AddRadioComponents(items);
         }
 
@@ -153,28 +153,28 @@ namespace Brimeto.TELMELIX.Driver.GPS
             if (activeRadio == IntPtr.Zero)
                 return;
 
-            GpsAPIWrapper.RTK_RADIOINFO output;
-            GpsAPIWrapper.rtkGetRadioInfo(activeRadio, out output);
-            if (output.bIsInternalToReceiver != 0 || output.bIsInternalToController != 0)
+            GpsAPIWrapper.RTK_RADIOINFO radioInfo;
+            GpsAPIWrapper.rtkGetRadioInfo(activeRadio, out radioInfo);
+            if (radioInfo.bIsInternalToReceiver != 0 || radioInfo.bIsInternalToController != 0)
                 return;
 
-            if (output.bIsSupportedBrimetoRadio != 0)
+            if (radioInfo.bIsSupportedBrimetoRadio != 0)
             {
                 StringBuilder radioVersion = new StringBuilder();
                 if (!GpsAPIWrapper.rtkGetBrimetoRadioVersion(activeRadio, radioVersion))
                     return;
 
-                RadioTypeHelper.RadioType radioType = RadioTypeHelper.ParseRadioType(output.strRadioId);
-                NLSmartString value = RadioTypeHelper.GetRadioDisplayName(radioType);
+                RadioTypeHelper.RadioType radioType = RadioTypeHelper.ParseRadioType(radioInfo.strRadioId);
+                NLSmartString displayName = RadioTypeHelper.GetRadioDisplayName(radioType);
                 string version = radioVersion.ToString();
                 string radioCode = RadioTypeHelper.GetRadioCode(radioType);
-                items.Add(VersionedComponentItem.Create(value, SCS900Strings.Value_RadiosFirmware, version, radioCode));
+                items.Add(VersionedComponentItem.Create(displayName, SCS900Strings.Value_RadiosFirmware, version, radioCode));
                 return;
             }
 
-            if (output.bIsPacCrestRadio != 0)
+            if (radioInfo.bIsPacCrestRadio != 0)
             {
-                string radioId = output.strRadioId;
+                string radioId = radioInfo.strRadioId;
                 items.Add(VersionedComponentItem.Create(NLSmartString.FromFixedText(radioId), SCS900Strings.Value_RadiosFirmware, string.Empty, string.Empty));
             }
         }

@@ -22,27 +22,27 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 return false;
             }
-            bool flag;
+            bool succeeded;
             if (IsPacCrestRadio())
             {
                 if (iMode == 0)
                 {
-                    flag = GpsAPIWrapper.rtkSetPacCrestRadioMode(activeRadio, true, 6, 2);
+                    succeeded = GpsAPIWrapper.rtkSetPacCrestRadioMode(activeRadio, true, 6, 2);
                 }
                 else if (iMode == 5)
                 {
-                    flag = GpsAPIWrapper.rtkSetPacCrestRadioMode(activeRadio, true, 9, 3);
+                    succeeded = GpsAPIWrapper.rtkSetPacCrestRadioMode(activeRadio, true, 9, 3);
                 }
                 else
                 {
-                    flag = GpsAPIWrapper.rtkSetPacCrestRadioMode(activeRadio, true, 6, 3);
+                    succeeded = GpsAPIWrapper.rtkSetPacCrestRadioMode(activeRadio, true, 6, 3);
                 }
             }
             else
             {
-                flag = GpsAPIWrapper.rtkSetCurrentRadioBaseMode(activeRadio, iMode);
+                succeeded = GpsAPIWrapper.rtkSetCurrentRadioBaseMode(activeRadio, iMode);
             }
-            if (!flag)
+            if (!succeeded)
             {
                 return false;
             }
@@ -111,9 +111,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public bool GetBasePositionFromRover(out NLGeodeticLocation baseLLH)
         {
-            GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3 rtk_POSITIONOUTPUTDATA_V;
-            var text = new System.Text.StringBuilder();
-            var text2 = new System.Text.StringBuilder();
+            GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3 basePosition;
+            var baseId = new System.Text.StringBuilder();
+            var baseName = new System.Text.StringBuilder();
             baseLLH = new NLGeodeticLocation();
             var activeReceiver = ReceiverManager.GetActiveReceiver();
             if (activeReceiver == IntPtr.Zero)
@@ -123,13 +123,13 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 baseLLH.m_dHeight = TESTHT();
                 return true;
             }
-            rtk_POSITIONOUTPUTDATA_V = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
+            basePosition = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
             if (GpsAPIWrapper.rtkGetBasePositionFromRoverNoUIV3(activeReceiver,
-                    ref rtk_POSITIONOUTPUTDATA_V, text, text2))
+                    ref basePosition, baseId, baseName))
             {
-                baseLLH.m_dLatitude = rtk_POSITIONOUTPUTDATA_V.dLat;
-                baseLLH.m_dLongitude = rtk_POSITIONOUTPUTDATA_V.dLng;
-                baseLLH.m_dHeight = rtk_POSITIONOUTPUTDATA_V.dHt;
+                baseLLH.m_dLatitude = basePosition.dLat;
+                baseLLH.m_dLongitude = basePosition.dLng;
+                baseLLH.m_dHeight = basePosition.dHt;
                 return true;
             }
             return false;
@@ -143,51 +143,51 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
             if (bShowGoNorthEast)
             {
-                var num = targetLoc.y - sourceLoc.y;
-                var num2 = targetLoc.x - sourceLoc.x;
+                var deltaNorth = targetLoc.y - sourceLoc.y;
+                var deltaEast = targetLoc.x - sourceLoc.x;
                 if (OpenWOWorkflowArgs.GridCoord.IntValue == 2 || OpenWOWorkflowArgs.GridCoord.IntValue == 3)
                 {
-                    num2 = -num2;
+                    deltaEast = -deltaEast;
                 }
                 if (OpenWOWorkflowArgs.GridCoord.IntValue == 2 || OpenWOWorkflowArgs.GridCoord.IntValue == 4)
                 {
-                    num = -num;
+                    deltaNorth = -deltaNorth;
                 }
-                NLSmartString lbl_North_Abbr;
-                if (num >= 0.0)
+                NLSmartString northSouthLabel;
+                if (deltaNorth >= 0.0)
                 {
-                    lbl_North_Abbr = SCS900Strings.Lbl_North_Abbr;
+                    northSouthLabel = SCS900Strings.Lbl_North_Abbr;
                 }
                 else
                 {
-                    lbl_North_Abbr = SCS900Strings.Lbl_South_Abbr;
+                    northSouthLabel = SCS900Strings.Lbl_South_Abbr;
                 }
-                NLSmartString lbl_East_Abbr;
-                if (num2 >= 0.0)
+                NLSmartString eastWestLabel;
+                if (deltaEast >= 0.0)
                 {
-                    lbl_East_Abbr = SCS900Strings.Lbl_East_Abbr;
+                    eastWestLabel = SCS900Strings.Lbl_East_Abbr;
                 }
                 else
                 {
-                    lbl_East_Abbr = SCS900Strings.Lbl_West_Abbr;
+                    eastWestLabel = SCS900Strings.Lbl_West_Abbr;
                 }
-                var text = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Float2).ToString(NLMath.Abs(num),
+                var deltaNorthText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Float2).ToString(NLMath.Abs(deltaNorth),
                     false, true);
-                var text2 = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Float2).ToString(NLMath.Abs(num2),
+                var deltaEastText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Float2).ToString(NLMath.Abs(deltaEast),
                     false, true);
-                return SCS900Strings.Lbl_Go_Near_DirectionFormat(lbl_North_Abbr, text, lbl_East_Abbr, text2);
+                return SCS900Strings.Lbl_Go_Near_DirectionFormat(northSouthLabel, deltaNorthText, eastWestLabel, deltaEastText);
             }
-            var result = sourceLoc.Inverse(targetLoc, out var num3);
-            num3 = Formatters.Instance.AdjustForGridDirection(num3);
-            num3 = NLMath.Mod2PI(1.5707963267948966 - num3);
-            var text3 = (int)(NLMath.Mod2PI(num3 + 0.39269908169872414) / 0.7853981633974483);
-            text3 = Math.Min(text3, 7);
-            if (text3 < 0)
+            var distance = sourceLoc.Inverse(targetLoc, out var azimuth);
+            azimuth = Formatters.Instance.AdjustForGridDirection(azimuth);
+            azimuth = NLMath.Mod2PI(1.5707963267948966 - azimuth);
+            var directionIndex = (int)(NLMath.Mod2PI(azimuth + 0.39269908169872414) / 0.7853981633974483);
+            directionIndex = Math.Min(directionIndex, 7);
+            if (directionIndex < 0)
             {
                 return SCS900Strings.Lbl_Go_NoTarget;
             }
-            var text4 = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Float2).ToString(result, false, true);
-            return SCS900Strings.Lbl_Go_Far_DirectionFormat(m_DirectionStrings[text3], text4);
+            var distanceText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Float2).ToString(distance, false, true);
+            return SCS900Strings.Lbl_Go_Far_DirectionFormat(m_DirectionStrings[directionIndex], distanceText);
         }
 
         public void EnablePowerLowWarningAction(bool enable)
@@ -331,9 +331,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 return;
             }
-            var num = (GpsAPIWrapper.BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(ReceiverManager.GetActiveReceiver
+            var model = (GpsAPIWrapper.BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(ReceiverManager.GetActiveReceiver
                 ());
-            if (num == GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS985L)
+            if (model == GpsAPIWrapper.BrimetoModel.rtkBrimetoSPS985L)
             {
                 GpsAPIWrapper.rtkSetDitherForSPS985L(activeReceiver, bDither);
             }

@@ -306,40 +306,40 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public bool IsValidReceiverModel()
         {
-            int rmod = -1;
+            int receiverModel = -1;
 
             
             IntPtr pReceiver = ReceiverManager.GetActiveReceiver();
             if (pReceiver == IntPtr.Zero)
                 return fallbackResult;
               
-            rmod = GpsAPIWrapper.rtkGetReceiverModel(pReceiver);
+            receiverModel = GpsAPIWrapper.rtkGetReceiverModel(pReceiver);
 
             if (GpsAPIWrapper.rtkIsUsingNMEA(pReceiver))
-                return rmod != -1;
+                return receiverModel != -1;
 
-            if (rmod == -1)
+            if (receiverModel == -1)
                 return false;
 
             return true;
         }
 
 
-        public bool IsCurrentFirmwareGoodForRtx(out Version currentVerison, out Version requiredVersion)
+        public bool IsCurrentFirmwareGoodForRtx(out Version currentVersion, out Version requiredVersion)
         {
             requiredVersion = new Version("002.002.2211");
             IntPtr pRec = ReceiverManager.GetActiveReceiver();
             if (pRec == System.IntPtr.Zero)
             {
-                currentVerison = new Version("000.000.0000");
+                currentVersion = new Version("000.000.0000");
                 return fallbackResult;
             }
             GpsAPIWrapper.BrimetoModel model = (GpsAPIWrapper.BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(ReceiverManager.GetActiveReceiver());
-            if (!TryGetFirmwareVersion(ReceiverManager.GetActiveReceiver(), model, out currentVerison))
+            if (!TryGetFirmwareVersion(ReceiverManager.GetActiveReceiver(), model, out currentVersion))
                 return false;
-            if (currentVerison.Major < 1)
+            if (currentVersion.Major < 1)
                 return true;
-            if (currentVerison < requiredVersion)
+            if (currentVersion < requiredVersion)
                 return false;
             return true;
         }

@@ -25,10 +25,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public void SaveDeviceToList(bool bRover, string sDeviceName, string sDeviceAddress)
         {
             BluetoothDeviceList bluetoothDeviceList = new BluetoothDeviceList();
-            string sScaleData = bRover ? ConnectGPSArgs.UsedRoverBtDevices.StringValue : ConnectGPSArgs.UsedBaseBtDevices.StringValue;
-            if (!string.IsNullOrEmpty(sScaleData))
+            string savedDevicesXml = bRover ? ConnectGPSArgs.UsedRoverBtDevices.StringValue : ConnectGPSArgs.UsedBaseBtDevices.StringValue;
+            if (!string.IsNullOrEmpty(savedDevicesXml))
             {
-                StringReader stringReader = new StringReader(sScaleData);
+                StringReader stringReader = new StringReader(savedDevicesXml);
                 bluetoothDeviceList.ReadXml(stringReader);
             }
             // Removes an existing entry with the same device name, so reconnecting a known device
@@ -54,16 +54,16 @@ namespace Brimeto.TELMELIX.Driver.GPS
             // Only the rows are written, without a schema. The typed BluetoothDeviceList supplies
             // the table structure when the text is read back.
             bluetoothDeviceList.WriteXml(stringWriter, XmlWriteMode.IgnoreSchema);
-            string text = stringWriter.ToString();
+            string deviceListXml = stringWriter.ToString();
             // The quick modifier persists the new list into the ConnectGPSArgs parameter chosen by
             // bRover.
             WorkflowArgsQuickModifier modifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(ConnectGPSArgs));
             if (bRover)
             {
-                modifier.SetValue(ConnectGPSArgs.UsedRoverBtDevices, NLSmartString.FromFixedText(text));
+                modifier.SetValue(ConnectGPSArgs.UsedRoverBtDevices, NLSmartString.FromFixedText(deviceListXml));
                 return;
             }
-            modifier.SetValue(ConnectGPSArgs.UsedBaseBtDevices, NLSmartString.FromFixedText(text));
+            modifier.SetValue(ConnectGPSArgs.UsedBaseBtDevices, NLSmartString.FromFixedText(deviceListXml));
         }
         /// <summary>
         /// Utility Locator
@@ -81,22 +81,22 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 UtilityLocatorSetupArgs.UsedBtUtiltiyLocatorDevices
             });
-            string sScaleData = UtilityLocatorSetupArgs.UsedBtUtiltiyLocatorDevices.StringValue;
+            string savedDevicesXml = UtilityLocatorSetupArgs.UsedBtUtiltiyLocatorDevices.StringValue;
             BluetoothDeviceList bluetoothDeviceList = new BluetoothDeviceList();
             // An empty stored value is not an error. The caller gets an empty list and true.
-            if (string.IsNullOrEmpty(sScaleData))
+            if (string.IsNullOrEmpty(savedDevicesXml))
             {
                 return true;
             }
-            StringReader stringReader = new StringReader(sScaleData);
+            StringReader stringReader = new StringReader(savedDevicesXml);
             bluetoothDeviceList.ReadXml(stringReader);
             for (int index = 0; index < bluetoothDeviceList.BtDeviceDataTable.Count; index++)
             {
-                string text = bluetoothDeviceList.BtDeviceDataTable[index].DeviceName;
+                string deviceName = bluetoothDeviceList.BtDeviceDataTable[index].DeviceName;
                 StringBuilder address = new StringBuilder(bluetoothDeviceList.BtDeviceDataTable[index].BluetoothAddress);
                 ulong deviceAddress = 0uL;
                 GpsAPIWrapper.rtkStringToBTDevice(ref deviceAddress, address.ToString());
-                BtDevice btDevice = new BtDevice(deviceAddress, text);
+                BtDevice btDevice = new BtDevice(deviceAddress, deviceName);
                 // Inserting at the front reverses the stored order, so the most recently saved
                 // device comes first in savedList.
                 savedList.Insert(0, btDevice);
@@ -111,10 +111,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public void SaveUtilityLocatorToList(string sDeviceName, string sDeviceAddress)
         {
             BluetoothDeviceList bluetoothDeviceList = new BluetoothDeviceList();
-            string sScaleData = UtilityLocatorSetupArgs.UsedBtUtiltiyLocatorDevices.StringValue;
-            if (!string.IsNullOrEmpty(sScaleData))
+            string savedDevicesXml = UtilityLocatorSetupArgs.UsedBtUtiltiyLocatorDevices.StringValue;
+            if (!string.IsNullOrEmpty(savedDevicesXml))
             {
-                StringReader stringReader = new StringReader(sScaleData);
+                StringReader stringReader = new StringReader(savedDevicesXml);
                 bluetoothDeviceList.ReadXml(stringReader);
             }
             for (int index = 0; index < bluetoothDeviceList.BtDeviceDataTable.Count; index++)
@@ -136,9 +136,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             bluetoothDeviceList.BtDeviceDataTable.AddBtDeviceDataTableRow(sDeviceName, sDeviceAddress);
             StringWriter stringWriter = new StringWriter();
             bluetoothDeviceList.WriteXml(stringWriter, XmlWriteMode.IgnoreSchema);
-            string text = stringWriter.ToString();
+            string deviceListXml = stringWriter.ToString();
             WorkflowArgsQuickModifier modifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(UtilityLocatorSetupArgs));
-            modifier.SetValue(UtilityLocatorSetupArgs.UsedBtUtiltiyLocatorDevices, NLSmartString.FromFixedText(text));
+            modifier.SetValue(UtilityLocatorSetupArgs.UsedBtUtiltiyLocatorDevices, NLSmartString.FromFixedText(deviceListXml));
         }
         /// <summary>
         /// will calibrate the SPS+ ebubble
@@ -146,12 +146,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public bool CalibrateTiltEbubble()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
-            return GpsAPIWrapper.rtkCalibrateTiltEbubble(value);
+            return GpsAPIWrapper.rtkCalibrateTiltEbubble(receiver);
         }
         /// <summary>
         /// Gets the e bubble calib status.
@@ -159,12 +159,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public bool GetEbubbleCalibStatus()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
-            return GpsAPIWrapper.rtkGetEbubbleCalibStatus(value);
+            return GpsAPIWrapper.rtkGetEbubbleCalibStatus(receiver);
         }
         /// <summary>
         /// Gets the e bubble calib progress.
@@ -172,13 +172,13 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public int GetEbubbleCalibProgress()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 // -1 means there is no active receiver, not a progress value.
                 return -1;
             }
-            return GpsAPIWrapper.rtkGetEbubbleCalibProgress(value);
+            return GpsAPIWrapper.rtkGetEbubbleCalibProgress(receiver);
         }
         /// <summary>
         /// Aborts the calibrate e bubble.
@@ -186,12 +186,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public bool AbortCalibrateEbubble()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
-            return GpsAPIWrapper.rtkAbortCalibrateEbubble(value);
+            return GpsAPIWrapper.rtkAbortCalibrateEbubble(receiver);
         }
         /// <summary>
         /// Determines whether [is e bubble calibrated].
@@ -201,14 +201,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// </returns>
         public bool IsEbubbleCalibrated()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
             // The fake check comes before the handle check, so in that mode calibration is
             // reported as done even without a connected receiver.
             if (IsFakeChinstrap)
             {
                 return true;
             }
-            if (value == IntPtr.Zero)
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
@@ -222,12 +222,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public bool SendEbubbleSmoothingDepth(int iDepth)
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
-            return GpsAPIWrapper.rtkSendEbubbleSmoothingDepth(value, iDepth);
+            return GpsAPIWrapper.rtkSendEbubbleSmoothingDepth(receiver, iDepth);
         }
         /// <summary>
         /// Gets the e bubble calib expiry.
@@ -235,8 +235,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns> int: -1 signifies no limit, otherwise Hours until expiry </returns>
         public int GetEbubbleCalibExpiry()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return -1;
             }
@@ -246,7 +246,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 return -1;
             }
-            return GpsAPIWrapper.rtkGetEbubbleCalibExpiry(value);
+            return GpsAPIWrapper.rtkGetEbubbleCalibExpiry(receiver);
         }
         /// <summary>
         /// Sets the e bubble calib expiry.
@@ -255,12 +255,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public bool SetEbubbleCalibExpiry(int ExpHours)
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
-            return GpsAPIWrapper.rtkSetEbubbleCalibExpiry(value, ExpHours);
+            return GpsAPIWrapper.rtkSetEbubbleCalibExpiry(receiver, ExpHours);
         }
         /// <summary>
         /// Gets the seconds since last e bubble cal.
@@ -268,8 +268,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public int GetSecondsSinceLastEbubbleCal()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return -1;
             }
@@ -279,7 +279,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 return -1;
             }
-            return GpsAPIWrapper.rtkGetSecondsSinceLastEbubbleCal(value);
+            return GpsAPIWrapper.rtkGetSecondsSinceLastEbubbleCal(receiver);
         }
         /// <summary>
         /// INSs the enabled.
@@ -287,7 +287,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public INSstate INSenabled()
         {
-            IntPtr value1 = ReceiverManager.GetActiveReceiver();
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
             // In fake mode the state lives only in InsState. An invalid state left over from a
             // disconnect is turned into disabled, so the toggle always reads as on or off.
             if (IsFakeChinstrap)
@@ -298,7 +298,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 }
                 return this.InsState;
             }
-            if (value1 == IntPtr.Zero)
+            if (receiver == IntPtr.Zero)
             {
                 // The cached state is marked invalid so later readers of InsState see that there
                 // is no receiver.
@@ -306,7 +306,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return this.InsState;
             }
             // Only a return of 1 counts as enabled. Any other value is treated as disabled.
-            if (GpsAPIWrapper.rtkINSenabled(value1) == 1)
+            if (GpsAPIWrapper.rtkINSenabled(receiver) == 1)
             {
                 this.InsState = GPSInterface.INSstate.INSenabled;
             }
@@ -337,12 +337,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 }
                 return true;
             }
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
-            return GpsAPIWrapper.rtkEnableINS(value, Enable);
+            return GpsAPIWrapper.rtkEnableINS(receiver, Enable);
         }
         /// <summary>
         /// Resets the receiver.
@@ -367,14 +367,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns> indication of success </returns>
         public bool SetINSantennaHeight()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 return false;
             }
             // antennaInfo is passed by reference, so the wrapper call may change the stored
             // antenna information.
-            return GpsAPIWrapper.rtkSetINSantennaHeight(value, ref this.antennaInfo);
+            return GpsAPIWrapper.rtkSetINSantennaHeight(receiver, ref this.antennaInfo);
         }
         /// <summary>
         /// Restore the user antenna heghit in contribute GUI connecting use INS receiver
@@ -416,14 +416,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public int SetDynamicModel(int Model)
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 // Returns -1 without sending anything when there is no active receiver. Otherwise
                 // it returns the wrapper's result.
                 return -1;
             }
-            return GpsAPIWrapper.rtkSetDynamicModel(value, Model);
+            return GpsAPIWrapper.rtkSetDynamicModel(receiver, Model);
         }
         /// <summary>
         /// Enables the static bench testing INS.
@@ -433,14 +433,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         public int EnableStaticBenchTestingINS(bool Enable, float Heading)
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
-            if (value == IntPtr.Zero)
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
+            if (receiver == IntPtr.Zero)
             {
                 // Returns -1 when there is no active receiver, so the bench-test mode is left
                 // unchanged.
                 return -1;
             }
-            return GpsAPIWrapper.rtkEnableStaticBenchTestingINS(value, Enable, Heading);
+            return GpsAPIWrapper.rtkEnableStaticBenchTestingINS(receiver, Enable, Heading);
         }
         /// <summary>
         /// Determines whether [is tilt value in tolerance].
@@ -450,7 +450,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// </returns>
         public bool IsTiltValueInTolerance()
         {
-            IntPtr value = ReceiverManager.GetActiveReceiver();
+            IntPtr receiver = ReceiverManager.GetActiveReceiver();
             // Receivers without an electronic bubble always count as within tolerance.
             if (!TheReceivers.DoesReceiverSupportElectronicBubble())
             {
