@@ -17,9 +17,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
         #region IPositionInterface Members
 
         // This routine returns the user readable and localized version of the precision type...
-        public string GetPrecisionTypeName(jobPrecisionType ePrisionType)
+        public string GetPrecisionTypeName(jobPrecisionType precisionType)
         {
-            switch (ePrisionType)
+            switch (precisionType)
             {
                 case jobPrecisionType.jobPrecisionRTK:
                     return DriversStrings.GPS_PRECISION_TYPE_RTK;
@@ -159,10 +159,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return true;
             }
 
-            bool bIsReceiver = ReceiverManager.GetActiveReceiver() == IntPtr.Zero;
+            bool noReceiver = ReceiverManager.GetActiveReceiver() == IntPtr.Zero;
 
             // Make sure we have a receiver that is ready to be queried first...
-            if (bIsReceiver ||
+            if (noReceiver ||
                 ReceiverManager.LastStatusData == null ||
                 ReceiverManager.LastPositionData == null ||
                 (ReceiverManager.LastStatusData.m_bValidData == false &&
@@ -200,11 +200,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
                 if (RadioInfo.eRadioSpeed == GpsAPIWrapper.rtkRadioSpeed.rtk450MHz)
                 {
-                    UInt32 dwSerialNumber = 0;
-                    UInt32 dwSpeed = 0;
-                    if (GpsAPIWrapper.rtkGetCurrentRadioChannel(pRadio, ref dwSerialNumber, ref dwSpeed))
+                    UInt32 channel = 0;
+                    UInt32 frequency = 0;
+                    if (GpsAPIWrapper.rtkGetCurrentRadioChannel(pRadio, ref channel, ref frequency))
                     {
-                        strChannel = String.Format("{0}Mhz", dwSpeed / 1E6);
+                        strChannel = String.Format("{0}Mhz", frequency / 1E6);
                     }
                     else
                     {

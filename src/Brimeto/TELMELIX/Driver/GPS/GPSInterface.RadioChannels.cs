@@ -271,7 +271,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             return false;
         }
 
-        public bool HaveReceivedBaseName(NLManualResetEvent cancnelEvent, bool bIs900mhzRadio, out GpsAPIWrapper.RTK_BASEINFO baseInfo)
+        public bool HaveReceivedBaseName(NLManualResetEvent cancelEvent, bool bIs900mhzRadio, out GpsAPIWrapper.RTK_BASEINFO baseInfo)
         {
             baseInfo = default(GpsAPIWrapper.RTK_BASEINFO);
             if (IsFakeGPS)
@@ -288,7 +288,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             IntPtr hReceiver = ReceiverManager.GetActiveReceiver();
             if (hReceiver != IntPtr.Zero)
             {
-                return connectionManager.HaveGotBaseName(hReceiver, bIs900mhzRadio, cancnelEvent, out baseInfo);
+                return connectionManager.HaveGotBaseName(hReceiver, bIs900mhzRadio, cancelEvent, out baseInfo);
             }
             return false;
         }

@@ -443,9 +443,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             return false;
         }
 
-        public bool GetVrsSourceTable(ref GpsAPIWrapper.RTK_NTRIPSETTINGS settings, ref List<GpsAPIWrapper.RTK_STREAMINFO> steamInfoList, bool bCheckConnectionOnly) 
+        public bool GetVrsSourceTable(ref GpsAPIWrapper.RTK_NTRIPSETTINGS settings, ref List<GpsAPIWrapper.RTK_STREAMINFO> streamInfoList, bool bCheckConnectionOnly) 
         {
-            steamInfoList.Clear();
+            streamInfoList.Clear();
 
             IntPtr rtk = ReceiverManager.GetActiveReceiver();
 
@@ -478,7 +478,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
                     if (streamInfo.eStreamType != GpsAPIWrapper.rtkStreamTypes.rtkUnknownStreamType)
                     {
-                        steamInfoList.Add(streamInfo);
+                        streamInfoList.Add(streamInfo);
                     }
 					i++;
 				}
@@ -492,7 +492,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             fallbackStream.bIsVrs = 1;
             fallbackStream.bFeeBased = 1;
             fallbackStream.sDescription = StringDecryptor.Decrypt("", 61178);
-            steamInfoList.Add(fallbackStream);
+            streamInfoList.Add(fallbackStream);
 
 			return fallbackResult;
     	}
