@@ -152,7 +152,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             bool bConnected = false;
             bool bSetPPP = false;
-            uint tout = 0;
+            uint startTicks = 0;
             IntPtr hWirelessModule = ReceiverManager.GetActiveReceiver();
 
             if (hWirelessModule == IntPtr.Zero)
@@ -164,11 +164,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             bConnected = false;
             bSetPPP = false;
-            tout = NLHelpers.SafeGetTickCount();
+            startTicks = NLHelpers.SafeGetTickCount();
 
             //The GPRS settings are sent to the device only once.  After that we only wait for the
             //connection to come up, for a maximum of 1 minute inside this function.
-            while (!bConnected && (NLHelpers.SafeGetTickCount() - tout) < 60000)
+            while (!bConnected && (NLHelpers.SafeGetTickCount() - startTicks) < 60000)
             {
                 GpsAPIWrapper.RTK_KNEX_STATUS status = new GpsAPIWrapper.RTK_KNEX_STATUS();
 
@@ -207,7 +207,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// </summary>
         public bool StopPPPConnection()
         {
-            uint tout = 0;
+            uint startTicks = 0;
             bool bPPPDown = false;
             GpsAPIWrapper.RTK_KNEX_STATUS stat = new GpsAPIWrapper.RTK_KNEX_STATUS();
 
@@ -220,11 +220,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             GpsAPIWrapper.rtkStopPPP(hWirelessModule);
 
-            tout = NLHelpers.SafeGetTickCount();
+            startTicks = NLHelpers.SafeGetTickCount();
             bPPPDown = false;
 
             //Wait for a maximum of 10 seconds for the PPP connection to go down
-            while (!bPPPDown && (NLHelpers.SafeGetTickCount() - tout) < 10000)
+            while (!bPPPDown && (NLHelpers.SafeGetTickCount() - startTicks) < 10000)
             {
                 //initialize the structure
                 stat = new GpsAPIWrapper.RTK_KNEX_STATUS();
@@ -266,8 +266,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <param name="stat"></param>
         public bool CheckNtripStatus(bool bServer, ref GpsAPIWrapper.NTRIP_STATUS stat)
         {
-            GpsAPIWrapper.NTRIP_STATUS dstat = new GpsAPIWrapper.NTRIP_STATUS();
-            uint tout = 0;
+            GpsAPIWrapper.NTRIP_STATUS ntripState = new GpsAPIWrapper.NTRIP_STATUS();
+            uint startTicks = 0;
             bool bNtripRunning = false;
             GpsAPIWrapper.RTK_NTRIP_STATUS ntripStatus = new GpsAPIWrapper.RTK_NTRIP_STATUS();
 
@@ -283,13 +283,13 @@ namespace Brimeto.TELMELIX.Driver.GPS
             ntripStatus.client = GpsAPIWrapper.NTRIP_STATUS.NTRIP_NOT_RUNNING;
             ntripStatus.server = GpsAPIWrapper.NTRIP_STATUS.NTRIP_NOT_RUNNING;
 
-            dstat = GpsAPIWrapper.NTRIP_STATUS.NTRIP_NOT_RUNNING;
-            tout = NLHelpers.SafeGetTickCount();
+            ntripState = GpsAPIWrapper.NTRIP_STATUS.NTRIP_NOT_RUNNING;
+            startTicks = NLHelpers.SafeGetTickCount();
             bNtripRunning = false;
 
             //stop waiting once NTRIP is running.  Otherwise keep on waiting for a max of 10 seconds;
             //the wait starts over as long as the connection is in progress.
-            while (!bNtripRunning && (NLHelpers.SafeGetTickCount() - tout) < 10000)
+            while (!bNtripRunning && (NLHelpers.SafeGetTickCount() - startTicks) < 10000)
             {
                 System.Threading.Thread.Sleep(2000);
 
@@ -297,21 +297,21 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     continue;
 
                 if (bServer)
-                    dstat = ntripStatus.server;
+                    ntripState = ntripStatus.server;
                 else
-                    dstat = ntripStatus.client;
+                    ntripState = ntripStatus.client;
 
-                if (dstat == GpsAPIWrapper.NTRIP_STATUS.NTRIP_RUNNING)
+                if (ntripState == GpsAPIWrapper.NTRIP_STATUS.NTRIP_RUNNING)
                 {
                     bNtripRunning = true;
                 }
-                else if (dstat == GpsAPIWrapper.NTRIP_STATUS.NTRIP_CONNECTION_IN_PROGRESS)
+                else if (ntripState == GpsAPIWrapper.NTRIP_STATUS.NTRIP_CONNECTION_IN_PROGRESS)
                 {
-                    tout = NLHelpers.SafeGetTickCount();
+                    startTicks = NLHelpers.SafeGetTickCount();
                 }
             }
 
-            stat = dstat;
+            stat = ntripState;
 
             return bNtripRunning;
         }
@@ -401,9 +401,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             if (!GpsAPIWrapper.rtkGetBrimetoRadioVersion(hRadio, fwVersion))
                 return true;
 
-            double cur = Convert.ToDouble(fwVersion.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            double version = Convert.ToDouble(fwVersion.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
-            if (cur >= 1.00 && cur < 1.01)
+            if (version >= 1.00 && version < 1.01)
                 return false;
 
             return true;

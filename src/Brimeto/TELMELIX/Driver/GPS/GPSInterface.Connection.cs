@@ -36,92 +36,92 @@ namespace Brimeto.TELMELIX.Driver.GPS
     #endregion
     #endregion
 
-    private void UpdateTiltInsData(ref RTK_TILT_INS_SOLUTION_DATA i)
+    private void UpdateTiltInsData(ref RTK_TILT_INS_SOLUTION_DATA data)
     {
-      var y = new GSOF_GSOFTiltINSdata();
+      var insData = new GSOF_GSOFTiltINSdata();
 
-      y.AltitudeMeters = i.dAltitudeMeters;
-      y.TrackAngleDegrees = i.dTrackAngleDegrees;
-      y.EastVelocityMperS = i.fEastVelocityMperS;
-      y.NorthVelocityMperS = i.fNorthVelocityMperS;
-      y.TotalSpeedMperS = i.fTotalSpeedMperS;
-      y.LatitudeDegrees = i.dLatitudeDegrees;
-      y.LongitudeDegrees = i.dLongitudeDegrees;
-      y.AngularRateXdegPerS = i.fAngularRateXdegPerS;
-      y.AngularRateYdegPerS = i.fAngularRateYdegPerS;
-      y.AngularRateZdegPerS = i.fAngularRateZdegPerS;
-      y.LongitudinalAccelX = i.fLongitudinalAccelX;
-      y.TraverseAccelY = i.fTraverseAccelY;
-      y.DownAccelZ = i.fDownAccelZ;
-      y.IMUalignmentStatus = (GSOF_GSOFTiltINSdata.IMUstatus)i.bIMUalignmentStatus;
-      y.GPSquality = (GSOF_GSOFTiltINSdata.GPSqualityIndicator)i.bGPSquality;
-      y.RollDegrees = i.dRollDegrees;
-      y.PitchDegrees = i.dPitchDegrees;
-      y.HeadingDegrees = i.dHeadingDegrees;
-      y.DownVelocityMperS = i.fDownVelocityMperS;
-      y.UTCOffset = i.iUTCOffset;
-      y.GPSweek = i.iGpsWeek;
-      y.GPStimeMsec = i.lGpsTime;
-      y.dwTickCount = (int)i.dwTickCount;
+      insData.AltitudeMeters = data.dAltitudeMeters;
+      insData.TrackAngleDegrees = data.dTrackAngleDegrees;
+      insData.EastVelocityMperS = data.fEastVelocityMperS;
+      insData.NorthVelocityMperS = data.fNorthVelocityMperS;
+      insData.TotalSpeedMperS = data.fTotalSpeedMperS;
+      insData.LatitudeDegrees = data.dLatitudeDegrees;
+      insData.LongitudeDegrees = data.dLongitudeDegrees;
+      insData.AngularRateXdegPerS = data.fAngularRateXdegPerS;
+      insData.AngularRateYdegPerS = data.fAngularRateYdegPerS;
+      insData.AngularRateZdegPerS = data.fAngularRateZdegPerS;
+      insData.LongitudinalAccelX = data.fLongitudinalAccelX;
+      insData.TraverseAccelY = data.fTraverseAccelY;
+      insData.DownAccelZ = data.fDownAccelZ;
+      insData.IMUalignmentStatus = (GSOF_GSOFTiltINSdata.IMUstatus)data.bIMUalignmentStatus;
+      insData.GPSquality = (GSOF_GSOFTiltINSdata.GPSqualityIndicator)data.bGPSquality;
+      insData.RollDegrees = data.dRollDegrees;
+      insData.PitchDegrees = data.dPitchDegrees;
+      insData.HeadingDegrees = data.dHeadingDegrees;
+      insData.DownVelocityMperS = data.fDownVelocityMperS;
+      insData.UTCOffset = data.iUTCOffset;
+      insData.GPSweek = data.iGpsWeek;
+      insData.GPStimeMsec = data.lGpsTime;
+      insData.dwTickCount = (int)data.dwTickCount;
 
-      ReceiverManager.TiltState.NewTiltINSdata(y);
+      ReceiverManager.TiltState.NewTiltINSdata(insData);
     }
 
-    private void UpdateTiltCompPosition(ref RTK_TILT_COMPENSATED_POS_DATA i)
+    private void UpdateTiltCompPosition(ref RTK_TILT_COMPENSATED_POS_DATA data)
     {
-      var y = new GSOF_GSOFTiltCompPosition();
+      var compPosition = new GSOF_GSOFTiltCompPosition();
 
-      y.attitude.Yaw = i.dRotationZ;
-      y.attitude.Pitch = i.dRotationX;
-      y.attitude.Roll = i.dRotationY;
-      y.attitude_vcv.roll_roll = i.fRotationY2;
-      y.attitude_vcv.roll_yaw = i.fRotationYZ;
-      y.attitude_vcv.yaw_yaw = i.fRotationZZ;
-      y.attitude_vcv.pitch_roll = i.fRotationXY;
-      y.attitude_vcv.pitch_yaw = i.fRotationXZ;
-      y.attitude_vcv.pitch_pitch = i.fRotationX2;
-      y.CovarianceXX = i.fVarianceX2;
-      y.CovarianceXY = i.fVarianceXY;
-      y.CovarianceXZ = i.fVarianceXZ;
-      y.CovarianceYY = i.fVarianceY2;
-      y.CovarianceYZ = i.fVarianceYZ;
-      y.CovarianceZZ = i.fVarianceZZ;
-      y.GPStimeMsec = i.lGpsTime;
-      y.AccelFlags = i.bAccelerometerStatus;
-      y.GyroFlags = i.bGyroStatus;
-      y.MagnetometerFlags = i.bMagnetometerStatus;
-      y.CompPositionFlags = (GSOF_GSOFTiltCompPosition.Flags)i.bCompensatedPosFlags;
-      y.ApcX = i.dEcefApcX;
-      y.ApcY = i.dEcefApcY;
-      y.ApcZ = i.dEcefApcZ;
-      y.GPSTime = ConvertGPStimetoUTC(i.iGpsWeek, i.lGpsTime);
-      y.GPSweek = i.iGpsWeek;
-      y.GroundX = i.dEcefGroundX;
-      y.GroundY = i.dEcefGroundY;
-      y.GroundZ = i.dEcefGroundZ;
-      y.MagnetometerDirectionQuality = i.bMagnetometerDirectionQuality;
-      y.MagnetometerStrengthQuality = i.bMagnetometerStrengthQuality;
+      compPosition.attitude.Yaw = data.dRotationZ;
+      compPosition.attitude.Pitch = data.dRotationX;
+      compPosition.attitude.Roll = data.dRotationY;
+      compPosition.attitude_vcv.roll_roll = data.fRotationY2;
+      compPosition.attitude_vcv.roll_yaw = data.fRotationYZ;
+      compPosition.attitude_vcv.yaw_yaw = data.fRotationZZ;
+      compPosition.attitude_vcv.pitch_roll = data.fRotationXY;
+      compPosition.attitude_vcv.pitch_yaw = data.fRotationXZ;
+      compPosition.attitude_vcv.pitch_pitch = data.fRotationX2;
+      compPosition.CovarianceXX = data.fVarianceX2;
+      compPosition.CovarianceXY = data.fVarianceXY;
+      compPosition.CovarianceXZ = data.fVarianceXZ;
+      compPosition.CovarianceYY = data.fVarianceY2;
+      compPosition.CovarianceYZ = data.fVarianceYZ;
+      compPosition.CovarianceZZ = data.fVarianceZZ;
+      compPosition.GPStimeMsec = data.lGpsTime;
+      compPosition.AccelFlags = data.bAccelerometerStatus;
+      compPosition.GyroFlags = data.bGyroStatus;
+      compPosition.MagnetometerFlags = data.bMagnetometerStatus;
+      compPosition.CompPositionFlags = (GSOF_GSOFTiltCompPosition.Flags)data.bCompensatedPosFlags;
+      compPosition.ApcX = data.dEcefApcX;
+      compPosition.ApcY = data.dEcefApcY;
+      compPosition.ApcZ = data.dEcefApcZ;
+      compPosition.GPSTime = ConvertGPStimetoUTC(data.iGpsWeek, data.lGpsTime);
+      compPosition.GPSweek = data.iGpsWeek;
+      compPosition.GroundX = data.dEcefGroundX;
+      compPosition.GroundY = data.dEcefGroundY;
+      compPosition.GroundZ = data.dEcefGroundZ;
+      compPosition.MagnetometerDirectionQuality = data.bMagnetometerDirectionQuality;
+      compPosition.MagnetometerStrengthQuality = data.bMagnetometerStrengthQuality;
 
-      ReceiverManager.TiltState.NewTiltCompPosition(y, GetAPCHeight());
+      ReceiverManager.TiltState.NewTiltCompPosition(compPosition, GetAPCHeight());
     }
 
-    private void UpdateTiltData(ref RTK_TILT_DATA_FILTERED i)
+    private void UpdateTiltData(ref RTK_TILT_DATA_FILTERED data)
     {
-      var y = new GSOF_GSOFTiltInfo();
+      var tiltInfo = new GSOF_GSOFTiltInfo();
 
-      y.AccelX = i.dAccelX_Pitch;
-      y.AccelY = i.dAccelY_Roll;
-      y.Res_XX = i.dResidualX2;
-      y.Res_XY = i.dResidualXY;
-      y.Res_YY = i.dResidualY2;
-      y.EBubbleFlags = (GnssEBubbleFlags)i.bBubbleFlags;
-      y.Tilt = i.dTilt;
-      y.TiltX = i.dTiltX;
-      y.TiltY = i.dTiltY;
-      y.Residual = i.dResidual;
-      y.AccelFlags = (GnssOrientSensorStates)i.bAccelerometerStatus;
+      tiltInfo.AccelX = data.dAccelX_Pitch;
+      tiltInfo.AccelY = data.dAccelY_Roll;
+      tiltInfo.Res_XX = data.dResidualX2;
+      tiltInfo.Res_XY = data.dResidualXY;
+      tiltInfo.Res_YY = data.dResidualY2;
+      tiltInfo.EBubbleFlags = (GnssEBubbleFlags)data.bBubbleFlags;
+      tiltInfo.Tilt = data.dTilt;
+      tiltInfo.TiltX = data.dTiltX;
+      tiltInfo.TiltY = data.dTiltY;
+      tiltInfo.Residual = data.dResidual;
+      tiltInfo.AccelFlags = (GnssOrientSensorStates)data.bAccelerometerStatus;
 
-      ReceiverManager.TiltState.NewTiltData(y, GetAPCHeight(), false);
+      ReceiverManager.TiltState.NewTiltData(tiltInfo, GetAPCHeight(), false);
     }
 
     public double GetAPCHeight()
@@ -129,9 +129,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
       return this.antennaInfo.dMeasured + this.antennaInfo.dOffset;
     }
 
-    private void LogMessage(rtkLoggerType lvl, string tg)
+    private void LogMessage(rtkLoggerType level, string message)
     {
-      Log.RTKDriver(lvl, tg);
+      Log.RTKDriver(level, message);
     }
 
     #region // IPositionInterface interface

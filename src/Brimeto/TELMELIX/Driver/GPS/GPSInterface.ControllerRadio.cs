@@ -33,8 +33,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
             if (instance.Application.PlatformInternalName == CONTROLLER_MODEL_YA58)
             {
                 uiCom = 0;
-                Brimeto.Notelib.NLManualResetEvent cnl_pressed_connected = new Brimeto.Notelib.NLManualResetEvent(false);
-                return WaitForRadioPort(out uiCom, cnl_pressed_connected);
+                Brimeto.Notelib.NLManualResetEvent cancelEvent = new Brimeto.Notelib.NLManualResetEvent(false);
+                return WaitForRadioPort(out uiCom, cancelEvent);
             }
             else if (instance.Application.PlatformInternalName == CONTROLLER_MODEL_TABLET)
             {
@@ -52,7 +52,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         }
 
         const int MAX_WAIT_PROC_TIMES = 30;
-        bool WaitForRadioPort(out uint uiCom, Brimeto.Notelib.NLManualResetEvent cnl_pressed_connected)
+        bool WaitForRadioPort(out uint uiCom, Brimeto.Notelib.NLManualResetEvent cancelEvent)
         {
             uiCom = 0;
 
@@ -63,7 +63,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 if (ReadRadioPortFromRegistry(out uiCom))
                     return true;
-                if (cnl_pressed_connected != null && cnl_pressed_connected.WaitOne(0))
+                if (cancelEvent != null && cancelEvent.WaitOne(0))
                 {
                     return false;
                 }
@@ -222,16 +222,16 @@ namespace Brimeto.TELMELIX.Driver.GPS
             if (hPosition == IntPtr.Zero)
                 return false;
 
-            GpsAPIWrapper.RTK_ANTENNAINFO AntHeight = antennaInfo;
+            GpsAPIWrapper.RTK_ANTENNAINFO antenna = antennaInfo;
 
-            dHt += AntHeight.dMeasured + AntHeight.dOffset;
+            dHt += antenna.dMeasured + antenna.dOffset;
 
             double ecefPostionX, ecefPostionY, ecefPostionZ;
 
             LatLngHtToECEFXYZ(dLat, dLng, dHt, out ecefPostionX, out ecefPostionY, out ecefPostionZ);
 
             return GpsAPIWrapper.rtkQuickStartRtx(hPosition, ecefPostionX, ecefPostionY, ecefPostionZ,
-                                                 AntHeight.dMeasured);   
+                                                 antenna.dMeasured);   
 
         }
 
@@ -269,7 +269,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             System.IO.StringReader reader = new System.IO.StringReader(sList);
             btDeviceDataSet.ReadXml(reader);
-            UInt64 m_Address;
+            UInt64 address;
             string devName;
             BtDevice device;
 
@@ -277,9 +277,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 devName = btDeviceDataSet.BtDeviceDataTable[i].DeviceName;
                 System.Text.StringBuilder stbAdress = new System.Text.StringBuilder(btDeviceDataSet.BtDeviceDataTable[i].BluetoothAddress);
-                m_Address = 0;
-                GpsAPIWrapper.rtkStringToBTDevice(ref m_Address, stbAdress.ToString());
-                device = new BtDevice(m_Address, devName);
+                address = 0;
+                GpsAPIWrapper.rtkStringToBTDevice(ref address, stbAdress.ToString());
+                device = new BtDevice(address, devName);
                 savedList.Insert(0, device);
             }
 

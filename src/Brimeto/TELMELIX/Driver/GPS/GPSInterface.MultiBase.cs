@@ -109,7 +109,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public bool CheckMultipleBaseList(NLManualResetEvent cancelEvent, ref List<MultiBaseInfo> multiBasesList)
         {
             int baseCount = 0;
-            var tryCount = default(int);
+            var selectedStationId = default(int);
             List<MultiBaseInfo> tempList = multiBaseList;
             tempList.Clear();
             if (IsFakeGPS)
@@ -126,58 +126,58 @@ namespace Brimeto.TELMELIX.Driver.GPS
             if (handle == IntPtr.Zero)
                 return false;
             uint tickCount;
-            List<GpsAPIWrapper.RTK_BASESTATIONINFO> master = new List<GpsAPIWrapper.RTK_BASESTATIONINFO>();
+            List<GpsAPIWrapper.RTK_BASESTATIONINFO> availableBases = new List<GpsAPIWrapper.RTK_BASESTATIONINFO>();
             // get the list of available bases from the GPS receiver
-            if (!GpsAPIWrapper.rtkGetMultipleBases(handle, ref baseCount, ref tryCount))
+            if (!GpsAPIWrapper.rtkGetMultipleBases(handle, ref baseCount, ref selectedStationId))
                 return false;
             for (int j = 0; j < baseCount; j++)
             {
                 GpsAPIWrapper.RTK_BASESTATIONINFO baseInfo = new GpsAPIWrapper.RTK_BASESTATIONINFO();
                 GpsAPIWrapper.rtkGetBaseInfoByIndex(handle, j, ref baseInfo);
-                master.Add(baseInfo);
+                availableBases.Add(baseInfo);
             }
-            GpsAPIWrapper.rtkGetSpecifiedBase(handle, ref antennaInfo, tryCount);
+            GpsAPIWrapper.rtkGetSpecifiedBase(handle, ref antennaInfo, selectedStationId);
             GpsAPIWrapper.RTK_BASEINFO mbInfo = new GpsAPIWrapper.RTK_BASEINFO();
             tickCount = NLHelpers.SafeGetTickCount();
             while (true)
             {
                 if (GpsAPIWrapper.rtkBrimetoGetBaseInfoFromRover(handle, ref mbInfo) && mbInfo.bBaseInfoReceived == 1)
                     break;
-                if ((NLHelpers.SafeGetTickCount() - tickCount) > 45000 || mbInfo.bBaseStationIndex == tryCount)
+                if ((NLHelpers.SafeGetTickCount() - tickCount) > 45000 || mbInfo.bBaseStationIndex == selectedStationId)
                     break;
                 if (cancelEvent.WaitOne(0))
                     return false;
             }
             for (int j = 0; j < baseCount; j++)
             {
-                if (tryCount == master[j].iBaseStationId)
+                if (selectedStationId == availableBases[j].iBaseStationId)
                 {
-                    var m = new MultiBaseInfo(mbInfo.strBaseName, master[j].iReceptionPercentage, master[j].iBaseStationId);
+                    var m = new MultiBaseInfo(mbInfo.strBaseName, availableBases[j].iReceptionPercentage, availableBases[j].iBaseStationId);
                     multiBaseList.Add(m);
                     break;
                 }
             }
             for (int j = 0; j < baseCount; j++)
             {
-                if (tryCount != master[j].iBaseStationId)
+                if (selectedStationId != availableBases[j].iBaseStationId)
                 {
-                    GpsAPIWrapper.rtkGetSpecifiedBase(handle, ref antennaInfo, master[j].iBaseStationId);
+                    GpsAPIWrapper.rtkGetSpecifiedBase(handle, ref antennaInfo, availableBases[j].iBaseStationId);
                     mbInfo = new GpsAPIWrapper.RTK_BASEINFO();
                     tickCount = NLHelpers.SafeGetTickCount();
                     while (true)
                     {
-                        if (GpsAPIWrapper.rtkBrimetoGetBaseInfoFromRover(handle, ref mbInfo) && mbInfo.bBaseInfoReceived == 1 && mbInfo.bBaseStationIndex == master[j].iBaseStationId)
+                        if (GpsAPIWrapper.rtkBrimetoGetBaseInfoFromRover(handle, ref mbInfo) && mbInfo.bBaseInfoReceived == 1 && mbInfo.bBaseStationIndex == availableBases[j].iBaseStationId)
                             break;
                         if ((NLHelpers.SafeGetTickCount() - tickCount) > 45000)
                             break;
                         if (cancelEvent.WaitOne(0))
                             return false;
                     }
-                    if (mbInfo.bBaseStationIndex == master[j].iBaseStationId)
+                    if (mbInfo.bBaseStationIndex == availableBases[j].iBaseStationId)
                     {
                         if (mbInfo.strBaseName.Length > 0)
                         {
-                            var m = new MultiBaseInfo(mbInfo.strBaseName, master[j].iReceptionPercentage, master[j].iBaseStationId);
+                            var m = new MultiBaseInfo(mbInfo.strBaseName, availableBases[j].iReceptionPercentage, availableBases[j].iBaseStationId);
                             multiBaseList.Add(m);
                         }
                     }
@@ -186,25 +186,25 @@ namespace Brimeto.TELMELIX.Driver.GPS
             if (multiBaseList.Count > 0)
             {
                 baseCount = 0;
-                tryCount = 0;
-                if (!GpsAPIWrapper.rtkGetMultipleBases(handle, ref baseCount, ref tryCount))
+                selectedStationId = 0;
+                if (!GpsAPIWrapper.rtkGetMultipleBases(handle, ref baseCount, ref selectedStationId))
                     return false;
-                master.Clear();
+                availableBases.Clear();
                 for (int j = 0; j < baseCount; j++)
                 {
                     GpsAPIWrapper.RTK_BASESTATIONINFO baseInfo = new GpsAPIWrapper.RTK_BASESTATIONINFO();
                     GpsAPIWrapper.rtkGetBaseInfoByIndex(handle, j, ref baseInfo);
-                    master.Add(baseInfo);
+                    availableBases.Add(baseInfo);
                 }
                 for (int j = 0; j < multiBaseList.Count; j++)
                 {
                     for (int k = 0; k < baseCount; k++)
                     {
-                        if (multiBaseList[j].iStationIndex == master[k].iBaseStationId)
+                        if (multiBaseList[j].iStationIndex == availableBases[k].iBaseStationId)
                         {
                             // reset the reception percentage
                             MultiBaseInfo b = multiBaseList[j];
-                            b.iReception = master[k].iReceptionPercentage;
+                            b.iReception = availableBases[k].iReceptionPercentage;
                             multiBaseList[j] = b;
                         }
                     }

@@ -334,26 +334,26 @@ namespace Brimeto.TELMELIX.Driver.GPS
             var bBladeRadio = false;
             modesToSet = new List<int>();
 
-            var receiverHandle = ReceiverManager.GetActiveRadio();
-            if (receiverHandle == IntPtr.Zero)
+            var radioHandle = ReceiverManager.GetActiveRadio();
+            if (radioHandle == IntPtr.Zero)
             {
                 modesToSet.Add(1);
                 return IsFakeGPS;
             }
             if (IsPacCrestRadio())
             {
-                var cc = 0;
-                var cs = 0;
-                if (GpsAPIWrapper.rtkGetPacCrestCountryCodeChannelSpacing(receiverHandle, ref cc, ref cs))
+                var countryCode = 0;
+                var channelSpacing = 0;
+                if (GpsAPIWrapper.rtkGetPacCrestCountryCodeChannelSpacing(radioHandle, ref countryCode, ref channelSpacing))
                 {
-                    if (cc == 11)
+                    if (countryCode == 11)
                     {
                         modesToSet.Add(5);
                         modesToSet.Add(1);
                         modesToSet.Add(0);
                         return true;
                     }
-                    if (cs == 0)
+                    if (channelSpacing == 0)
                     {
                         modesToSet.Add(1);
                         modesToSet.Add(0);
@@ -370,18 +370,18 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 modesToSet.Add(5);
                 return true;
             }
-            GpsAPIWrapper.rtkGetRadioInfo(receiverHandle, out var radioInfo);
+            GpsAPIWrapper.rtkGetRadioInfo(radioHandle, out var radioInfo);
             if (radioInfo.strRadioId.IndexOf(NLSStrings.GPSInterface_GetAndGenerateBaseModeList_h900) >= 0)
             {
                 bBladeRadio = true;
             }
             var modes = new List<int>();
-            var geodeticSupportedRadioModes = 0;
-            GpsAPIWrapper.rtkGetSupportedRadioModes(receiverHandle, ref geodeticSupportedRadioModes);
-            for (var i = 0; i < geodeticSupportedRadioModes; i++)
+            var modeCount = 0;
+            GpsAPIWrapper.rtkGetSupportedRadioModes(radioHandle, ref modeCount);
+            for (var i = 0; i < modeCount; i++)
             {
                 var modeValue = 0;
-                GpsAPIWrapper.rtkGetSupportedRadioModeByIndex(receiverHandle, i, ref modeValue);
+                GpsAPIWrapper.rtkGetSupportedRadioModeByIndex(radioHandle, i, ref modeValue);
                 modes.Add(modeValue);
             }
             modesToSet = new List<int>();
@@ -398,12 +398,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 return true;
             }
-            var receiverHandle = ReceiverManager.GetActiveRadio();
-            if (receiverHandle == IntPtr.Zero)
+            var radioHandle = ReceiverManager.GetActiveRadio();
+            if (radioHandle == IntPtr.Zero)
             {
                 return false;
             }
-            return GpsAPIWrapper.rtkGetCurrentRadioBaseMode(receiverHandle, ref iMode);
+            return GpsAPIWrapper.rtkGetCurrentRadioBaseMode(radioHandle, ref iMode);
         }
 
         #endregion

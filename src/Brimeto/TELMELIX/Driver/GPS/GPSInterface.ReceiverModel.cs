@@ -262,19 +262,19 @@ namespace Brimeto.TELMELIX.Driver.GPS
             iCurrentChannel = 0u;
             if (GPSInterface.ReceiverManager.GetActiveReceiver() == IntPtr.Zero || GPSInterface.ReceiverManager.GetActiveRadio() == IntPtr.Zero)
             {
-                RTK_RADIOCHANNELINFO rtk_RADIOCHANNELINFO = default(RTK_RADIOCHANNELINFO);
-                rtk_RADIOCHANNELINFO.iChannel = 0;
-                rtk_RADIOCHANNELINFO.bTx = 1;
-                rtk_RADIOCHANNELINFO.dwFrequency = 464500000u;
-                channelList.Add(rtk_RADIOCHANNELINFO);
+                RTK_RADIOCHANNELINFO simulatedChannel = default(RTK_RADIOCHANNELINFO);
+                simulatedChannel.iChannel = 0;
+                simulatedChannel.bTx = 1;
+                simulatedChannel.dwFrequency = 464500000u;
+                channelList.Add(simulatedChannel);
                 return this.fallbackResult;
             }
-            int num = 0;
+            int channelCount = 0;
             int iChannelIndex = 0;
-            if (GpsAPIWrapper.rtkGetNumOfRadioChannels(GPSInterface.ReceiverManager.GetActiveRadio(), ref num, ref iChannelIndex))
+            if (GpsAPIWrapper.rtkGetNumOfRadioChannels(GPSInterface.ReceiverManager.GetActiveRadio(), ref channelCount, ref iChannelIndex))
             {
                 iCurrentChannel = (uint)iChannelIndex;
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < channelCount; i++)
                 {
                     RTK_RADIOCHANNELINFO item = default(RTK_RADIOCHANNELINFO);
                     GpsAPIWrapper.rtkGetRadioChannel(GPSInterface.ReceiverManager.GetActiveRadio(), i, ref item);

@@ -207,18 +207,18 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <param name="address">Bluetooth address of the remote device. </param>
         public bool ConnectToUtilityLocator(UInt64 address, NLManualResetEvent cancelEvent)
         {
-            IntPtr rcvr = GpsAPIWrapper.rtkCreateBtConnection(ref address, true);
-            if (rcvr == IntPtr.Zero)
+            IntPtr btConnection = GpsAPIWrapper.rtkCreateBtConnection(ref address, true);
+            if (btConnection == IntPtr.Zero)
                 return false;
-            if (!GpsAPIWrapper.rtkConnectToBtDevice(rcvr))
+            if (!GpsAPIWrapper.rtkConnectToBtDevice(btConnection))
             {
-                GpsAPIWrapper.rtkUnUseObject(rcvr);
+                GpsAPIWrapper.rtkUnUseObject(btConnection);
                 return false;
             }
 
-            IntPtr utilLocator = GpsAPIWrapper.rtkConnectToUtilityLocator(rcvr);
+            IntPtr utilLocator = GpsAPIWrapper.rtkConnectToUtilityLocator(btConnection);
             m_activeUtilityLocator = utilLocator;
-            GpsAPIWrapper.rtkUnUseObject(rcvr);
+            GpsAPIWrapper.rtkUnUseObject(btConnection);
             if (utilLocator == IntPtr.Zero)
                 return false;
 

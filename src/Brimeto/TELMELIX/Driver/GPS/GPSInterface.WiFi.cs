@@ -35,8 +35,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			{
 				return fallbackResult;
 			}
-			bool bIsTennisball = DoesReceiverSupportWifi();
-			if (bIsTennisball)
+			bool supportsWifi = DoesReceiverSupportWifi();
+			if (supportsWifi)
 			{
 				GpsAPIWrapper.rtkDisableTcpIpBase(rtk, 2101); //TCP
 				if (bRover)
