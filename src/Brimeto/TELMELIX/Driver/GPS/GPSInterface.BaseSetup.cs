@@ -133,7 +133,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return fallbackResult;
             }
 
-            return GpsAPIWrapper.rtkReceiverGetAutoPosForBaseV3(rtkGPS, 3, ref antennaInfo2, ref basePos);
+            return GpsAPIWrapper.rtkReceiverGetAutoPosForBaseV3(rtkGPS, 3, ref baseAntennaInfo, ref basePos);
         }
 
         public bool SetBaseOutgoingCorrectionStream(GpsAPIWrapper.rtkStreamTypes streamType)

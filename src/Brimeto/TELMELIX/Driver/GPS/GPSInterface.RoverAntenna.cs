@@ -121,15 +121,15 @@ namespace Brimeto.TELMELIX.Driver.GPS
             if (pReceiver == IntPtr.Zero)
                 return false;
             byte pCursorPosition = 0;
-            if (!GpsAPIWrapper.rtkBrimetoGetSoftPanelImage(pReceiver, rawDataBuffer, ref pCursorPosition))
+            if (!GpsAPIWrapper.rtkBrimetoGetSoftPanelImage(pReceiver, softPanelBuffer, ref pCursorPosition))
                 return false;
 
             for (int i = 0; i < 160; i++)
             {
-                if (rawDataBuffer[i] == 2)  // degree mark 
+                if (softPanelBuffer[i] == 2)  // degree mark 
                     buffer[i] = (char)186;
                 else
-                    buffer[i] = (char)rawDataBuffer[i];
+                    buffer[i] = (char)softPanelBuffer[i];
             }
             cursorPos = pCursorPosition;
             return true;

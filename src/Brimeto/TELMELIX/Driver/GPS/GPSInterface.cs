@@ -33,7 +33,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         private SUPPORTEDANTENNAS                       antennaType;                // Rover antenna type
         private GpsAPIWrapper.RTK_ANTENNAINFO           antennaInfo;
         private SUPPORTEDANTENNAS                       baseAntenna;                // Base antenna type
-        private GpsAPIWrapper.RTK_ANTENNAINFO           antennaInfo2;
+        private GpsAPIWrapper.RTK_ANTENNAINFO           baseAntennaInfo;
         private NLLocation                              lastLocation;
         private IDeviceData                             deviceData;
         private int                                     roverWirelessMode;
@@ -44,7 +44,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         private GpsAPIWrapper.TILT_DATA_FILTERED_PROC   tiltDataFilteredCallback;
         private GpsAPIWrapper.TILT_COMPENSATED_POS_PROC tiltCompensatedPosCallback;
         private GpsAPIWrapper.TILT_INS_SOLUTION_PROC    tiltInsSolutionCallback;
-        private byte[]                                  rawDataBuffer;
+        private byte[]                                  softPanelBuffer;
         private MEASUREMODE                             measureMode;
         private bool                                    multiBaseEnabled;
         private List<MultiBaseInfo>                     multiBaseList;
@@ -162,7 +162,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			baseAntenna = SUPPORTEDANTENNAS.HIPER;                                     // Default Antenna selection
             roverWirelessMode = 1;                         // Default wireless mode
             baseWirelessMode = 1;                        // Default wireless mode
-            rawDataBuffer = new byte[160];
+            softPanelBuffer = new byte[160];
 
             multiBaseList = new List<MultiBaseInfo>();
 
@@ -206,8 +206,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			antennaInfo = new GpsAPIWrapper.RTK_ANTENNAINFO();
 			antennaInfo.iIniTypeIndex = 185;
 
-            antennaInfo2 = new GpsAPIWrapper.RTK_ANTENNAINFO();
-            antennaInfo2.iIniTypeIndex = 185;
+            baseAntennaInfo = new GpsAPIWrapper.RTK_ANTENNAINFO();
+            baseAntennaInfo.iIniTypeIndex = 185;
 			application.ComponentController.RegisterComponent(this);
             #endregion Initialize static objects
 
@@ -284,7 +284,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <param name="antInfo">RTK_ANTENNAINFO</param>
         public void SetBaseAntennaInfo(GpsAPIWrapper.RTK_ANTENNAINFO antInfo)
         {
-            antennaInfo2 = antInfo;
+            baseAntennaInfo = antInfo;
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <param name="baseAnt">RTK_ANTENNAINFO</param>
         public void GetBaseAntennaInfo(out GpsAPIWrapper.RTK_ANTENNAINFO baseAnt)
         {
-            baseAnt = antennaInfo2;
+            baseAnt = baseAntennaInfo;
         }
 
         /// <summary>
