@@ -320,7 +320,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public bool PosDataIsRtkFixed(GpsDeviceData data)
         {
-            rtkSolutionType solnType = data.GPSData.SolutionType;
             if (data.GPSData.SolutionType == rtkSolutionType.FixedSolution)
                 return true;
             if (data.GPSData.SolutionType == rtkSolutionType.NetRTKfixed)
@@ -330,7 +329,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public bool PosDataIsRtkFloat(GpsDeviceData data)
         {
-            rtkSolutionType solnType = data.GPSData.SolutionType;
             if (data.GPSData.SolutionType == rtkSolutionType.FloatSolution)
                 return true;
             if (data.GPSData.SolutionType == rtkSolutionType.NetRTKfloat)

@@ -162,8 +162,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             GpsAPIWrapper.rtkSetKnexGPRSConnectivity(hWirelessModule, 0);
 
-            bConnected = false;
-            bSetPPP = false;
             startTicks = NLHelpers.SafeGetTickCount();
 
             //The GPRS settings are sent to the device only once.  After that we only wait for the
@@ -221,7 +219,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
             GpsAPIWrapper.rtkStopPPP(hWirelessModule);
 
             startTicks = NLHelpers.SafeGetTickCount();
-            bPPPDown = false;
 
             //Wait for a maximum of 10 seconds for the PPP connection to go down
             while (!bPPPDown && (NLHelpers.SafeGetTickCount() - startTicks) < 10000)
@@ -278,14 +275,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return fallbackResult;
             }
 
-            ntripStatus = new GpsAPIWrapper.RTK_NTRIP_STATUS();
             ntripStatus.ppp = GpsAPIWrapper.PPP_STATUS.PPP_NOT_RUNNING;
             ntripStatus.client = GpsAPIWrapper.NTRIP_STATUS.NTRIP_NOT_RUNNING;
             ntripStatus.server = GpsAPIWrapper.NTRIP_STATUS.NTRIP_NOT_RUNNING;
 
             ntripState = GpsAPIWrapper.NTRIP_STATUS.NTRIP_NOT_RUNNING;
             startTicks = NLHelpers.SafeGetTickCount();
-            bNtripRunning = false;
 
             //stop waiting once NTRIP is running.  Otherwise keep on waiting for a max of 10 seconds;
             //the wait starts over as long as the connection is in progress.

@@ -155,10 +155,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
     public IntPtr ConnectToBtReceiver(ulong address, NLManualResetEvent cancelEvent, bool bRover, ref rtkReceiverError error)
     {
       rtkEnableBTOnController(true);
-      IntPtr rec = IntPtr.Zero;
       this.fallbackResult = false;
 
-      rec = connectionManager.ConnectBTReceiver(address, cancelEvent, bRover, ref error);
+      IntPtr rec = connectionManager.ConnectBTReceiver(address, cancelEvent, bRover, ref error);
       SetReceiverCallbacks(rec);
 
       return rec;
@@ -167,10 +166,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
     public IntPtr ConnectToInternetReceiver(string ipAddress, uint port, NLManualResetEvent cancelEvent, ref rtkReceiverError error)
     {
       this.fallbackResult = false;
-      IntPtr rec = IntPtr.Zero;
 
 
-      rec = connectionManager.ConnectInternetReceiver(ipAddress, port, cancelEvent, ref error);
+      IntPtr rec = connectionManager.ConnectInternetReceiver(ipAddress, port, cancelEvent, ref error);
 
       SetReceiverCallbacks(rec);
 
@@ -180,9 +178,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
     public IntPtr ConnectInternalGps(NLManualResetEvent cancelEvent, ref rtkReceiverError error)
     {
       this.fallbackResult = false;
-      IntPtr rec = IntPtr.Zero;
 
-      rec = connectionManager.ConnectInternalGps(cancelEvent, ref error);
+      IntPtr rec = connectionManager.ConnectInternalGps(cancelEvent, ref error);
 
       SetReceiverCallbacks(rec);
 

@@ -190,9 +190,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             double ELLIPSOID_A = 6378137.0000f;//Equatorial axis semi major axis
             double ELLIPSOID_B = 6356752.3142;//Semi- minor axis
             double flattening = (ELLIPSOID_A - ELLIPSOID_B) / ELLIPSOID_A;
-            double n;
-            n = Math.Sqrt(1 - FlatteningTerm(flattening) * e2 * e2);
-            return ELLIPSOID_A / n;
+            return ELLIPSOID_A / Math.Sqrt(1 - FlatteningTerm(flattening) * e2 * e2);
         }
 
         public bool LatLngHtToECEFXYZ(double dLat, double dLng, double dHt,

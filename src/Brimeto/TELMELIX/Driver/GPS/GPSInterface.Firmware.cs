@@ -124,7 +124,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 IntPtr activeReceiver = ReceiverManager.GetActiveReceiver();
                 if (activeReceiver == IntPtr.Zero)
                     return;
-                int model_int = GpsAPIWrapper.rtkGetReceiverModel(activeReceiver);
+                GpsAPIWrapper.rtkGetReceiverModel(activeReceiver);
                 if (GpsAPIWrapper.rtkIsUsingNMEA(activeReceiver))
                     return;
                 model = (GpsAPIWrapper.BrimetoModel)GpsAPIWrapper.rtkGetReceiverModel(activeReceiver);

@@ -110,8 +110,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             int baseCount = 0;
             var selectedStationId = default(int);
-            List<MultiBaseInfo> tempList = multiBaseList;
-            tempList.Clear();
+            multiBaseList.Clear();
             if (IsFakeGPS)
             {
                 // simulate the list of available bases
@@ -368,7 +367,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             Brimeto.TELMELIX.Framework.Position.gpsRtkStatusData stat = ReceiverManager.LastStatusData;
             if (!stat.m_bValidData)
                 return (false);
-            return (stat.SolutionType == Brimeto.TELMELIX.Framework.Position.rtkSolutionType.RTK_SOLN_RTX ? true : false);
+            return (stat.SolutionType == Brimeto.TELMELIX.Framework.Position.rtkSolutionType.RTK_SOLN_RTX);
         }
         public bool IsWiFiConnectionInError()
         {

@@ -42,11 +42,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 succeeded = GpsAPIWrapper.rtkSetCurrentRadioBaseMode(activeRadio, iMode);
             }
-            if (!succeeded)
-            {
-                return false;
-            }
-            return true;
+            return succeeded;
         }
 
         public bool GetAutoBaseFlag(ref int iFlag)
@@ -74,8 +70,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             var activeReceiver = ReceiverManager.GetActiveReceiver();
             if (activeReceiver != IntPtr.Zero)
             {
-                var result = GpsAPIWrapper.rtkAreGlonassSvsEnabled(activeReceiver);
-                return result;
+                return GpsAPIWrapper.rtkAreGlonassSvsEnabled(activeReceiver);
             }
             if (IsFakeGPS)
             {
@@ -89,8 +84,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             var activeReceiver = ReceiverManager.GetActiveReceiver();
             if (activeReceiver == IntPtr.Zero)
             {
-                bool fakeGPS = IsFakeGPS;
-                if (fakeGPS)
+                if (IsFakeGPS)
                 {
                     ReceiverManager.FakeGpsEnableAllSvs(bEnable);
                     return true;

@@ -450,7 +450,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// </returns>
         public bool IsTiltValueInTolerance()
         {
-            IntPtr receiver = ReceiverManager.GetActiveReceiver();
             // Receivers without an electronic bubble always count as within tolerance.
             if (!TheReceivers.DoesReceiverSupportElectronicBubble())
             {

@@ -137,7 +137,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public bool HasDynamicTiltOption()
         {
-            IntPtr rec = ReceiverManager.GetActiveReceiver();
             if (Application.IsOptionInstalled(InstallOption.DYNAMIC_TILT_COMPENSATION))
             {
                 if (TheReceivers.IsFakeChinstrap)

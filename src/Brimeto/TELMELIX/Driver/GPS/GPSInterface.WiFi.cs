@@ -169,9 +169,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 		public bool GenerateReceiversDeviceID(out string id)
 		{
-			string overrideString = string.Empty;
-
-			id = overrideString;
+			id = string.Empty;
 			IntPtr rtk = ReceiverManager.GetActiveReceiver();
 			if (rtk.Equals(IntPtr.Zero))
 			{

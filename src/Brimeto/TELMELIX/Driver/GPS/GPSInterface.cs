@@ -194,7 +194,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             ApplicationLogger = application.GetApplicationLogger("");
 
             applicationLoggerHook = new GpsAPIWrapper.APPLICATION_LOGGER_HOOK(LogMessage);
-            bool result = GpsAPIWrapper.rtkSetApplicationLoggerHook(applicationLoggerHook);
+            GpsAPIWrapper.rtkSetApplicationLoggerHook(applicationLoggerHook);
 
             #region Initialize static objects
             if (connectionManager == null)
@@ -382,15 +382,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             ReceiverManager.NewStatusData += new GPSManager.NewStatusDataDelegate(TheGPSManager_NewStatusData);
             fallbackResult = true;
 
-            if (IsRockyEmulator == true)
-                fakeRocky = true;
-            else
-                fakeRocky = false;
+            fakeRocky = IsRockyEmulator;
 
-            if (IsTennisballEmulator == true)
-                fakeTennisball = true;
-            else
-                fakeTennisball = false;
+            fakeTennisball = IsTennisballEmulator;
 
             fakeChinstrap = IsChinstrapEmulator;
             ReceiverManager.StartTimer();
