@@ -228,7 +228,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 GpsAPIWrapper.rtkGetKnexStatus(hWirelessModule, ref stat);
 
                 //Make sure that the ppp connection is gone!
-                if ((int)stat.ppp == 0)
+                if (stat.ppp == GpsAPIWrapper.PPP_STATUS.PPP_NOT_RUNNING)
                 {
                     bPPPDown = true;
                 }

@@ -173,8 +173,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
             var distance = sourceLoc.Inverse(targetLoc, out var azimuth);
             azimuth = Formatters.Instance.AdjustForGridDirection(azimuth);
-            azimuth = NLMath.Mod2PI(1.5707963267948966 - azimuth);
-            var directionIndex = (int)(NLMath.Mod2PI(azimuth + 0.39269908169872414) / 0.7853981633974483);
+            azimuth = NLMath.Mod2PI(Math.PI / 2 - azimuth);
+            var directionIndex = (int)(NLMath.Mod2PI(azimuth + Math.PI / 8) / (Math.PI / 4));
             directionIndex = Math.Min(directionIndex, 7);
             if (directionIndex < 0)
             {

@@ -111,7 +111,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 if (this.fakeChinstrap)
                 {
-                    brimetoModel = (BrimetoModel)46;
+                    brimetoModel = BrimetoModel.rtkBrimetoSPS986;
                 }
                 else if (this.fakeRocky)
                 {

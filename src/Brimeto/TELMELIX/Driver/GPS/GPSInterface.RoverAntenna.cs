@@ -216,7 +216,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 {
                     antenna.dMeasured = dHt;
                 }
-                else if (antenna.dRadius == -9.99e+27)
+                else if (antenna.dRadius == GpsAPIWrapper.MISSING_VALUE)
                 {
                     antenna.dMeasured = dHt;
                 }
