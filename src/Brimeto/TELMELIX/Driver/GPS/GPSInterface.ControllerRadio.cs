@@ -149,7 +149,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 {
                     //Empower module is permanently wired to Port 4 of the OneRadio hardware
                     //therefore always use Bluetooth.COM4 to communicate.
-                    //RFC 0001583265
                     const uint TabletBluetoothPort = 4;
                     iCom = (int)TabletBluetoothPort;
                     GpsAPIWrapper.rtkIsBrimetoTabletRadioConnected(TabletBluetoothPort);
