@@ -8,13 +8,13 @@ using Brimeto.TELMELIX.UI;
 
 namespace Brimeto.TELMELIX.Driver.GPS
 {
-		internal class ConfigureRadioCommand2 : AsynchronousCommand
+		internal class ConfigureRadioChannelCommand : AsynchronousCommand
 	{
 		private RadioChannelTask task;
 		private NLManualResetEvent cancelEvent;
 		public override bool IsCancelEnabled { get { return true; } }
 
-		public ConfigureRadioCommand2(RadioChannelTask task) : base((WorkflowPanelTask)task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
+		public ConfigureRadioChannelCommand(RadioChannelTask task) : base((WorkflowPanelTask)task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
 
 		protected override bool OnStart()
 		{
@@ -104,7 +104,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 			// Post commands run in this order, so the channel is written before the radio check is
 			// cleared and the base radio is set up.
-			this.SetPostCommands(new WorkflowCommand[] { new ConfigureRadioCommand2(this), new ClearRadioCheckCommand(this), new SetupBaseRadioCommand(this) });
+			this.SetPostCommands(new WorkflowCommand[] { new ConfigureRadioChannelCommand(this), new ClearRadioCheckCommand(this), new SetupBaseRadioCommand(this) });
 		}
 	}
 
@@ -118,7 +118,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			this.isRover = true;
 
 			// need to configure radio only for main receiver
-			this.SetPostCommands(new WorkflowCommand[] { new ConfigureRadioCommand2(this), new WaitForRtkCorrectionsCommand(this) });
+			this.SetPostCommands(new WorkflowCommand[] { new ConfigureRadioChannelCommand(this), new WaitForRtkCorrectionsCommand(this) });
 		}
 	}
     internal class RadioChannelComboTask : WorkflowPanelTask
