@@ -43,14 +43,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 m_comboBoxControl.AddItem(NLSmartString.From(i));
             }
-            m_comboBoxControl.SelectedIndex = (int)WorkflowArgs.ConnectGPSArgs.LastRadioChannel.IntValue;
+            m_comboBoxControl.SelectedIndex = WorkflowArgs.ConnectGPSArgs.LastRadioChannel.IntValue;
             
             return true;
         }
 
         private void SetChannelComboBox()
         {
-            m_comboBoxControl.SelectedIndex = (int)WorkflowArgs.ConnectGPSArgs.LastRadioChannel.IntValue;
+            m_comboBoxControl.SelectedIndex = WorkflowArgs.ConnectGPSArgs.LastRadioChannel.IntValue;
         }
 
         protected override bool OnValidateData(out NLSmartString errorMsg)

@@ -14,13 +14,13 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		private NLManualResetEvent cancelEvent;
 		public override bool IsCancelEnabled { get { return true; } }
 
-		public ConfigureRadioChannelCommand(RadioChannelTask task) : base((WorkflowPanelTask)task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
+		public ConfigureRadioChannelCommand(RadioChannelTask task) : base(task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
 
 		protected override bool OnStart()
 		{
 			// show wait message box with Cancel button enabled
 			UpdateWaitMessageBox(SCS900Strings.Wait_ConfiguringRadio);
-			((NLEventWaitHandle)cancelEvent).Reset();
+			cancelEvent.Reset();
 			return true;
 		}
 
@@ -87,7 +87,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		{
 			// show wait message box and signal NL Wait Handle
 			UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
-			((NLEventWaitHandle)cancelEvent).Set();
+			cancelEvent.Set();
 			return true;
 		}
 	}
@@ -161,7 +161,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			{
 				// Item i shows the number i, so SelectedIndex 5 means channel 5; a channel above
 				// 15 stored in the args would be an index outside the list.
-				int index = channelCombo.AddItem(NLSmartString.From(i));
+				channelCombo.AddItem(NLSmartString.From(i));
 			}
 
 			// last selected settings in local radio and base radio
@@ -231,7 +231,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		private NLManualResetEvent cancelEvent;
 		public override bool IsCancelEnabled { get { return false; } }
 
-		public ReadRadioChannelCommand(RadioChannelComboTask task) : base((WorkflowPanelTask)task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
+		public ReadRadioChannelCommand(RadioChannelComboTask task) : base(task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
 
 		protected override bool OnStart()
 		{
@@ -282,7 +282,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		{
 			// show wait message box and signal NL Wait Handle
 			UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
-			((NLEventWaitHandle)cancelEvent).Set();
+			cancelEvent.Set();
 			return true;
 		}
 	}
@@ -292,12 +292,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		private NLManualResetEvent cancelEvent;
 		public override bool IsCancelEnabled { get { return true; } }
 
-		public SetRadioChannelCommand(RadioChannelComboTask task) : base((WorkflowPanelTask)task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
+		public SetRadioChannelCommand(RadioChannelComboTask task) : base(task) { this.task = task; this.cancelEvent = new NLManualResetEvent(false); }
 
 		protected override bool OnStart()
 		{
 			GPSInterface.TheReceivers.PauseStatusThread();
-			((NLEventWaitHandle)cancelEvent).Reset();
+			cancelEvent.Reset();
 			return true;
 		}
 
@@ -336,7 +336,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		{
 			// show wait message box and signal NL Wait Handle
 			UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
-			((NLEventWaitHandle)cancelEvent).Set();
+			cancelEvent.Set();
 			return true;
 		}
 	}

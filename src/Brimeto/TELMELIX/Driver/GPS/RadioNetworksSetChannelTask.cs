@@ -39,7 +39,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             // combo box is moved to the value the read stored.
             SetPreCommand(new RadioNetworkReadCommand(this), ()=> 
                 { 
-                    m_comboBoxControl.SelectedItem = (INLFormattableSmartString)((Param)ConnectGPSArgs.LastRadioNetwork).Value; 
+                    m_comboBoxControl.SelectedItem = ConnectGPSArgs.LastRadioNetwork.Value; 
                 });
             // Runs in order after the panel is accepted: the chosen network is sent to the
             // receiver, then the task waits for RTK corrections.
@@ -68,7 +68,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             // Preselects the last stored network; the read command's callback selects it again
             // once the receiver's value is known.
-            m_comboBoxControl.SelectedItem = (INLFormattableSmartString)((Param)ConnectGPSArgs.LastRadioNetwork).Value;
+            m_comboBoxControl.SelectedItem = ConnectGPSArgs.LastRadioNetwork.Value;
             return true;
         }
  
@@ -105,12 +105,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
             // last one, and the received name then becomes the last name.
             if (ConnectGPSArgs.ReceivedBaseName.IsValid)
             {
-                if (((Param)ConnectGPSArgs.LastBaseName).Value != ((Param)ConnectGPSArgs.ReceivedBaseName).Value)
+                if (ConnectGPSArgs.LastBaseName.Value != ConnectGPSArgs.ReceivedBaseName.Value)
                 {
                     ShowInfoMessage(SCS900Strings.Info_NewBaseUsed);
                 }
                 //store received base name to last base name param
-                SetParamValue((Param)ConnectGPSArgs.LastBaseName, ((Param)ConnectGPSArgs.ReceivedBaseName).Value);
+                SetParamValue(ConnectGPSArgs.LastBaseName, ConnectGPSArgs.ReceivedBaseName.Value);
             }
             return true;
         }
