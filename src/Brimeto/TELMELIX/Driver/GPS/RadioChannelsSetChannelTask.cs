@@ -77,9 +77,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 for (int i = 0; i < m_channelList.Count; i++)
                 {
-                   NLIntSmartString temp0 = NLSmartString.From(m_channelList[i].iChannel);
-                   NLDoubleSmartString temp1 = NLSmartString.From(m_channelList[i].dwFrequency / 1e6, FormatControl.FLOAT);
-                   m_comboBoxControl.AddItem(SCS900Strings.Value_RadioChannelFormat(temp0, temp1));
+                   NLIntSmartString channelNumber = NLSmartString.From(m_channelList[i].iChannel);
+                   NLDoubleSmartString frequencyMHz = NLSmartString.From(m_channelList[i].dwFrequency / 1e6, FormatControl.FLOAT);
+                   m_comboBoxControl.AddItem(SCS900Strings.Value_RadioChannelFormat(channelNumber, frequencyMHz));
                 }
 
                 if (WorkflowArgs.ConnectGPSArgs.LastRadioChannel.IsValid)
