@@ -60,7 +60,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
 
             if (GPSInterface.TheReceivers.Application.IsOptionInstalled("d_autoScan") 
-                && WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod.IntValue == 0)
+                && WorkflowArgs.ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)ReceiverSetupParameters.ReceiverCorrectionOptions.InternalRadio)
             {
                 m_bitmapButtonCtrl = UIFactory.CreateBitmapButtonControl(UIBitmapButton.Search, false);
                 m_bitmapButtonCtrl.Click += new System.EventHandler(OnAutoScanClick);

@@ -29,7 +29,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                                 new SetRadioModeCommand(this),
                               });
       // A last setup mode of 1 means rover; any other value is treated as base setup.
-      isRoverSetup = ConnectGPSArgs.LastSetupMode.IntValue == 1;
+      isRoverSetup = ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover;
     }
 
     protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
