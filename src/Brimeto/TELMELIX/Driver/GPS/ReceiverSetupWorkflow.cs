@@ -436,9 +436,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 						inData.correctionType = GpsAPIWrapper.rtkStreamTypes.rtkCMRPlus;
 					inData.iStationId = ConnectGPSArgs.BaseStationIndex.IntValue;
 
-					bool archiveSe900 = false;
+					bool isIpRadio = false;
 					if (GPSInterface.TheReceivers.HasActiveRadio() &&
-						!GPSInterface.TheReceivers.Is900MhzRadio(ref archiveSe900) &&
+						!GPSInterface.TheReceivers.Is900MhzRadio(ref isIpRadio) &&
 						!GPSInterface.TheReceivers.IsPacCrestRadio())
 					{
 						if (ConnectGPSArgs.NumOfBases.IntValue > 1 &&
@@ -905,13 +905,13 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				}
 				else
 				{
-					string updateBaseAnywhereTo = StringDecryptor.Decrypt("", 57454);
+					string rtcmBaseNameFormat = StringDecryptor.Decrypt("", 57454);
 					int baseIndex = ConnectGPSArgs.BaseStationIndex.IntValue;
-					string updateBaseAnywhereFrom = string.Format(updateBaseAnywhereTo, baseIndex.ToString(StringDecryptor.Decrypt("", 58290)));
+					string rtcmBaseName = string.Format(rtcmBaseNameFormat, baseIndex.ToString(StringDecryptor.Decrypt("", 58290)));
 					NLSmartString baseName = ConnectGPSArgs.LastBasePointName.Value;
 
 					if (ConnectGPSArgs.UseRTCM.BoolValue)
-						baseName = NLSmartString.FromFixedText(updateBaseAnywhereFrom);
+						baseName = NLSmartString.FromFixedText(rtcmBaseName);
 
 					NLCompoundSmartString newBaseInfo = SCS900Strings.Info_BaseSetupDoneFormat(baseName,
 						Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LAT_LON_DDD_MM_SSSSS).ToString(ConnectGPSArgs.LastBaseLatitude.DoubleValue, false, true),
