@@ -243,7 +243,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			SetFinalTask(antennaHeightTask, CreateConditionChecker(new ConditionChecker(setupModeTask.IsRoverSetupMode), new Param[] { ConnectGPSArgs.LastAntennaHeight }));
 
 			AddWizard(SCS900Strings.Workflow_BaseInformation, new WorkflowPanelTask[] { basePointInfoTask });
-			AddWizard((NLSmartString)SCS900Strings.Task_SelectXFormat(SCS900Strings.Item_PointLC), new WorkflowPanelTask[] { selectBasePointTask });
+			AddWizard(SCS900Strings.Task_SelectXFormat(SCS900Strings.Item_PointLC), new WorkflowPanelTask[] { selectBasePointTask });
 		}
 
 		protected override bool OnInit()
@@ -391,7 +391,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				// Set Rover/Base
 				if (setupMode == (int)GpsSetupMode.Rover)
 				{
-					if (connectionType != (int)ReceiverSetupParameters.ConnectLastUsedReceiver)
+					if (connectionType != ReceiverSetupParameters.ConnectLastUsedReceiver)
 					{
 						bool fixedLocation = false;
 						if (ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)ReceiverSetupParameters.ReceiverCorrectionOptions.TCC)
@@ -777,7 +777,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 			protected void BuildBaseReport()
 			{
-				ReportGroupItem general = new ReportGroupItem(0u, (NLSmartString)null, (NLSmartString)null);
+				ReportGroupItem general = new ReportGroupItem(0u, null, null);
 				general.AddItem(SCS900Strings.Lbl_BaseName, ConnectGPSArgs.LastBasePointName.Value);
 				general.AddItem(SCS900Strings.Log_ReceiverType, ConnectGPSArgs.LastBaseReceiverName.Value);
 
@@ -825,8 +825,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 			protected void BuildRoverReport()
 			{
-				ReportGroupItem general = new ReportGroupItem(0u, (NLSmartString)null, (NLSmartString)null);
-				if (ConnectGPSArgs.LastConnectionType.IntValue == (int)ReceiverSetupParameters.ConnectLastUsedReceiver)
+				ReportGroupItem general = new ReportGroupItem(0u, null, null);
+				if (ConnectGPSArgs.LastConnectionType.IntValue == ReceiverSetupParameters.ConnectLastUsedReceiver)
 				{
 					general.AddItem(SCS900Strings.Lbl_BaseName, NLConstants.NL_MISSING_SMARTSTRING);
 					general.AddItem(SCS900Strings.Log_ReceiverType, SCS900Strings.Item_Internal);
