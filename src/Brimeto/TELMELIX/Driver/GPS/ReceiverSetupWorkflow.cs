@@ -310,7 +310,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 		private class SetupCommand : AsynchronousCommand
 		{
-			const double InvalidParamValue = -9.99e+27;
 			const int LandUseCheckCorrectionType = 10;
 			const rtkSolutionType LandUseOnlySolution = (rtkSolutionType)22;
 
@@ -467,7 +466,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 						return false;
 					}
 
-					if (ConnectGPSArgs.LastBaseLocationOption.IntValue == 4)
+					if (ConnectGPSArgs.LastBaseLocationOption.IntValue == (int)BaseLocationTypes.BaseAnywhere)
 					{
 						SetDoubleParamValue(ConnectGPSArgs.LastBaseLatitude, lastPosition.dLat);
 						SetDoubleParamValue(ConnectGPSArgs.LastBaseLongitude, lastPosition.dLng);
@@ -475,9 +474,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 						GPSInterface.TheReceivers.SetAutoBaseFlag((int)AutoSetBaseFlag.EGNOS);
 					}
 
-					if (ConnectGPSArgs.LastBaseLatitude.DoubleValue != InvalidParamValue &&
-						ConnectGPSArgs.LastBaseLongitude.DoubleValue != InvalidParamValue &&
-						ConnectGPSArgs.LastBaseHeight.DoubleValue != InvalidParamValue)
+					if (ConnectGPSArgs.LastBaseLatitude.DoubleValue != GpsAPIWrapper.MISSING_VALUE &&
+						ConnectGPSArgs.LastBaseLongitude.DoubleValue != GpsAPIWrapper.MISSING_VALUE &&
+						ConnectGPSArgs.LastBaseHeight.DoubleValue != GpsAPIWrapper.MISSING_VALUE)
 					{
 						inData.dLat = ConnectGPSArgs.LastBaseLatitude.DoubleValue;
 						inData.dLng = ConnectGPSArgs.LastBaseLongitude.DoubleValue;
@@ -495,9 +494,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 					}
 					else
 					{
-						if ((ConnectGPSArgs.LastBaseLocationOption.IntValue == 0 &&
+						if ((ConnectGPSArgs.LastBaseLocationOption.IntValue == (int)BaseLocationTypes.UseControlPoint &&
 							GPSInterface.TheReceivers.GetProjectionEngine().IsCalibrated()) ||
-							ConnectGPSArgs.LastBaseLocationOption.IntValue == 3)
+							ConnectGPSArgs.LastBaseLocationOption.IntValue == (int)BaseLocationTypes.EnterLLH)
 						{
 							inData.dLat = ConnectGPSArgs.LastBaseLatitude.DoubleValue;
 							inData.dLng = ConnectGPSArgs.LastBaseLongitude.DoubleValue;
@@ -925,7 +924,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 					BuildBaseReport();
 
-					if (ConnectGPSArgs.AutoBaseFlag.IntValue != 0 && ConnectGPSArgs.LastBaseLocationOption.IntValue != 4)
+					if (ConnectGPSArgs.AutoBaseFlag.IntValue != (int)AutoSetBaseFlag.Unused && ConnectGPSArgs.LastBaseLocationOption.IntValue != (int)BaseLocationTypes.BaseAnywhere)
 					{
 						// Restore the auto base flag to the old value only if it was changed
 						if (ConnectGPSArgs.AutoBaseFlag.IntValue == (int)AutoSetBaseFlag.EGNOS)
