@@ -19,10 +19,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
             return ToSmartString(value);
         }
 
-        public static NLSmartString ToSmartString(BaseLocationTypes i)
+        public static NLSmartString ToSmartString(BaseLocationTypes value)
         {
-            BaseLocationTypes x = i;
-            switch (x)
+            switch (value)
             {
                 case BaseLocationTypes.UseControlPoint:
                     return SCS900Strings.Item_PickControlPoint;
@@ -120,8 +119,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
  
         public bool NeedsBaseRelocation()
         {
-            int intValue = WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue;
-            if (intValue == 2 && !WorkflowArgs.ConnectGPSArgs.ChangeBaseInfo.BoolValue)
+            if (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == 2 && !WorkflowArgs.ConnectGPSArgs.ChangeBaseInfo.BoolValue)
             {
                 return true;
             }
