@@ -119,11 +119,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
  
         public bool NeedsBaseRelocation()
         {
-            if (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == 2 && !WorkflowArgs.ConnectGPSArgs.ChangeBaseInfo.BoolValue)
+            if (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == (int)BaseLocationTypes.EnterNEZ && !WorkflowArgs.ConnectGPSArgs.ChangeBaseInfo.BoolValue)
             {
                 return true;
             }
-            if (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == 3)
+            if (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == (int)BaseLocationTypes.EnterLLH)
             {
                 return !WorkflowArgs.ConnectGPSArgs.ChangeBaseInfo.BoolValue;
             }
@@ -132,7 +132,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         
         public bool IsBaseInfoMissing()
         {
-            return (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == 0) && !WorkflowArgs.ConnectGPSArgs.HasBaseInfo.BoolValue;
+            return (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == (int)BaseLocationTypes.UseControlPoint) && !WorkflowArgs.ConnectGPSArgs.HasBaseInfo.BoolValue;
         }
     }
 }
