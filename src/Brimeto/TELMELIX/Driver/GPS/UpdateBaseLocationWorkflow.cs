@@ -88,10 +88,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             base.AddInitialTask(m_updateBaseLocationTask);
 
-            UpdateBaseLocationTask task1 = m_updateBaseLocationTask;
-            Framework.Workflow.ConditionChecker task2 = this.CreateConditionChecker(new Framework.Workflow.ConditionChecker(this.m_updateBaseLocationTask.IsNotFakeGps));
-            GPSBaseSelectBtDevicesTask task3 = m_selectBtDevicesTask;
-            base.AddTaskLink(task1, task2, task3);
+            UpdateBaseLocationTask updateLocationTask = m_updateBaseLocationTask;
+            Framework.Workflow.ConditionChecker notFakeGpsCondition = this.CreateConditionChecker(new Framework.Workflow.ConditionChecker(this.m_updateBaseLocationTask.IsNotFakeGps));
+            GPSBaseSelectBtDevicesTask selectBtDevicesTask = m_selectBtDevicesTask;
+            base.AddTaskLink(updateLocationTask, notFakeGpsCondition, selectBtDevicesTask);
 
             base.AddTaskLink(m_updateBaseLocationTask, this.CreateConditionChecker(new Framework.Workflow.ConditionChecker(this.m_updateBaseLocationTask.IsFakeGps)), m_fakeGpsTask);
 
