@@ -11,9 +11,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 	public class GPSBaseScanForBtDevicesCommand : AsynchronousCommand
 	{
 		/// <summary>
-		/// Event to signal that the scan for BT devices is complete
+		/// Event that cancels the scan for BT devices
 		/// </summary>
-		private NLManualResetEvent _btScanCompleteEvent;
+		private NLManualResetEvent _btScanCancelEvent;
 
 		/// <summary>
 		/// Gets a value indicating whether to display the cancel button.
@@ -53,8 +53,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		public GPSBaseScanForBtDevicesCommand(WorkflowPanelTask task)
 			: base(task)
 		{
-			// Created unsignalled; it is signalled by the receivers when the scan finishes.
-			_btScanCompleteEvent = new NLManualResetEvent(false);
+			// Created unsignalled; GPSInterface.CancelCommand signals it to stop the scan.
+			_btScanCancelEvent = new NLManualResetEvent(false);
 		}
 		#endregion
 
@@ -65,7 +65,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		protected override bool OnStart()
 		{
 			// clear start event
-			_btScanCompleteEvent.Reset();
+			_btScanCancelEvent.Reset();
 
 			// call update msg, in case UI didn't load in time
 			UpdateWaitMessageBox(SCS900Strings.Wait_BluetoothQueryDevices);
@@ -81,9 +81,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		{
 			GPSInterface receivers = GPSInterface.TheReceivers;
 			// The same event instance is handed to the receivers on every run; OnStart resets it
-			// first so a signal left over from an earlier scan does not count as completion of
-			// this one.
-			NLManualResetEvent completeEvent = _btScanCompleteEvent;
+			// first so a signal left over from an earlier cancel does not stop this scan at once.
+			NLManualResetEvent completeEvent = _btScanCancelEvent;
 
 			// issue async request
 			receivers.ScanForBtDevices(completeEvent);

@@ -8,7 +8,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 {
     public class GPSScanForBtDevicesCommand : AsynchronousCommand
     {
-        private NLManualResetEvent m_waitEvent;
+        private NLManualResetEvent m_cancelEvent;
 
         public override bool IsCancelEnabled { get { return true; } }
 
@@ -19,12 +19,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public GPSScanForBtDevicesCommand(WorkflowPanelTask task)
             : base(task)
         {
-            m_waitEvent = new NLManualResetEvent(false);
+            m_cancelEvent = new NLManualResetEvent(false);
         }
 
         protected override bool OnStart()
         {
-            m_waitEvent.Reset();
+            m_cancelEvent.Reset();
             UpdateWaitMessageBox(SCS900Strings.Wait_BluetoothQueryDevices);
 
             return true;
@@ -32,7 +32,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         protected override bool OnExecute()
         {
-            GPSInterface.TheReceivers.ScanForBtDevices(m_waitEvent);
+            GPSInterface.TheReceivers.ScanForBtDevices(m_cancelEvent);
 	    if (IsCancelled)
             {
                 return false;
@@ -62,7 +62,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         protected override bool OnCancel()
         {
             UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
-            m_waitEvent.Set();
+            m_cancelEvent.Set();
 
             return true;
         }

@@ -199,7 +199,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 return false;
             }
 
-            ulong bAddress = 0;
+            ulong address = 0;
             List<BtDevice> pDevices = new List<BtDevice>();
             // The lookup must use the same source InitializeList used, or the selected name may
             // not be found.
@@ -219,11 +219,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     continue;
                 }
 
-                bAddress = pDevices[iDevice].Address;
+                address = pDevices[iDevice].Address;
                 // The address text is written into this buffer by rtkBTDeviceToString;
                 // ConnectBtReceiverCommand parses it back with rtkStringToBTDevice.
                 szBtAddress = new StringBuilder(25);
-                GpsAPIWrapper.rtkBTDeviceToString(ref bAddress, szBtAddress);
+                GpsAPIWrapper.rtkBTDeviceToString(ref address, szBtAddress);
                 SetParamValue(WorkflowArgs.ConnectGPSArgs.LastBtDeviceAddress, NLSmartString.FromFixedText(szBtAddress.ToString()));
                 return true;
             }
@@ -269,7 +269,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         private class ConnectBtReceiverCommand : AsynchronousCommand
         {
             private GPSSelectBtDevicesTask m_parentTask;
-            private NLManualResetEvent m_ConnectionAttemptFinished;
+            private NLManualResetEvent m_cancelEvent;
             private IntPtr m_hInterface;
             private GpsAPIWrapper.rtkReceiverError RcvrError;
 
@@ -284,7 +284,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             public ConnectBtReceiverCommand(GPSSelectBtDevicesTask parentTask)
                 : base(parentTask)
             {
-                m_ConnectionAttemptFinished = new NLManualResetEvent(false);
+                m_cancelEvent = new NLManualResetEvent(false);
                 m_parentTask = parentTask;
             }
 
@@ -300,17 +300,17 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             protected override bool OnExecute()
             {
-                ulong bAddress;
+                ulong address;
                 string szBtAddress;
                 // The event is reset before every attempt so a Set left over from an earlier
                 // cancel does not end this connection wait at once.
-                m_ConnectionAttemptFinished.Reset();
+                m_cancelEvent.Reset();
                 szBtAddress = WorkflowArgs.ConnectGPSArgs.LastBtDeviceAddress.StringValue;
-                bAddress = 0;
-                GpsAPIWrapper.rtkStringToBTDevice(ref bAddress, szBtAddress);
+                address = 0;
+                GpsAPIWrapper.rtkStringToBTDevice(ref address, szBtAddress);
                 m_hInterface = GPSInterface.TheReceivers.ConnectToBtReceiver(
-                    bAddress,
-                    m_ConnectionAttemptFinished,
+                    address,
+                    m_cancelEvent,
                     true,
                     ref RcvrError);
                 // A zero handle means the connection failed; OnFinish reads RcvrError to pick
@@ -380,7 +380,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
                 // Setting the event ends the wait inside ConnectToBtReceiver early; OnFinish then
                 // sees IsCancelled and leaves no receiver active.
-                m_ConnectionAttemptFinished.Set();
+                m_cancelEvent.Set();
 
                 return true;
             }
