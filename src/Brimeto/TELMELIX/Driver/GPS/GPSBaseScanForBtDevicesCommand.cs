@@ -79,13 +79,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		/// <returns>true if no issue encountered</returns>
 		protected override bool OnExecute()
 		{
-			GPSInterface receivers = GPSInterface.TheReceivers;
 			// The same event instance is handed to the receivers on every run; OnStart resets it
 			// first so a signal left over from an earlier cancel does not stop this scan at once.
-			NLManualResetEvent completeEvent = _btScanCancelEvent;
 
 			// issue async request
-			receivers.ScanForBtDevices(completeEvent);
+			GPSInterface.TheReceivers.ScanForBtDevices(_btScanCancelEvent);
 
 			// get out of here if cancelled
 			if (IsCancelled)
@@ -141,13 +139,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		{
 			// The cancelling message is shown only when CancelCommand returns true; OnCancel
 			// returns true whether or not the receivers accepted the cancel.
-			NLSmartString longStr = SCS900Strings.Wait_Cancelling;
-
 			// ask receivers to cancel
 			if (GPSInterface.TheReceivers.CancelCommand())
 			{
 				// still waiting, inform the user
-				UpdateWaitMessageBox(longStr);
+				UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
 			}
 
 			// success

@@ -59,8 +59,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         protected void SelectedItemChanged()
         {
             GPSScanForBtDevicesCommand gpsSearchBtRcvsCmd = null;
-            BoolParam bConnected = WorkflowArgs.ConnectGPSArgs.LastBtDeviceIsConnected;
-            ResetParamValue(bConnected);
+            ResetParamValue(WorkflowArgs.ConnectGPSArgs.LastBtDeviceIsConnected);
             // Only the "scan" item starts a search; picking a real device just clears the
             // connected flag above.
             if (m_btDevices.SelectedItem.ToSmartString() == Brimeto.TELMELIX.Resources.SCS900Strings.Item_ScanForDevice)
@@ -344,7 +343,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                         return false;
                     }
 
-                    MessageBoxResultType result = base.ShowErrorMessage(SCS900Strings.Err_FailedToConnectToReceiver);
+                    base.ShowErrorMessage(SCS900Strings.Err_FailedToConnectToReceiver);
 
                     return false;
                 }
