@@ -197,7 +197,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
     //=======  ScanForBtDevicesCommand  =========
     public class ScanForBtDevicesCommand : AsynchronousCommand
     {
-        private NLManualResetEvent m_resetEvent;
+        private NLManualResetEvent m_cancelEvent;
 
         public override bool IsCancelEnabled
         {
@@ -223,14 +223,14 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public ScanForBtDevicesCommand(WorkflowPanelTask task) :
             base(task)
         {
-            m_resetEvent = new NLManualResetEvent(false);
+            m_cancelEvent = new NLManualResetEvent(false);
         }
 
         protected override bool OnStart()
         {
             // The event is cleared before each run so a Set left over from an earlier cancel does
             // not end the new scan at once.
-            m_resetEvent.Reset();
+            m_cancelEvent.Reset();
             UpdateWaitMessageBox(SCS900Strings.Wait_BluetoothQueryDevices);
 
             return true;
@@ -239,7 +239,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         protected override bool OnExecute()
         {
             // Runs until the scan returns. OnCancel sets the event that is passed in here.
-            GPSInterface.TheReceivers.ScanForUtilityLocator(m_resetEvent);
+            GPSInterface.TheReceivers.ScanForUtilityLocator(m_cancelEvent);
 
             if (IsCancelled)
             {
@@ -275,7 +275,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             var msg = SCS900Strings.Wait_Cancelling;
             this.UpdateWaitMessageBox(msg);
             // Setting the event is what lets the scan running in OnExecute return early.
-            m_resetEvent.Set();
+            m_cancelEvent.Set();
             return true;
         }
     }
