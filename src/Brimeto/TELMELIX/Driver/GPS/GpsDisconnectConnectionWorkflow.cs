@@ -21,10 +21,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public GpsDisconnectConnectionWorkflow(IWorkflowArgs args) : base(args)
         {
 
-            GpsDisconnectTask GetPositionTask = new GpsDisconnectTask(Args);
+            GpsDisconnectTask disconnectTask = new GpsDisconnectTask(Args);
 
-            AddInitialTask(GetPositionTask);
-            SetFinalTask(GetPositionTask);
+            AddInitialTask(disconnectTask);
+            SetFinalTask(disconnectTask);
         }
 
         #endregion        
@@ -39,8 +39,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
             get { return SCS900Strings.Task_GpsStatus; } 
         }
 
-        public GpsDisconnectTask(IWorkflowArgs i)
-            : base(i)
+        public GpsDisconnectTask(IWorkflowArgs args)
+            : base(args)
         {
             PostCommandOnly = true;
             SetPostCommand(new DisconnectCommand(this));          

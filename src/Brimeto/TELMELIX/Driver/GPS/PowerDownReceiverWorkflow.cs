@@ -114,9 +114,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public PowerDownReceiverWorkflow(Brimeto.TELMELIX.Framework.Workflow.IWorkflowArgs args) : base(args)
         {
-            PowerDownTask t = new PowerDownTask(this.Args);
-            this.AddInitialTask(t);
-            this.SetFinalTask(t);
+            PowerDownTask powerDownTask = new PowerDownTask(this.Args);
+            this.AddInitialTask(powerDownTask);
+            this.SetFinalTask(powerDownTask);
         }
 
         protected override bool OnWorkflowCancel()

@@ -36,8 +36,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <returns></returns>
         protected override bool OnInit()
         {
-            object obj = Args.GetData(WFA.StaticObservationHasStarted);
-            if (obj != null && ((bool)Args.GetData(WFA.StaticObservationHasStarted)))
+            object hasStartedData = Args.GetData(WFA.StaticObservationHasStarted);
+            if (hasStartedData != null && ((bool)Args.GetData(WFA.StaticObservationHasStarted)))
             {
                 SetActionButtonText(SCS900Strings.Btn_Start);
             }
