@@ -59,7 +59,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
         {
-            gpsSvOutputData data = default(gpsSvOutputData);
+            gpsSvOutputData svData = default(gpsSvOutputData);
             this.m_StatusLabel = UIFactory.CreateStaticTextControl();
             this.m_StatusLabel.StaticText = SCS900Strings.ValueLabelFormat(SCS900Strings.Lbl_Status);
             this.m_StatusLabel.HasBorder = false;
@@ -83,10 +83,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
             this.m_Satellite.AutoWidth = 60;
             panel.AddControl(this.m_Satellite);
             GPSInterface.TheReceivers.NewSatInfo += new GPSInterface.NewSatInfoDelegate(this.GPSManager_NewSatInfo);
-            data = new gpsSvOutputData();
-            if (GPSInterface.TheReceivers.GetCurrentSVInfo(ref data))
+            svData = new gpsSvOutputData();
+            if (GPSInterface.TheReceivers.GetCurrentSVInfo(ref svData))
             {
-                this.UpdateInfo(data, false);
+                this.UpdateInfo(svData, false);
             }
             return true;
         }
@@ -124,8 +124,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         protected void UpdateInfo(gpsSvOutputData svData, bool RefreshDisplay)
         {
-            bool flag = false;
-            List<string> source = new List<string>();
+            bool displayChanged = false;
+            List<string> waasPrns = new List<string>();
             if (GPSInterface.TheReceivers.IsWAASEnabled())
             {
                 if (svData.m_bValidData)
@@ -134,12 +134,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     {
                         if (GPSInterface.TheReceivers.IsWAASSatellite(svData.m_svList[i].m_iPrn) && svData.m_svList[i].m_bHealthy)
                         {
-                            source.Add(svData.m_svList[i].m_iPrn.ToString());
+                            waasPrns.Add(svData.m_svList[i].m_iPrn.ToString());
                         }
                     }
                 }
-                GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3 data = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
-                if (source.Count() > 0 || (GPSInterface.TheReceivers.GetCurrentPosition(ref data) && data.eSolutionType == GpsAPIWrapper.rtkSolutionType.rtkSolutionWAASFixed))
+                GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3 position = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
+                if (waasPrns.Count() > 0 || (GPSInterface.TheReceivers.GetCurrentPosition(ref position) && position.eSolutionType == GpsAPIWrapper.rtkSolutionType.rtkSolutionWAASFixed))
                 {
                     this.m_sStatus = SCS900Strings.Value_SettingOn;
                 }
@@ -156,35 +156,35 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 this.m_sLastStatus = this.m_sStatus;
                 this.m_Status.StaticText = this.m_sLastStatus;
-                flag = true;
+                displayChanged = true;
             }
-            string text = string.Empty;
-            for (int num = 0; num < source.Count<string>(); num++)
+            string prnText = string.Empty;
+            for (int index = 0; index < waasPrns.Count<string>(); index++)
             {
-                if (!string.IsNullOrEmpty(text))
+                if (!string.IsNullOrEmpty(prnText))
                 {
-                    text = text + "," + source[num];
+                    prnText = prnText + "," + waasPrns[index];
                 }
                 else
                 {
-                    text = source[num];
+                    prnText = waasPrns[index];
                 }
             }
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(prnText))
             {
                 this.m_sSatellite = SCS900Strings.Value_N_A;
             }
             else
             {
-                this.m_sSatellite = NLSmartString.FromFixedText(text);
+                this.m_sSatellite = NLSmartString.FromFixedText(prnText);
             }
             if (this.m_sLastSatellite != this.m_sSatellite)
             {
                 this.m_sLastSatellite = this.m_sSatellite;
                 this.m_Satellite.StaticText = this.m_sLastSatellite;
-                flag = true;
+                displayChanged = true;
             }
-            if (flag && RefreshDisplay)
+            if (displayChanged && RefreshDisplay)
             {
                 base.RefreshPanelDisplay();
             }
