@@ -86,10 +86,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 					{
 						lock (m_ThreadDoneEvent)
 						{
-							int calc = (int) (((double) iStrength) / 255 * 100);
+							int signalPercent = (int) (((double) iStrength) / 255 * 100);
 							m_sIpAddress = NLSmartString.FromFixedText(IPaddrSB.ToString());
 							m_sConnectedBase = NLSmartString.FromFixedText(SSIDSB.ToString());
-							m_sWifiStength = NLSmartString.FromFixedText(calc.ToString() + "%");
+							m_sWifiStength = NLSmartString.FromFixedText(signalPercent.ToString() + "%");
 						}
 					}
 				}

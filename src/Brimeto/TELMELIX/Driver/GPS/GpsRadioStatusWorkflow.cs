@@ -195,11 +195,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
             m_ChangeChannelButtonGroup = UIFactory.CreateButtonGroupControl();
             m_ChangeChannelButtonGroup.AutoWidth = 100;
 
-            bool radioState = false;
+            bool isIpRadio = false;
 
-            // IsUsing900MhzRadio fills radioState through ref, and the && only reads it after that
+            // IsUsing900MhzRadio fills isIpRadio through ref, and the && only reads it after that
             // call has run. The button is enabled only for the setups listed in this condition.
-            if ((CorrectionTypeChecks.IsUsing900MhzRadio(ref radioState) && !radioState)
+            if ((CorrectionTypeChecks.IsUsing900MhzRadio(ref isIpRadio) && !isIpRadio)
                 || CorrectionTypeChecks.IsPacCrestCorrection()
                 || CorrectionTypeChecks.IsNotPacCrestRadio())
                 m_ChangeChannelButtonGroup.Enabled = true;
@@ -247,11 +247,11 @@ namespace Brimeto.TELMELIX.Driver.GPS
         {
             IWorkflow workflow = null;
 
-            bool radioState = false;
+            bool isIpRadio = false;
 
             // This repeats the test from OnCreatePanel, because the correction setup may have
             // changed since the button was enabled.
-            if ((CorrectionTypeChecks.IsUsing900MhzRadio(ref radioState) && !radioState)
+            if ((CorrectionTypeChecks.IsUsing900MhzRadio(ref isIpRadio) && !isIpRadio)
                 || CorrectionTypeChecks.IsPacCrestCorrection()
                 || CorrectionTypeChecks.IsNotPacCrestRadio())
             {
