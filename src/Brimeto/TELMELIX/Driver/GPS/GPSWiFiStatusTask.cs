@@ -81,8 +81,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 				fBaseSSID = GPSInterface.TheReceivers.GetWiFiClientConfiguration(SSIDSB);
 				if (fBaseSSID)
 				{
-					int ret = GPSInterface.TheReceivers.GetWiFilClientConnectionStatus(ref iStrength, IPaddrSB) ? 0 : 1;
-					if (ret == 0)
+					if (GPSInterface.TheReceivers.GetWiFilClientConnectionStatus(ref iStrength, IPaddrSB))
 					{
 						lock (m_ThreadDoneEvent)
 						{

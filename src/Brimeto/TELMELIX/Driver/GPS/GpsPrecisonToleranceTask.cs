@@ -61,7 +61,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
         
         protected override bool OnValidateData(out NLSmartString errorMsg)
         {
-            NLSmartString nLSmartString = null;
             if (this.edHorzPrecisionControl.ValueText.IsEmpty() || this.edVertPrecisionControl.ValueText.IsEmpty())
             {
                 errorMsg = SCS900Strings.Err_NotAValidValue;
@@ -69,7 +68,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             }
             base.SetParamValue(WorkflowArgs.ConnectGPSArgs.LastGpsHorzPrecision, this.edHorzPrecisionControl.ValueText);
             base.SetParamValue(WorkflowArgs.ConnectGPSArgs.LastGpsVertPrecision, this.edVertPrecisionControl.ValueText);
-            errorMsg = nLSmartString;
+            errorMsg = null;
             return true;
         }
 

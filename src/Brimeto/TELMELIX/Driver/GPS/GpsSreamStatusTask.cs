@@ -94,8 +94,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             // wait, so the base name shows "please wait" at least that long.
             while (m_ThreadStopEvent.WaitOne(5000) == false)
             {
-                string sTemp = "";
-                string sBaseInfo = sTemp;
+                string sBaseInfo = "";
                 // When GetBaseInfo fails, the previous base name is kept rather than cleared.
                 if (GPSInterface.TheReceivers.GetBaseInfo(ref sBaseInfo))
                 {

@@ -194,8 +194,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
         public void GPSManager_NewSatInfo(object sender, SatInfoUpdateEventArg NewSatInfoArgs)
         {
-            gpsSvOutputData data = NewSatInfoArgs.Data;
-            this.UpdateInfo(data, true);
+            this.UpdateInfo(NewSatInfoArgs.Data, true);
         }
     }
 }
