@@ -32,7 +32,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             panel.AddControl(SoftPanelControl);
 
-            FakeRcvrKeyPressCombine();
+            BuildFakeDisplayImage();
 
             UpdateTimer = TimerManager.CreateTimer(TimerType.EnsureNotified250);
             UpdateTimer.Interval = 750;
@@ -149,10 +149,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 default:
                     break;
             }
-            FakeRcvrKeyPressCombine();
+            BuildFakeDisplayImage();
         }
 
-        private void FakeRcvrKeyPressCombine()
+        private void BuildFakeDisplayImage()
         {
             for (int i = 0; i < ImageBuffer.Length; i++)
                 ImageBuffer[i] = ' ';

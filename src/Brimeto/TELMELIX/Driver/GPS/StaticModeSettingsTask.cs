@@ -30,7 +30,7 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 			}
 		}
 
-		IGCComboBoxControl minMeasuringTimeCtrl = null;
+		IGCComboBoxControl timeUnitCombo = null;
 		IGCEditableTextControl minMeasureTimeCtrl = null;
 		IGCEditableTextControl horzPrecisionCtrl = null;
 		IGCEditableTextControl vertPrecisionCtrl = null;
@@ -203,13 +203,13 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 			minMeasureTimeCtrl.ValueWidthType = UIControlWidthType.Long;
 			panel.AddControl(minMeasureTimeCtrl);
 
-			minMeasuringTimeCtrl = UIFactory.CreateComboBoxControl();
-			minMeasuringTimeCtrl.LabelText = SCS900Strings.Lbl_TimeUnit;
-			minMeasuringTimeCtrl.WidthType = UIControlWidthType.Long;
-			minMeasuringTimeCtrl.AddItem(SCS900Strings.Unit_Seconds);
-			minMeasuringTimeCtrl.AddItem(SCS900Strings.Unit_Minutes);
-			panel.AddControl(minMeasuringTimeCtrl);
-			minMeasuringTimeCtrl.SelectedIndex = 0;
+			timeUnitCombo = UIFactory.CreateComboBoxControl();
+			timeUnitCombo.LabelText = SCS900Strings.Lbl_TimeUnit;
+			timeUnitCombo.WidthType = UIControlWidthType.Long;
+			timeUnitCombo.AddItem(SCS900Strings.Unit_Seconds);
+			timeUnitCombo.AddItem(SCS900Strings.Unit_Minutes);
+			panel.AddControl(timeUnitCombo);
+			timeUnitCombo.SelectedIndex = 0;
 
 			// logging status control 
 			m_dataLoggingCtrl = UIFactory.CreateCheckBoxGroupControl();
@@ -223,15 +223,15 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 			panel.AddControl(m_recordingIntervalCtrl);
 
 			// Point name control
-			string str = string.Empty;
+			string pointName = string.Empty;
 			object plugItemFileName = base.Args.GetData(WorkflowActionParameters.PlugInItemFileName);
 			if (plugItemFileName != null) {
-				str = (string)base.Args.GetData(WorkflowActionParameters.PlugInItemFileName);
+				pointName = (string)base.Args.GetData(WorkflowActionParameters.PlugInItemFileName);
 			}
 
 			m_pointNameCtrl = UIFactory.CreateEditableTextControl();
 			m_pointNameCtrl.LabelText = SCS900Strings.Lbl_PointName;
-			m_pointNameCtrl.ValueText = (NLSmartString)NLSmartString.FromFixedText(str);
+			m_pointNameCtrl.ValueText = (NLSmartString)NLSmartString.FromFixedText(pointName);
 			panel.AddControl(m_pointNameCtrl);
 
 			// Determine if we support logging data in receiver or not.
@@ -328,15 +328,15 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 			SetIntParamValue(ConnectGPSArgs.LastStaticAntMethod, measureMethodIndex);
 
 			if (GPSInterface.TheReceivers.IsCurrentReceiverRocky()) {
-				bool bVal = false;
+				bool usesQuickRelease = false;
 				// if it's Rocky, store whether a quick release method is selected
 				if (measureMethodCombo.SelectedItem == SCS900Strings.Lbl_AntMeas_BottonQuickRelease ||
 					measureMethodCombo.SelectedItem == SCS900Strings.Lbl_AntMeas_LeverSPS985ExtensionQR) {
-					bVal = true;
+					usesQuickRelease = true;
 				} else {
-					bVal = false;
+					usesQuickRelease = false;
 				}
-				SetBoolParamValue(ConnectGPSArgs.LastUseQuickRelease, bVal);
+				SetBoolParamValue(ConnectGPSArgs.LastUseQuickRelease, usesQuickRelease);
 			}
 
 			double radius = GetRadius(measureMethodIndex);
@@ -399,7 +399,7 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 					errorMsg = SCS900Strings.Err_NotAValidValue;
 					return false;
 				}
-				if (this.minMeasuringTimeCtrl.SelectedIndex == 1)
+				if (this.timeUnitCombo.SelectedIndex == 1)
 					SetIntParamValue(ConnectGPSArgs.StaticModeTime, convTime * 60);
 				else
 					SetIntParamValue(ConnectGPSArgs.StaticModeTime, convTime);
@@ -600,7 +600,7 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 				int nominalTime;
 				try {
 					short measureTime = Convert.ToInt16(((String)minMeasureTimeCtrl.ValueText.ToString()));
-					if (minMeasuringTimeCtrl.SelectedIndex == 1) {
+					if (timeUnitCombo.SelectedIndex == 1) {
 						nominalTime = 60 * measureTime;
 					} else {
 						nominalTime = measureTime;
@@ -640,8 +640,8 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 		/// Event handler for the measInfoButton.
 		/// Shows the antenna sketch information.
 		/// </summary>
-		/// <param name="id"></param>
-		private void measInfoButton_Click(Object id, EventArgs e) {
+		/// <param name="sender"></param>
+		private void measInfoButton_Click(Object sender, EventArgs e) {
 			// create a copy new workflow of this type
 			IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(
 				WORKFLOW_TYPE.WF_SUBTASK_ANTENNA_HEIGHT_SETUP);
