@@ -97,13 +97,13 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 				m_CurrentHorzPrecisions = UIFactory.CreateStaticTextControl();
 				m_CurrentHorzPrecisions.HasBorder = false;
 				m_CurrentHorzPrecisions.AutoWidth = 50;
-				m_CurrentHorzPrecisions.StaticText = (NLSmartString)SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_HorzSmallAbbr, NLConstants.NL_MISSING_SMARTSTRING);
+				m_CurrentHorzPrecisions.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_HorzSmallAbbr, NLConstants.NL_MISSING_SMARTSTRING);
 				panel.AddControl(m_CurrentHorzPrecisions);
 
 				m_CurrentVertPrecisions = UIFactory.CreateStaticTextControl();
 				m_CurrentVertPrecisions.HasBorder = false;
 				m_CurrentVertPrecisions.AutoWidth = 50;
-				m_CurrentVertPrecisions.StaticText = (NLSmartString)SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_VertSmallAbbr, NLConstants.NL_MISSING_SMARTSTRING);
+				m_CurrentVertPrecisions.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_VertSmallAbbr, NLConstants.NL_MISSING_SMARTSTRING);
 				panel.AddControl(m_CurrentVertPrecisions);
 
 				GPSInterface.TheReceivers.NewStatusData += new GPSInterface.NewStatusDataDelegate(GPSManager_NewStatusData);
@@ -231,7 +231,7 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 
 			m_pointNameCtrl = UIFactory.CreateEditableTextControl();
 			m_pointNameCtrl.LabelText = SCS900Strings.Lbl_PointName;
-			m_pointNameCtrl.ValueText = (NLSmartString)NLSmartString.FromFixedText(pointName);
+			m_pointNameCtrl.ValueText = NLSmartString.FromFixedText(pointName);
 			panel.AddControl(m_pointNameCtrl);
 
 			// Determine if we support logging data in receiver or not.
@@ -296,8 +296,8 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 					NewStatusDataArgs.Data.m_dVRms, false, true);
 			}
 
-			m_CurrentHorzPrecisions.StaticText = (NLSmartString)SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_HorzSmallAbbr, HRMS);
-			m_CurrentVertPrecisions.StaticText = (NLSmartString)SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_VertSmallAbbr, VRMS);
+			m_CurrentHorzPrecisions.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_HorzSmallAbbr, HRMS);
+			m_CurrentVertPrecisions.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_VertSmallAbbr, VRMS);
 
 			// the status stays initializing while the position is out of the specified precisions.
 			if (ConnectGPSArgs.IsGpsPositionOutOfAccuracy(GPSInterface.TheReceivers.IsUsingNmea(),
@@ -599,7 +599,7 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 			if (m_dataLoggingCtrl.IsChecked(0)) {
 				int nominalTime;
 				try {
-					short measureTime = Convert.ToInt16(((String)minMeasureTimeCtrl.ValueText.ToString()));
+					short measureTime = Convert.ToInt16(minMeasureTimeCtrl.ValueText.ToString());
 					if (timeUnitCombo.SelectedIndex == 1) {
 						nominalTime = 60 * measureTime;
 					} else {
