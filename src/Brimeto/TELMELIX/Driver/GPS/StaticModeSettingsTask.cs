@@ -466,7 +466,7 @@ namespace Brimeto.TELMELIX.Driver.GPS {
 
 			GPSInterface.TheReceivers.GetAntennaParameters(ref antInfo);
 
-			if (antInfo.dRadius == -9.99e+27) {
+			if (antInfo.dRadius == GpsAPIWrapper.MISSING_VALUE) {
 				return 0.0;
 			}
 
