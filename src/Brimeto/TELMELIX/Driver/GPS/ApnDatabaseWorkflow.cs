@@ -105,21 +105,21 @@ class ApnSelectionPanelTask : WorkflowPanelTask
             // Country selected & displayed.
             for (int i = 0; i < countryList.Count; i++)
             {
-                int id = cbCountry.AddItem(NLSmartString.FromFixedText(countryList[i].sCountry));
+                cbCountry.AddItem(NLSmartString.FromFixedText(countryList[i].sCountry));
             }
             cbCountry.SelectedIndex = selectedCountryIndex;
 
             // Provider selected & displayed to user.
             for (int searchProvider = 0; searchProvider < countryList[selectedCountryIndex].providerList.Count; searchProvider++)
             {
-                int id = cbProvider.AddItem(NLSmartString.FromFixedText(countryList[selectedCountryIndex].providerList[searchProvider].sProvider));
+                cbProvider.AddItem(NLSmartString.FromFixedText(countryList[selectedCountryIndex].providerList[searchProvider].sProvider));
             }
             cbProvider.SelectedIndex = this.selectedProviderIndex;
 
             // Plan selected & displayed to user.
             for (int searchPlan = 0; searchPlan < countryList[selectedCountryIndex].providerList[selectedProviderIndex].planList.Count; searchPlan++)
             {
-                int id = cbPlan.AddItem(NLSmartString.FromFixedText(countryList[selectedCountryIndex].providerList[selectedProviderIndex].planList[searchPlan].sPlanname));
+                cbPlan.AddItem(NLSmartString.FromFixedText(countryList[selectedCountryIndex].providerList[selectedProviderIndex].planList[searchPlan].sPlanname));
             }
             cbPlan.SelectedIndex = this.selectedPlanIndex;
 
@@ -206,7 +206,7 @@ class ApnSelectionPanelTask : WorkflowPanelTask
         for (int loopIndex = 0; loopIndex < countryList[selectedCountryIndex].providerList[selectedProviderIndex].planList.Count; loopIndex++)
         {
             smartChildString = NLSmartString.FromFixedText(countryList[selectedCountryIndex].providerList[selectedProviderIndex].planList[loopIndex].sPlanname);
-            int id = cbPlan.AddItem(smartChildString);
+            cbPlan.AddItem(smartChildString);
         }
         // Set the index.
         this.cbPlan.SelectedIndex = 0;            
