@@ -79,10 +79,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
                 if (GPSInterface.TheReceivers.IsCurrentReceiverTennisball())
                 {
-                    double[] array = new double[2];
-                    array[0] = WorkflowArgs.ConnectGPSArgs.LastGpsHorzPrecision.DoubleValue;
-                    array[1] = WorkflowArgs.ConnectGPSArgs.LastGpsVertPrecision.DoubleValue;
-                    if (NLConstants.AreValuesAllPresent(array))
+                    double[] precisions = new double[2];
+                    precisions[0] = WorkflowArgs.ConnectGPSArgs.LastGpsHorzPrecision.DoubleValue;
+                    precisions[1] = WorkflowArgs.ConnectGPSArgs.LastGpsVertPrecision.DoubleValue;
+                    if (NLConstants.AreValuesAllPresent(precisions))
                     {
                         GPSInterface.TheReceivers.SetReceiverPrecisionThresholds(WorkflowArgs.ConnectGPSArgs.LastGpsHorzPrecision.DoubleValue, WorkflowArgs.ConnectGPSArgs.LastGpsVertPrecision.DoubleValue);
                     }
