@@ -250,7 +250,7 @@ namespace DriverTests
             Assert.Equal("RadioComPortTask", Page);
             Set(SCS900Strings.Lbl_RadioCOMPort, "1");
             Next();
-            Assert.Equal("RadioBaudRateTask2", Page);
+            Assert.Equal("BaseRadioBaudRateTask", Page);
             Set(SCS900Strings.Lbl_ReceiverToRadioBaudRate, "9600");
             Next();
             Assert.Equal("BaseLocationPanelTask", Page);

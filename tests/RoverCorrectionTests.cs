@@ -323,7 +323,7 @@ namespace DriverTests
         [Fact]
         public void OmnistarStartsFromTheHoldStillPage()
         {
-            IntPtr receiver = StartBehindTheCheck(GPSCorrectionTypes.Omnistar, "OmnistarInitTask2", Gps.ConnectOmnistar);
+            IntPtr receiver = StartBehindTheCheck(GPSCorrectionTypes.Omnistar, "OmnistarInitOptionTask", Gps.ConnectOmnistar);
             Set(SCS900Strings.Lbl_OmniSTAR_InitOption, SCS900Strings.Item_OmniSTAR_Dynamic.ToString());
             Next();
             Assert.Equal("GpsPrecisonToleranceTask", Page);
@@ -347,7 +347,7 @@ namespace DriverTests
         {
             IntPtr receiver = StartBehindTheCheck(GPSCorrectionTypes.RTXandxFill, "GpsPrecisonToleranceTask", Gps.ConnectRtx);
             Precisions();
-            Assert.Equal("OmnistarInitTask", Page);
+            Assert.Equal("RtxInitTask", Page);
             Next();
             FinishRover();
             Assert.True(GpsAPIWrapper.rtkIsRtxEnabled(receiver));
@@ -457,7 +457,7 @@ namespace DriverTests
         [Fact]
         public void OmnistarPagesRefuseAMissingSeedAndNoPrecision()
         {
-            StartBehindTheCheck(GPSCorrectionTypes.Omnistar, "OmnistarInitTask2", Gps.ConnectOmnistar);
+            StartBehindTheCheck(GPSCorrectionTypes.Omnistar, "OmnistarInitOptionTask", Gps.ConnectOmnistar);
             Set(SCS900Strings.Lbl_OmniSTAR_InitOption, SCS900Strings.Item_OmniSTAR_UseLastLoc.ToString());
             Refused("Err_NoValidPowerDownLoc");
             Set(SCS900Strings.Lbl_OmniSTAR_InitOption, SCS900Strings.Item_OmniSTAR_Dynamic.ToString());

@@ -59,10 +59,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			IbssBaseSelectionTask ibssBaseSelectionTask = new IbssBaseSelectionTask(Args);
 			RadioComPortTask radioComPortTask = new RadioComPortTask(Args);
 			RadioBaudRateTask radioBaudRateTask = new RadioBaudRateTask(Args);
-			RadioBaudRateTask2 baseRadioBaudRateTask = new RadioBaudRateTask2(Args);
+			BaseRadioBaudRateTask baseRadioBaudRateTask = new BaseRadioBaudRateTask(Args);
 			InternalGpsConnectTask internalGpsConnectTask = new InternalGpsConnectTask(Args);
-			OmnistarInitTask2 omnistarInitTask = new OmnistarInitTask2(Args);
-			OmnistarInitTask rtxInitTask = new OmnistarInitTask(Args);
+			OmnistarInitOptionTask omnistarInitTask = new OmnistarInitOptionTask(Args);
+			RtxInitTask rtxInitTask = new RtxInitTask(Args);
 			GpsPrecisonToleranceTask precisionToleranceTask = new GpsPrecisonToleranceTask(Args);
 			GpsHoldStillTask holdStillTask = new GpsHoldStillTask(Args);
 			new PointSelectionTask(Args);

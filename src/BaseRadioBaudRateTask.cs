@@ -10,7 +10,7 @@ using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 
 // Token: 0x020000E5 RID: 229
-internal class RadioBaudRateTask2 : WorkflowPanelTask
+internal class BaseRadioBaudRateTask : WorkflowPanelTask
 {
 	private IGCComboBoxControl receiverBaudRateCombo;
 
@@ -30,7 +30,7 @@ internal class RadioBaudRateTask2 : WorkflowPanelTask
 		}
 	}
 
-	public RadioBaudRateTask2(IWorkflowArgs args) : base(args)
+	public BaseRadioBaudRateTask(IWorkflowArgs args) : base(args)
 	{
 		base.SetActionButtonText(SCS900Strings.Btn_Select);
 		this.doneEvent = new NLManualResetEvent(false);

@@ -11,7 +11,7 @@ using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 
 // Token: 0x020000E7 RID: 231
-internal class OmnistarInitTask : WorkflowPanelTask
+internal class RtxInitTask : WorkflowPanelTask
 {
 	private IGCComboBoxControl initOptionCombo;
 
@@ -19,7 +19,7 @@ internal class OmnistarInitTask : WorkflowPanelTask
 
 	private NLManualResetEvent doneEvent;
 
-	public OmnistarInitTask(IWorkflowArgs args)
+	public RtxInitTask(IWorkflowArgs args)
 		: base(args)
 	{
 		// RTX starts either while moving or from a known point.

@@ -9,13 +9,13 @@ using Brimeto.TELMELIX.Resources;
 using Brimeto.Notelib;
 using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
-class OmnistarInitTask2 : WorkflowPanelTask
+class OmnistarInitOptionTask : WorkflowPanelTask
 {
   IGCComboBoxControl m_omnistarInitOptionCB;
   List<OmnistarInitOption> m_initOptions;
   NLManualResetEvent m_cancelEvent;
 
-  public OmnistarInitTask2(IWorkflowArgs args)
+  public OmnistarInitOptionTask(IWorkflowArgs args)
     : base(args)
   {
     m_initOptions = new List<OmnistarInitOption>
