@@ -754,21 +754,21 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
     {
         return ConnectGPSArgs.LastSetupMode.IntValue == (int)ConnectGPSArgs.SetupModes.REMOTE
             && ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)GPSCorrectionTypes.Beacon
-            && IsSps985WithExternalAntenna();
+            && IsSps985WithoutExternalAntenna();
     }
 
     public bool IsNineWithSpsNon585Antenna()
     {
         return ConnectGPSArgs.LastSetupMode.IntValue == (int)ConnectGPSArgs.SetupModes.REMOTE
             && ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)GPSCorrectionTypes.Beacon
-            && IsSpsNon585WithExternalAntenna();
+            && IsSpsNon585WithoutExternalAntenna();
     }
 
     public bool IsNineWithSps585Antenna()
     {
         return ConnectGPSArgs.LastSetupMode.IntValue == (int)ConnectGPSArgs.SetupModes.REMOTE
             && ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)GPSCorrectionTypes.Beacon
-            && IsSps585WithExternalAntenna();
+            && IsSps585WithoutExternalAntenna();
     }
 
     /// <summary>
@@ -783,7 +783,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
     /// <summary>
     /// true if no external antenna is used and the receiver is an SPS985
     /// </summary>
-    public bool IsSps985WithExternalAntenna()
+    public bool IsSps985WithoutExternalAntenna()
     {
         return ConnectGPSArgs.LastSetupMode.IntValue == (int)ConnectGPSArgs.SetupModes.REMOTE
                && (ConnectGPSArgs.LastIsExternalAntenna.BoolValue == false && IsSps985Receiver());
@@ -792,7 +792,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
     /// <summary>
     /// true if no external antenna is used and the receiver is neither an SPS985 nor an SPS585
     /// </summary>
-    public bool IsSpsNon585WithExternalAntenna()
+    public bool IsSpsNon585WithoutExternalAntenna()
     {
         return ConnectGPSArgs.LastSetupMode.IntValue == (int)ConnectGPSArgs.SetupModes.REMOTE
                && (ConnectGPSArgs.LastIsExternalAntenna.BoolValue == false && IsSps985Receiver() == false && IsSps585Receiver() == false);
@@ -801,7 +801,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
     /// <summary>
     /// true if no external antenna is used and the receiver is an SPS585
     /// </summary>
-    public bool IsSps585WithExternalAntenna()
+    public bool IsSps585WithoutExternalAntenna()
     {
         return ConnectGPSArgs.LastSetupMode.IntValue == (int)ConnectGPSArgs.SetupModes.REMOTE
                && (ConnectGPSArgs.LastIsExternalAntenna.BoolValue == false && IsSps585Receiver());
@@ -881,17 +881,17 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
     }
 
     public bool IsWaasWithExternalAntenna() { return IsWaasMethod() && IsExternalAntennaEnabled(); }
-    public bool IsWaasWithSps985Antenna() { return IsWaasMethod() && IsSps985WithExternalAntenna(); }
-    public bool IsWaasWithSpsNon585Antenna() { return IsWaasMethod() && IsSpsNon585WithExternalAntenna(); }
-    public bool IsWaasWithSps585Antenna() { return IsWaasMethod() && IsSps585WithExternalAntenna(); }
+    public bool IsWaasWithSps985Antenna() { return IsWaasMethod() && IsSps985WithoutExternalAntenna(); }
+    public bool IsWaasWithSpsNon585Antenna() { return IsWaasMethod() && IsSpsNon585WithoutExternalAntenna(); }
+    public bool IsWaasWithSps585Antenna() { return IsWaasMethod() && IsSps585WithoutExternalAntenna(); }
 
     public bool IsOmnistarWithExternalAntenna() { return IsOmnistarMethod() && IsExternalAntennaEnabled(); }
-    public bool IsOmnistarWithSps985Antenna() { return IsOmnistarMethod() && IsSps985WithExternalAntenna(); }
-    public bool IsOmnistarWithSpsNon585Antenna() { return IsOmnistarMethod() && IsSpsNon585WithExternalAntenna(); }
-    public bool IsOmnistarWithSps585Antenna() { return IsOmnistarMethod() && IsSps585WithExternalAntenna(); }
+    public bool IsOmnistarWithSps985Antenna() { return IsOmnistarMethod() && IsSps985WithoutExternalAntenna(); }
+    public bool IsOmnistarWithSpsNon585Antenna() { return IsOmnistarMethod() && IsSpsNon585WithoutExternalAntenna(); }
+    public bool IsOmnistarWithSps585Antenna() { return IsOmnistarMethod() && IsSps585WithoutExternalAntenna(); }
 
     public bool IsRtxWithExternalAntenna() { return IsRtxMethod() && IsExternalAntennaEnabled(); }
-    public bool IsRtxWithSps985Antenna() { return IsRtxMethod() && IsSps985WithExternalAntenna(); }
-    public bool IsRtxWithSpsNon585Antenna() { return IsRtxMethod() && IsSpsNon585WithExternalAntenna(); }
-    public bool IsRtxWithSps585Antenna() { return IsRtxMethod() && IsSps585WithExternalAntenna(); }
+    public bool IsRtxWithSps985Antenna() { return IsRtxMethod() && IsSps985WithoutExternalAntenna(); }
+    public bool IsRtxWithSpsNon585Antenna() { return IsRtxMethod() && IsSpsNon585WithoutExternalAntenna(); }
+    public bool IsRtxWithSps585Antenna() { return IsRtxMethod() && IsSps585WithoutExternalAntenna(); }
 }

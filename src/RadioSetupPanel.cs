@@ -495,7 +495,7 @@ class RadioSetupPanel : WorkflowPanelTask
         }
     }
 
-    public bool IsBaseRadioNot900IP()
+    public bool IsBase900IPRadio()
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
@@ -508,7 +508,7 @@ class RadioSetupPanel : WorkflowPanelTask
         return false;
     }
 
-    public bool IsBaseRadio900IP()
+    public bool IsBaseNon900IPRadio()
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
@@ -521,7 +521,7 @@ class RadioSetupPanel : WorkflowPanelTask
         return false;
     }
 
-    public bool IsRemoteRadioNot900IP()
+    public bool IsRemote900IPRadio()
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 
@@ -534,7 +534,7 @@ class RadioSetupPanel : WorkflowPanelTask
         return false;
     }
 
-    public bool IsRemoteRadioNotPacCrest()
+    public bool IsRemotePacCrestRadio()
     {
         int selectedScreenMode = ConnectGPSArgs.LastSetupMode.IntValue;
 

@@ -56,7 +56,7 @@ internal class RoverInternetOptionTask : WorkflowPanelTask
     return true;
   }
 
-  public bool IsControllerOptionSelected()
+  public bool IsSnm910OptionSelected()
   {
     return ConnectGPSArgs.RoverInternetOption.IntValue == 0;
   }
@@ -66,7 +66,7 @@ internal class RoverInternetOptionTask : WorkflowPanelTask
     return ConnectGPSArgs.RoverInternetOption.IntValue == 1;
   }
 
-  public bool IsSnm910OptionSelected()
+  public bool IsControllerOptionSelected()
   {
     return ConnectGPSArgs.RoverInternetOption.IntValue == 2;
   }

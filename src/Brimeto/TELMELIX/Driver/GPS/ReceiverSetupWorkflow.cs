@@ -112,8 +112,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 			// Base correction and radio
 			AddTaskLink(baseCorrectionTask, CreateConditionChecker(new ConditionChecker(baseCorrectionTask.IsBluetoothRadioSelected), new Param[] { ConnectGPSArgs.LastBaseCorrectionMethod }), radioSetupPanel);
-			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsBaseRadio900IP), new Param[] { ConnectGPSArgs.LastBaseBtRadioName }), baseRadioNetworkTask);
-			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsBaseRadioNot900IP), new Param[] { ConnectGPSArgs.LastBaseBtRadioName }), baseLocationTask);
+			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsBaseNon900IPRadio), new Param[] { ConnectGPSArgs.LastBaseBtRadioName }), baseRadioNetworkTask);
+			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsBase900IPRadio), new Param[] { ConnectGPSArgs.LastBaseBtRadioName }), baseLocationTask);
 			AddTaskLink(baseCorrectionTask, CreateConditionChecker(new ConditionChecker(baseCorrectionTask.Uses900MhzNonPacCrestRadio), new Param[] { ConnectGPSArgs.LastBaseCorrectionMethod }), baseCountTask);
 			AddTaskLink(baseCorrectionTask, CreateConditionChecker(new ConditionChecker(baseCorrectionTask.Uses900MhzNonIpRadio), new Param[] { ConnectGPSArgs.LastBaseCorrectionMethod }), baseRadioNetworkTask);
 			AddTaskLink(baseCorrectionTask, CreateConditionChecker(new ConditionChecker(baseCorrectionTask.Uses900MhzIpRadio), new Param[] { ConnectGPSArgs.LastBaseCorrectionMethod }), baseLocationTask);
@@ -173,8 +173,8 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			AddTaskLink(correctionMethodTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsCabledRadioMethod), new Param[] { ConnectGPSArgs.LastCorrectionMethod }), ntripConnectTask);
 			AddTaskLink(correctionMethodTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsBluetoothRadioMethod), new Param[] { ConnectGPSArgs.LastCorrectionMethod }), radioSetupPanel);
 			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsRemoteRadioOtherModem), new Param[] { ConnectGPSArgs.LastBtRadioName }), roverRadioNetworkTask);
-			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsRemoteRadioNotPacCrest), new Param[] { ConnectGPSArgs.LastBtRadioName }), radioChannelComboTask);
-			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsRemoteRadioNot900IP), new Param[] { ConnectGPSArgs.LastBtRadioName }), waitForCorrectionsTask);
+			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsRemotePacCrestRadio), new Param[] { ConnectGPSArgs.LastBtRadioName }), radioChannelComboTask);
+			AddTaskLink(radioSetupPanel, CreateConditionChecker(new ConditionChecker(radioSetupPanel.IsRemote900IPRadio), new Param[] { ConnectGPSArgs.LastBtRadioName }), waitForCorrectionsTask);
 			AddTaskLink(correctionMethodTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpecialRadioMethod), new Param[] { ConnectGPSArgs.LastCorrectionMethod }), radioComPortTask);
 			AddTaskLink(correctionMethodTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsWaasWithExternalAntenna), new Param[] { ConnectGPSArgs.LastCorrectionMethod }), antennaPanelTask);
 			AddTaskLink(correctionMethodTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsWaasWithSps985Antenna), new Param[] { ConnectGPSArgs.LastCorrectionMethod }), quickReleaseTask);
@@ -190,9 +190,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			AddTaskLink(radioNetworkPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsControllerRadioMethod), new Param[] { ConnectGPSArgs.LastCorrectionMethod }), waitForCorrectionsTask);
 			AddTaskLink(omnistarInitTask, CreateConditionChecker(new Param[] { ConnectGPSArgs.LastOmnistarInitOption }), precisionToleranceTask);
 			AddTaskLink(rtxInitTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsExternalAntennaEnabled), new Param[] { ConnectGPSArgs.LastRtxInitOption }), antennaPanelTask);
-			AddTaskLink(rtxInitTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithExternalAntenna), new Param[] { ConnectGPSArgs.LastRtxInitOption }), quickReleaseTask);
-			AddTaskLink(rtxInitTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastRtxInitOption }), antennaHeightTask);
-			AddTaskLink(rtxInitTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastRtxInitOption }), antennaHeightTask);
+			AddTaskLink(rtxInitTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastRtxInitOption }), quickReleaseTask);
+			AddTaskLink(rtxInitTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastRtxInitOption }), antennaHeightTask);
+			AddTaskLink(rtxInitTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastRtxInitOption }), antennaHeightTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsOmnistarWithExternalAntenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), antennaPanelTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsOmnistarWithSps985Antenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), quickReleaseTask);
 			AddTaskLink(precisionToleranceTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsOmnistarWithSps585Antenna), new Param[] { ConnectGPSArgs.LastGpsHorzPrecision }), antennaHeightTask);
@@ -207,31 +207,31 @@ namespace Brimeto.TELMELIX.Driver.GPS
 			AddTaskLink(radioComPortTask, CreateConditionChecker(new ConditionChecker(setupModeTask.IsRoverSetupMode), new Param[] { ConnectGPSArgs.LastRadioPort }), radioBaudRateTask);
 			AddTaskLink(ntripConnectTask, CreateConditionChecker(new ConditionChecker(setupModeTask.IsRoverSetupMode), new Param[] { ConnectGPSArgs.LastDeviceId, ConnectGPSArgs.HasDeviceInfo }), ibssBaseSelectionTask);
 			AddTaskLink(ibssBaseSelectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsExternalAntennaEnabled), new Param[] { ConnectGPSArgs.LastIbssBaseName }), antennaPanelTask);
-			AddTaskLink(ibssBaseSelectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithExternalAntenna), new Param[] { ConnectGPSArgs.LastIbssBaseName }), quickReleaseTask);
-			AddTaskLink(ibssBaseSelectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastIbssBaseName }), antennaHeightTask);
-			AddTaskLink(ibssBaseSelectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastIbssBaseName }), antennaHeightTask);
+			AddTaskLink(ibssBaseSelectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastIbssBaseName }), quickReleaseTask);
+			AddTaskLink(ibssBaseSelectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastIbssBaseName }), antennaHeightTask);
+			AddTaskLink(ibssBaseSelectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastIbssBaseName }), antennaHeightTask);
 			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(vrsConnectionTask.IsNotDirectConnect), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), correctionStreamTask);
 			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(vrsConnectionTask.IsDirectWithExternalAntenna), new Param[0]), antennaPanelTask);
 			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(vrsConnectionTask.IsDirectInternalSps985), new Param[0]), quickReleaseTask);
 			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(vrsConnectionTask.IsDirectInternalSps585), new Param[0]), antennaHeightTask);
 			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(vrsConnectionTask.IsDirectInternalOtherReceiver), new Param[0]), antennaHeightTask);
 			AddTaskLink(correctionStreamTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsExternalAntennaEnabled), new Param[] { ConnectGPSArgs.LastCorrectionStream }), antennaPanelTask);
-			AddTaskLink(correctionStreamTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithExternalAntenna), new Param[] { ConnectGPSArgs.LastCorrectionStream }), quickReleaseTask);
-			AddTaskLink(correctionStreamTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastCorrectionStream }), antennaHeightTask);
-			AddTaskLink(correctionStreamTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastCorrectionStream }), antennaHeightTask);
+			AddTaskLink(correctionStreamTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastCorrectionStream }), quickReleaseTask);
+			AddTaskLink(correctionStreamTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastCorrectionStream }), antennaHeightTask);
+			AddTaskLink(correctionStreamTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastCorrectionStream }), antennaHeightTask);
 			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsExternalAntennaEnabled), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), antennaPanelTask);
-			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithExternalAntenna), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), quickReleaseTask);
-			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), antennaHeightTask);
-			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), antennaHeightTask);
+			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), quickReleaseTask);
+			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), antennaHeightTask);
+			AddTaskLink(vrsConnectionTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastServerIsConfirmed }), antennaHeightTask);
 			AddTaskLink(roverRadioNetworkTask, CreateConditionChecker(new Param[] { ConnectGPSArgs.LastRadioNetwork }), baseSelectionPanelTask);
 			AddTaskLink(radioChannelTask, CreateConditionChecker(new Param[] { ConnectGPSArgs.LastRadioFrequency }), baseSelectionPanelTask);
 			AddTaskLink(radioChannelComboTask, CreateConditionChecker(new Param[] { ConnectGPSArgs.LastRadioChannel }), baseSelectionPanelTask);
 			AddTaskLink(wlanBaseSelectionTask, CreateConditionChecker(new ConditionChecker(ConnectGPSArgs.LastReceiverIsSPS985), new Param[] { ConnectGPSArgs.LastConnectedWifiNetwork, ConnectGPSArgs.LastBaseName }), quickReleaseTask);
 			AddTaskLink(wlanBaseSelectionTask, CreateConditionChecker(new ConditionChecker(ConnectGPSArgs.LastReceiverIsSPS585), new Param[] { ConnectGPSArgs.LastConnectedWifiNetwork, ConnectGPSArgs.LastBaseName }), antennaHeightTask);
 			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsExternalAntennaEnabled), new Param[] { ConnectGPSArgs.LastBaseName }), antennaPanelTask);
-			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), quickReleaseTask);
-			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), antennaHeightTask);
-			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), antennaHeightTask);
+			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps985WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), quickReleaseTask);
+			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSps585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), antennaHeightTask);
+			AddTaskLink(baseSelectionPanelTask, CreateConditionChecker(new ConditionChecker(correctionMethodTask.IsSpsNon585WithoutExternalAntenna), new Param[] { ConnectGPSArgs.LastBaseName }), antennaHeightTask);
 			AddTaskLink(radioBaudRateTask, CreateConditionChecker(new ConditionChecker(setupModeTask.IsRoverSetupMode), new Param[] { ConnectGPSArgs.LastRadioBaudRate }), waitForCorrectionsTask);
 
 			// Antenna
