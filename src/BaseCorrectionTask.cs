@@ -358,7 +358,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 		correctionMethodCombo.LabelText = SCS900Strings.Lbl_CorrectionMethod;
 		correctionMethodCombo.WidthType = UIControlWidthType.Full;
 		correctionMethodCombo.AutoPopupInTask = true;
-		panel.AddControl((IGCUIControl)correctionMethodCombo);
+		panel.AddControl(correctionMethodCombo);
 		correctionMethods = new List<GpsCorrectionTypeNameFormatter>();
 		PopulateCorrectionMethods();
 		return true;

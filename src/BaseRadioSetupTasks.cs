@@ -17,12 +17,12 @@ class RepeaterSelectTask : WorkflowPanelTask
     {
         get
         {
-            if (((Param)Framework.WorkflowArgs.ConnectGPSArgs.NumOfRepeaters)
+            if (Framework.WorkflowArgs.ConnectGPSArgs.NumOfRepeaters
                 .IsValid == true)
             {
                 return Brimeto.TELMELIX.Resources.SCS900Strings.ValueLabelWithValueFormat(
-                    (NLSmartString)SCS900Strings.Lbl_NumberOfRepeaters,
-                    ((Param)Framework.WorkflowArgs.ConnectGPSArgs.NumOfRepeaters).Value);
+                    SCS900Strings.Lbl_NumberOfRepeaters,
+                    Framework.WorkflowArgs.ConnectGPSArgs.NumOfRepeaters.Value);
             }
             else
             {
@@ -46,7 +46,7 @@ class RepeaterSelectTask : WorkflowPanelTask
         numberOfRepeatersList.AddItem(Brimeto.Notelib.NLSmartString.From(0));
         numberOfRepeatersList.AddItem(Brimeto.Notelib.NLSmartString.From(1));
         numberOfRepeatersList.AddItem(Brimeto.Notelib.NLSmartString.From(2));
-        numberOfRepeatersList.SelectedItem = ((Param)Framework.WorkflowArgs.ConnectGPSArgs.NumOfRepeaters).Value;
+        numberOfRepeatersList.SelectedItem = Framework.WorkflowArgs.ConnectGPSArgs.NumOfRepeaters.Value;
         numberOfRepeatersList.AutoPopupInTask = true;
         panel.AddControl(numberOfRepeatersList);
         return true;
@@ -106,12 +106,12 @@ class BaseCountTask : WorkflowPanelTask
     {
         get
         {
-            if (((Param)Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases)
+            if (Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases
                 .IsValid == true)
             {
                 return Brimeto.TELMELIX.Resources.SCS900Strings.ValueLabelWithValueFormat(
-                    (NLSmartString)SCS900Strings.Lbl_NumBasesOnChannel,
-                    ((Param)Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases).Value);
+                    SCS900Strings.Lbl_NumBasesOnChannel,
+                    Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases.Value);
             }
             else
             {
@@ -181,12 +181,12 @@ class BaseIndexTask : WorkflowPanelTask
     {
         get
         {
-            if (((Param)Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases)
+            if (Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases
                 .IsValid == true)
             {
                 return Brimeto.TELMELIX.Resources.SCS900Strings.ValueLabelWithValueFormat(
-                    (NLSmartString)SCS900Strings.Lbl_NumBasesOnChannel,
-                    ((Param)Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases).Value);
+                    SCS900Strings.Lbl_NumBasesOnChannel,
+                    Framework.WorkflowArgs.ConnectGPSArgs.NumOfBases.Value);
             }
             else
             {
@@ -279,7 +279,7 @@ class ClearRadioCheckCommand : AsynchronousCommand
                 return true;
             }
 
-            errorMessageToDisplay = SCS900Strings.Err_BaseSettingsInUseFormat((NLSmartString)NLSmartString.FromFixedText(intereferingBase));
+            errorMessageToDisplay = SCS900Strings.Err_BaseSettingsInUseFormat(NLSmartString.FromFixedText(intereferingBase));
             return false;
         }
 

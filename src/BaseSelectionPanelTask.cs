@@ -197,7 +197,7 @@ internal class BaseSelectionPanelTask : WorkflowPanelTask
         {
             NLSmartString wait_Cancelling = SCS900Strings.Wait_Cancelling;
             UpdateWaitMessageBox(wait_Cancelling);
-            ((NLEventWaitHandle) cancelEvent).Set();
+            cancelEvent.Set();
             return true;
         }
     }

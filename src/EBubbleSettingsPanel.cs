@@ -132,7 +132,7 @@ class EBubbleSettingsPanel : WorkflowPanelTask
         {
             calibrationTime = GnssSensorTiltState.CalibrationStatusUnavailable;
         }
-        m_calibrationTime.StaticText = (NLSmartString)SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_CalibrationExpiresIn,
+        m_calibrationTime.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_CalibrationExpiresIn,
             calibrationTime);
 
     }

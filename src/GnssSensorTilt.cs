@@ -209,7 +209,7 @@ internal class TiltResetCommand : AsynchronousCommand
             m_iRestartTime = 5000;
         }
 
-        while ((uint)(NLHelpers.SafeGetTickCount() - starttime) < m_iRestartTime)
+        while (NLHelpers.SafeGetTickCount() - starttime < m_iRestartTime)
             System.Threading.Thread.Sleep(1000);
 
         return true;

@@ -235,7 +235,7 @@ class InternalGpsConnectTask : WorkflowPanelTask
             if (m_receiver == IntPtr.Zero)
             {
                 // Failed
-                ShowErrorMessage(SCS900Strings.Err_FailedToConnectToXFormat((NLSmartString)NLSmartString.FromFixedText(g_internalGps)));
+                ShowErrorMessage(SCS900Strings.Err_FailedToConnectToXFormat(NLSmartString.FromFixedText(g_internalGps)));
                 return false;
             }
 

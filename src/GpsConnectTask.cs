@@ -179,7 +179,7 @@ class GpsConnectTask : WorkflowPanelTask
     public bool CanUseRadio900()
     {
         if ( ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover
-            && ((Param)ConnectGPSArgs.LastCorrectionType).IsValid && UsesNoCorrection() )
+            && ConnectGPSArgs.LastCorrectionType.IsValid && UsesNoCorrection() )
         {
             if ( ConnectGPSArgs.LastRadio900Mhz.BoolValue )
             {
@@ -196,7 +196,7 @@ class GpsConnectTask : WorkflowPanelTask
     public bool CanUsePacCrest()
     {
         if ( ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover
-            && ((Param)ConnectGPSArgs.LastCorrectionType).IsValid && UsesNoCorrection() )
+            && ConnectGPSArgs.LastCorrectionType.IsValid && UsesNoCorrection() )
         {
             if ( !ConnectGPSArgs.LastRadio900Mhz.BoolValue )
             {

@@ -62,17 +62,17 @@ class NetworkSelectTask : WorkflowPanelTask
     {
         if ( autoSelect )
         {
-            if ( ((Param)ConnectGPSArgs.LastRadioNetwork).IsValid )
+            if ( ConnectGPSArgs.LastRadioNetwork.IsValid )
             {
-                // Assumes the stored value can be cast to INLFormattableSmartString and matches an
-                // item; if it doesn't, the selection may not change.
-                m_networkIDComboBox.SelectedItem = (INLFormattableSmartString)((Param)ConnectGPSArgs.LastRadioNetwork).Value;
+                // Assumes the stored value matches an item; if it doesn't, the selection may not
+                // change.
+                m_networkIDComboBox.SelectedItem = ConnectGPSArgs.LastRadioNetwork.Value;
             }
             return;
         }
-        if ( ((Param)ConnectGPSArgs.LastBaseRadioNetwork).IsValid )
+        if ( ConnectGPSArgs.LastBaseRadioNetwork.IsValid )
         {
-            m_networkIDComboBox.SelectedItem = (INLFormattableSmartString)((Param)ConnectGPSArgs.LastBaseRadioNetwork).Value;
+            m_networkIDComboBox.SelectedItem = ConnectGPSArgs.LastBaseRadioNetwork.Value;
         }
     }
 

@@ -182,12 +182,12 @@ class RadioSetupPanel : WorkflowPanelTask
                 if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
                 {
                     SetParamValue(ConnectGPSArgs.LastBaseBtRadioAddress, 
-                        (NLSmartString)NLSmartString.FromFixedText(deviceAddressString.ToString()));
+                        NLSmartString.FromFixedText(deviceAddressString.ToString()));
                 }
                 else
                 {
                     SetParamValue(ConnectGPSArgs.LastBtRadioAddress, 
-                        (NLSmartString)NLSmartString.FromFixedText(deviceAddressString.ToString()));
+                        NLSmartString.FromFixedText(deviceAddressString.ToString()));
                 }
 
                 break;

@@ -30,10 +30,10 @@ internal class RoverInternetOptionTask : WorkflowPanelTask
     this.internetOptionComboBox.LabelText = SCS900Strings.Lbl_InternetOption;
     this.internetOptionComboBox.WidthType = UIControlWidthType.Narrow;
     this.internetOptionComboBox.AutoPopupInTask = true;
-    panel.AddControl((IGCUIControl) this.internetOptionComboBox);
-    this.internetOptionComboBox.AddItem((INLFormattableSmartString) SCS900Strings.Item_SNM910);
-    this.internetOptionComboBox.AddItem((INLFormattableSmartString) SCS900Strings.Item_Other);
-    this.internetOptionComboBox.AddItem((INLFormattableSmartString) SCS900Strings.Item_Controller);
+    panel.AddControl(this.internetOptionComboBox);
+    this.internetOptionComboBox.AddItem(SCS900Strings.Item_SNM910);
+    this.internetOptionComboBox.AddItem(SCS900Strings.Item_Other);
+    this.internetOptionComboBox.AddItem(SCS900Strings.Item_Controller);
     this.internetOptionComboBox.SelectedIndex = ConnectGPSArgs.RoverInternetOption.IntValue;
     return true;
   }

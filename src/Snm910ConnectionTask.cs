@@ -20,8 +20,8 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
   {
     get
     {
-      if (((Param) ConnectGPSArgs.LastSNM910Apn).IsValid)
-        return SCS900Strings.Task_SNM910_ExistingDataFormat(((Param) ConnectGPSArgs.LastSNM910Apn).Value, ((Param) ConnectGPSArgs.LastSNM910Cid).Value);
+      if (ConnectGPSArgs.LastSNM910Apn.IsValid)
+        return SCS900Strings.Task_SNM910_ExistingDataFormat(ConnectGPSArgs.LastSNM910Apn.Value, ConnectGPSArgs.LastSNM910Cid.Value);
       else
         return SCS900Strings.Task_SNM910_NoExistingData;
     }
@@ -30,7 +30,7 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
   public Snm910ConnectionTask(IWorkflowArgs workflowArgs)
     : base(workflowArgs)
   {
-    this.SetPostCommand((WorkflowCommand) new Snm910ConnectionTask.ConnectSnm910Command(this));
+    this.SetPostCommand(new Snm910ConnectionTask.ConnectSnm910Command(this));
   }
 
   protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
@@ -38,26 +38,26 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
     this.apnTextControl = UIFactory.CreateEditableTextControl();
     this.apnTextControl.ValueWidthType = UIControlWidthType.Narrow;
     this.apnTextControl.LabelText = SCS900Strings.Lbl_SNM910_AccessPtName;
-    this.apnTextControl.ValueText = ((Param) ConnectGPSArgs.LastSNM910Apn).Value;
-    panel.AddControl((IGCUIControl) this.apnTextControl);
+    this.apnTextControl.ValueText = ConnectGPSArgs.LastSNM910Apn.Value;
+    panel.AddControl(this.apnTextControl);
     this.cidTextControl = UIFactory.CreateEditableTextControl(true);
     this.cidTextControl.ValueWidthType = UIControlWidthType.Narrow;
     this.cidTextControl.LabelText = SCS900Strings.Lbl_CID;
-    this.cidTextControl.ValueText = ((Param) ConnectGPSArgs.LastSNM910Cid).Value;
-    panel.AddControl((IGCUIControl) this.cidTextControl);
+    this.cidTextControl.ValueText = ConnectGPSArgs.LastSNM910Cid.Value;
+    panel.AddControl(this.cidTextControl);
     this.usernameTextControl = UIFactory.CreateEditableTextControl();
     this.usernameTextControl.ValueWidthType = UIControlWidthType.Narrow;
     this.usernameTextControl.LabelText = SCS900Strings.Lbl_UserName;
-    this.usernameTextControl.ValueText = ((Param) ConnectGPSArgs.LastSNM910Username).Value;
-    panel.AddControl((IGCUIControl) this.usernameTextControl);
+    this.usernameTextControl.ValueText = ConnectGPSArgs.LastSNM910Username.Value;
+    panel.AddControl(this.usernameTextControl);
     this.passwordTextControl = UIFactory.CreateEditableTextControl();
     this.passwordTextControl.ValueWidthType = UIControlWidthType.Narrow;
     this.passwordTextControl.LabelText = SCS900Strings.Lbl_Password;
-    this.passwordTextControl.ValueText = ((Param) ConnectGPSArgs.LastSNM910Password).Value;
-    panel.AddControl((IGCUIControl) this.passwordTextControl);
+    this.passwordTextControl.ValueText = ConnectGPSArgs.LastSNM910Password.Value;
+    panel.AddControl(this.passwordTextControl);
     this.apnDatabaseButtonGroup = UIFactory.CreateButtonGroupControl();
-    this.apnDatabaseButtonGroup.AddButton((INLFormattableSmartString) SCS900Strings.Btn_ApnDatabase, new EventHandler(this.OnApnDatabaseButtonClick));
-    panel.AddControl((IGCUIControl) this.apnDatabaseButtonGroup);
+    this.apnDatabaseButtonGroup.AddButton(SCS900Strings.Btn_ApnDatabase, new EventHandler(this.OnApnDatabaseButtonClick));
+    panel.AddControl(this.apnDatabaseButtonGroup);
     return true;
   }
 
@@ -69,10 +69,10 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
       errorMsg = SCS900Strings.Err_NotAValidValue;
       return false;
     }
-    this.SetParamValue((Param) ConnectGPSArgs.LastSNM910Apn, this.apnTextControl.ValueText);
-    this.SetParamValue((Param) ConnectGPSArgs.LastSNM910Cid, this.cidTextControl.ValueText);
-    this.SetParamValue((Param) ConnectGPSArgs.LastSNM910Username, this.usernameTextControl.ValueText);
-    this.SetParamValue((Param) ConnectGPSArgs.LastSNM910Password, this.passwordTextControl.ValueText);
+    this.SetParamValue(ConnectGPSArgs.LastSNM910Apn, this.apnTextControl.ValueText);
+    this.SetParamValue(ConnectGPSArgs.LastSNM910Cid, this.cidTextControl.ValueText);
+    this.SetParamValue(ConnectGPSArgs.LastSNM910Username, this.usernameTextControl.ValueText);
+    this.SetParamValue(ConnectGPSArgs.LastSNM910Password, this.passwordTextControl.ValueText);
     errorMsg = nlSmartString;
     return true;
   }
@@ -96,9 +96,9 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
       IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.ApnDataBaseSelection);
       if (!this.ExecuteWorkflow(workflow))
         return;
-      this.apnTextControl.ValueText = ((Param) ApnDatabaseArgs.LastAPN).Value;
-      this.usernameTextControl.ValueText = ((Param) ApnDatabaseArgs.LastUsername).Value;
-      this.passwordTextControl.ValueText = ((Param) ApnDatabaseArgs.LastPassword).Value;
+      this.apnTextControl.ValueText = ApnDatabaseArgs.LastAPN.Value;
+      this.usernameTextControl.ValueText = ApnDatabaseArgs.LastUsername.Value;
+      this.passwordTextControl.ValueText = ApnDatabaseArgs.LastPassword.Value;
       this.RefreshPanelDisplay();
     }
   }
@@ -121,7 +121,7 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
     }
 
     public ConnectSnm910Command(Snm910ConnectionTask task)
-      : base((WorkflowPanelTask) task)
+      : base(task)
     {
       this.task = task;
     }
@@ -135,10 +135,10 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
     protected override bool OnExecute()
     {
       GpsAPIWrapper.RTK_PPP_SETTINGS rtkPppSettings = new GpsAPIWrapper.RTK_PPP_SETTINGS();
-      rtkPppSettings.strPassword = ((object) ((Param) ConnectGPSArgs.LastSNM910Password).Value).ToString();
-      rtkPppSettings.strCPN = ((object) ((Param) ConnectGPSArgs.LastSNM910Apn).Value).ToString();
+      rtkPppSettings.strPassword = ConnectGPSArgs.LastSNM910Password.Value.ToString();
+      rtkPppSettings.strCPN = ConnectGPSArgs.LastSNM910Apn.Value.ToString();
       rtkPppSettings.iCID = ConnectGPSArgs.LastSNM910Cid.IntValue;
-      rtkPppSettings.strUsername = ((object) ((Param) ConnectGPSArgs.LastSNM910Username).Value).ToString();
+      rtkPppSettings.strUsername = ConnectGPSArgs.LastSNM910Username.Value.ToString();
       GPSInterface.TheReceivers.CheckIfSNM910Connected(rtkPppSettings);
       return true;
     }
