@@ -195,8 +195,7 @@ internal class BaseSelectionPanelTask : WorkflowPanelTask
 
         protected override bool OnCancel()
         {
-            NLSmartString wait_Cancelling = SCS900Strings.Wait_Cancelling;
-            UpdateWaitMessageBox(wait_Cancelling);
+            UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
             cancelEvent.Set();
             return true;
         }

@@ -65,8 +65,7 @@ class GetRadioModesCommand : AsynchronousCommand
 
   protected override bool OnCancel()
   {
-    NLSmartString msg = SCS900Strings.Wait_Cancelling;
-    base.UpdateWaitMessageBox(msg);
+    base.UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
     this.cancelEvent.Set();
     return true;
   }

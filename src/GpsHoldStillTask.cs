@@ -198,8 +198,7 @@ class GpsHoldStillTask : WorkflowPanelTask
 
     protected override bool OnCancel()
     {
-      NLSmartString cancelMsg = SCS900Strings.Wait_Cancelling;
-      UpdateWaitMessageBox(cancelMsg);
+      UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
       m_cancelEvent.Set();
       return true;
     }

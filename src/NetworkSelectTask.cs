@@ -51,7 +51,7 @@ class NetworkSelectTask : WorkflowPanelTask
                 m_networkIDComboBox.LabelText = SCS900Strings.Lbl_NetworkID;
                 panel.AddControl(m_networkIDComboBox);
             }
-            int c = m_networkIDComboBox.AddItem(NLSmartString.From(i));
+            m_networkIDComboBox.AddItem(NLSmartString.From(i));
         }
 
         SelectCurrentNetwork();

@@ -57,7 +57,7 @@ using Brimeto.TELMELIX.Resources;
 
             panel.AddControl(m_comboBoxControl);
 
-            int indexYes = m_comboBoxControl.AddItem(SCS900Strings.Btn_Yes);
+            m_comboBoxControl.AddItem(SCS900Strings.Btn_Yes);
             m_comboBoxControl.AddItem(SCS900Strings.Btn_No);
 
             if (ConnectGPSArgs.LastUseQuickRelease.BoolValue)

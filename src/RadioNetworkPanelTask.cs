@@ -52,7 +52,7 @@ class RadioNetworkPanelTask : WorkflowPanelTask
 		m_comboRadioCombinations.AutoPopupInTask = true;
         for (i = 1; i <= 64; ++i)
         {
-            int intItemIndex = m_comboRadioCombinations.AddItem( NLSmartString.From( i ) );
+            m_comboRadioCombinations.AddItem( NLSmartString.From( i ) );
         }
 
 		//set default

@@ -61,7 +61,7 @@ class RadioSetupPanel : WorkflowPanelTask
     {
         m_btRadioPorts.RemoveAll();
         
-        int addedItemIndex = m_btRadioPorts.AddItem(SCS900Strings.Item_ScanForDevice, true, false);
+        m_btRadioPorts.AddItem(SCS900Strings.Item_ScanForDevice, true, false);
 
         List<BtDevice> foundBtRadios;        
         GPSInterface.TheReceivers.GetFoundBtRadios(out foundBtRadios);
@@ -208,7 +208,7 @@ class RadioSetupPanel : WorkflowPanelTask
             // Disconnect from SNB or SNR
             if (alreadyConnected)
             {
-                bool successDisconnect = GPSInterface.TheReceivers.ReceiverDisconnectBtRadio(ConnectGPSArgs.TempBtRadioPort.IntValue);
+                GPSInterface.TheReceivers.ReceiverDisconnectBtRadio(ConnectGPSArgs.TempBtRadioPort.IntValue);
 
                 SetParamBoolValue(ConnectGPSArgs.TempConnectedToBtRadio, false);
             }
@@ -305,9 +305,7 @@ class RadioSetupPanel : WorkflowPanelTask
 
         protected override bool OnCancel()
         {
-            NLSmartString msg = SCS900Strings.Wait_Cancelling;
-
-            UpdateWaitMessageBox(msg);
+            UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
 
             m_BTRadioScanEvent.Set();
 
@@ -485,9 +483,7 @@ class RadioSetupPanel : WorkflowPanelTask
 
         protected override bool OnCancel()
         {
-            NLSmartString msg = SCS900Strings.Wait_Cancelling;
-
-            UpdateWaitMessageBox(msg);
+            UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
 
             m_BTRadioConnectedEvent.Set();
 

@@ -57,7 +57,7 @@ class ResetTiltPanelTask : WorkflowPanelTask
         bool optionInstalled = GPSInterface.TheReceivers.Application.IsOptionInstalled("3030");
         if (optionInstalled)
         {
-            var tempVal = GPSInterface.TheReceivers.EnableStaticBenchTestingINS(optionInstalled, 90.0f);
+            GPSInterface.TheReceivers.EnableStaticBenchTestingINS(optionInstalled, 90.0f);
         }
         int model = 0;
         if (_measureMode == MEASUREMODE.AutomaticDynamic)

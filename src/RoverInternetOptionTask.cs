@@ -40,14 +40,13 @@ internal class RoverInternetOptionTask : WorkflowPanelTask
 
   protected override bool OnValidateData(out NLSmartString errorMsg)
   {
-    NLSmartString nlSmartString = (NLSmartString) null;
     if (this.internetOptionComboBox.SelectedItem == SCS900Strings.Item_SNM910)
       this.SetIntParamValue(ConnectGPSArgs.RoverInternetOption, 0);
     else if (this.internetOptionComboBox.SelectedItem == SCS900Strings.Item_Other)
       this.SetIntParamValue(ConnectGPSArgs.RoverInternetOption, 1);
     else
       this.SetIntParamValue(ConnectGPSArgs.RoverInternetOption, 2);
-    errorMsg = nlSmartString;
+    errorMsg = null;
     return true;
   }
 

@@ -26,8 +26,7 @@ class SetRadioModeCommand : AsynchronousCommand
 
   protected override bool OnStart()
   {
-    NLSmartString msg = SCS900Strings.Wait_ConfiguringRadio;
-    this.UpdateWaitMessageBox(msg);
+    this.UpdateWaitMessageBox(SCS900Strings.Wait_ConfiguringRadio);
     // Cleared on each start so a cancel from an earlier run does not carry over.
     this.cancelEvent.Reset();
     return true;
@@ -56,8 +55,7 @@ class SetRadioModeCommand : AsynchronousCommand
 
   protected override bool OnCancel()
   {
-    NLSmartString msg = SCS900Strings.Wait_Cancelling;
-    base.UpdateWaitMessageBox(msg);
+    base.UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
     this.cancelEvent.Set();
     return true;
   }

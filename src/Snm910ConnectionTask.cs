@@ -63,7 +63,6 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
 
   protected override bool OnValidateData(out NLSmartString errorMsg)
   {
-    NLSmartString nlSmartString = (NLSmartString) null;
     if (this.apnTextControl.ValueText.IsEmpty())
     {
       errorMsg = SCS900Strings.Err_NotAValidValue;
@@ -73,7 +72,7 @@ internal class Snm910ConnectionTask : WorkflowPanelTask
     this.SetParamValue(ConnectGPSArgs.LastSNM910Cid, this.cidTextControl.ValueText);
     this.SetParamValue(ConnectGPSArgs.LastSNM910Username, this.usernameTextControl.ValueText);
     this.SetParamValue(ConnectGPSArgs.LastSNM910Password, this.passwordTextControl.ValueText);
-    errorMsg = nlSmartString;
+    errorMsg = null;
     return true;
   }
 

@@ -214,9 +214,7 @@ internal class RadioComPortTask : WorkflowPanelTask
 
         protected override bool OnCancel()
         {
-            NLSmartString cancellingMsg = SCS900Strings.Wait_Cancelling;
-
-            UpdateWaitMessageBox(cancellingMsg);
+            UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
             // This releases anything waiting on the completion event once the user cancels.
             _evtOperationComplete.Set();
 

@@ -185,13 +185,12 @@ class WlanBaseSelectionTask : WorkflowPanelTask
             task.scanRequested = true;
 
             // Initiate the request to scan for the Wi-Fi base stations
-            bool bRes;
             List<SSID_INFO> svtSSids;
 
             GPSInterface.TheReceivers.ScanWiFiNetwork();   
 
             // Check the result of the Wi-Fi scan
-            bRes = GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out svtSSids, out scanMode);
+            GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out svtSSids, out scanMode);
 
             if (scanMode == 0 && svtSSids.Count == 0) return false;                
             
@@ -207,9 +206,7 @@ class WlanBaseSelectionTask : WorkflowPanelTask
         }
         protected override bool OnCancel()
         {
-            NLSmartString waitMessage = SCS900Strings.Wait_Cancelling;
-
-            UpdateWaitMessageBox(waitMessage);
+            UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
             cancelEvent.Set();
 
             return true;
@@ -261,7 +258,7 @@ class WlanBaseSelectionTask : WorkflowPanelTask
             }
             
             // Register to receive GPS TCP/IP data
-            bRes = GPSInterface.TheReceivers.ConfigureReceiverTcpIpPort(true);                                
+            GPSInterface.TheReceivers.ConfigureReceiverTcpIpPort(true);                                
                 
             if (ShouldAllowQuickAccept)
                 GPSInterface.TheReceivers.ReinitRTKEngine();
@@ -300,9 +297,7 @@ class WlanBaseSelectionTask : WorkflowPanelTask
 
         protected override bool OnCancel()
         {
-            NLSmartString waitMessage = SCS900Strings.Wait_Cancelling;
-
-            UpdateWaitMessageBox(waitMessage);
+            UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
             cancelEvent.Set();
 
             return true;
