@@ -25,8 +25,8 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
     double verticalHeight = 0;
     double slopeHeight = 0;
 
-    public BaseAntennaHeightTask(IWorkflowArgs i)
-        : base(i)
+    public BaseAntennaHeightTask(IWorkflowArgs args)
+        : base(args)
     {
     }
 
@@ -77,28 +77,28 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
         return true;
     }
 
-    protected NLSmartString GetMeasureMethodName(int i)
+    protected NLSmartString GetMeasureMethodName(int measureToIndex)
     {
         GpsAPIWrapper.RTK_ANTENNAINFO antinfo;
         GPSInterface rtk = GPSInterface.TheReceivers;
         rtk.GetAntenna(false, out antinfo);
-        antinfo.iMeasureTo = i;
+        antinfo.iMeasureTo = measureToIndex;
         antinfo.strMeasureTo = "";
         rtk.GetAntennaParameters(ref antinfo);
 
         return GpsAPIWrapper.GetTranslatedMeasureToMethodName(antinfo.strMeasureTo);    
     }
 
-    protected double GetAntennaRadius(int i)
+    protected double GetAntennaRadius(int measureToIndex)
     {
         GpsAPIWrapper.RTK_ANTENNAINFO antinfo;
         GPSInterface.TheReceivers.GetAntenna(false, out antinfo);
-        antinfo.iMeasureTo = i;
+        antinfo.iMeasureTo = measureToIndex;
         antinfo.dRadius = 0;
         GPSInterface.TheReceivers.GetAntennaParameters(ref antinfo);
 
-        double temp = antinfo.dRadius;
-        if (temp == -9.99E27)
+        double radius = antinfo.dRadius;
+        if (radius == -9.99E27)
             return 0;
        
         return antinfo.dRadius;
@@ -107,17 +107,17 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
     // The rounding adjustment of the antenna radius, rounded up to .001 
     protected double CalculateSlantCorrection()
     {
-        double l;
+        double radius;
        
         for (int i = 0; i < 4; i++)
         {
-            l = GetAntennaRadius(i);
-           if (l != 0.0)
+            radius = GetAntennaRadius(i);
+           if (radius != 0.0)
            {
-               double k = l * 1000;
-               double m = Math.Ceiling(k);
-               double j = m / 1000;
-               return j;
+               double millimetres = radius * 1000;
+               double roundedUpMillimetres = Math.Ceiling(millimetres);
+               double roundedRadius = roundedUpMillimetres / 1000;
+               return roundedRadius;
            }
         
         }
@@ -137,14 +137,14 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
 		if(measureMethodCombo.SelectedItem == null)
 		    return false;
 	    
-		int i = measureMethodCombo.SelectedIndex;
+		int measureToIndex = measureMethodCombo.SelectedIndex;
         base.SetParamValue(ConnectGPSArgs.LastBaseAntennaMeasureMethod, (NLSmartString)measureMethodCombo.SelectedItem);
 
-		double height = GetAntennaRadius(i);
-        double minHeight = height != 0.0 ? CalculateSlantCorrection() : 0.0;
+		double radius = GetAntennaRadius(measureToIndex);
+        double minHeight = radius != 0.0 ? CalculateSlantCorrection() : 0.0;
         IDoubleFormatter formatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.V_HEIGHT_B_M, new MinValidator<double>(minHeight));
 
-        if (height == 0.0)
+        if (radius == 0.0)
         {
             verticalHeight = formatter.FromString(antennaHeightText.ValueText.ToString());
             base.SetParamValue(ConnectGPSArgs.LastBaseAntennaHeight, antennaHeightText.ValueText);
@@ -152,7 +152,7 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
         }
 
         slopeHeight = formatter.FromString(antennaHeightText.ValueText.ToString());
-        verticalHeight = Math.Sqrt(slopeHeight * slopeHeight - height * height);
+        verticalHeight = Math.Sqrt(slopeHeight * slopeHeight - radius * radius);
 	    SetDoubleParamValue(ConnectGPSArgs.LastBaseAntennaHeight, verticalHeight);
 		return true;
 	}
@@ -165,13 +165,13 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
 		GPSInterface rtk = GPSInterface.TheReceivers;
 		rtk.GetAntenna(false, out info);
 
-	    int i = 0;
+	    int measureToIndex = 0;
         if (measureMethodCombo.SelectedIndex >= 0)
-            i = measureMethodCombo.SelectedIndex;
+            measureToIndex = measureMethodCombo.SelectedIndex;
 
-        info.iMeasureTo = i;
+        info.iMeasureTo = measureToIndex;
         rtk.GetAntennaParameters(ref info);
-        if (GetAntennaRadius(i) == 0)
+        if (GetAntennaRadius(measureToIndex) == 0)
             info.dMeasured = verticalHeight;
         else
             info.dMeasured = slopeHeight;
@@ -190,16 +190,16 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
     #endregion
        
     //Panel's Controls are freadly linked to One Comboox
-    protected void UpdateAntennaDiagram(int i/**include things[0-3]*/ )
+    protected void UpdateAntennaDiagram(int measureToIndex/**include things[0-3]*/ )
     {
-        if (i < 0)
-            i = 0;
+        if (measureToIndex < 0)
+            measureToIndex = 0;
 
-        double height = GetAntennaRadius(i);
-        double minHeight = height != 0.0 ? CalculateSlantCorrection() : 0.0;
+        double radius = GetAntennaRadius(measureToIndex);
+        double minHeight = radius != 0.0 ? CalculateSlantCorrection() : 0.0;
         IDoubleFormatter formatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.V_HEIGHT_B_M, new MinValidator<double>(minHeight));
 
-        if (height == 0.0)
+        if (radius == 0.0)
         {
             antennaHeightText.LabelText = SCS900Strings.Lbl_AntennaVerticalHeight;
             antennaHeightText.ValueText = formatter.ToString(verticalHeight, false);
@@ -219,7 +219,7 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
         }
         else
         {
-            slopeHeight = Math.Sqrt(verticalHeight * verticalHeight + height * height);
+            slopeHeight = Math.Sqrt(verticalHeight * verticalHeight + radius * radius);
             antennaHeightText.LabelText = SCS900Strings.Lbl_AntennaSlopeHeight;
             antennaHeightText.ValueText = formatter.ToString(slopeHeight, false);
             if (measureMethodCombo.SelectedItem == SCS900Strings.Lbl_AntMeas_LeverSPS985Extension)
@@ -232,19 +232,19 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
      
     }
     private void OnMeasureMethodChanged(object sender, System.EventArgs e) {
-        int i = measureMethodCombo.SelectedIndex;
-        switch (i)
+        int measureToIndex = measureMethodCombo.SelectedIndex;
+        switch (measureToIndex)
         {
             case 0:
-                UpdateAntennaDiagram(i);
+                UpdateAntennaDiagram(measureToIndex);
                 break;
             case 1:
             case 2:
             case 3:
-                UpdateAntennaDiagram(i);
+                UpdateAntennaDiagram(measureToIndex);
                 break;
              default:
-                UpdateAntennaDiagram(i);
+                UpdateAntennaDiagram(measureToIndex);
                 break;
          }
         RefreshPanelDisplay();

@@ -83,8 +83,8 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 					task.ShowErrorMessage(SCS900Strings.Err_FailedToFindRadioOnReceiver);
 					return false;
 				}
-				string text = GPSInterface.TheReceivers.GetRadioId();
-				if (text == StringDecryptor.Decrypt("", 60355))
+				string radioId = GPSInterface.TheReceivers.GetRadioId();
+				if (radioId == StringDecryptor.Decrypt("", 60355))
 				{
 					task.ShowErrorMessage(SCS900Strings.Err_BaseRadioCannotTransmit);
 					return false;
@@ -112,18 +112,18 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 					task.ShowErrorMessage(SCS900Strings.Err_FirmwareVersionNotGoodFormat(NLSmartString.FromFixedText(version.ToString())));
 					return false;
 				}
-				bool flag = false;
-				if (!GPSInterface.TheReceivers.ConnectToWiFi(bRover: false, ref flag))
+				bool needToResetReceiver = false;
+				if (!GPSInterface.TheReceivers.ConnectToWiFi(bRover: false, ref needToResetReceiver))
 				{
 					if (IsCancelled)
 					{
 						return false;
 					}
-					if (flag)
+					if (needToResetReceiver)
 					{
 						UpdateWaitMessageBox(SCS900Strings.Wait_NeedToResetReceiver);
-						uint num = NLHelpers.SafeGetTickCount();
-						while (NLHelpers.SafeGetTickCount() - num < 60000)
+						uint resetStartTime = NLHelpers.SafeGetTickCount();
+						while (NLHelpers.SafeGetTickCount() - resetStartTime < 60000)
 						{
 							if (IsCancelled)
 							{
@@ -388,13 +388,13 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 	protected override bool OnValidateData(out NLSmartString errorMsg)
 	{
 		errorMsg = null;
-		GpsCorrectionTypeNameFormatter obj = (GpsCorrectionTypeNameFormatter)correctionMethodCombo.SelectedItem;
-		if ((obj.Value == GPSCorrectionTypes.Internal || obj.Value == GPSCorrectionTypes.Wire || obj.Value == GPSCorrectionTypes.BlueTooth || obj.Value == GPSCorrectionTypes.IP || obj.Value == GPSCorrectionTypes.IBSSHead) && GPSInterface.TheReceivers.IsCurrentReceiverTennisball())
+		GpsCorrectionTypeNameFormatter selectedMethod = (GpsCorrectionTypeNameFormatter)correctionMethodCombo.SelectedItem;
+		if ((selectedMethod.Value == GPSCorrectionTypes.Internal || selectedMethod.Value == GPSCorrectionTypes.Wire || selectedMethod.Value == GPSCorrectionTypes.BlueTooth || selectedMethod.Value == GPSCorrectionTypes.IP || selectedMethod.Value == GPSCorrectionTypes.IBSSHead) && GPSInterface.TheReceivers.IsCurrentReceiverTennisball())
 		{
 			errorMsg = SCS900Strings.Err_Device_DoesNotSupportThisOption;
 			return false;
 		}
-		SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod, (int)obj.Value);
+		SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod, (int)selectedMethod.Value);
 		return true;
 	}
 

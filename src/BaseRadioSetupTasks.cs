@@ -267,19 +267,19 @@ class ClearRadioCheckCommand : AsynchronousCommand
     {
         if (MatchesLastRadioSetup())
         {
-            string intereferingBase;
+            string interferingBase;
             Args.SetData(StringDecryptor.Decrypt("", 61785), false);
             cancelEvent.Reset();
-            intereferingBase = "";
+            interferingBase = "";
 
             if (GPSInterface.TheReceivers.CheckIfRadioChannelClear(Framework.WorkflowArgs.ConnectGPSArgs.LastBaseRadioPacCrest.BoolValue,
-                Framework.WorkflowArgs.ConnectGPSArgs.LastBaseRadio900Mhz.BoolValue, false, cancelEvent, ref intereferingBase))
+                Framework.WorkflowArgs.ConnectGPSArgs.LastBaseRadio900Mhz.BoolValue, false, cancelEvent, ref interferingBase))
             {
                 Args.SetData(StringDecryptor.Decrypt("", 61785), true);
                 return true;
             }
 
-            errorMessageToDisplay = SCS900Strings.Err_BaseSettingsInUseFormat(NLSmartString.FromFixedText(intereferingBase));
+            errorMessageToDisplay = SCS900Strings.Err_BaseSettingsInUseFormat(NLSmartString.FromFixedText(interferingBase));
             return false;
         }
 

@@ -17,7 +17,7 @@ internal class BaseStationIdTask : WorkflowPanelTask
 	}
 	private IGCEditableTextControl baseStationIdControl;
 	private IGCStaticTextControl footerTextControl;
-	public BaseStationIdTask(IWorkflowArgs i) : base(i)
+	public BaseStationIdTask(IWorkflowArgs args) : base(args)
 	{
 	}
 	protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)

@@ -5,14 +5,14 @@ using WorkflowArgs = Brimeto.TELMELIX.Framework.WorkflowArgs;
 
 class PacCrestGetChannelCommand : AsynchronousCommand
 {
-    PacCrestRadioSetChannelTask m_this;
+    PacCrestRadioSetChannelTask m_task;
 
     public override bool IsCancelEnabled { get { return false; } }
 
-    public PacCrestGetChannelCommand(PacCrestRadioSetChannelTask ctrl)
-        : base(ctrl)
+    public PacCrestGetChannelCommand(PacCrestRadioSetChannelTask task)
+        : base(task)
     {
-        m_this = ctrl;
+        m_task = task;
     }
 
     protected override bool OnStart()
@@ -24,12 +24,12 @@ class PacCrestGetChannelCommand : AsynchronousCommand
     protected override bool OnExecute()
     {
         uint channelspacing = 0;
-        if (!GPSInterface.TheReceivers.GetCurrentRadioChannel(ref m_this.m_iCurrentChannel, ref channelspacing))
+        if (!GPSInterface.TheReceivers.GetCurrentRadioChannel(ref m_task.m_iCurrentChannel, ref channelspacing))
         {
             return false;
         }
 
-        SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastRadioChannel, (int)(m_this.m_iCurrentChannel));
+        SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastRadioChannel, (int)(m_task.m_iCurrentChannel));
         return true;
     }
 
@@ -51,17 +51,17 @@ class PacCrestGetChannelCommand : AsynchronousCommand
 
 class PacCrestSetChannelCommand : AsynchronousCommand
 {
-    PacCrestRadioSetChannelTask m_this;
+    PacCrestRadioSetChannelTask m_task;
 
     public override bool IsCancelEnabled
     {
         get { return true; }
     }
 
-    public PacCrestSetChannelCommand(PacCrestRadioSetChannelTask ctrl)
-        : base(ctrl)
+    public PacCrestSetChannelCommand(PacCrestRadioSetChannelTask task)
+        : base(task)
     {
-        m_this = ctrl;
+        m_task = task;
     }
 
     protected override bool OnStart()

@@ -136,7 +136,7 @@ class RoverRadioNetworkTask : NetworkSelectTask
 class RadioChannelTask : WorkflowPanelTask
 {
   #region Public and protected members
-  public bool baseChannelChanged;
+  public bool channelChanged;
   private IGCComboBoxControl _comboBox;
   protected IGCBitmapButtonControl channelButton;
 
@@ -160,7 +160,7 @@ class RadioChannelTask : WorkflowPanelTask
   #region Protected members
   protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
   {
-    baseChannelChanged = false;
+    channelChanged = false;
     _comboBox = UIFactory.CreateComboBoxControl();
     _comboBox.LabelText = SCS900Strings.Lbl_RadioChannel;
     _comboBox.WidthType = UIControlWidthType.ExtraWide;
@@ -259,7 +259,7 @@ class RadioChannelTask : WorkflowPanelTask
       if (isRover)
       {
         if (ConnectGPSArgs.LastRadioChannel.IntValue != _comboBox.SelectedIndex)
-          baseChannelChanged = true;
+          channelChanged = true;
 
         SetIntParamValue(ConnectGPSArgs.LastRadioChannel, _comboBox.SelectedIndex);
         SetParamValue(ConnectGPSArgs.LastRadioFrequency, _comboBox.SelectedItem.ToSmartString());
@@ -267,7 +267,7 @@ class RadioChannelTask : WorkflowPanelTask
       else
       {
         if (ConnectGPSArgs.LastBaseRadioChannel.IntValue != _comboBox.SelectedIndex)
-          baseChannelChanged = true;
+          channelChanged = true;
 
         SetIntParamValue(ConnectGPSArgs.LastBaseRadioChannel, _comboBox.SelectedIndex);
         SetParamValue(ConnectGPSArgs.LastBaseRadioFrequency, _comboBox.SelectedItem.ToSmartString());
@@ -289,7 +289,7 @@ class RadioChannelTask : WorkflowPanelTask
       }
     }
 
-    if (baseChannelChanged)
+    if (channelChanged)
       SetBoolParamValue(ConnectGPSArgs.ReinitRtkEngine, true);
 
     return true;

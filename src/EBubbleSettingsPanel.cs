@@ -118,7 +118,7 @@ class EBubbleSettingsPanel : WorkflowPanelTask
         SetCalibrationTime(false);
     }
 
-    private void SetCalibrationTime(bool okToShow)
+    private void SetCalibrationTime(bool showUnavailable)
     {
         NLSmartString calibrationTime = GetEbubbleCalibrationStatus();
         // The timer keeps polling only while the status is still unavailable. Once a real expiry
@@ -128,7 +128,7 @@ class EBubbleSettingsPanel : WorkflowPanelTask
             m_timer.Enabled = false;
         }
         // When true, this shows the unavailable status in place of the receiver's current text.
-        if (okToShow)
+        if (showUnavailable)
         {
             calibrationTime = GnssSensorTiltState.CalibrationStatusUnavailable;
         }
@@ -203,7 +203,7 @@ class EBubbleSettingsPanel : WorkflowPanelTask
 
     protected void OnResponseChanged(object sender, EventArgs e)
     {
-        int depthArg;
+        int smoothingDepth;
 
         /* Check to see if connected */
         if (DRIVER_GPS.TheReceivers.IsConnectedToReceiver() == false)
@@ -221,24 +221,24 @@ class EBubbleSettingsPanel : WorkflowPanelTask
             switch (m_responseTime.SelectedIndex)
             {
                 case 0:
-                    depthArg = 88; // Slow Response
+                    smoothingDepth = 88; // Slow Response
                     break;
                 case 2:
-                    depthArg = 22; // Fast Response
+                    smoothingDepth = 22; // Fast Response
                     break;
                 default:
                 case 1:
-                    depthArg = 44; // Medium Response
+                    smoothingDepth = 44; // Medium Response
                     break;
             }
 
             // With a fake receiver the setting is stored even when the send fails, so the panel
             // stays usable without hardware.
-            if (DRIVER_GPS.TheReceivers.SendEbubbleSmoothingDepth(depthArg)
+            if (DRIVER_GPS.TheReceivers.SendEbubbleSmoothingDepth(smoothingDepth)
                 || DRIVER_GPS.TheReceivers.IsFakeChinstrap)
             {
                 // Update workflowArgs on success.
-                SetIntParamValue(WorkflowArgs.eBubbleSettingsArgs.eBubbleResponse, depthArg);
+                SetIntParamValue(WorkflowArgs.eBubbleSettingsArgs.eBubbleResponse, smoothingDepth);
             }
             else
             {
@@ -252,25 +252,25 @@ class EBubbleSettingsPanel : WorkflowPanelTask
 
     protected void OnSensitivityChanged(object sender, EventArgs e)
     {
-        int depthArg;
+        int sensitivityValue;
 
         // These values must match the cases in InitSensitivity, or a stored setting will reopen as
         // Medium.
         switch (m_sensitivity.SelectedIndex)
         {
             case 0:
-                depthArg = 130; // Low Sensitivity
+                sensitivityValue = 130; // Low Sensitivity
                 break;
             case 2:
-                depthArg = 8; // High Sensitivity
+                sensitivityValue = 8; // High Sensitivity
                 break;
             default:
             case 1:
-                depthArg = 40; // Medium Sensitivity
+                sensitivityValue = 40; // Medium Sensitivity
                 break;
         }
 
-        SetIntParamValue(WorkflowArgs.eBubbleSettingsArgs.eBubbleSensitivity, depthArg);
+        SetIntParamValue(WorkflowArgs.eBubbleSettingsArgs.eBubbleSensitivity, sensitivityValue);
     }
 
     protected void OnToleranceTextChanged(object sender, EventArgs e)

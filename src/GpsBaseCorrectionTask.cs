@@ -25,7 +25,7 @@ internal class GpsBaseCorrectionTask : WorkflowPanelTask
 	{
 		return ConnectGPSArgs.LastBaseReceiverModel.IntValue == 27 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 36 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 35 || ConnectGPSArgs.LastBaseReceiverModel.IntValue == 42;
 	}
-	public GpsBaseCorrectionTask(IWorkflowArgs i) : base(i)
+	public GpsBaseCorrectionTask(IWorkflowArgs args) : base(args)
 	{
 	}
 	protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
@@ -38,10 +38,10 @@ internal class GpsBaseCorrectionTask : WorkflowPanelTask
 		{
 			if (GPSInterface.TheReceivers.IsReceiverConnected())
 			{
-				bool flag = false;
+				bool isIpRadio = false;
 				// The firmware version compared with is hidden text, no version: it counts as 0.0.
 				Version.TryParse(StringDecryptor.Decrypt("", 62405), out Version firmware);
-				if (!((ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 0 || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3 && ConnectGPSArgs.TransmitByRadio.BoolValue)) && GPSInterface.TheReceivers.Is900MhzRadio(ref flag) && GPSInterface.TheReceivers.IsCurrentFirmwareNewerThan(firmware ?? new Version())))
+				if (!((ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 0 || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3 && ConnectGPSArgs.TransmitByRadio.BoolValue)) && GPSInterface.TheReceivers.Is900MhzRadio(ref isIpRadio) && GPSInterface.TheReceivers.IsCurrentFirmwareNewerThan(firmware ?? new Version())))
 				{
 					correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 59909)));
 					rtcmItemAdded = true;
@@ -53,13 +53,13 @@ internal class GpsBaseCorrectionTask : WorkflowPanelTask
 				rtcmItemAdded = true;
 			}
 		}
-		bool flag2 = false;
+		bool thirdFormatItemAdded = false;
 		if (!IsAlternateBaseReceiver() || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 8 && ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 11))
 		{
 			if (!IsSpecialBaseReceiver() || ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 0 || !GPSInterface.TheReceivers.Is24GHzRadio())
 			{
 				correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 58677)));
-				flag2 = true;
+				thirdFormatItemAdded = true;
 			}
 		}
 		if (ConnectGPSArgs.UseCMRx.BoolValue)
@@ -70,7 +70,7 @@ internal class GpsBaseCorrectionTask : WorkflowPanelTask
 		{
 			correctionFormatComboBox.SelectedItem = NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 59909));
 		}
-		else if (flag2)
+		else if (thirdFormatItemAdded)
 		{
 			correctionFormatComboBox.SelectedItem = NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 58677));
 		}

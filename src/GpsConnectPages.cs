@@ -93,19 +93,19 @@ class ComPortSelectPanelTask : WorkflowPanelTask
     // Returns true if the last used com port is found in the list, false if not
     private bool GetSelectedCOMPortFromCombobox()
     {
-        bool lastUsedPortFoundInFoundisPortList = false;
+        bool lastUsedPortFound = false;
 
         for (int i = 0; i < m_listComPortsInCombobox.Count; i++)
         {
             if (m_listComPortsInCombobox[i] == WorkflowArgs.ConnectGPSArgs.LastUsedComPort.IntValue)
             {
                 // Found the index of port which was last used
-                lastUsedPortFoundInFoundisPortList = true;
+                lastUsedPortFound = true;
                 break;
             }
         }
 
-        return lastUsedPortFoundInFoundisPortList;
+        return lastUsedPortFound;
     }
 
     protected override bool OnValidateData(out NLSmartString errorMsg)

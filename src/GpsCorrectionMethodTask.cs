@@ -54,14 +54,14 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
 
     private class ConnectRadioCommand : AsynchronousCommand
     {
-        private GpsCorrectionMethodTask m_ParentConnectToGps;
+        private GpsCorrectionMethodTask m_ParentTask;
         private NLSmartString m_ErrorMessage;
         private NLManualResetEvent m_AbortEvent;
 
         public ConnectRadioCommand( GpsCorrectionMethodTask parent )
             : base( parent )
         {
-            m_ParentConnectToGps = parent;
+            m_ParentTask         = parent;
             m_AbortEvent         = new NLManualResetEvent( false );
         }
 
@@ -75,27 +75,27 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
 
         protected override bool OnStart()
         {
-            if( m_ParentConnectToGps.IsInternalRadioMethod() )
+            if( m_ParentTask.IsInternalRadioMethod() )
             {
                 UpdateWaitMessageBox( SCS900Strings.Wait_ConnectingInternalRadio );
             }
-            else if( m_ParentConnectToGps.IsInternetMethod() )
+            else if( m_ParentTask.IsInternetMethod() )
             {
                 UpdateWaitMessageBox( SCS900Strings.Wait_CheckingForInternet );
             }
-            else if( m_ParentConnectToGps.IsWiredRadioMethod() )
+            else if( m_ParentTask.IsWiredRadioMethod() )
             {
                 UpdateWaitMessageBox( SCS900Strings.Wait_ScanningForExtRadio );
             }
-            else if( m_ParentConnectToGps.IsWaasMethod() )
+            else if( m_ParentTask.IsWaasMethod() )
             {
                 UpdateWaitMessageBox( SCS900Strings.Wait_Gps_WaitingSBASSignals );
             }
-            else if( m_ParentConnectToGps.IsOmnistarMethod() )
+            else if( m_ParentTask.IsOmnistarMethod() )
             {
                 UpdateWaitMessageBox( SCS900Strings.Wait_WaitingOmnistarSignals );
             }
-            else if( m_ParentConnectToGps.IsControllerRadioMethod() )
+            else if( m_ParentTask.IsControllerRadioMethod() )
             {
                 UpdateWaitMessageBox( SCS900Strings.Wait_Connecting );
             }
@@ -116,27 +116,27 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                 return false;
             }
 
-            if( m_ParentConnectToGps.IsSps585Receiver() == true &&
+            if( m_ParentTask.IsSps585Receiver() == true &&
                 GPSInterface.TheReceivers.IsCurrentReceiverTennisball() == true )
             {
-                if( m_ParentConnectToGps.IsInternalRadioMethod() == true ||
-                    m_ParentConnectToGps.IsWiredRadioMethod() == true ||
-                    ( m_ParentConnectToGps.IsBluetoothRadioMethod() == true &&
+                if( m_ParentTask.IsInternalRadioMethod() == true ||
+                    m_ParentTask.IsWiredRadioMethod() == true ||
+                    ( m_ParentTask.IsBluetoothRadioMethod() == true &&
                       GPSInterface.TheReceivers.Application.IsOptionInstalled( LicenceOptions.S5_Sbas ) == false ) ||
-                    m_ParentConnectToGps.IsSpecialRadioMethod() == true ||
-                    m_ParentConnectToGps.IsOmnistarMethod() == true )
+                    m_ParentTask.IsSpecialRadioMethod() == true ||
+                    m_ParentTask.IsOmnistarMethod() == true )
                 {
                     m_ErrorMessage = SCS900Strings.Err_Device_DoesNotSupportThisOption;
                     return false;
                 }
             }
 
-            if( m_ParentConnectToGps.IsInternalRadioMethod() )
+            if( m_ParentTask.IsInternalRadioMethod() )
             {
                 if( GPSInterface.TheReceivers.ConnectToInternalRadio() == true )
                 {
                     GPSInterface.TheReceivers.SetRadioMode( true, -1 );
-                    m_ParentConnectToGps.m_ConnectedToGPS = true;
+                    m_ParentTask.m_ConnectedToGPS = true;
                 }
                 else
                 {
@@ -152,8 +152,8 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                     }
                 }
             }
-            else if( m_ParentConnectToGps.IsInternetMethod() == true ||
-                     m_ParentConnectToGps.IsCabledRadioMethod() == true )
+            else if( m_ParentTask.IsInternetMethod() == true ||
+                     m_ParentTask.IsCabledRadioMethod() == true )
             {
                 if( GPSInterface.TheReceivers.Application.CheckForInternetConnection(null, false) == false )
                 {
@@ -168,13 +168,13 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                         return false;
                     }
                 }
-                m_ParentConnectToGps.m_ConnectedToGPS = true;
+                m_ParentTask.m_ConnectedToGPS = true;
             }
-            else if( m_ParentConnectToGps.IsWiredRadioMethod() == true )
+            else if( m_ParentTask.IsWiredRadioMethod() == true )
             {
                 if( GPSInterface.TheReceivers.ConnectToWiredRadio(m_AbortEvent) == true)
                 {
-                    m_ParentConnectToGps.m_ConnectedToGPS = true;
+                    m_ParentTask.m_ConnectedToGPS = true;
                     GPSInterface.TheReceivers.SetRadioMode( true, -1 );
                 }
                 else
@@ -186,11 +186,11 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                     return false;
                 }
             }
-            else if( m_ParentConnectToGps.IsWaasMethod() == true )
+            else if( m_ParentTask.IsWaasMethod() == true )
             {
                 if( GPSInterface.TheReceivers.ConnectWAAS() == true )
                 {
-                    m_ParentConnectToGps.m_ConnectedToGPS = true;
+                    m_ParentTask.m_ConnectedToGPS = true;
                 }
                 else
                 {
@@ -206,7 +206,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                     }
                 }
             }
-            else if( m_ParentConnectToGps.IsRtxMethod() == true )
+            else if( m_ParentTask.IsRtxMethod() == true )
             {
                 if( GPSInterface.TheReceivers.DoesReceiverSupportRTXAndxFill() == false )
                 {
@@ -258,7 +258,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                     }
                 }
             }
-            else if( m_ParentConnectToGps.IsOmnistarMethod() == true )
+            else if( m_ParentTask.IsOmnistarMethod() == true )
             {
                 if( GPSInterface.TheReceivers.DoesReceiverSupportOmniSTAR() == false )
                 {
@@ -306,9 +306,9 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                         }
                     }
                 }
-                m_ParentConnectToGps.m_ConnectedToGPS = true;
+                m_ParentTask.m_ConnectedToGPS = true;
             }
-            else if( m_ParentConnectToGps.IsWifiMethod() == true )
+            else if( m_ParentTask.IsWifiMethod() == true )
             {
                 if ( GPSInterface.TheReceivers.DoesReceiverSupportWifi() == false )
                 {
@@ -374,8 +374,8 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                 return false;
             }
 
-            if( m_ParentConnectToGps.IsInternalRadioMethod() == true ||
-                m_ParentConnectToGps.IsWiredRadioMethod() == true )
+            if( m_ParentTask.IsInternalRadioMethod() == true ||
+                m_ParentTask.IsWiredRadioMethod() == true )
             {
                 bool isPacCrestRadio = false;
                 bool isIpRadio       = false;
@@ -394,7 +394,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                     SetIntParamValue( ConnectGPSArgs.LastRadioNetwork, (int)radioNetwork );
                 }
             }
-            else if( m_ParentConnectToGps.IsBluetoothRadioMethod() == true )
+            else if( m_ParentTask.IsBluetoothRadioMethod() == true )
             {
                 if( GPSInterface.TheReceivers.DoesReceiverSupportBluetooth() == false )
                 {
@@ -412,11 +412,11 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
 
                 string idString   = string.Empty;
                 string deviceName = string.Empty;
-                int ipPort        = 0;
-                if( GPSInterface.TheReceivers.ReceiverConnectedToBtRadio( true, ref idString, ref ipPort, ref deviceName ) == true )
+                int btRadioPort   = 0;
+                if( GPSInterface.TheReceivers.ReceiverConnectedToBtRadio( true, ref idString, ref btRadioPort, ref deviceName ) == true )
                 {
                     SetBoolParamValue( ConnectGPSArgs.TempConnectedToBtRadio, true );
-                    SetIntParamValue( ConnectGPSArgs.TempBtRadioPort, ipPort );
+                    SetIntParamValue( ConnectGPSArgs.TempBtRadioPort, btRadioPort );
                     SetStringParamValue( ConnectGPSArgs.TempBtRadioId, idString );
                     SetStringParamValue( ConnectGPSArgs.TempBtRadioDeviceName, deviceName );
                     GPSInterface.TheReceivers.SetRadioMode( true, 0 );
@@ -443,7 +443,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
             }
             else
             {
-                if( m_ParentConnectToGps.IsInternetMethod() == true )
+                if( m_ParentTask.IsInternetMethod() == true )
                 {
                     if( GPSInterface.TheReceivers.DoesReceiverSupportVRS() == false )
                     {
@@ -460,13 +460,13 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                     }
                 }
 
-                if (m_ParentConnectToGps.IsCabledRadioMethod() == true)
+                if (m_ParentTask.IsCabledRadioMethod() == true)
                 {
                     SetStringParamValue(ConnectGPSArgs.LastDeviceId, TccArgs.GetDeviceId( GPSInterface.TheReceivers.Application ) );
                 }
                 // Controllers that do not support radio for input or output will not be able to be used
                 // in remote mode.
-                else if (m_ParentConnectToGps.IsControllerRadioMethod() == true)
+                else if (m_ParentTask.IsControllerRadioMethod() == true)
                 {
                     if (GPSInterface.TheReceivers.DoesControllerhaveRadio() == false)
                     {
@@ -475,7 +475,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                     }
                 }
             }
-            m_ParentConnectToGps.m_ConnectedToGPS = true;
+            m_ParentTask.m_ConnectedToGPS = true;
 
             return true;
         }
@@ -483,7 +483,7 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
         protected override bool OnFinish()
         {
             if( m_ErrorMessage != null )
-                m_ParentConnectToGps.ShowErrorMessage( m_ErrorMessage );
+                m_ParentTask.ShowErrorMessage( m_ErrorMessage );
             return true;
         }
 

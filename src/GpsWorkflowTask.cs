@@ -16,7 +16,7 @@ internal class CorrectionStreamTask : WorkflowPanelTask
     private IGCStaticTextControl mControlStreamOwner;
     private IGCStaticTextControl mControlStreamVRSInfo;
     private IGCStaticTextControl mControlStreamDetails;
-    private List<RTK_STREAMINFO> mCorrectionSteamInfo = new List<RTK_STREAMINFO>();
+    private List<RTK_STREAMINFO> mCorrectionStreamInfo = new List<RTK_STREAMINFO>();
 
     public CorrectionStreamTask(IWorkflowArgs args) : 
             base(args)
@@ -55,7 +55,7 @@ internal class CorrectionStreamTask : WorkflowPanelTask
         panel.AddControl(this.mControlStreamDetails);
 
         // anything based on current correction stream before we get more information
-        if ((mCorrectionSteamInfo.Count == 0) && 
+        if ((mCorrectionStreamInfo.Count == 0) && 
              WorkflowArgs.ConnectGPSArgs.LastCorrectionStream.IsValid)
         {
             this.mControlCorrectionStreamList.AddItem(WorkflowArgs.ConnectGPSArgs.LastCorrectionStream.Value);
@@ -81,25 +81,25 @@ internal class CorrectionStreamTask : WorkflowPanelTask
     private void PopulateCorrectionStreamList()
     {
         // keep the last stream shown when no streams were read
-        if ((mCorrectionSteamInfo.Count == 0) && 
+        if ((mCorrectionStreamInfo.Count == 0) && 
              WorkflowArgs.ConnectGPSArgs.LastCorrectionStream.IsValid)
             return;
 
         this.mControlCorrectionStreamList.RemoveAll();
-        for (int i = 0; i < mCorrectionSteamInfo.Count; i++)
-            this.mControlCorrectionStreamList.AddItem(NLSmartString.FromFixedText(mCorrectionSteamInfo[i].sName));
+        for (int i = 0; i < mCorrectionStreamInfo.Count; i++)
+            this.mControlCorrectionStreamList.AddItem(NLSmartString.FromFixedText(mCorrectionStreamInfo[i].sName));
 
-        if (mCorrectionSteamInfo.Count > 0)
+        if (mCorrectionStreamInfo.Count > 0)
         {
-            if (WorkflowArgs.ConnectGPSArgs.LastStreamIndex.IntValue >= mCorrectionSteamInfo.Count)
+            if (WorkflowArgs.ConnectGPSArgs.LastStreamIndex.IntValue >= mCorrectionStreamInfo.Count)
                 this.mControlCorrectionStreamList.SelectedIndex = 0;
             else
                 this.mControlCorrectionStreamList.SelectedIndex = WorkflowArgs.ConnectGPSArgs.LastStreamIndex.IntValue;
 
             int index = this.mControlCorrectionStreamList.SelectedIndex;
-            NLSmartString isVrsStr = mCorrectionSteamInfo[index].bIsVrs == 1 ? SCS900Strings.Value_Yes : SCS900Strings.Value_No;
-            NLSmartString vrsFeeStr = mCorrectionSteamInfo[index].bFeeBased == 1 ? SCS900Strings.Value_Yes : SCS900Strings.Value_No;
-            NLSmartString descStr = NLSmartString.FromFixedText(mCorrectionSteamInfo[index].sDescription);
+            NLSmartString isVrsStr = mCorrectionStreamInfo[index].bIsVrs == 1 ? SCS900Strings.Value_Yes : SCS900Strings.Value_No;
+            NLSmartString vrsFeeStr = mCorrectionStreamInfo[index].bFeeBased == 1 ? SCS900Strings.Value_Yes : SCS900Strings.Value_No;
+            NLSmartString descStr = NLSmartString.FromFixedText(mCorrectionStreamInfo[index].sDescription);
 
             this.mControlStreamOwner.StaticText = SCS900Strings.ValueLabelWithValueFormat(
                 SCS900Strings.Lbl_Vrs, isVrsStr);
@@ -128,16 +128,16 @@ internal class CorrectionStreamTask : WorkflowPanelTask
             //
             // save the index of chosen correction stream
             //
-            if (mCorrectionSteamInfo.Count > 0) 
+            if (mCorrectionStreamInfo.Count > 0) 
             {
                 int index = this.mControlCorrectionStreamList.SelectedIndex;
                 if (index >= 0)
                     this.SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastStreamIndex, this.mControlCorrectionStreamList.SelectedIndex);
                 else
                     return false;
-                this.SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.LastStreamVrs, mCorrectionSteamInfo[index].bIsVrs != 0);
-                this.SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.LastStreamFee, mCorrectionSteamInfo[index].bFeeBased != 0);
-                this.SetParamValue(WorkflowArgs.ConnectGPSArgs.LastStreamDescription, NLSmartString.FromFixedText(mCorrectionSteamInfo[index].sDescription));
+                this.SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.LastStreamVrs, mCorrectionStreamInfo[index].bIsVrs != 0);
+                this.SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.LastStreamFee, mCorrectionStreamInfo[index].bFeeBased != 0);
+                this.SetParamValue(WorkflowArgs.ConnectGPSArgs.LastStreamDescription, NLSmartString.FromFixedText(mCorrectionStreamInfo[index].sDescription));
             }
         }
 
@@ -171,10 +171,10 @@ internal class CorrectionStreamTask : WorkflowPanelTask
         int index = this.mControlCorrectionStreamList.SelectedIndex;
         
         // update
-        if ((index >= 0) && (index < mCorrectionSteamInfo.Count))
+        if ((index >= 0) && (index < mCorrectionStreamInfo.Count))
         {
             // check to see if selected CS is VRS
-            bool isVrs = (mCorrectionSteamInfo[index].bIsVrs == 1 ? true : false);
+            bool isVrs = (mCorrectionStreamInfo[index].bIsVrs == 1 ? true : false);
             NLSmartString isVrsStr = SCS900Strings.Value_No;
             NLSmartString descStr = null;
             NLSmartString vrsFeeStr = SCS900Strings.Value_No;
@@ -182,12 +182,12 @@ internal class CorrectionStreamTask : WorkflowPanelTask
             if (isVrs)
                 isVrsStr = SCS900Strings.Value_Yes;
 
-            if (mCorrectionSteamInfo[index].bFeeBased == 1)
+            if (mCorrectionStreamInfo[index].bFeeBased == 1)
                 vrsFeeStr = SCS900Strings.Value_Yes;
             else
                 vrsFeeStr = SCS900Strings.Value_No;
 
-            descStr = NLSmartString.FromFixedText(mCorrectionSteamInfo[index].sDescription);
+            descStr = NLSmartString.FromFixedText(mCorrectionStreamInfo[index].sDescription);
 
             // update display of details about CS
             this.mControlStreamVRSInfo.StaticText = SCS900Strings.ValueLabelWithValueFormat(
@@ -267,7 +267,7 @@ internal class CorrectionStreamTask : WorkflowPanelTask
             ntripSettings.iPort = (UInt32)WorkflowArgs.ConnectGPSArgs.LastPortNumber.IntValue;
             
             if (!GPSInterface.TheReceivers.GetVrsSourceTable(ref ntripSettings, 
-                ref parent.mCorrectionSteamInfo, false))
+                ref parent.mCorrectionStreamInfo, false))
             {
                 return false;
             }

@@ -11,7 +11,7 @@ using Brimeto.TELMELIX.UI;
 
 internal class ConnectToReceiverTask : WorkflowPanelTask
 {
-    private NLManualResetEvent DisableUserControl;
+    private NLManualResetEvent cancelEvent;
 
 
     public override NLSmartString TaskName
@@ -25,7 +25,7 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
     public ConnectToReceiverTask(IWorkflowArgs args)
         : base(args)
     {
-        DisableUserControl = new NLManualResetEvent(false);
+        cancelEvent = new NLManualResetEvent(false);
 
         base.PostCommandOnly = true;
         base.SetPostCommands(new ConnectReceiverCommand(this),
@@ -76,8 +76,8 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
 
     private class ConnectReceiverCommand : AsynchronousCommand
     {
-        private NLManualResetEvent DisableUserControl;
-        private IntPtr m_prevRcvId;
+        private NLManualResetEvent cancelEvent;
+        private IntPtr m_connectedReceiver;
         private GpsAPIWrapper.rtkReceiverError m_lastError;
 
         public override bool IsCancelEnabled
@@ -91,7 +91,7 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
         public ConnectReceiverCommand(WorkflowPanelTask task)
             : base(task)
         {
-            DisableUserControl = new NLManualResetEvent(false);
+            cancelEvent = new NLManualResetEvent(false);
         }
 
         protected override bool OnStart()
@@ -103,17 +103,17 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
 
         protected override bool OnExecute()
         {
-            DisableUserControl.Reset();
+            cancelEvent.Reset();
 
-            m_prevRcvId = GPSInterface.TheReceivers.ConnectViaCable(ConnectGPSArgs.LastUsedComPort.IntValue
-                , DisableUserControl, ref m_lastError);
+            m_connectedReceiver = GPSInterface.TheReceivers.ConnectViaCable(ConnectGPSArgs.LastUsedComPort.IntValue
+                , cancelEvent, ref m_lastError);
 
-            return m_prevRcvId != IntPtr.Zero;
+            return m_connectedReceiver != IntPtr.Zero;
         }
 
         protected override bool OnFinish()
         {
-            GPSInterface.TheReceivers.SetActiveReceiver(m_prevRcvId);
+            GPSInterface.TheReceivers.SetActiveReceiver(m_connectedReceiver);
 
             if ((ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base))
             {
@@ -130,7 +130,7 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
                 return false;
             }
 
-            if (m_prevRcvId == IntPtr.Zero)
+            if (m_connectedReceiver == IntPtr.Zero)
             {
                 if (m_lastError == GpsAPIWrapper.rtkReceiverError.rtkErrorNotEnoughSV)
                     ShowErrorMessage(SCS900Strings.Err_Base_NotEnoughSats);
@@ -146,7 +146,7 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
         protected override bool OnCancel()
         {
             UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
-            DisableUserControl.Set();
+            cancelEvent.Set();
             return true;
         }
     }
@@ -154,7 +154,7 @@ internal class ConnectToReceiverTask : WorkflowPanelTask
 
 internal class CheckReceiverOptionsCommand : AsynchronousCommand
 {
-    private NLManualResetEvent DisableUserControl;
+    private NLManualResetEvent cancelEvent;
     private NLSmartString m_sErrorMessage = null;
 
 
@@ -169,7 +169,7 @@ internal class CheckReceiverOptionsCommand : AsynchronousCommand
     public CheckReceiverOptionsCommand(WorkflowPanelTask task)
         : base(task)
     {
-        DisableUserControl = new NLManualResetEvent(false);
+        cancelEvent = new NLManualResetEvent(false);
     }
 
     protected override bool OnStart()
@@ -180,7 +180,7 @@ internal class CheckReceiverOptionsCommand : AsynchronousCommand
 
     protected override bool OnExecute()
     {
-        DisableUserControl.Reset();
+        cancelEvent.Reset();
 
         if (GPSInterface.TheReceivers.IsValidReceiverModel())
         {
@@ -202,9 +202,9 @@ internal class CheckReceiverOptionsCommand : AsynchronousCommand
                 }
 
                 GPSInterface.TheReceivers.SetElevationMask(false, ConnectGPSArgs.UseCMRx.BoolValue);
-                int intOption = GPSInterface.TheReceivers.GetReceiverModel();
+                int receiverModel = GPSInterface.TheReceivers.GetReceiverModel();
 
-                SetIntParamValue(ConnectGPSArgs.LastBaseReceiverModel, intOption);
+                SetIntParamValue(ConnectGPSArgs.LastBaseReceiverModel, receiverModel);
             }
             else
             {
@@ -282,7 +282,7 @@ internal class CheckReceiverOptionsCommand : AsynchronousCommand
     protected override bool OnCancel()
     {
         UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling);
-        DisableUserControl.Set();
+        cancelEvent.Set();
         return true;
     }
 }
@@ -317,7 +317,7 @@ internal class SetupModeTask : WorkflowPanelTask
 {
     private IGCComboBoxControl GpsSetupModeField;
     private List<SetupModeFormatter> GpsSetupModes;
-    private NLManualResetEvent DisableUserControl;
+    private NLManualResetEvent cancelEvent;
 
     public SetupModeTask(IWorkflowArgs args)
         : base(args)

@@ -86,11 +86,11 @@ class NetworkSelectTask : WorkflowPanelTask
         }
         if ( autoSelect )
         {
-            int c1 = ConnectGPSArgs.LastRadioNetwork.IntValue;
+            int storedNetwork = ConnectGPSArgs.LastRadioNetwork.IntValue;
             // Parses the displayed text of the selected item. This needs a selected item whose
             // text is a plain integer, which the 1 to 40 items give.
-            int c2 = Convert.ToInt32( m_networkIDComboBox.SelectedItem.ToString() );
-            if ( c1 != c2 )
+            int selectedNetwork = Convert.ToInt32( m_networkIDComboBox.SelectedItem.ToString() );
+            if ( storedNetwork != selectedNetwork )
             {
                 networkChanged = true ;
             }
@@ -119,8 +119,8 @@ class NetworkSelectTask : WorkflowPanelTask
 
 class FetchNetworkCommand : AsynchronousCommand
 {
-    private NetworkSelectTask m_myWorkflowPanelTask;
-    private NLManualResetEvent m_ManualResetEvent;
+    private NetworkSelectTask m_panelTask;
+    private NLManualResetEvent m_cancelEvent;
     public override bool IsCancelEnabled
     {
         // Cancel is disabled, although OnCancel still sets an event that nothing here waits on.
@@ -130,8 +130,8 @@ class FetchNetworkCommand : AsynchronousCommand
     public FetchNetworkCommand(NetworkSelectTask panelTask)
         : base( panelTask )
     {
-        m_myWorkflowPanelTask = panelTask ;
-        m_ManualResetEvent = new NLManualResetEvent(false) ;
+        m_panelTask = panelTask ;
+        m_cancelEvent = new NLManualResetEvent(false) ;
     }
 
     protected override bool OnStart()
@@ -142,20 +142,20 @@ class FetchNetworkCommand : AsynchronousCommand
 
     protected override bool OnExecute()
     {
-        uint i = 0 ;
+        uint radioNetwork = 0 ;
         // When the read fails, the stored network is left as it was and the command still reports
         // success.
-        if ( GPSInterface.TheReceivers.GetCurrentRadioNetwork( ref i ) )
+        if ( GPSInterface.TheReceivers.GetCurrentRadioNetwork( ref radioNetwork ) )
         {
             // The same autoSelect flag picks whether the rover or the base parameter receives the
             // value read.
-            if ( m_myWorkflowPanelTask.autoSelect )
+            if ( m_panelTask.autoSelect )
             {
-                SetIntParamValue( ConnectGPSArgs.LastRadioNetwork , (int)i ) ;
+                SetIntParamValue( ConnectGPSArgs.LastRadioNetwork , (int)radioNetwork ) ;
             }
             else
             {
-                SetIntParamValue( ConnectGPSArgs.LastBaseRadioNetwork , (int)i ) ;
+                SetIntParamValue( ConnectGPSArgs.LastBaseRadioNetwork , (int)radioNetwork ) ;
             }
         }
         return true;
@@ -169,7 +169,7 @@ class FetchNetworkCommand : AsynchronousCommand
     protected override bool OnCancel()
     {
         UpdateWaitMessageBox(SCS900Strings.Wait_Cancelling)  ;
-        m_ManualResetEvent.Set();
+        m_cancelEvent.Set();
         return true;
     }
 }

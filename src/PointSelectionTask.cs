@@ -26,7 +26,7 @@ class PointSelectionTask : WorkflowPanelTask
 
   public IGCPoint SelectedPoint;
   #region Constructor/Destructor
-  public PointSelectionTask(IWorkflowArgs egnineArgs) : base(egnineArgs)
+  public PointSelectionTask(IWorkflowArgs args) : base(args)
   {
 
   }

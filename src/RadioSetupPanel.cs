@@ -166,18 +166,18 @@ class RadioSetupPanel : WorkflowPanelTask
         }
         
 
-        UInt64 deviceAddress2 = 0;
-        List<BtDevice> foundBtRadios2 = new List<BtDevice>();
-        GPSInterface.TheReceivers.GetFoundBtRadios(out foundBtRadios2);
+        UInt64 deviceAddress = 0;
+        List<BtDevice> foundBtRadios = new List<BtDevice>();
+        GPSInterface.TheReceivers.GetFoundBtRadios(out foundBtRadios);
 
-        for (int currIndex = 0; currIndex < foundBtRadios2.Count; ++currIndex)
+        for (int currIndex = 0; currIndex < foundBtRadios.Count; ++currIndex)
         {
-            if (selectedRadioName.Equals(foundBtRadios2[currIndex].Name))
+            if (selectedRadioName.Equals(foundBtRadios[currIndex].Name))
             {
-                deviceAddress2 = foundBtRadios2[currIndex].Address;
+                deviceAddress = foundBtRadios[currIndex].Address;
 
                 StringBuilder deviceAddressString = new StringBuilder(25);
-                GpsAPIWrapper.rtkBTDeviceToString(ref deviceAddress2, deviceAddressString);
+                GpsAPIWrapper.rtkBTDeviceToString(ref deviceAddress, deviceAddressString);
 
                 if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
                 {
@@ -341,7 +341,7 @@ class RadioSetupPanel : WorkflowPanelTask
 
             m_isConnected = true;
             bool radio900IP = false;
-            bool areUhf900Selected = false;
+            bool isPacCrestRadio = false;
             string radioId = string.Empty;
 
             if (!ConnectGPSArgs.TempConnectedToBtRadio.BoolValue)
@@ -352,18 +352,18 @@ class RadioSetupPanel : WorkflowPanelTask
                 if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
                 {
                     deviceAddressString = ConnectGPSArgs.LastBaseBtRadioAddress.StringValue;
-                    areUhf900Selected = !ConnectGPSArgs.LastBaseBtRadioName.StringValue.Contains("928");
+                    isPacCrestRadio = !ConnectGPSArgs.LastBaseBtRadioName.StringValue.Contains("928");
                 }
                 else
                 {
                     deviceAddressString = ConnectGPSArgs.LastBtRadioAddress.StringValue;
-                    areUhf900Selected = !ConnectGPSArgs.LastBtRadioName.StringValue.Contains("928");
+                    isPacCrestRadio = !ConnectGPSArgs.LastBtRadioName.StringValue.Contains("928");
                 }
 
                 GpsAPIWrapper.rtkStringToBTDevice(ref deviceAddress, deviceAddressString);
 
                 if (!GPSInterface.TheReceivers.ReceiverConnectToBtDevice(true, ref deviceAddress, 
-                    areUhf900Selected ? "0xFFFFFFFF" : "", ref radioId, areUhf900Selected))
+                    isPacCrestRadio ? "0xFFFFFFFF" : "", ref radioId, isPacCrestRadio))
                 {
                     m_isConnected = false;
                     m_msg = SCS900Strings.Err_FailedConnectionToRadio;
@@ -407,12 +407,12 @@ class RadioSetupPanel : WorkflowPanelTask
 
             if (radioId.IndexOf("828") >= 0 || radioId.IndexOf("019") >= 0)
             {
-                areUhf900Selected = true;
+                isPacCrestRadio = true;
             }
 
             if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
             {
-                if (areUhf900Selected)
+                if (isPacCrestRadio)
                 {
                     SetBoolParamValue(ConnectGPSArgs.LastBaseRadio900Mhz, false);
                     SetBoolParamValue(ConnectGPSArgs.LastBaseRadioPacCrest, true);
@@ -425,7 +425,7 @@ class RadioSetupPanel : WorkflowPanelTask
             }
             else
             {
-                if (areUhf900Selected)
+                if (isPacCrestRadio)
                 {
                     SetBoolParamValue(ConnectGPSArgs.LastRadio900Mhz, false);
                     SetBoolParamValue(ConnectGPSArgs.LastRadioPacCrest, true);

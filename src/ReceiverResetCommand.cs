@@ -7,9 +7,9 @@ using Brimeto.TELMELIX.Resources;
 class ReceiverResetCommand : AsynchronousCommand
 {
     ResetTiltPanelTask _task;
-    public ReceiverResetCommand(ResetTiltPanelTask i) : base(i)
+    public ReceiverResetCommand(ResetTiltPanelTask task) : base(task)
     {
-        _task = i;
+        _task = task;
     }
 
     protected override bool OnStart()

@@ -11,7 +11,7 @@ class ResetTiltPanelTask : WorkflowPanelTask
 {
     private MEASUREMODE _oldMeasureMode;
     private MEASUREMODE _measureMode;
-    public ResetTiltPanelTask(IWorkflowArgs i) : base(i)
+    public ResetTiltPanelTask(IWorkflowArgs args) : base(args)
     {
     }
 

@@ -32,7 +32,7 @@ class VrsConnectionTask : WorkflowPanelTask
         }
     }
 
-    public VrsConnectionTask(IWorkflowArgs i): base(i)
+    public VrsConnectionTask(IWorkflowArgs args): base(args)
     {
         // The connect command runs after this step, so it sees the values saved by OnValidateData
         // and OnAction.

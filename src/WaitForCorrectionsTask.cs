@@ -182,13 +182,13 @@ internal class WaitForRtkCorrectionsCommand : AsynchronousCommand
             SetBoolParamValue( ConnectGPSArgs.MultipleBasesFound, false );
         }
 
-        GpsAPIWrapper.RTK_BASEINFO basInfo;
+        GpsAPIWrapper.RTK_BASEINFO baseInfo;
         
         UpdateWaitMessageBox(SCS900Strings.Info_WaitForBaseInfo);
 		// Reads the base name and position; on failure or cancel none of the received base values
 		// are written.
 		if ( GPSInterface.TheReceivers.HaveReceivedBaseName( m_cancelEvent, 
-            ConnectGPSArgs.LastRadio900Mhz.BoolValue, out basInfo ) == false )
+            ConnectGPSArgs.LastRadio900Mhz.BoolValue, out baseInfo ) == false )
 		{
 			m_bSucceeded = false;
 			return false;
@@ -196,10 +196,10 @@ internal class WaitForRtkCorrectionsCommand : AsynchronousCommand
 
         // The base name, latitude, longitude and height are stored together only after the base
         // info has been received.
-        SetParamValue    ( ConnectGPSArgs.ReceivedBaseName, NLSmartString.FromFixedText( basInfo.strBaseName ) );
-        SetDoubleParamValue( ConnectGPSArgs.ReceivedBaseLatitude,  basInfo.basePosition.dLat );
-        SetDoubleParamValue( ConnectGPSArgs.ReceivedBaseLongitude, basInfo.basePosition.dLng );
-        SetDoubleParamValue( ConnectGPSArgs.ReceivedBaseHeight,    basInfo.basePosition.dHt  );
+        SetParamValue    ( ConnectGPSArgs.ReceivedBaseName, NLSmartString.FromFixedText( baseInfo.strBaseName ) );
+        SetDoubleParamValue( ConnectGPSArgs.ReceivedBaseLatitude,  baseInfo.basePosition.dLat );
+        SetDoubleParamValue( ConnectGPSArgs.ReceivedBaseLongitude, baseInfo.basePosition.dLng );
+        SetDoubleParamValue( ConnectGPSArgs.ReceivedBaseHeight,    baseInfo.basePosition.dHt  );
 		m_bSucceeded = true;
 		return true;
 	}

@@ -14,7 +14,7 @@ class WlanBaseSelectionTask : WorkflowPanelTask
 	private IGCComboBoxControl baseComboBox;
 
     private List<SSID_INFO> ssidList;
-    private int scanMode;
+    private int brimetoBaseCount;
     private bool scanRequested;
     private bool baseNameReceived;
 	NLManualResetEvent waitEvent;
@@ -60,9 +60,9 @@ class WlanBaseSelectionTask : WorkflowPanelTask
         combobox.RemoveAll();
 
         // Get the available Wi-Fi base stations
-        GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out ssidList, out scanMode);
+        GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out ssidList, out brimetoBaseCount);
 
-        if (scanMode == 0)
+        if (brimetoBaseCount == 0)
         {
             if (GPSInterface.TheReceivers.IsFakeGPS)
             {
@@ -87,8 +87,8 @@ class WlanBaseSelectionTask : WorkflowPanelTask
         {
             if (ssidList[i].ssid.IndexOf("BRIMETO_BASE_") == 0)
             {
-                string temp = ssidList[i].ssid.Substring("BRIMETO_BASE_".Length);
-                combobox.AddItem(NLSmartString.FromFixedText(temp));
+                string baseName = ssidList[i].ssid.Substring("BRIMETO_BASE_".Length);
+                combobox.AddItem(NLSmartString.FromFixedText(baseName));
             }
         }
 
@@ -108,31 +108,31 @@ class WlanBaseSelectionTask : WorkflowPanelTask
             if (ConnectGPSArgs.LastConnectedWifiNetwork.StringValue.Length <= 0) return false;
 
             string ssidToConnect = baseComboBox.SelectedItem.ToString();
-            GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out ssidList, out scanMode);
+            GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out ssidList, out brimetoBaseCount);
             
-                if (scanMode != 0)
+                if (brimetoBaseCount != 0)
                     ssidToConnect = "BRIMETO_BASE_" + ssidToConnect;        
             
 
             // Search for the base station based on the given name
-            int nBaseIndx = -1;
+            int baseIndex = -1;
 
             for(int i=0; i<ssidList.Count; ++i)
             { 
                 if (ssidList[i].ssid == ssidToConnect)
                 {
-                    nBaseIndx = i;
+                    baseIndex = i;
                     break;                        
                 }
             }
 
-            if (nBaseIndx == -1)
+            if (baseIndex == -1)
             {
                 ShowErrorMessage(SCS900Strings.Err_FailedToConnectToWLANBase);
                 return false;
             }
 
-            SetIntParamValue(ConnectGPSArgs.LastConnectedWifiBaseIndex, nBaseIndx);
+            SetIntParamValue(ConnectGPSArgs.LastConnectedWifiBaseIndex, baseIndex);
 
             return true;
         }
@@ -148,7 +148,7 @@ class WlanBaseSelectionTask : WorkflowPanelTask
     class ScanWlanNetworksCommand : AsynchronousCommand
     {
         private NLManualResetEvent cancelEvent;
-        int scanMode;
+        int brimetoBaseCount;
         WlanBaseSelectionTask task;
 
         public override bool IsCancelEnabled
@@ -185,14 +185,14 @@ class WlanBaseSelectionTask : WorkflowPanelTask
             task.scanRequested = true;
 
             // Initiate the request to scan for the Wi-Fi base stations
-            List<SSID_INFO> svtSSids;
+            List<SSID_INFO> scannedSsids;
 
             GPSInterface.TheReceivers.ScanWiFiNetwork();   
 
             // Check the result of the Wi-Fi scan
-            GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out svtSSids, out scanMode);
+            GPSInterface.TheReceivers.GetWiFiNetworkScanResult(out scannedSsids, out brimetoBaseCount);
 
-            if (scanMode == 0 && svtSSids.Count == 0) return false;                
+            if (brimetoBaseCount == 0 && scannedSsids.Count == 0) return false;                
             
             return true;
         }
@@ -250,8 +250,8 @@ class WlanBaseSelectionTask : WorkflowPanelTask
             cancelEvent.Reset();
 
             // Connect to the given access point and establish a TCP/IP link with the base
-            bool bRes = GPSInterface.TheReceivers.ConnectToAccessPoint(ConnectGPSArgs.LastConnectedWifiBaseIndex.IntValue, ConnectGPSArgs.WlanEncryptionKey.StringValue);
-            if (bRes == false)
+            bool connected = GPSInterface.TheReceivers.ConnectToAccessPoint(ConnectGPSArgs.LastConnectedWifiBaseIndex.IntValue, ConnectGPSArgs.WlanEncryptionKey.StringValue);
+            if (connected == false)
             {
                 ShowErrorMessage(SCS900Strings.Err_FailedToConnectToWLANBase);
                 return false;
@@ -264,17 +264,17 @@ class WlanBaseSelectionTask : WorkflowPanelTask
                 GPSInterface.TheReceivers.ReinitRTKEngine();
 
             // Get the base name from the RTK Engine
-            RTK_BASEINFO rtkBsaeInfo;                
+            RTK_BASEINFO baseInfo;                
             
-            if (GPSInterface.TheReceivers.HaveReceivedBaseName(cancelEvent, false, out rtkBsaeInfo) == true)
+            if (GPSInterface.TheReceivers.HaveReceivedBaseName(cancelEvent, false, out baseInfo) == true)
             {                                 
                 // The received base name is shared between the base info and correction info
-                SetParamValue(ConnectGPSArgs.ReceivedBaseName, NLSmartString.FromFixedText(rtkBsaeInfo.strBaseName));
+                SetParamValue(ConnectGPSArgs.ReceivedBaseName, NLSmartString.FromFixedText(baseInfo.strBaseName));
                 
-                SetDoubleParamValue(ConnectGPSArgs.ReceivedBaseLatitude, rtkBsaeInfo.basePosition.dLat);
-                SetDoubleParamValue(ConnectGPSArgs.ReceivedBaseLongitude, rtkBsaeInfo.basePosition.dLng);
-                SetDoubleParamValue(ConnectGPSArgs.ReceivedBaseHeight, rtkBsaeInfo.basePosition.dHt);   
-                SetParamValue(ConnectGPSArgs.LastBaseName, NLSmartString.FromFixedText(rtkBsaeInfo.strBaseName));                                        
+                SetDoubleParamValue(ConnectGPSArgs.ReceivedBaseLatitude, baseInfo.basePosition.dLat);
+                SetDoubleParamValue(ConnectGPSArgs.ReceivedBaseLongitude, baseInfo.basePosition.dLng);
+                SetDoubleParamValue(ConnectGPSArgs.ReceivedBaseHeight, baseInfo.basePosition.dHt);   
+                SetParamValue(ConnectGPSArgs.LastBaseName, NLSmartString.FromFixedText(baseInfo.strBaseName));                                        
                 task.baseNameReceived = true;
                 return true;
             }
