@@ -128,7 +128,7 @@ internal class AntennaBitmapTask : WorkflowPanelTask
         AntennaInfo.dRadius = 0.0;
         GPSInterface.TheReceivers.GetAntennaParameters(ref AntennaInfo);
 
-        if (AntennaInfo.dRadius == -9.99e+27)
+        if (AntennaInfo.dRadius == GpsAPIWrapper.MISSING_VALUE)
         {
             return 0.0;
         }

@@ -1,5 +1,6 @@
 using System.Drawing;
 using Brimeto.Notelib;
+using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Framework;
 using Brimeto.TELMELIX.Framework.Position;
 using Brimeto.TELMELIX.Resources;
@@ -39,8 +40,7 @@ internal class AntennaPanelTask : WorkflowPanelTask
     {
         antennaBitmap = UIFactory.CreateAntennaBitmapControl();
         int iLastSetupMode = ConnectGPSArgs.LastSetupMode.IntValue;
-        int iSetupModeConnectBluetooth = 1;
-        if (iLastSetupMode == iSetupModeConnectBluetooth)
+        if (iLastSetupMode == (int)GpsSetupMode.Rover)
         {
             SUPPORTEDANTENNAS supportedAntennas = (SUPPORTEDANTENNAS) ConnectGPSArgs.LastAntennaType.IntValue;
             antennaBitmap.SetBitmap(UIFactory.GetAntennaImage(supportedAntennas), true, null);

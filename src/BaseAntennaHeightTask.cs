@@ -98,7 +98,7 @@ internal class BaseAntennaHeightTask : WorkflowPanelTask
         GPSInterface.TheReceivers.GetAntennaParameters(ref antinfo);
 
         double radius = antinfo.dRadius;
-        if (radius == -9.99E27)
+        if (radius == GpsAPIWrapper.MISSING_VALUE)
             return 0;
        
         return antinfo.dRadius;

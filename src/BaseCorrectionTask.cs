@@ -423,7 +423,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 
 	public bool UsesCustomLocation()
 	{
-		if (IsSupportedReceiverModel() && (WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 8 || WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 11))
+		if (IsSupportedReceiverModel() && (WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.WLANRadio || WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.GeoRadio))
 		{
 			return true;
 		}
@@ -436,47 +436,47 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 
 	public bool IsInternalRadioSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 0;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.InternalRadio;
 	}
 
 	public bool IsWiredRadioSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 1;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.SerialCable;
 	}
 
 	public bool IsBluetoothRadioSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 2;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.BluetoothRadio;
 	}
 
 	public bool IsIbssRadioSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.InternetRadio;
 	}
 
 	public bool IsNotIbssRadioSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 3;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != (int)ReceiverSetupParameters.BaseCorrectionOptions.InternetRadio;
 	}
 
 	public bool IsOtherRadioSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 5;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.ThirdPartyRadio;
 	}
 
 	public bool IsWlanSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 8;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.WLANRadio;
 	}
 
 	public bool IsGeoRadioSelected()
 	{
-		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 11;
+		return WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.GeoRadio;
 	}
 
 	public bool IsExternalAntennaSetup()
 	{
-		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseIsExternalAntenna.BoolValue)
+		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseIsExternalAntenna.BoolValue)
 		{
 			return !IsIbssRadioSelected();
 		}
@@ -485,7 +485,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 
 	public bool IsInternalAntennaSetup()
 	{
-		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && !WorkflowArgs.ConnectGPSArgs.LastBaseIsExternalAntenna.BoolValue)
+		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && !WorkflowArgs.ConnectGPSArgs.LastBaseIsExternalAntenna.BoolValue)
 		{
 			return !IsIbssRadioSelected();
 		}
@@ -512,7 +512,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 
 	public bool Uses900MhzNonPacCrestRadio()
 	{
-		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IsValid && (IsInternalRadioSelected() || IsWiredRadioSelected()) && !WorkflowArgs.ConnectGPSArgs.LastBaseRadio900Mhz.BoolValue)
+		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IsValid && (IsInternalRadioSelected() || IsWiredRadioSelected()) && !WorkflowArgs.ConnectGPSArgs.LastBaseRadio900Mhz.BoolValue)
 		{
 			return !WorkflowArgs.ConnectGPSArgs.LastBaseRadioPacCrest.BoolValue;
 		}
@@ -521,7 +521,7 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 
 	public bool UsesPacCrestRadio()
 	{
-		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == 0 && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IsValid && IsWiredRadioSelected())
+		if (WorkflowArgs.ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base && WorkflowArgs.ConnectGPSArgs.LastBaseCorrectionMethod.IsValid && IsWiredRadioSelected())
 		{
 			return WorkflowArgs.ConnectGPSArgs.LastBaseRadioPacCrest.BoolValue;
 		}

@@ -156,12 +156,12 @@ class BasePointInfoTask : WorkflowPanelTask
             }
             else if (WorkflowArgs.ConnectGPSArgs.LastBaseLocationOption.IntValue == (int)RefPositionCalcMethodEnum.DIRECT_RTCM)
             {
-                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseLatitude, -9.99e+27);
-                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseLongitude, -9.99e+27);
-                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseHeight, -9.99e+27);
-                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseEasting, -9.99e+27);
-                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseNorthing, -9.99e+27);
-                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseElevation, -9.99e+27);
+                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseLatitude, GpsAPIWrapper.MISSING_VALUE);
+                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseLongitude, GpsAPIWrapper.MISSING_VALUE);
+                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseHeight, GpsAPIWrapper.MISSING_VALUE);
+                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseEasting, GpsAPIWrapper.MISSING_VALUE);
+                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseNorthing, GpsAPIWrapper.MISSING_VALUE);
+                SetDoubleParamValue(WorkflowArgs.ConnectGPSArgs.LastBaseElevation, GpsAPIWrapper.MISSING_VALUE);
             }
         }
 

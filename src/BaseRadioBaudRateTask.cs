@@ -57,7 +57,7 @@ internal class BaseRadioBaudRateTask : WorkflowPanelTask
 		this.receiverBaudRateCombo.AutoPopupInTask = true;
 		panel.AddControl(this.receiverBaudRateCombo);
 
-		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 1)
+		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != (int)ReceiverSetupParameters.BaseCorrectionOptions.SerialCable)
 		{
 			return true;
 		}
@@ -84,7 +84,7 @@ internal class BaseRadioBaudRateTask : WorkflowPanelTask
 	{
 		errorMsg = null;
 		base.SetParamValue(ConnectGPSArgs.LastBaseRadioBaudRate, this.receiverBaudRateCombo.SelectedItem.ToSmartString());
-		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 1)
+		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.SerialCable)
 		{
 			base.SetParamValue(ConnectGPSArgs.LastBaseOverAirBaudRate, this.overAirBaudRateCombo.SelectedItem.ToSmartString());
 		}
@@ -93,7 +93,7 @@ internal class BaseRadioBaudRateTask : WorkflowPanelTask
 
 	protected override bool OnAction()
 	{
-		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 5)
+		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.ThirdPartyRadio)
 		{
 			int radioPort = ConnectGPSArgs.LastBaseRadioPort.IntValue;
 			int baudRate = ConnectGPSArgs.LastBaseRadioBaudRate.IntValue;

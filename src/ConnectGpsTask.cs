@@ -239,7 +239,7 @@ class ConnectGpsTask : WorkflowPanelTask
 		NLSmartString modelName = NLSmartString.FromFixedText(receiverInfo.strModelName);
 		NLSmartString serialNumber = NLSmartString.FromFixedText(receiverInfo.strSerialNumber);
 		NLSmartString receiverName = SCS900Strings.Value_ReceiverNameFormat(modelName, serialNumber);
-		if (ConnectGPSArgs.LastSetupMode.IntValue != 0)
+		if (ConnectGPSArgs.LastSetupMode.IntValue != (int)GpsSetupMode.Base)
 		{
 			SetParamValue(ConnectGPSArgs.LastReceiverType, modelName);
 			if (ConnectGPSArgs.LastReceiverName.Value != receiverName)

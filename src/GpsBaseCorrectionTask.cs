@@ -34,14 +34,14 @@ internal class GpsBaseCorrectionTask : WorkflowPanelTask
 		correctionFormatComboBox.LabelText = SCS900Strings.Lbl_GpsBaseUsesCMRx;
 		correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 62403)));
 		rtcmItemAdded = false;
-		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 8)
+		if (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != (int)ReceiverSetupParameters.BaseCorrectionOptions.WLANRadio)
 		{
 			if (GPSInterface.TheReceivers.IsReceiverConnected())
 			{
 				bool isIpRadio = false;
 				// The firmware version compared with is hidden text, no version: it counts as 0.0.
 				Version.TryParse(StringDecryptor.Decrypt("", 62405), out Version firmware);
-				if (!((ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 0 || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3 && ConnectGPSArgs.TransmitByRadio.BoolValue)) && GPSInterface.TheReceivers.Is900MhzRadio(ref isIpRadio) && GPSInterface.TheReceivers.IsCurrentFirmwareNewerThan(firmware ?? new Version())))
+				if (!((ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.InternalRadio || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.InternetRadio && ConnectGPSArgs.TransmitByRadio.BoolValue)) && GPSInterface.TheReceivers.Is900MhzRadio(ref isIpRadio) && GPSInterface.TheReceivers.IsCurrentFirmwareNewerThan(firmware ?? new Version())))
 				{
 					correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 59909)));
 					rtcmItemAdded = true;
@@ -54,9 +54,9 @@ internal class GpsBaseCorrectionTask : WorkflowPanelTask
 			}
 		}
 		bool thirdFormatItemAdded = false;
-		if (!IsAlternateBaseReceiver() || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 8 && ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 11))
+		if (!IsAlternateBaseReceiver() || (ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != (int)ReceiverSetupParameters.BaseCorrectionOptions.WLANRadio && ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != (int)ReceiverSetupParameters.BaseCorrectionOptions.GeoRadio))
 		{
-			if (!IsSpecialBaseReceiver() || ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != 0 || !GPSInterface.TheReceivers.Is24GHzRadio())
+			if (!IsSpecialBaseReceiver() || ConnectGPSArgs.LastBaseCorrectionMethod.IntValue != (int)ReceiverSetupParameters.BaseCorrectionOptions.InternalRadio || !GPSInterface.TheReceivers.Is24GHzRadio())
 			{
 				correctionFormatComboBox.AddItem(NLSmartString.FromFixedText(StringDecryptor.Decrypt("", 58677)));
 				thirdFormatItemAdded = true;

@@ -209,7 +209,7 @@ internal class GpsConnectionTask : WorkflowPanelTask
 
     public bool IsFirstConnectionTypeSelected()
     {
-        if (ConnectGPSArgs.LastSetupMode.IntValue == 0)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
         {
             if (ConnectGPSArgs.LastBaseConnectionType.IsValid)
             {
@@ -222,7 +222,7 @@ internal class GpsConnectionTask : WorkflowPanelTask
 
     public bool IsSecondConnectionTypeSelected()
     {
-        if (ConnectGPSArgs.LastSetupMode.IntValue == 0)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
         {
             if (ConnectGPSArgs.LastBaseConnectionType.IsValid)
             {
@@ -235,7 +235,7 @@ internal class GpsConnectionTask : WorkflowPanelTask
 
     public bool ShouldScanBluetooth()
     {
-        if (ConnectGPSArgs.LastSetupMode.IntValue == 0)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
         {
             if (ConnectGPSArgs.LastBaseConnectionType.IsValid)
             {
@@ -250,7 +250,7 @@ internal class GpsConnectionTask : WorkflowPanelTask
 
     public bool IsInternetReceiverSelected()
     {
-        if (ConnectGPSArgs.LastSetupMode.IntValue == 0)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
         {
             if (ConnectGPSArgs.LastBaseConnectionType.IsValid)
             {
@@ -263,7 +263,7 @@ internal class GpsConnectionTask : WorkflowPanelTask
 
     public bool IsGscsToScsSelected()
     {
-        if (ConnectGPSArgs.LastSetupMode.IntValue == 0)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
         {
             if (ConnectGPSArgs.LastBaseConnectionType.IsValid)
             {

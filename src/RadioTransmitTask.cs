@@ -115,7 +115,7 @@ class RadioTransmitTask : WorkflowPanelTask
 
     public bool IsMethod3WithoutRadio()
     {
-        return ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == 3 &&
+        return ConnectGPSArgs.LastBaseCorrectionMethod.IntValue == (int)ReceiverSetupParameters.BaseCorrectionOptions.InternetRadio &&
             ConnectGPSArgs.TransmitByRadio.BoolValue == false;
     }
     #endregion

@@ -23,7 +23,7 @@ internal class RadioComPortTask : WorkflowPanelTask
         {
             // The title shows the port saved for the current setup mode. Mode 0 uses the base
             // radio port; all other modes use LastRadioPort.
-            if (ConnectGPSArgs.LastSetupMode.IntValue == 0)
+            if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
             {
                 return GetDefaultSettingTaskName(SCS900Strings.Lbl_RadioCOMPort, ConnectGPSArgs.LastBaseRadioPort);
             }
@@ -87,12 +87,12 @@ internal class RadioComPortTask : WorkflowPanelTask
                 // Setup mode 1 reads and writes LastRadioPort and mode 0 uses LastBaseRadioPort,
                 // which matches OnValidateData. Any other mode with an empty scan leaves the list
                 // empty, and validation then fails on the null selection.
-                if (ConnectGPSArgs.LastSetupMode.IntValue == 1)
+                if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
                 {
                     if (ConnectGPSArgs.LastRadioPort.IsValid)
                         _RadioComPort.AddItem(ConnectGPSArgs.LastRadioPort.Value);
                 }
-                else if (ConnectGPSArgs.LastSetupMode.IntValue == 0)
+                else if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Base)
                 {
                     if (ConnectGPSArgs.LastBaseRadioPort.IsValid)
                         _RadioComPort.AddItem(ConnectGPSArgs.LastBaseRadioPort.Value);
@@ -117,7 +117,7 @@ internal class RadioComPortTask : WorkflowPanelTask
             return false;
         }
         // Update the arg              
-        if (ConnectGPSArgs.LastSetupMode.IntValue == 1)
+        if (ConnectGPSArgs.LastSetupMode.IntValue == (int)GpsSetupMode.Rover)
         {
             // The stored value is the displayed item, so a scanned port 44 is saved as 1.
             SetParamValue(ConnectGPSArgs.LastRadioPort, _RadioComPort.SelectedItem.ToSmartString());                
@@ -293,7 +293,7 @@ internal class RadioBaudRateTask : WorkflowPanelTask
 
         // The over-air combo exists only when the correction method is 1. The same check must
         // guard every use of _comboOverAirBaudRate, or it will be null.
-        if (ConnectGPSArgs.LastCorrectionMethod.IntValue == 1)
+        if (ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)ReceiverSetupParameters.ReceiverCorrectionOptions.SerialCable)
         {
             _comboOverAirBaudRate = UIFactory.CreateComboBoxControl();
             _comboOverAirBaudRate.WidthType = UIControlWidthType.SimpleDropDown;    // we want this to be an edit box control
@@ -329,7 +329,7 @@ internal class RadioBaudRateTask : WorkflowPanelTask
 
         // This repeats the creation condition from OnCreatePanel, so the combo read here is
         // guaranteed to have been created.
-        if (ConnectGPSArgs.LastCorrectionMethod.IntValue == 1)
+        if (ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)ReceiverSetupParameters.ReceiverCorrectionOptions.SerialCable)
         {
             SetParamValue(ConnectGPSArgs.LastOverAirBaudRate, _comboOverAirBaudRate.SelectedItem.ToSmartString()); 
         }
@@ -339,7 +339,7 @@ internal class RadioBaudRateTask : WorkflowPanelTask
         int iBaud = ConnectGPSArgs.LastRadioBaudRate.IntValue;
         // The radio is connected only for correction method 5. For any other method the rates are
         // saved and validation passes without opening a connection.
-        if (ConnectGPSArgs.LastCorrectionMethod.IntValue == 5)
+        if (ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)ReceiverSetupParameters.ReceiverCorrectionOptions.ThirdPartyRadio)
         {
             if (!GPSInterface.TheReceivers.ConnectTo3rdPartyRadio(iPort, iBaud))
             {

@@ -141,11 +141,11 @@ internal class WaitForRtkCorrectionsCommand : AsynchronousCommand
 		SetBoolParamValue( ConnectGPSArgs.MultipleBasesFound, false );
 
 		// Only methods 5 and 12 are passed on as flags; any other method leaves both false.
-		if ( ConnectGPSArgs.LastCorrectionMethod.IntValue == 5 )
+		if ( ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)ReceiverSetupParameters.ReceiverCorrectionOptions.ThirdPartyRadio )
 		{
 			bCorrectionMethod5 = true;
 		}
-		else if ( ConnectGPSArgs.LastCorrectionMethod.IntValue == 12 )
+		else if ( ConnectGPSArgs.LastCorrectionMethod.IntValue == (int)ReceiverSetupParameters.ReceiverCorrectionOptions.ControllersRadio )
 		{
 			bCorrectionMethod12 = true;
 		}
