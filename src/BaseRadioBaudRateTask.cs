@@ -9,7 +9,6 @@ using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 
-// Token: 0x020000E5 RID: 229
 internal class BaseRadioBaudRateTask : WorkflowPanelTask
 {
 	private IGCComboBoxControl receiverBaudRateCombo;

@@ -10,7 +10,6 @@ using Brimeto.TELMELIX.Framework.WorkflowArgs;
 using Brimeto.TELMELIX.Resources;
 using Brimeto.TELMELIX.UI;
 
-// Token: 0x020000E7 RID: 231
 internal class RtxInitTask : WorkflowPanelTask
 {
 	private IGCComboBoxControl initOptionCombo;
