@@ -132,6 +132,11 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 							System.Threading.Thread.Sleep(1000);
 						}
 					}
+					else
+					{
+						task.ShowErrorMessage(SCS900Strings.Err_FailedConnectionToRadio);
+						return false;
+					}
 				}
 			}
 			else if (task.IsGeoRadioSelected())
@@ -530,12 +535,12 @@ internal class BaseCorrectionTask : WorkflowPanelTask
 
 	public bool IsExternalAntennaRadioSetup()
 	{
-		return IsIbssRadioSelected() && IsExternalAntennaSetup();
+		return IsIbssRadioSelected() && WorkflowArgs.ConnectGPSArgs.LastBaseIsExternalAntenna.BoolValue;
 	}
 
 	public bool IsInternalAntennaRadioSetup()
 	{
-		return IsIbssRadioSelected() && IsInternalAntennaSetup();
+		return IsIbssRadioSelected() && !WorkflowArgs.ConnectGPSArgs.LastBaseIsExternalAntenna.BoolValue;
 	}
 
 	public bool IsInternalRadioReceiverSetup()

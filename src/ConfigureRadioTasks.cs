@@ -226,9 +226,12 @@ class RadioChannelTask : WorkflowPanelTask
 
       if (!isRover)
       {
+        // The base list holds only the channels that can transmit: the stored channel (an index
+        // into the radio's channels) is at the place of the transmit channels before it.
+        int position = radioChannels.Take(ConnectGPSArgs.LastBaseRadioChannel.IntValue).Count(c => c.bTx == 1);
         if (ConnectGPSArgs.LastBaseRadioChannel.IsValid &&
-          ConnectGPSArgs.LastBaseRadioChannel.IntValue < _comboBox.Items.Count())
-          _comboBox.SelectedIndex = ConnectGPSArgs.LastBaseRadioChannel.IntValue;
+          position < _comboBox.Items.Count())
+          _comboBox.SelectedIndex = position;
       }
       else
       {
@@ -266,10 +269,11 @@ class RadioChannelTask : WorkflowPanelTask
       }
       else
       {
-        if (ConnectGPSArgs.LastBaseRadioChannel.IntValue != _comboBox.SelectedIndex)
+        int channel = radioChannels.IndexOf(radioChannels.Where(c => c.bTx == 1).ElementAt(_comboBox.SelectedIndex));
+        if (ConnectGPSArgs.LastBaseRadioChannel.IntValue != channel)
           channelChanged = true;
 
-        SetIntParamValue(ConnectGPSArgs.LastBaseRadioChannel, _comboBox.SelectedIndex);
+        SetIntParamValue(ConnectGPSArgs.LastBaseRadioChannel, channel);
         SetParamValue(ConnectGPSArgs.LastBaseRadioFrequency, _comboBox.SelectedItem.ToSmartString());
       }
     }

@@ -121,12 +121,6 @@ class EBubbleSettingsPanel : WorkflowPanelTask
     private void SetCalibrationTime(bool showUnavailable)
     {
         NLSmartString calibrationTime = GetEbubbleCalibrationStatus();
-        // The timer keeps polling only while the status is still unavailable. Once a real expiry
-        // text arrives, polling stops, because later refreshes come from the calibration flow.
-        if (calibrationTime != GnssSensorTiltState.CalibrationStatusUnavailable)
-        {
-            m_timer.Enabled = false;
-        }
         // When true, this shows the unavailable status in place of the receiver's current text.
         if (showUnavailable)
         {

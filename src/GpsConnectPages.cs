@@ -123,7 +123,13 @@ class ComPortSelectPanelTask : WorkflowPanelTask
                 string selectedItem = m_comPortControl.SelectedItem.ToString();
                 selectedItem = selectedItem.Substring(3, selectedItem.Length - 3);
 
-                SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastUsedComPort, Convert.ToInt16(selectedItem));
+                // The placeholder shown while no port is known names no port.
+                if (!short.TryParse(selectedItem, out short comPort))
+                {
+                    errorMsg = SCS900Strings.Err_ComPortNotAvailable;
+                    return false;
+                }
+                SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastUsedComPort, comPort);
                 return true;
             }
         }

@@ -327,7 +327,7 @@ class GpsConnectTask : WorkflowPanelTask
                 }
                 bool needReset = false ;
                 // On failure the call may set needReset. Only then does the code wait and turn off
-                // radio input; a failure without it still goes on to the scan.
+                // radio input; a failure without it ends the command with an error.
                 if ( !GPSInterface.TheReceivers.ConnectToWiFi( true , ref needReset ) )
                 {
                     if ( IsCancelled ) return false ;
@@ -345,6 +345,11 @@ class GpsConnectTask : WorkflowPanelTask
                             Thread.Sleep( 1000 ) ;
                         }
                         GPSInterface.TheReceivers.TurnOffRadioInput() ;
+                    }
+                    else
+                    {
+                        m_errorMessage = SCS900Strings.Err_FailedConnectionToRadio ;
+                        return false ;
                     }
                 }
                 GPSInterface.TheReceivers.ScanWiFiNetwork() ;

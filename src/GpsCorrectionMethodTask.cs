@@ -365,6 +365,11 @@ class GpsCorrectionMethodTask : WorkflowPanelTask
                         }
                         GPSInterface.TheReceivers.TurnOffRadioInput();
                     }
+                    else
+                    {
+                        m_ErrorMessage = SCS900Strings.Err_FailedConnectionToRadio;
+                        return false;
+                    }
                 }
                 GPSInterface.TheReceivers.ScanWiFiNetwork();
             }

@@ -274,6 +274,7 @@ internal class CheckReceiverOptionsCommand : AsynchronousCommand
         {
             if (m_sErrorMessage != null)
                 ShowErrorMessage(m_sErrorMessage);
+            return false;
         }
 
         return true;

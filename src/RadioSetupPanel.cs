@@ -117,7 +117,7 @@ class RadioSetupPanel : WorkflowPanelTask
     {
         errorMsg = null;
 
-        if (m_btRadioPorts.SelectedItem.ToSmartString() == SCS900Strings.Item_ScanForDevice)
+        if (m_btRadioPorts.SelectedItem != null && m_btRadioPorts.SelectedItem.ToSmartString() == SCS900Strings.Item_ScanForDevice)
         {
             m_btRadioPorts.OpenComboBox();
             return false;

@@ -81,6 +81,7 @@ namespace DriverTests
             Assert.EndsWith(": Value_ReceiversFirmware 5.42", report[0]);
             Assert.Contains("Lbl_SerialNumber 5432A10001", report);
             Assert.Contains("Lbl_ExpiryDate Value_N_A", report);
+            Assert.Contains(report, l => l.StartsWith("Receiver's NoStatic CMR Ouput is") && l.EndsWith("Value_SettingOff"));
             Assert.Equal(2, report.Count(l => l == "!  Value_SubscriptionOutOfDate"));
             Assert.Contains("Lbl_RtxSubscriptionEndDate Value_N_A", report);
             Assert.Contains("Lbl_xFillSubscriptionEnd Value_N_A", report);

@@ -82,6 +82,8 @@ namespace DriverTests
             Assert.Equal(1.0, (stored.m_dLatitude - 44.5510 * Deg) * 6367000, 1);
             Assert.Equal(-123.2710 * Deg, stored.m_dLongitude, 8);
             Assert.Equal(48.7, stored.m_dHeight, 3);
+            // With the base disconnected there is no base position to read.
+            Assert.False(Gps.GetBasePositionFromRover(out stored));
         }
 
         [Fact]

@@ -97,6 +97,21 @@ namespace DriverTests
         }
 
         [Fact]
+        public void BluetoothRoverScanWithNoReceiverInRangeShowsTheDriversMessage()
+        {
+            Environment.SetEnvironmentVariable("CONSTGPS_BT_NONE", "1");
+            try
+            {
+                StartRover(SCS900Strings.Item_Bluetooth);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CONSTGPS_BT_NONE", null);
+            }
+            Assert.Equal(SCS900Strings.Err_NoBluetoothDevicesFound.ToString(), Session.Message.Text.ToString());
+        }
+
+        [Fact]
         public void CableRoverOnComOneIsConnectedAndCheckedAsARover()
         {
             StartRover(SCS900Strings.Item_Cable);

@@ -310,11 +310,17 @@ namespace DriverTests
         [Fact]
         public void TccOrganisationListsIbssBasesAndConnectsOne()
         {
+            // The base chosen last time is not the first of the list: the page shows its details.
+            WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(ConnectGPSArgs))
+                           .SetValue(ConnectGPSArgs.LastIbssBaseName, NLSmartString.FromFixedText("VRS_RTCM3"));
             StartBehindTheCheck(GPSCorrectionTypes.Tccmobile, "NtripConnectTask");
             Set(SCS900Strings.Lbl_TccOrganization, "fieldorg");
             Set(SCS900Strings.Lbl_Password, "secret");
             Next();
             Assert.Equal("IbssBaseSelectionTask", Page);
+            Assert.Equal("VRS_RTCM3", Combo(SCS900Strings.Lbl_IBSSBase).DisplayValue);
+            Assert.Contains(Session.CurrentPanel.AllControls(), c => c.DisplayValue.EndsWith("Network VRS, RTCM 3"));
+            Set(SCS900Strings.Lbl_IBSSBase, "FIELD_CMRP");
             Next();
             WaitForFix();
             FinishRover();

@@ -54,6 +54,12 @@ namespace DriverTests
                 Assert.Equal(2, ini.ReadInt32("Other", "Channel", 0));
                 Assert.Equal(-1, ini.ReadInt32("Radio", "Missing", -1));
                 Assert.Equal("none", ini.ReadString("Missing", "Name", "none"));
+
+                // Another file opened and closed leaves this one open.
+                var other = new NLIniFile();
+                Assert.True(other.Open(path));
+                other.Close();
+                Assert.Equal(7, ini.ReadInt32("Radio", "Channel", 0));
             }
             finally
             {

@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS;
@@ -61,6 +64,24 @@ namespace DriverTests
             Assert.IsType<GpsRadioSetChannelWorkflow>(Session.CurrentWorkflow);
             Assert.Equal(Text(SCS900Strings.Value_RadioChannelFormat(NLSmartString.From(4), NLSmartString.From(464.55, FormatControl.FLOAT))),
                          Control<GCComboBoxControl>().DisplayValue);
+        }
+
+        [Fact]
+        public void RadioStatusOpenedBeforeAnyReceiverDataWaitsForIt()
+        {
+            // The host example from its start: no receiver has sent a status or position yet.
+            string actions = Path.GetTempFileName();
+            File.WriteAllText(actions, "wait 2500\ncancel\n");
+            var start = new ProcessStartInfo("mono", "HostApp.exe GpsRadioStatusWorkflow " + actions)
+                { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+            using (Process host = Process.Start(start))
+            {
+                string output = host.StandardOutput.ReadToEnd();
+                Assert.True(host.WaitForExit(Timeout));
+                File.Delete(actions);
+                Assert.Contains("WORKFLOW END Workflow_RadioInfo (GpsRadioStatusWorkflow): Cancelled", output);
+                Assert.Equal(0, host.ExitCode);
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Brimeto.Notelib;
 using Brimeto.TELMELIX.Driver.GPS;
 using Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt;
@@ -164,6 +165,30 @@ namespace DriverTests
             Assert.False(Gps.IsEbubbleCalibrated());
             Assert.True(Gps.TiltState.ExceededTiltedPointLimit());
             Assert.True(Gps.SetEbubbleCalibExpiry(720));
+        }
+
+        [Fact]
+        public void EbubbleSettingsKeepCountingTheCalibrationDown()
+        {
+            ConnectTiltReceiver();
+            Start(HostStartup.CreateWorkflow("GnssEbubbleCalibrationWorkflow"));
+            Calibrate();
+            WaitFor(() => Session.HasEnded, "the calibration's end");
+            Session.Dispose();
+            Start(HostStartup.CreateWorkflow("GnssEbubbleSettingsWorkflow"));
+            Func<string, bool> expiresIn = text => Session.CurrentPanel.AllControls().Any(c => c.DisplayValue.EndsWith(text));
+            WaitFor(() => expiresIn("Info_DaysHoursMinutesFormat 29 23 59"), "the time left");
+            // The panel's timer follows the receiver after its first refresh too.
+            Thread.Sleep(4000);
+            Assert.True(Gps.SetEbubbleCalibExpiry(0));
+            try
+            {
+                WaitFor(() => expiresIn(SCS900Strings.Value_Expired.ToString()), "the calibration shown expired");
+            }
+            finally
+            {
+                Assert.True(Gps.SetEbubbleCalibExpiry(720));
+            }
         }
 
         [Fact]

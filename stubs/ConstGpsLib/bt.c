@@ -87,7 +87,8 @@ API int32_t rtkScanForBluetoothDevicesInfo(void *cancel, bt_filter_fn filter, in
     (void)cancel;
     sleep_ms(SCAN_MS);
     lock();
-    for (int i = 0; i < BT_COUNT && g_controller_bt && !out_of_range(); i++)
+    int ran = g_controller_bt; /* the scan runs with the controller's Bluetooth on, finding none or more */
+    for (int i = 0; i < BT_COUNT && ran && !out_of_range(); i++)
         if (g_bt[i].near_controller)
             seen[nseen++] = i;
     unlock();
@@ -103,7 +104,7 @@ API int32_t rtkScanForBluetoothDevicesInfo(void *cancel, bt_filter_fn filter, in
     unlock();
     if (count)
         *count = nkept;
-    return nkept > 0;
+    return ran;
 }
 
 API int32_t rtkGetBluetoothDeviceInfo(int32_t index, uint64_t *addr, u16 *name)

@@ -65,7 +65,7 @@
  * invalid for 2 s. Accuracy h/v: fixed 0.01/0.02, float 0.3/0.5, SBAS 0.6/1.0, autonomous
  * 2.5/5.0. UTC offset 18, battery 85 %, about 12 satellites.
  * Environment: CONSTGPS_BT_NONE=1 (read at scan/connect time) puts every Bluetooth device
- * out of range: scans return false with 0 devices and Bluetooth connects fail.
+ * out of range: scans find 0 devices (a receiver's scan returns false) and Bluetooth connects fail.
  * CONSTGPS_OBSTRUCTION=<degrees> (read at each poll) hides the sky below that elevation: such
  * satellites are not tracked (60 leaves 3 in use: fewer than the four a calibration or a base
  * needs). CONSTGPS_BATTERY=<percent> (read at each status poll) is the receivers' battery level.

@@ -726,7 +726,8 @@ namespace Brimeto.TELMELIX.Framework.Workflow
         public EngineDispatcher(Action<Exception> onError)
         {
             m_onError = onError;
-            m_thread = new Thread(() => RunUntil(() => false)) { IsBackground = true, Name = "workflow engine" };
+            // A first pump gives the thread its window message queue, which a timer started on it needs.
+            m_thread = new Thread(() => { PumpWindows(); RunUntil(() => false); }) { IsBackground = true, Name = "workflow engine" };
             m_thread.SetApartmentState(ApartmentState.STA);
         }
 

@@ -307,11 +307,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     }
                     return (true);
                 }
-                else
-                {
-                    attempt = (attempt - 1);
-                }
-
             }
             return (true);
         }
@@ -348,11 +343,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     }
                     return (true);
                 }
-                else
-                {
-                    attempt = (attempt - 1);
-                }
-
             }
             return (true);
         }

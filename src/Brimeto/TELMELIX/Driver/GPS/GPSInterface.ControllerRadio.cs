@@ -97,7 +97,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
             try
             {
-                uiCom = UInt32.Parse(rm.Value.Substring(3));
+                uiCom = UInt32.Parse(rm.Value.Substring(4).TrimEnd(':'));
             }
             catch (System.Exception )
             {

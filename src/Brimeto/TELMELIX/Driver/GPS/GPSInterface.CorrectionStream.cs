@@ -275,8 +275,10 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
 
             // Make sure we have a receiver that is ready to be queried first...
-            if (ReceiverManager.LastStatusData.m_bValidData == false &&
-                ReceiverManager.LastPositionData.Location.IsValid() == false)
+            if (ReceiverManager.LastStatusData == null ||
+                ReceiverManager.LastPositionData == null ||
+                (ReceiverManager.LastStatusData.m_bValidData == false &&
+                ReceiverManager.LastPositionData.Location.IsValid() == false))
             {
                 return false;
             }

@@ -115,7 +115,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 baseLLH.m_dLatitude = TESTLAT();
                 baseLLH.m_dLongitude = TESTLNG();
                 baseLLH.m_dHeight = TESTHT();
-                return true;
+                return fallbackResult;
             }
             basePosition = default(GpsAPIWrapper.RTK_POSITIONOUTPUTDATA_V3);
             if (GpsAPIWrapper.rtkGetBasePositionFromRoverNoUIV3(activeReceiver,

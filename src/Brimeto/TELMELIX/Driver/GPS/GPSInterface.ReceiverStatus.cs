@@ -51,7 +51,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 
                 if (anyOutputSupported)
                 {
-                    isNoStaticCMROutputEnabled = !IsNoStaticCMROutputEnabled();
+                    isNoStaticCMROutputEnabled = IsNoStaticCMROutputEnabled();
                     bDGPSSupported = DoesReceiverSupportDGPSOutput_Brimeto();
                 }
                 else

@@ -1659,7 +1659,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
 		public static extern System.IntPtr rtkCreateConnection(System.IntPtr hReceiver, [System.Runtime.InteropServices.InAttribute()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string settings);
 
 		[DllImport("ConstGpsLib.dll")]
-		public static extern bool rtkGetConnectionSettings(System.IntPtr hConnection, [MarshalAs(UnmanagedType.LPWStr)] ref StringBuilder settings, uint nBufferSize);
+		public static extern bool rtkGetConnectionSettings(System.IntPtr hConnection, [MarshalAs(UnmanagedType.LPWStr)] StringBuilder settings, uint nBufferSize);
 
 		[DllImport("ConstGpsLib.dll")]
 		public static extern bool rtkGetConnectionStatus(System.IntPtr hConnection, ref RTK_CONNECTIONSTATUS pStatus);

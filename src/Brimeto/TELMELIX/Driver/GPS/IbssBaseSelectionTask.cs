@@ -87,10 +87,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
             for (int index = 0; index < m_IBSSBaseList.Count; ++index)
                 ConnectIBSSBase.AddItem(NLSmartString.FromFixedText(m_IBSSBaseList[index].streamInfo.sName));
 
-            distance = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DefaultStandardFormat).ToString(m_IBSSBaseList[0].dDistance, false, true);
-            description = NLSmartString.FromFixedText(m_IBSSBaseList[0].streamInfo.sDescription);
-
             ConnectIBSSBase.SelectedItem = WorkflowArgs.ConnectGPSArgs.LastIbssBaseName.Value;
+            // The details shown are those of the selected base (the first when none is).
+            int selectedIndex = Math.Max(ConnectIBSSBase.SelectedIndex, 0);
+
+            distance = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DefaultStandardFormat).ToString(m_IBSSBaseList[selectedIndex].dDistance, false, true);
+            description = NLSmartString.FromFixedText(m_IBSSBaseList[selectedIndex].streamInfo.sDescription);
 
             BaseDistanceInfo.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_Distance, distance);
             BaseDescriptionInfo.StaticText = SCS900Strings.ValueLabelWithValueFormat(SCS900Strings.Lbl_Description, description);

@@ -17,7 +17,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         /// <summary>
         /// inifile content string dump
         /// </summary>
-        protected static string m_file;
+        protected string m_file;
 
         /// <summary>
         /// inifile section values

@@ -276,8 +276,9 @@ namespace Brimeto.TELMELIX.Driver.GPS.Workflows.Tilt
                 // cancelled
                 UpdateWaitMessageBox(SCS900Strings.Info_eBubbleCalibCanceled);
             }
-            else
+            else if (progress == 255)
             {
+                // Only a finished calibration counts: polls that run out before it end as a failure.
                 g_CalibrationSuccess = true;
                 UpdateWaitMessageBox(SCS900Strings.Info_CalibrationComplete);
             }
