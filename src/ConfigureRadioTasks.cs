@@ -257,6 +257,11 @@ class RadioChannelTask : WorkflowPanelTask
   protected override bool OnValidateData(out NLSmartString errorMsg)
   {  
     errorMsg = null;
+    if (_comboBox.SelectedItem == null)
+    {
+      errorMsg = SCS900Strings.Err_SelectAnItem;
+      return false;
+    }
     if (radioChannels.Count > 0)
     {
       if (isRover)

@@ -17,9 +17,17 @@ class ReceiverResetCommand : AsynchronousCommand
         NLSmartString s = "";
         s = SCS900Strings.Wait_ResettingTheReceiver;
 
-        
+        // wait for the receiver's communications as long as for a reset; without them there is nothing to reset
+        uint timeNow = NLHelpers.SafeGetTickCount();
         while (TheReceivers.GPSCommsOpen == false)
+        {
+            if (NLHelpers.SafeGetTickCount() - timeNow >= 40000)
+            {
+                ShowErrorMessage(SCS900Strings.Err_FailedToConnectToReceiver);
+                return false;
+            }
             Thread.Sleep(1000);
+        }
         UpdateWaitMessageBox(s);
         return true;
     }

@@ -73,7 +73,7 @@ namespace DriverTests
         {
             StartRover(SCS900Strings.Item_Bluetooth);
             AssertPage("GPSSelectBtDevicesTask");
-            Assert.Equal(new[] { SCS900Strings.Item_ScanForDevice.ToString(), "R8-BT1 5432A10004", "GM-SPS986 5432A10003", "R8-BT2 5432A10006" },
+            Assert.Equal(new[] { SCS900Strings.Item_ScanForDevice.ToString(), "R8-BT1 5432A10004", "GM-SPS986 5432A10003", "R8-BT2 5432A10006", "NS-501N 8001", "GS-52N 8002" },
                          Items(SCS900Strings.Lbl_BluetoothDevice));
             Set(SCS900Strings.Lbl_BluetoothDevice, "R8-BT1 5432A10004");
             Next();
@@ -147,7 +147,7 @@ namespace DriverTests
         {
             // The platforms where the driver offers the internal GPS; the emulated desktop probes serial ports for it.
             HostStartup.Application.PlatformInternalName = "FREE";
-            using (new SerialDeviceStandIn("/dev/ttyUSBCOM57", "\x1b$GPGGA,183000.00,4433.000,N,12316.200,W,1,08,1.0,50.0,M,,M,,*5C\r\n"))
+            using (new SerialDeviceStandIn("/dev/ttyUSBCOM57", "$GPGGA,183000.00,4433.000,N,12316.200,W,1,08,1.0,50.0,M,,M,,*5C\r\n"))
             {
                 StartRover(SCS900Strings.Item_Internal);
             }

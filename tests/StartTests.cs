@@ -41,12 +41,15 @@ namespace DriverTests
         public void IniFileReadsSectionsTypedValuesAndDefaults()
         {
             string path = Path.GetTempFileName();
-            File.WriteAllText(path, "[Radio]\nChannel=7\nSerial=4294967295\nEnabled=true\nFrequency=464.5\nName=Base one\n\n[Other]\nChannel=2\n");
+            File.WriteAllText(path, "[Radio]\nChannel=7\nSerial=4294967295\nEnabled=true\nFrequency=464.5\nName=Base one\nSpaced = 3\n\n[Other]\nChannel=2\n\n[Radio]\nChannel=9\n");
             var ini = new NLIniFile();
             try
             {
+                // A repeated section keeps the first; opening again reads the file anew.
+                Assert.True(ini.Open(path));
                 Assert.True(ini.Open(path));
                 Assert.Equal(7, ini.ReadInt32("Radio", "Channel", 0));
+                Assert.Equal(3, ini.ReadInt32("Radio", "Spaced", 0));
                 Assert.Equal(uint.MaxValue, ini.ReadUInt32("Radio", "Serial", 0));
                 Assert.True(ini.ReadBool("Radio", "Enabled", false));
                 Assert.Equal(464.5, ini.ReadDouble("Radio", "Frequency", 0));

@@ -233,6 +233,16 @@ namespace DriverTests
         [Fact]
         public void ResetVehicleDynamicTiltSetsWhatTheHostHandsOnAndPowerCycles()
         {
+            // Without a receiver the reset waits for one as long as for a restart, then says it found none.
+            Start(HostStartup.CreateWorkflow("ResetVehicleDynamicTiltWorkflow"));
+            Session.Accept();
+            Assert.True(Session.WaitIdle(ResetTimeout));
+            Assert.Equal(SCS900Strings.Err_FailedToConnectToReceiver.ToString(), Session.Message?.Text.ToString());
+            Session.AnswerMessage();
+            Idle();
+            Assert.Equal("ResetTiltPanelTask", Page);
+            Session.Dispose();
+
             var restarted = new bool[1];
             IntPtr receiver = ConnectTiltReceiver(restarted);
             TurnInsOff();

@@ -30,6 +30,8 @@ static struct btdev {
     { 0x0017E9D07001ull, "Trm-UHF 7001", BT_RADIO, 0, 1, 0, { 0 } },
     { 0x0017E9D07002ull, "Trm-928 7002", BT_RADIO, 0, 1, 0, { 0 } },
     { 0x0017E9A01006ull, "R8-BT2 5432A10006", BT_RECEIVER, 1, 0, RX_SPS851, { 0 } },
+    { 0x0017E9E08001ull, "NS-501N 8001", BT_OTHER, 1, 0, 0, { 0 } },
+    { 0x0017E9E08002ull, "GS-52N 8002", BT_OTHER, 1, 0, 0, { 0 } },
 };
 #define BT_COUNT ((int)(sizeof g_bt / sizeof g_bt[0]))
 

@@ -22,11 +22,12 @@
  *   NMEA: any COM port opened with bNMEA = 1 is the internal GPS (serial INTGPS01, firmware
  *         "000.00", empty model name, model = the number passed to rtkConnectToReceiver).
  *         The driver finds its port by probing serial devices named like COM<n> for
- *         "\x1b$GP" (e.g. a socat pty linked as /dev/ttyUSBCOM5).
+ *         "$GP" (e.g. a socat pty linked as /dev/ttyUSBCOM5).
  *   Options 17-19 (subscriptions) are always false. Receivers start as rovers, elevation mask
  *   10, GLONASS on, WAAS/OmniSTAR/RTX off, WiFi off, no calibration (time -1, expiry 720 h).
- * Bluetooth, controller scan: the two receivers above, locators "SPPM-A 6001" and
- *   "SPPM-B 6002", "Field Phone". Receiver scan (option 0): "Trm-UHF 7001" (UHF PacCrest-type
+ * Bluetooth, controller scan: the receivers above, locators "SPPM-A 6001" and
+ *   "SPPM-B 6002", "Field Phone", and "NS-501N 8001" and "GS-52N 8002" (receiver names the driver
+ *   accepts; no receiver answers a link to them). Receiver scan (option 0): "Trm-UHF 7001" (UHF PacCrest-type
  *   radio, 16 channels), "Trm-928 7002" (900 MHz radio), "Field Phone". Addresses print as
  *   "00:17:E9:A0:10:04". Locators send a text line every 0.5 s until disconnected.
  * Receiver ports (not SPS585, not NMEA): rtkExternalBrimetoRadio and rtkExternalRadio give

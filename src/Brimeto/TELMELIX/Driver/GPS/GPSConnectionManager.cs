@@ -147,7 +147,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 string input = serialPort.ReadExisting();
                 serialPort.Close();
 
-                if (input.IndexOf("\x1b$GP") >= 0)
+                if (input.IndexOf("$GP") >= 0)
                 {
                     try
                     {
@@ -498,7 +498,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         }
 
 
-        public bool GetBrimetoRadioVersion(IntPtr hRadio, string sVersion)
+        public bool GetBrimetoRadioVersion(IntPtr hRadio, ref string sVersion)
         {
             bool bRes = false;
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(100);
@@ -846,6 +846,12 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 prefix6 = strBtDevice.Substring(0, 6);
             }
 
+            string prefix7 = string.Empty;
+            if (strBtDevice.Length > 7)
+            {
+                prefix7 = strBtDevice.Substring(0, 7);
+            }
+
             string prefix3 = string.Empty;
             if (strBtDevice.Length > 3)
             {
@@ -856,7 +862,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     prefix4.CompareTo("Cont") == 0 ||
                     prefix2.CompareTo("GM") == 0 ||
                     prefix6.CompareTo("GRN-35") == 0 ||
-                    prefix6.CompareTo("DL-V3-B") == 0 ||
+                    prefix7.CompareTo("DL-V3-B") == 0 ||
                     prefix6.CompareTo("R8-BT1") == 0 ||
                     prefix6.CompareTo("R8-BT2") == 0 ||
                     prefix6.CompareTo("R8-BT3") == 0 ||
@@ -867,19 +873,19 @@ namespace Brimeto.TELMELIX.Driver.GPS
                     prefix6.CompareTo("R8-BT9") == 0 ||
                     prefix6.CompareTo("R8G-BT") == 0 ||
                     prefix6.CompareTo("R8-WH1") == 0 ||
-                    prefix6.CompareTo("NS-501N") == 0 ||
-                    prefix6.CompareTo("MC-800N") == 0 ||
-                    prefix6.CompareTo("MC-501N") == 0 ||
+                    prefix7.CompareTo("NS-501N") == 0 ||
+                    prefix7.CompareTo("MC-800N") == 0 ||
+                    prefix7.CompareTo("MC-501N") == 0 ||
                     prefix2.CompareTo(StringDecryptor.Decrypt("", 58537)) == 0 ||
                     prefix2.CompareTo(StringDecryptor.Decrypt("", 62571)) == 0 ||
-                    prefix6.CompareTo("GS-G6IT") == 0 ||
+                    prefix7.CompareTo("GS-G6IT") == 0 ||
                     prefix6.CompareTo("F3-BT1") == 0 ||
-                    prefix6.CompareTo("NS-601N") == 0 ||
+                    prefix7.CompareTo("NS-601N") == 0 ||
                     prefix6.CompareTo(StringDecryptor.Decrypt("", 60640)) == 0 ||
                     prefix3.CompareTo("IDS") == 0 ||
                     prefix2.CompareTo("NP") == 0 ||
                     prefix3.CompareTo(StringDecryptor.Decrypt("", 60700)) == 0 ||
-                    prefix5.CompareTo("GS-52N") == 0 ||
+                    prefix6.CompareTo("GS-52N") == 0 ||
                     prefix6.CompareTo("CZ-500") == 0
                 )
             {

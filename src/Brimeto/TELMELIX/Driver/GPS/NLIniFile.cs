@@ -107,6 +107,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         private bool ParseFile()
         {
             StringReader reader = new StringReader(m_file);
+            m_sectionValues.Clear();
             m_pendingLine = null;
 
             // loop until all lines have been parsed
@@ -126,8 +127,9 @@ namespace Brimeto.TELMELIX.Driver.GPS
                         if(ReadSection(reader, out currentSection))
                         {
 
-                            // add this section to the dictionary with all other sections
-                            m_sectionValues.Add(sectionName, currentSection);
+                            // add this section to the dictionary with all other sections; a repeated name keeps the first
+                            if(!m_sectionValues.ContainsKey(sectionName))
+                                m_sectionValues.Add(sectionName, currentSection);
                         }
                     }
                 }
@@ -164,7 +166,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
             {
 
                 // trim it
-                line.Trim();
+                line = line.Trim();
 
                 // an empty line ends the section
                 if(line == string.Empty)
@@ -191,7 +193,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 // the property name precedes the sign
                 string propertyName = line.Substring(0, equalSign);
 
-                propertyName.Trim();
+                propertyName = propertyName.Trim();
 
                 // the property value follow the sign
                 string propertyValue = line.Substring(equalSign + 1, line.Length - equalSign - 1);
@@ -242,7 +244,7 @@ namespace Brimeto.TELMELIX.Driver.GPS
         public bool IsSectionHeader(string line)
         {
             // trim the line
-            line.Trim();
+            line = line.Trim();
 
             // the line is too short to be a section
             if(line.Length < 3)

@@ -99,11 +99,20 @@ namespace Brimeto.TELMELIX.Driver.GPS
         protected override bool OnValidateData(out NLSmartString errorMsg)
         {
             errorMsg = null;
-            if (WorkflowArgs.ConnectGPSArgs.LastRadioChannel.IntValue != m_comboBoxControl.SelectedIndex)
+            if (m_comboBoxControl.SelectedItem == null)
             {
-                SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.ReinitRtkEngine, true);
+                errorMsg = SCS900Strings.Err_SelectAnItem;
+                return false;
             }
-            SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastRadioChannel, m_comboBoxControl.SelectedIndex);
+            // Without a channel list the combo shows only the stored channel's frequency: the stored channel stays.
+            if (m_channelList.Count > 0)
+            {
+                if (WorkflowArgs.ConnectGPSArgs.LastRadioChannel.IntValue != m_comboBoxControl.SelectedIndex)
+                {
+                    SetBoolParamValue(WorkflowArgs.ConnectGPSArgs.ReinitRtkEngine, true);
+                }
+                SetIntParamValue(WorkflowArgs.ConnectGPSArgs.LastRadioChannel, m_comboBoxControl.SelectedIndex);
+            }
             SetParamValue(WorkflowArgs.ConnectGPSArgs.LastRadioFrequency, m_comboBoxControl.SelectedItem.ToSmartString());
             return true;
         }
