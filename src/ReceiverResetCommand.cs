@@ -7,6 +7,7 @@ using Brimeto.TELMELIX.Resources;
 class ReceiverResetCommand : AsynchronousCommand
 {
     ResetTiltPanelTask _task;
+    const int DefaultTimeout = 40000;
     public ReceiverResetCommand(ResetTiltPanelTask task) : base(task)
     {
         _task = task;
@@ -21,7 +22,7 @@ class ReceiverResetCommand : AsynchronousCommand
         uint timeNow = NLHelpers.SafeGetTickCount();
         while (TheReceivers.GPSCommsOpen == false)
         {
-            if (NLHelpers.SafeGetTickCount() - timeNow >= 40000)
+            if (NLHelpers.SafeGetTickCount() - timeNow >= DefaultTimeout)
             {
                 ShowErrorMessage(SCS900Strings.Err_FailedToConnectToReceiver);
                 return false;
@@ -38,7 +39,7 @@ class ReceiverResetCommand : AsynchronousCommand
         uint timeNow = 0;
         TheReceivers.ResetReceiver();
        
-        timeout = 40000; // Default time out;
+        timeout = DefaultTimeout;
 
         if (TheReceivers.IsFakeGPS)
             timeout = 4000;

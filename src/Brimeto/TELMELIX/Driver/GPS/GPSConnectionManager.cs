@@ -834,12 +834,6 @@ namespace Brimeto.TELMELIX.Driver.GPS
                 prefix2 = strBtDevice.Substring(0, 2);
             }
 
-            string prefix5 = string.Empty;
-            if (strBtDevice.Length > 5)
-            {
-                prefix5 = strBtDevice.Substring(0, 5);
-            }
-
             string prefix6 = string.Empty;
             if (strBtDevice.Length > 6)
             {
